@@ -1,0 +1,201 @@
+using System;
+using System.Globalization;
+using CALRIRIX.Business.Algos.AlgoOrders.Ubs;
+using CALRIRIX.Business.Algos.Trade;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary.Xml;
+using System.Xml.Schema;
+using CALRIRIX.Business.Algos.Enumerations;
+
+namespace CALRIRIX.Business.Algos.AlgoOrders
+{
+    public class UbsVolumeWeightedAveragePriceOrder : UbsAlgorithmicOrder
+    {
+        #region Static Properties
+
+        /// <summary>
+        /// Static, so every instance of this class and of its amend subclass shares one schema.
+        /// </summary>
+        private static XmlSchema _schema;
+        public static XmlSchema Schema
+        {
+            get { return _schema; }
+            set { _schema = value; }
+        }
+
+        #endregion Static Properties
+
+        #region Constructors
+
+        public UbsVolumeWeightedAveragePriceOrder(CALRIRIX.Business.Algos.StrategyService.IAlgorithmicStrategyService strategyService)
+        {
+            // Checked before use, so a null service fails here with its parameter name instead of
+            // at the strategy lookup.
+            if (strategyService == null) throw new ArgumentNullException(nameof(strategyService));
+            Strategy = strategyService.GetStrategyByType(AlgorithmicStrategyType.UbsVwap);
+            // Created here so the cast in PopulateGeneratedModel always finds a VWAPType.
+            GeneratedModel.Item = new VWAPType();
+        }
+
+        #endregion Constructors
+
+        /// <summary>
+        /// Fills the reused VWAP item in place; a trade value that is null leaves any element set
+        /// by an earlier call.
+        /// </summary>
+        public override void PopulateGeneratedModel(AlgorithmicTrade algorithmicTrade)
+        {
+            var order = (VWAPType)GeneratedModel.Item;
+
+            // percentage volume
+            if (algorithmicTrade.PercentageVolume != null)
+            {
+                // Invariant culture keeps the decimal point, so 10.25 is sent as "10.25" whatever
+                // the machine's culture.
+                var maxPctVolume = new MaxPctVolumeType {Text = new[] {algorithmicTrade.PercentageVolume.Value.ToString(CultureInfo.InvariantCulture)}};
+                order.MaxPctVolume = maxPctVolume;
+            }
+
+            // start time
+            if (algorithmicTrade.IsIncludeOpen)
+            {
+                // Including the open takes precedence over StartTime, which is then not sent;
+                // Value here is always true.
+                var start = new InclMarketOpenType { Value = algorithmicTrade.IsIncludeOpen };
+
+                order.Item = start;
+            }
+            else
+            {
+                // Without the open flag a StartTimeType is always set, carrying no Text when
+                // StartTime is null.
+                var startTime = new StartTimeType();
+                if (algorithmicTrade.StartTime != null)
+                {
+                    startTime.Text = new[] { algorithmicTrade.StartTime.Value.ToString(TZTimeStampFormat) };
+                }
+
+                order.Item = startTime;
+            }
+
+            // end time
+            if (algorithmicTrade.IsIncludeClose)
+            {
+                // The close follows the same rule: EndTime is not sent when IsIncludeClose is
+                // true.
+                var end = new InclMarketCloseType { Value = algorithmicTrade.IsIncludeClose };
+
+                order.Item1 = end;
+            }
+            else
+            {
+                var endTime = new EndTimeType();
+                if (algorithmicTrade.EndTime != null)
+                {
+                    endTime.Text = new[] { algorithmicTrade.EndTime.Value.ToString(TZTimeStampFormat) };
+                }
+
+                order.Item1 = endTime;
+            }
+
+            // execution price
+            if (algorithmicTrade.CompletionPrice != null)
+            {
+                var completionPrice = new CompletionPriceType {Value = algorithmicTrade.CompletionPrice.Value};
+                order.CompletionPrice = completionPrice;
+            }
+
+            GeneratedModel.Item = order;
+        }
+
+        /// <summary>
+        /// Reverse mapping; only the first Text element of each field is read, and unparseable
+        /// values are logged and left unset rather than thrown.
+        /// </summary>
+        public static AlgorithmicTrade GetTradeModel(VWAPType model)
+        {
+            if (model == null)
+            {
+                throw new ArgumentNullException(nameof(model));
+            }
+
+            var trade = new AlgorithmicTrade();
+            trade.Strategy = AlgorithmicStrategyType.UbsVwap;
+
+            // execution price
+            if (model.CompletionPrice != null)
+            {
+                trade.CompletionPrice = model.CompletionPrice.Value;
+            }
+
+            // participation rate
+            if (model.MaxPctVolume != null && model.MaxPctVolume.Text != null && model.MaxPctVolume.Text.Length > 0)
+            {
+                decimal pctVol;
+                // NumberStyles.Number allows a sign, thousands separators and a decimal point but
+                // no exponent, so "3,000.75" gives 3000.75.
+                if (decimal.TryParse(model.MaxPctVolume.Text[0], NumberStyles.Number, CultureInfo.InvariantCulture, out pctVol))
+                {
+                    trade.PercentageVolume = pctVol;
+                }
+                else
+                {
+                    Logger.LogError("Unable to parse MaxPctVolume");
+                }
+            }
+
+            // start time
+            var start = model.Item as InclMarketOpenType;
+            // Item is either the open flag or a start time, so at most one of the two branches
+            // below applies.
+            if (start != null)
+            {
+                trade.IsIncludeOpen = start.Value;
+            }
+            var startTime = model.Item as StartTimeType;
+            if (startTime != null && startTime.Text != null && startTime.Text.Length > 0)
+            {
+                DateTime date;
+                // The primary timestamp format is tried first, then the alternate one.
+                if (DateTime.TryParseExact(startTime.Text[0], TZTimeStampFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+                {
+                    trade.StartTime = date;
+                }
+                else if (DateTime.TryParseExact(startTime.Text[0], TZTimeStampFormat2, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+                {
+                    trade.StartTime = date;
+                }
+                else
+                {
+                    Logger.LogError("Unable to parse StartTime");
+                }
+            }
+
+            // end time
+            var end = model.Item1 as InclMarketCloseType;
+            if (end != null)
+            {
+                trade.IsIncludeClose = end.Value;
+            }
+            var endTime = model.Item1 as EndTimeType;
+            if (endTime != null && endTime.Text != null && endTime.Text.Length > 0)
+            {
+                DateTime date;
+                if (DateTime.TryParseExact(endTime.Text[0], TZTimeStampFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+                {
+                    trade.EndTime = date;
+                }
+                else if (DateTime.TryParseExact(endTime.Text[0], TZTimeStampFormat2, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+                {
+                    trade.EndTime = date;
+                }
+                else
+                {
+                    Logger.LogError("Unable to parse EndTime");
+                }
+            }
+
+            return trade;
+        }
+    }
+}

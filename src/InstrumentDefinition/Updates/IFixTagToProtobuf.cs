@@ -1,0 +1,16 @@
+using System.Threading.Tasks;
+using L2.GeneralFunctionLibrary.Fix;
+using L2.Protobuf.Models;
+
+namespace CALRIRIX.Business.InstrumentDefinition.Updates
+{
+    /// <summary>
+    /// Converts a FIX message into a protobuf InstrumentUpdate, synchronously or as a Task.
+    /// </summary>
+    public interface IFixTagToProtobuf
+    {
+        InstrumentUpdate ConvertFixTagMsg(FixMessage msg);
+
+        Task<InstrumentUpdate> ConvertFixTagMsgAsync(FixMessage msg);
+    }
+}

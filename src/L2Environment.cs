@@ -1,0 +1,21 @@
+namespace CALRIRIX.Business
+{
+    using System;
+
+    using L2.GeneralFunctionLibrary;
+
+    /// <summary>
+    /// Environment
+    /// </summary>
+    public enum L2Environment
+    {
+        /// <summary>
+        /// Production is 0, so it is the default value.
+        /// </summary>
+        Production,
+        UAT,
+        Dev,
+        Demo,
+        Test
+    }
+}

@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using L2.GeneralFunctionLibrary;
+
+namespace CALRIRIX.Business
+{
+	#region Instrument definition collection classes
+
+	/// <summary>
+	/// Collection of Instruments
+	/// </summary>
+
+	public class InstrumentDefinitionCollection : Dictionary<string, InstrumentDefinitionClass>
+	{
+	};
+
+	/// <summary>
+	/// Keyed by string, like InstrumentDefinitionCollection, but holding InstrumentDefinitionEx
+	/// values.
+	/// </summary>
+	public class InstrumentDefinitionCollectionEx : Dictionary<string, InstrumentDefinitionEx>
+	{
+	};
+	#endregion
+}

@@ -1,0 +1,17 @@
+using L2.GeneralFunctionLibrary;
+using L2.GeneralFunctionLibrary.Delegates;
+using System;
+
+namespace CALRIRIX.Business.QuoteView
+{
+    /// <summary>
+    /// Sends requests and commits; responses arrive through OnResponseReceived.
+    /// </summary>
+    public interface IQuoteViewComms : IDisposable
+    {
+        void SendRequest();
+        void SendCommitData(string data);
+        
+        event StringEventHandler OnResponseReceived;
+    }
+}
