@@ -5,7 +5,7 @@ using CALRIRIX.Business.Stream;
 using CALRIRIX.Business.Utilities.Extensions;
 
 using CALRIRIX.Business.AccountManagement;
-using L2.GeneralFunctionLibrary.Exceptions;
+using CALRIRIX.GeneralFunctionLibrary.Exceptions;
 
 namespace CALRIRIX.Business
 {

@@ -1,11 +1,11 @@
 using System;
 using System.Threading;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Extension;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Extension;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
 using CALRIRIX.Business.TradeBook.DataModel;
-using L2.Messaging;
+using CALRIRIX.Messaging;
 
 namespace CALRIRIX.Business
 {

@@ -5,16 +5,14 @@ using System.Timers;
 using System.Data;
 using System.Security.Cryptography;
 
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Delegates;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.GeneralFunctionLibrary.FixRequest;
-using L2.GeneralFunctionLibrary.Logger;
-using L2.GeneralFunctionLibrary.ObjectPool;
-using L2.GeneralFunctionLibrary.Status;
-using L2.GeneralFunctionLibrary.Status.FIX;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Delegates;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary.Status;
+using CALRIRIX.GeneralFunctionLibrary.Status.FIX;
 using CALRIRIX.Business.Pricing.L1.Tier;
-using L2.GeneralFunctionLibrary.ConfigDatabase;
+using CALRIRIX.GeneralFunctionLibrary.ConfigDatabase;
 using Microsoft.Win32;
 
 namespace CALRIRIX.Business

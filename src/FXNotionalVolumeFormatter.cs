@@ -1,5 +1,5 @@
 using System.Globalization;
-using L2.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary;
 
 namespace CALRIRIX.Business
 {

@@ -1,4 +1,4 @@
-using L2.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary;
 
 namespace CALRIRIX.Business
 {

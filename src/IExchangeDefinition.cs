@@ -1,7 +1,7 @@
 using CALRIRIX.Business.OrderManager;
 using CALRIRIX.Business.OrderManager.Internal;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 
 namespace CALRIRIX.Business
 {

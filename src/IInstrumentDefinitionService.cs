@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using CALRIRIX.Business.Instruments;
 using CALRIRIX.Business.InstrumentProviderService.Interface;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.Protobuf.Models;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.Protobuf.Models;
 using System;
 
 namespace CALRIRIX.Business

@@ -1,4 +1,4 @@
-using L2.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary;
 using L2Msg;
 
 namespace CALRIRIX.Business

@@ -1,6 +1,6 @@
 using System;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Delegates;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Delegates;
 using CALRIRIX.Business.OrderManager;
 using CALRIRIX.Business.Positions.XMLBinding;
 

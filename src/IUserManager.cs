@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using L2.GeneralFunctionLibrary.Delegates;
-using L2.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Delegates;
+using CALRIRIX.GeneralFunctionLibrary;
 
 
 namespace CALRIRIX.Business

@@ -4,9 +4,10 @@ using System.Drawing;
 using System.Xml;
 using System.Windows.Forms;
 using CALRIRIX.Business.Properties;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
+using Delegates = CALRIRIX.GeneralFunctionLibrary.Delegates;
 
 namespace CALRIRIX.Business
 {

@@ -12,7 +12,6 @@ using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 using CALRIRIX.GeneralFunctionLibrary.Extension;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.GeneralFunctionLibrary.Logger;
-using CALRIRIX.Protobuf.Types.Instrument;
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -1,5 +1,5 @@
 using CALRIRIX.Business.InstrumentDefinition.Interfaces;
-using L2.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
 
 namespace CALRIRIX.Business
 {

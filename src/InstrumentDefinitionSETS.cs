@@ -2,8 +2,8 @@ using CALRIRIX.Business.InstrumentDefinition.Core;
 using CALRIRIX.Business.InstrumentDefinition.Interfaces;
 using CALRIRIX.Business.InstrumentDefinition.Core.Misc;
 using CALRIRIX.Business.TickMatricies.Core;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 
 namespace CALRIRIX.Business
 {

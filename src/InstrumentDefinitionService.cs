@@ -12,18 +12,17 @@ using CALRIRIX.Business.Instruments;
 using CALRIRIX.Business.InstrumentProviderService.Factory;
 using CALRIRIX.Business.InstrumentProviderService.Interface;
 using CALRIRIX.Business.SORLookupService;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Auth;
-using L2.GeneralFunctionLibrary.ConfigDatabase;
-using L2.GeneralFunctionLibrary.Extension;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.GeneralFunctionLibrary.Logger;
-using L2.Messaging;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Auth;
+using CALRIRIX.GeneralFunctionLibrary.ConfigDatabase;
+using CALRIRIX.GeneralFunctionLibrary.Extension;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
+using CALRIRIX.Messaging;
 using CALRIRIX.Business.InstrumentDefinition.Interfaces;
-using L2.GeneralFunctionLibrary.Auth.Interface;
-using L2.Messaging.Interfaces;
+using CALRIRIX.GeneralFunctionLibrary.Auth.Interface;
 using CALRIRIX.Business.Instruments.SegmentDefinition;
-using L2.Protobuf.Models;
+using CALRIRIX.Protobuf.Models;
 using CALRIRIX.Business.InstrumentDefinition.Updates.NFRsModelUpdates;
 
 namespace CALRIRIX.Business

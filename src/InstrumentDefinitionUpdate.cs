@@ -1,7 +1,7 @@
 using CALRIRIX.Business.InstrumentDefinition.Core;
 using CALRIRIX.Business.InstrumentDefinition.Updates.Interfaces;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 
 namespace CALRIRIX.Business
 {

@@ -1,6 +1,6 @@
 using System;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
 using CALRIRIX.Business.Instruments;
 
 namespace CALRIRIX.Business

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using CALRIRIX.Business.OrderManager;
 using CALRIRIX.Business.Pricing.Common;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 
 namespace CALRIRIX.Business
 {

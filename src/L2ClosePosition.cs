@@ -1,9 +1,7 @@
 using System;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.Exceptions;
-using CALRIRIX.GeneralFunctionLibrary.Diagnostics;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
-using CALRIRIX.GeneralFunctionLibrary.Pattern;
 using CALRIRIX.Business.Accounts.Public;
 using CALRIRIX.Business.Pricing.Common;
 using CALRIRIX.Business.OrderManager.BetInput;

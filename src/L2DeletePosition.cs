@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Media;
 using System.Windows.Forms;
 using CALRIRIX.Business.OrderManager;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 
 namespace CALRIRIX.Business
 {

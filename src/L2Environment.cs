@@ -2,7 +2,7 @@ namespace CALRIRIX.Business
 {
     using System;
 
-    using L2.GeneralFunctionLibrary;
+    using CALRIRIX.GeneralFunctionLibrary;
 
     /// <summary>
     /// Environment

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 
 using CALRIRIX.Business.OrderManager;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.TradableInstrument;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using Delegates = CALRIRIX.GeneralFunctionLibrary.Delegates;
 
 using CALRIRIX.Business.TradeBook.DataModel;
 
@@ -410,7 +410,7 @@ namespace CALRIRIX.Business
             strOrder = strOrder.Replace("<USERNAME>", _businessAccountManager.UserName);
             strOrder = strOrder.Replace("<MASTER_ACCOUNT>", _businessAccountManager.Account);
 
-            strOrder = strOrder.Replace("<L2VERSION>", L2.GeneralFunctionLibrary.L2AssemblyVersion.Value);
+            strOrder = strOrder.Replace("<L2VERSION>", CALRIRIX.GeneralFunctionLibrary.L2AssemblyVersion.Value);
 
         }
 

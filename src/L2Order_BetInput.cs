@@ -7,7 +7,7 @@ using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.Delegates;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.GeneralFunctionLibrary.Logger;
-using L2MessagingLibrary;
+using EnumTypes = CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 using System;
 
 namespace CALRIRIX.Business

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.Business.TradeBook.DataModel;
 
 namespace CALRIRIX.Business

@@ -1,7 +1,7 @@
 using System;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Extension;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Extension;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.Business.OrderManager;
 using CALRIRIX.Business.TradeBook.DataModel;
 

@@ -10,7 +10,6 @@ using CALRIRIX.Business.OrderManager.Orders;
 using CALRIRIX.Business.TradeBook.DataModel;
 using System.Globalization;
 using CALRIRIX.GeneralFunctionLibrary.Internationalization;
-using CALRIRIX.GeneralFunctionLibrary.MarketData;
 using CALRIRIX.GeneralFunctionLibrary.Extension;
 
 namespace CALRIRIX.Business

@@ -1,9 +1,9 @@
 using System;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
 using System.Windows.Forms;
 using System.Threading;
-using L2.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary;
 
 namespace CALRIRIX.Business
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Xml.XPath;
 using CALRIRIX.Messaging;
-using CALRIRIX.Messaging.Data;
 using CALRIRIX.GeneralFunctionLibrary;
 
 namespace CALRIRIX.Business

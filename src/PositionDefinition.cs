@@ -1,7 +1,8 @@
 using System;
 using System.Globalization;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Delegates;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Delegates;
+using EnumTypes = CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 using CALRIRIX.Business;
 using CALRIRIX.Business.OrderManager;
 using CALRIRIX.Business.OrderManager.OrderTypes;

@@ -1,6 +1,5 @@
 using System.Xml.XPath;
 using CALRIRIX.Messaging;
-using CALRIRIX.Messaging.Data;
 
 namespace CALRIRIX.Business
 {

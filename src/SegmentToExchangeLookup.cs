@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using L2.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary;
 
 namespace CALRIRIX.Business
 {

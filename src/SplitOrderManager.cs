@@ -1,6 +1,5 @@
 using System.Xml.XPath;
 using CALRIRIX.Messaging;
-using CALRIRIX.Messaging.Data;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.GeneralFunctionLibrary.Delegates;

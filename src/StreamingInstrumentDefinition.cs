@@ -8,7 +8,6 @@ using CALRIRIX.Business.InstrumentDefinition.Core.Misc;
 using CALRIRIX.Business.InstrumentDefinition.Interfaces;
 using CALRIRIX.Business.TickMatricies.Core;
 using CALRIRIX.Business.Orders;
-using CALRIRIX.Protobuf.Types.Instrument;
 
 namespace CALRIRIX.Business
 {

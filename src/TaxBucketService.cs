@@ -1,8 +1,6 @@
 using System;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
-using CALRIRIX.L2MessagingLibrary;
-using CALRIRIX.L2MessagingLibrary.IMService;
 
 namespace CALRIRIX.Business
 {

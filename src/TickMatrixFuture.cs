@@ -1,5 +1,5 @@
 using System;
-using L2.GeneralFunctionLibrary.Extension;
+using CALRIRIX.GeneralFunctionLibrary.Extension;
 
 namespace CALRIRIX.Business
 {

@@ -1,5 +1,5 @@
 using System;
-using L2.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
 
 namespace CALRIRIX.Business
 {

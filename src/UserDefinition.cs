@@ -4,10 +4,9 @@ using System.IO;
 using System.Threading;
 using System.Xml;
 using System.Xml.XPath;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.GeneralFunctionLibrary.Logger;
-using L2.GeneralFunctionLibrary.Math;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
 
 namespace CALRIRIX.Business
 {

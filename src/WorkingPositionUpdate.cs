@@ -1,5 +1,5 @@
 using System;
-using L2.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.Business.Positions.Model;
 using CALRIRIX.Business.Positions.Model.Updates;
 

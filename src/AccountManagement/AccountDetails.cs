@@ -5,8 +5,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
 using CALRIRIX.Business.BetInputAccountService;
 
 #endregion Using Directives

@@ -1,4 +1,4 @@
-using L2.GeneralFunctionLibrary.Generics;
+using CALRIRIX.GeneralFunctionLibrary.Generics;
 
 namespace CALRIRIX.Business.AccountStreamingFigures
 {

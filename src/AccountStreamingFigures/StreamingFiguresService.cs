@@ -1,9 +1,9 @@
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Fid;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.GeneralFunctionLibrary.Generics;
-using L2.GeneralFunctionLibrary.Logger;
-using L2.Messaging;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fid;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Generics;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
+using CALRIRIX.Messaging;
 using System;
 using System.Collections.Generic;
 using System.Threading;

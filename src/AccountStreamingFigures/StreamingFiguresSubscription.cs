@@ -1,7 +1,7 @@
 using System;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Fid;
-using L2.Messaging;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fid;
+using CALRIRIX.Messaging;
 
 namespace CALRIRIX.Business.AccountStreamingFigures
 {

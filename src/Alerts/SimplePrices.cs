@@ -1,4 +1,4 @@
-using L2.GeneralFunctionLibrary.Extension;
+using CALRIRIX.GeneralFunctionLibrary.Extension;
 
 namespace CALRIRIX.Business.Alerts
 {

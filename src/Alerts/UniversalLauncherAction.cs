@@ -1,7 +1,7 @@
 using System;
 using System.Media;
 using System.Runtime.Serialization;
-using L2.GeneralFunctionLibrary.ToolbarManager;
+using CALRIRIX.GeneralFunctionLibrary.ToolbarManager;
 
 namespace CALRIRIX.Business.Alerts
 {

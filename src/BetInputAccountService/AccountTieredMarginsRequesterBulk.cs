@@ -4,10 +4,10 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.GeneralFunctionLibrary.Logger;
-using L2.Messaging;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
+using CALRIRIX.Messaging;
 using Thread = System.Threading.Thread;
 
 namespace CALRIRIX.Business.BetInputAccountService

@@ -3,7 +3,7 @@
 using CALRIRIX.Business.Alerts;
 using CALRIRIX.Business.Dictionary.Hierarchy;
 using CALRIRIX.Business.Pricing;
-using L2.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
 using System;
 
 #endregion using

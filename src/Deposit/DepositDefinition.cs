@@ -1,5 +1,5 @@
-using L2.GeneralFunctionLibrary.EnumTypes;
-using L2.GeneralFunctionLibrary.Delegates;
+using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
+using CALRIRIX.GeneralFunctionLibrary.Delegates;
 using CALRIRIX.Business.Deposit;
 
 

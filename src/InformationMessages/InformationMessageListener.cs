@@ -1,8 +1,8 @@
 #region using
 
 using CALRIRIX.Business.Connections;
-using L2.GeneralFunctionLibrary.Delegates;
-using L2.Messaging;
+using CALRIRIX.GeneralFunctionLibrary.Delegates;
+using CALRIRIX.Messaging;
 
 #endregion using
 

@@ -1,6 +1,6 @@
 using CALRIRIX.Business.InstrumentDefinition.Interfaces;
 using CALRIRIX.Business.SORLookupService;
-using L2.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
 using System;
 using System.Collections.Specialized;
 

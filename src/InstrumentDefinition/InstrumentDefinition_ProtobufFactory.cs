@@ -1,6 +1,5 @@
 using CALRIRIX.Business.InstrumentDefinition.Interfaces;
-using L2.Protobuf.Models;
-using L2.Protobuf.Models.Enums;
+using CALRIRIX.Protobuf.Models;
 using System;
 
 namespace CALRIRIX.Business.InstrumentDefinition

@@ -2,7 +2,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using CALRIRIX.Business.CacheService;
 using CALRIRIX.Business.Instruments.InstrumentCacheDatabase;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 
 namespace CALRIRIX.Business.Instruments
 {

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using CALRIRIX.Business.CacheService;
 using CALRIRIX.Business.Instruments;
 using CALRIRIX.Business.Instruments.InstrumentCacheDatabase;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.GeneralFunctionLibrary.Launcher;
-using L2.Protobuf.Models;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Launcher;
+using CALRIRIX.Protobuf.Models;
 
 namespace CALRIRIX.Business.Instruments
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
-using CALRIRIX.GeneralFunctionLibrary.Interfaces;
 
 namespace CALRIRIX.Business.OrderManager
 {

@@ -1,4 +1,4 @@
-using L2.GeneralFunctionLibrary.EnumTypes;
+using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 
 namespace CALRIRIX.Business.OrderManager
 {

@@ -1,5 +1,5 @@
 using CALRIRIX.Business.Catalog;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 using System;
 using System.Globalization;
 

@@ -1,11 +1,10 @@
 using CALRIRIX.Business.OrderManager.Orders;
 using CALRIRIX.Business.TradeBook;
 using CALRIRIX.Business.TradeBook.DataModel;
-using L2.Extensions;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Delegates;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Delegates;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
 using System;
 using System.Windows.Forms;
 

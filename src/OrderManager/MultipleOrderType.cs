@@ -4,9 +4,8 @@ using CALRIRIX.Business.OrderManager.Orders;
 using CALRIRIX.Business.OrderManager.TimeInForces;
 using CALRIRIX.Business.Params;
 using CALRIRIX.Business.TradeBook;
-using L2.Extensions;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 using System;
 
 namespace CALRIRIX.Business.OrderManager

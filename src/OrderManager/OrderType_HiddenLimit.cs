@@ -1,6 +1,6 @@
 using CALRIRIX.Business.OrderManager.About;
-using L2.GeneralFunctionLibrary.Diagnostics;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 using System.Diagnostics;
 using System.Globalization;
 

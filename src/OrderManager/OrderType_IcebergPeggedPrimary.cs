@@ -1,7 +1,7 @@
 using CALRIRIX.Business.OrderManager.About;
-using L2.GeneralFunctionLibrary.Extension;
-using L2.GeneralFunctionLibrary.Diagnostics;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Extension;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 
 namespace CALRIRIX.Business.OrderManager
 {

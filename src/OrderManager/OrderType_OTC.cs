@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using CALRIRIX.Business.TradeBook.DataModel;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 
 namespace CALRIRIX.Business.OrderManager
 {
@@ -76,7 +76,7 @@ namespace CALRIRIX.Business.OrderManager
                 catch (Exception ex)
                 {
                     // price was not parseable
-                    L2.GeneralFunctionLibrary.Logger.Logger.LogDebug("Error parsing price on Position", ex);
+                    CALRIRIX.GeneralFunctionLibrary.Logger.Logger.LogDebug("Error parsing price on Position", ex);
                 }
             }
             else if (orgOrder is BaseOrder)

@@ -1,8 +1,8 @@
 using System;
 using System.Globalization;
 using CALRIRIX.Business.TradeBook.DataModel;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 
 namespace CALRIRIX.Business.OrderManager
 {

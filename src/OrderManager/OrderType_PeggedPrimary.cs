@@ -1,4 +1,4 @@
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.Business.TradeBook.DataModel;
 
 namespace CALRIRIX.Business.OrderManager

@@ -1,7 +1,7 @@
 using System;
 using CALRIRIX.Business.TradeBook.DataModel;
-using L2.GeneralFunctionLibrary.EnumTypes;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 
 namespace CALRIRIX.Business.OrderManager
 {
@@ -58,7 +58,7 @@ namespace CALRIRIX.Business.OrderManager
             set
             {
                 // ignore time in force.
-                L2.GeneralFunctionLibrary.Logger.Logger.LogError("TIF not set on RSP orders");
+                CALRIRIX.GeneralFunctionLibrary.Logger.Logger.LogError("TIF not set on RSP orders");
             }
         }
 

@@ -1,5 +1,5 @@
 using CALRIRIX.Business.TradeBook.DataModel;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 
 namespace CALRIRIX.Business.OrderManager
 {

@@ -69,11 +69,11 @@ namespace CALRIRIX.Business.OrderManager
             return null;
         }
 
-        internal override void ProcessFixMessage(ref L2.GeneralFunctionLibrary.Fix.FixMessage fixMessage, InstrumentDefinitionClass instrumentDefinition)
+        internal override void ProcessFixMessage(ref CALRIRIX.GeneralFunctionLibrary.Fix.FixMessage fixMessage, InstrumentDefinitionClass instrumentDefinition)
         {
             base.ProcessFixMessage(ref fixMessage, instrumentDefinition);
             // Removed after the base call so that whatever the base writes to tag 18 is dropped.
-            fixMessage.TryRemove(L2.GeneralFunctionLibrary.Fix.FixTag.ExecInst);
+            fixMessage.TryRemove(CALRIRIX.GeneralFunctionLibrary.Fix.FixTag.ExecInst);
         }
     }
 }

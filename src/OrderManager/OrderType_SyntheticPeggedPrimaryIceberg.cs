@@ -2,7 +2,7 @@ using System;
 using CALRIRIX.Business.Direct;
 using CALRIRIX.Business.ServerManagement.DataModel;
 using CALRIRIX.Business.TradeBook.DataModel;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 
 namespace CALRIRIX.Business.OrderManager
 {

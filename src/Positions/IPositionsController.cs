@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using CALRIRIX.Business.Positions.Binding;
 using CALRIRIX.Business.Positions.Repository;
 using CALRIRIX.Business.Positions.Status;
-using L2.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary;
 
 namespace CALRIRIX.Business.Positions
 {

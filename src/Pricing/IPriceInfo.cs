@@ -1,5 +1,5 @@
 using CALRIRIX.Business.Pricing.Common;
-using L2.GeneralFunctionLibrary.Fid;
+using CALRIRIX.GeneralFunctionLibrary.Fid;
 
 namespace CALRIRIX.Business.Pricing
 {
@@ -31,6 +31,6 @@ namespace CALRIRIX.Business.Pricing
     /// <summary>
     /// Batch delivery: a single call carries the updates for many symbols.
     /// </summary>
-    public delegate void L1PriceUpdateDelegate(System.Collections.Generic.List<global::L2.Business.Pricing.L1.PriceUpdateL1> prices);
-    public delegate void L2PriceUpdateDelegate(System.Collections.Generic.List<global::L2.Business.Pricing.Level2.PriceUpdateL2> prices);
+    public delegate void L1PriceUpdateDelegate(System.Collections.Generic.List<global::CALRIRIX.Business.Pricing.L1.PriceUpdateL1> prices);
+    public delegate void L2PriceUpdateDelegate(System.Collections.Generic.List<global::CALRIRIX.Business.Pricing.Level2.PriceUpdateL2> prices);
 }

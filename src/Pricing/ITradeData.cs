@@ -1,9 +1,9 @@
 using CALRIRIX.Business.Pricing.Common;
 using CALRIRIX.Business.Pricing.Common.Interfaces;
 using CALRIRIX.Business.Pricing.Trades;
-using L2.GeneralFunctionLibrary.Fid;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Delegates;
+using CALRIRIX.GeneralFunctionLibrary.Fid;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Delegates;
 using System;
 using System.Collections.Generic;
 

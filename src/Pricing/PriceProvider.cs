@@ -4,12 +4,12 @@ using System.Linq;
 using System.Threading;
 using CALRIRIX.Business.Pricing.Common;
 using CALRIRIX.Business.Pricing.L1;
-using L2.Messaging.RemoteLogging;
+using CALRIRIX.Messaging.RemoteLogging;
 using CALRIRIX.Business.Pricing.Level2;
 using CALRIRIX.Business.Pricing.LSE_Contention;
 using CALRIRIX.Business.Pricing.Trades;
-using L2.GeneralFunctionLibrary.Fid;
-using L2.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary.Fid;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
 using IPriceHandler = CALRIRIX.Business.Pricing.Common.Interfaces.IPriceHandler;
 using CALRIRIX.Business.Pricing.L1.Tier;
 

@@ -1,7 +1,7 @@
 namespace Pricing {
     using System;
     using System.Collections.Generic;
-    using L2.GeneralFunctionLibrary.Fid;
+    using CALRIRIX.GeneralFunctionLibrary.Fid;
     
     /// <summary>
     /// Represents the update dictionary.

@@ -1,5 +1,5 @@
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Delegates;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Delegates;
 using System;
 
 namespace CALRIRIX.Business.QuoteView

@@ -1,6 +1,6 @@
 using System;
-using L2.GeneralFunctionLibrary.Logger;
-using L2.GeneralFunctionLibrary.Delegates;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary.Delegates;
 
 namespace CALRIRIX.Business.QuoteView
 {

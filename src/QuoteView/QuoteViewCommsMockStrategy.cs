@@ -1,6 +1,6 @@
 using System;
-using L2.GeneralFunctionLibrary.Delegates;
-using L2.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary.Delegates;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
 
 namespace CALRIRIX.Business.QuoteView
 {

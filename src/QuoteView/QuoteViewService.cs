@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using L2.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
 
 namespace CALRIRIX.Business.QuoteView
 {

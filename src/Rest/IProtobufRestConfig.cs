@@ -1,4 +1,4 @@
-using L2.Messaging.Protobuf_Services.Interface;
+using CALRIRIX.Messaging.Protobuf_Services.Interface;
 
 namespace CALRIRIX.Business.Rest
 {

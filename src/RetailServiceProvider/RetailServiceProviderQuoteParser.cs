@@ -1,7 +1,7 @@
 using System.Globalization;
 using System.Collections.Generic;
-using L2.GeneralFunctionLibrary.Logger;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 
 namespace CALRIRIX.Business.RetailServiceProvider
 {
@@ -11,7 +11,7 @@ namespace CALRIRIX.Business.RetailServiceProvider
     /// </summary>
     internal static class RetailServiceProviderQuoteParser
     {
-        //FIX tags are defined in L2.GeneralFunctionLibrary.Fix.FixTag.cs
+        //FIX tags are defined in CALRIRIX.GeneralFunctionLibrary.Fix.FixTag.cs
 
         public static RetailServiceProviderAcceptedQuote ParseAcceptedRetailServiceProviderQuote(IDictionary<FixTag, FixEntry> fixEntries)
         {

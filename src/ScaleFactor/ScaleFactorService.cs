@@ -4,15 +4,13 @@ using System.Collections.Generic;
 using CALRIRIX.Business.Instruments;
 using CALRIRIX.Business.L2Services;
 using CALRIRIX.Business.Quotes;
-using L2.GeneralFunctionLibrary.Extension;
-using L2.GeneralFunctionLibrary.Logger;
-using L2.Protobuf.Messages.Request;
-using L2.Protobuf.Messages.Response;
-using L2.Protobuf.Models;
+using CALRIRIX.GeneralFunctionLibrary.Extension;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
+using CALRIRIX.Protobuf.Models;
 
 using Newtonsoft.Json;
 
-using GFL = L2.GeneralFunctionLibrary;
+using GFL = CALRIRIX.GeneralFunctionLibrary;
 
 namespace CALRIRIX.Business.ScaleFactor
 {

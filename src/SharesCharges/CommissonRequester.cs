@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Threading;
 
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
 
-using GFL = L2.GeneralFunctionLibrary.EnumTypes;
+using GFL = CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 
 namespace CALRIRIX.Business.SharesCharges
 {

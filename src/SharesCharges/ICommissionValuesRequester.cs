@@ -6,7 +6,7 @@ namespace CALRIRIX.Business.SharesCharges
     /// </summary>
     public interface ICommissionValuesRequester
     {
-        void RequestData(string account, string epic, string size, L2.GeneralFunctionLibrary.EnumTypes.TradeDirection direction, string price, string currency, string channel, string executionType, CommissonRequester.CommissionRequesterChargesRespDelegate callback);
+        void RequestData(string account, string epic, string size, CALRIRIX.GeneralFunctionLibrary.EnumTypes.TradeDirection direction, string price, string currency, string channel, string executionType, CommissonRequester.CommissionRequesterChargesRespDelegate callback);
 
         /// <summary>
         /// Releases the requester once it is no longer needed.

@@ -1,8 +1,8 @@
 using CALRIRIX.Business.Instruments;
 using CALRIRIX.Business.OrderManager;
 using CALRIRIX.Business.TradeBook.DataModel;
-using L2.GeneralFunctionLibrary.EnumTypes;
-using L2.GeneralFunctionLibrary.Logging;
+using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
+using CALRIRIX.GeneralFunctionLibrary.Logging;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

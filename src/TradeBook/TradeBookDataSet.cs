@@ -1,5 +1,5 @@
 using CALRIRIX.Business.OrderManager;
-using L2.GeneralFunctionLibrary.EnumTypes;
+using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 
 namespace CALRIRIX.Business.TradeBook
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.Business.TradeBook.DataModel;
 
 namespace CALRIRIX.Business.TradeBook

@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Delegates;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.GeneralFunctionLibrary.Fix.FixMessageHandler;
-using L2.GeneralFunctionLibrary.Generics;
-using L2.GeneralFunctionLibrary.Logger;
-using L2.Messaging;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Delegates;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Generics;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
+using CALRIRIX.Messaging;
 
 namespace CALRIRIX.Business.AccountManagement.Clients
 {

@@ -3,7 +3,6 @@ using CALRIRIX.Business.Instruments;
 using CALRIRIX.Business.Pricing.L1;
 using CALRIRIX.Business.Pricing.Common;
 using CALRIRIX.GeneralFunctionLibrary;
-using CALRIRIX.Messaging.Interface.RiskControl.Interface;
 
 namespace CALRIRIX.Business.Dictionary.DataModel
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using CALRIRIX.Business.Dictionary.Hierarchy;
-using L2.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
 
 namespace CALRIRIX.Business.InstrumentDefinition.Core
 {

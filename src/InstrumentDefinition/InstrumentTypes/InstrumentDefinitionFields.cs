@@ -1,7 +1,7 @@
 using System;
 using System.Text;
-using L2.Protobuf.Models;
-using Instrument = L2.Protobuf.Models.Instrument;
+using CALRIRIX.Protobuf.Models;
+using Instrument = CALRIRIX.Protobuf.Models.Instrument;
 
 namespace CALRIRIX.Business.InstrumentDefinition.InstrumentTypes
 {

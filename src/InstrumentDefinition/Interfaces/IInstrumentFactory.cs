@@ -1,7 +1,7 @@
 using System;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.Protobuf.Models;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.Protobuf.Models;
 
 namespace CALRIRIX.Business.InstrumentDefinition.Interfaces
 {

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.Protobuf.Models;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.Protobuf.Models;
 
 namespace CALRIRIX.Business.InstrumentDefinition.Updates
 {

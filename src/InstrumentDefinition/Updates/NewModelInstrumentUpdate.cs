@@ -1,6 +1,6 @@
 using System;
 using CALRIRIX.Business.CacheService;
-using L2.Protobuf.Models;
+using CALRIRIX.Protobuf.Models;
 
 namespace CALRIRIX.Business.InstrumentDefinition.Updates
 {

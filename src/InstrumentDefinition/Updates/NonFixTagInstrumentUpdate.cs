@@ -1,6 +1,6 @@
 using AutoMapper;
 using CALRIRIX.Business.InstrumentDefinition.Updates.Interfaces;
-using L2.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary;
 
 namespace CALRIRIX.Business.InstrumentDefinition.Updates
 {

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using CALRIRIX.Business.Instruments;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.Protobuf.Models;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.Protobuf.Models;
 
 namespace CALRIRIX.Business.InstrumentProviderService.Interface
 {

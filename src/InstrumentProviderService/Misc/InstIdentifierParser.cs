@@ -1,4 +1,4 @@
-using L2.Protobuf.Models;
+using CALRIRIX.Protobuf.Models;
 using System.Collections.Generic;
 
 namespace CALRIRIX.Business.InstrumentProviderService.Misc

@@ -1,7 +1,7 @@
 using System;
 using CALRIRIX.Business.Instruments;
-using L2.GeneralFunctionLibrary.EnumTypes;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 using System.Collections.Generic;
 
 namespace CALRIRIX.Business.InstrumentProviderService.Providers
@@ -81,7 +81,7 @@ namespace CALRIRIX.Business.InstrumentProviderService.Providers
             _legacyService.AddInterestInInstrument(key, callBack);
         }
 
-        public void AddInstrumentUpdate(L2.GeneralFunctionLibrary.Fix.FixMessage instrumentUpdateMessage)
+        public void AddInstrumentUpdate(CALRIRIX.GeneralFunctionLibrary.Fix.FixMessage instrumentUpdateMessage)
         {
             _legacyService.Add(instrumentUpdateMessage);
         }
@@ -89,7 +89,7 @@ namespace CALRIRIX.Business.InstrumentProviderService.Providers
         /// The instrument is identified only by the Symbol and SecurityExchange tags of the
         /// message.
         /// </summary>
-        public void RemoveInstrument(L2.GeneralFunctionLibrary.Fix.FixMessage instrumentUpdate)
+        public void RemoveInstrument(CALRIRIX.GeneralFunctionLibrary.Fix.FixMessage instrumentUpdate)
         {
             _legacyService.Remove(instrumentUpdate.Get(FixTag.Symbol), instrumentUpdate.Get(FixTag.SecurityExchange));
         }

@@ -16,13 +16,13 @@ using CALRIRIX.Business.SymbolDecode;
 using CALRIRIX.Business.InstrumentDefinition.Core.Misc;
 using CALRIRIX.Business.InstrumentDefinition.Interfaces;
 using CALRIRIX.Business.InstrumentDefinition.Updates;
-using L2.GeneralFunctionLibrary.Extension;
-using L2.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary.Extension;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
 using CALRIRIX.Business.InstrumentDefinition.Core;
 using CALRIRIX.Business.InstrumentProviderService.Interface;
 using CALRIRIX.Business.InstrumentProviderService.Misc;
 using CALRIRIX.Business.InstrumentDefinition;
-using L2.Protobuf.Models;
+using CALRIRIX.Protobuf.Models;
 
 namespace CALRIRIX.Business.InstrumentProviderService.Providers
 {

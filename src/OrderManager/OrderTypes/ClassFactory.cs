@@ -4,7 +4,7 @@ namespace CALRIRIX.Business.OrderManager.OrderTypes
 	/// Maps an order-type key to the static CreateInstance method of its class, and keeps an
 	/// ordered list of IsOrderType probes that pick a type from an existing order.
 	/// </summary>
-	public class ClassFactory : GeneralFunctionLibrary.Data.GenericClassFactory<string>
+	public class ClassFactory : GenericClassFactory<string>
 	{
 		protected ClassFactory()
 		{

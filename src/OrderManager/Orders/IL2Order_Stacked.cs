@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using L2.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary;
 
 namespace CALRIRIX.Business.OrderManager.Orders
 {

@@ -1,8 +1,8 @@
 using System;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Delegates;
-using L2.GeneralFunctionLibrary.EnumTypes;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Delegates;
+using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 
 namespace CALRIRIX.Business.OrderManager.Orders
 {

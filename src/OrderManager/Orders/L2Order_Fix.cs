@@ -1,10 +1,10 @@
 using System;
 using CALRIRIX.Business.AccountManagement;
 using CALRIRIX.Business.Pricing.L1;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.EnumTypes;
-using L2.GeneralFunctionLibrary.Exceptions;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
+using CALRIRIX.GeneralFunctionLibrary.Exceptions;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 
 namespace CALRIRIX.Business.OrderManager.Orders
 {

@@ -5,10 +5,9 @@ using System.Windows;
 using CALRIRIX.Business.OrderManager;
 using CALRIRIX.Business.OrderManager.Exceptions;
 using CALRIRIX.Business.OrderManager.OrderTypes;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Delegates;
-using L2.GeneralFunctionLibrary.EnumTypes;
-using L2.GeneralFunctionLibrary.TimeSource.Abstract;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Delegates;
+using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 using BaseOrder = CALRIRIX.Business.TradeBook.DataModel.BaseOrder;
 using Order = CALRIRIX.Business.TradeBook.DataModel.Order;
 

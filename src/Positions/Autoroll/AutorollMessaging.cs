@@ -7,11 +7,11 @@ using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
 
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.Business.Positions.Session;
 using CALRIRIX.Business.Positions.XMLBinding;
 
-using L2.Messaging;
+using CALRIRIX.Messaging;
 
 namespace CALRIRIX.Business.Positions.Autoroll
 {

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Threading;
 using CALRIRIX.Business.Positions.Repository;
 using CALRIRIX.Business.Positions.XMLBinding;
-using L2.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
 
 namespace CALRIRIX.Business.Positions.Binding
 {

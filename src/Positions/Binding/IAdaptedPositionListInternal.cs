@@ -3,8 +3,8 @@ using System.ComponentModel;
 using System.Linq;
 using CALRIRIX.Business.Positions.Repository;
 using CALRIRIX.Business.Positions.XMLBinding;
-using L2.GeneralFunctionLibrary.EnumTypes;
-using L2.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.Business.Pricing.L1;
 using CALRIRIX.Business.Pricing.L1.Tier;
 

@@ -1,5 +1,5 @@
 using System;
-using L2.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary;
 
 namespace CALRIRIX.Business.Positions.Core
 {

@@ -5,9 +5,9 @@ using CALRIRIX.Business.Positions.Session;
 using CALRIRIX.Business.Positions.XMLBinding;
 using CALRIRIX.Business.Pricing.Common;
 using CALRIRIX.Business.ScaleFactor;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.EnumTypes;
-using L2.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
 
 namespace CALRIRIX.Business.Positions.Decorators
 {

@@ -1,5 +1,5 @@
 using System;
-using L2.GeneralFunctionLibrary.Delegates;
+using CALRIRIX.GeneralFunctionLibrary.Delegates;
 using CALRIRIX.Business.Positions.Updates;
 
 namespace CALRIRIX.Business.Positions.Portfolio

@@ -1,6 +1,6 @@
-using L2.GeneralFunctionLibrary.EnumTypes;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary;
 
 namespace CALRIRIX.Business.Positions.PositionTypes
 {

@@ -1,7 +1,7 @@
 using CALRIRIX.Business.Pricing.Common;
 using CALRIRIX.Business.Pricing.Common.Interfaces;
-using L2.GeneralFunctionLibrary;
-using L2.GeneralFunctionLibrary.Fid;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fid;
 
 namespace CALRIRIX.Business.Pricing.L1
 {

@@ -1,5 +1,5 @@
 using CALRIRIX.Business.Pricing.Common.Interfaces;
-using L2.GeneralFunctionLibrary.Fid;
+using CALRIRIX.GeneralFunctionLibrary.Fid;
 
 namespace CALRIRIX.Business.Pricing.L1
 {

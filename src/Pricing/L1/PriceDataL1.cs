@@ -1,7 +1,7 @@
 using CALRIRIX.Business.Pricing.Common;
 using CALRIRIX.Business.Pricing.Common.Interfaces;
 using CALRIRIX.Business.Pricing.L1.Tier;
-using L2.GeneralFunctionLibrary.Fid;
+using CALRIRIX.GeneralFunctionLibrary.Fid;
 using System;
 using System.Linq;
 
@@ -680,139 +680,139 @@ namespace CALRIRIX.Business.Pricing.L1
             // new case here also makes that tag trigger notifications.
             switch (field)
             {
-                case FidTag.Numeric.BestBid:
+                case FidTag.BestBid:
                     // Both the parsed number and the feed text are kept, so the price can be shown
                     // exactly as it was sent.
                     BestBid = value.GetDouble();
                     BestBidText = value;
                     return true;
-                case FidTag.Numeric.BestAsk:
+                case FidTag.BestAsk:
                     BestAsk = value.GetDouble();
                     BestAskText = value;
                     return true;
-                case FidTag.Numeric.MidPrice:
+                case FidTag.MidPrice:
                     MidPrice = value.GetDouble();
                     return true;
-                case FidTag.Numeric.TradeHigh:
+                case FidTag.TradeHigh:
                     TradeHigh = value.GetDouble();
                     return true;
-                case FidTag.Numeric.TradeLow:
+                case FidTag.TradeLow:
                     TradeLow = value.GetDouble();
                     return true;
-                case FidTag.Numeric.TradeTime:
+                case FidTag.TradeTime:
                     TradeTime = value;
                     return true;
-                case FidTag.Numeric.BestAskVolume:
+                case FidTag.BestAskVolume:
                     BestAskVolume = value.GetDecimal();
                     return true;
-                case FidTag.Numeric.BestBidVolume:
+                case FidTag.BestBidVolume:
                     BestBidVolume = value.GetDecimal();
                     return true;
-                case FidTag.Numeric.LastPriceNetChangeOnDay:
+                case FidTag.LastPriceNetChangeOnDay:
                     LastPriceNetChangeOnDay = value.GetDouble();
                     return true;
-                case FidTag.Numeric.AdjustedClose:
+                case FidTag.AdjustedClose:
                     AdjustedClose = value.GetDouble();
                     return true;
-                case FidTag.Numeric.ClosingPrice:
+                case FidTag.ClosingPrice:
                     ClosingPrice = value.GetDouble();
                     return true;
-                case FidTag.Numeric.DateClosingPrice:
+                case FidTag.DateClosingPrice:
                     DateClosingPrice = value;
                     return true;
-                case FidTag.Numeric.OpeningPrice:
+                case FidTag.OpeningPrice:
                     OpeningPrice = value.GetDouble();
                     return true;
-                case FidTag.Numeric.DateOpeningPrice:
+                case FidTag.DateOpeningPrice:
                     DateOpeningPrice = value;
                     return true;
-                case FidTag.Numeric.ImpliedBestBidVolume:
+                case FidTag.ImpliedBestBidVolume:
                     ImpliedBestBidVolume = value.GetLong();
                     return true;
-                case FidTag.Numeric.ImpliedBestAskVolume:
+                case FidTag.ImpliedBestAskVolume:
                     ImpliedBestAskVolume = value.GetLong();
                     return true;
-                case FidTag.Numeric.ImpliedBestAsk:
+                case FidTag.ImpliedBestAsk:
                     ImpliedBestAsk = value.GetDouble();
                     return true;
-                case FidTag.Numeric.ImpliedBestBid:
+                case FidTag.ImpliedBestBid:
                     ImpliedBestBid = value.GetDouble();
                     return true;
-                case FidTag.Numeric.LastTradePrice:
+                case FidTag.LastTradePrice:
                     LastTradePrice = value.GetDouble();
                     return true;
-                case FidTag.Numeric.LastTradeVolume:
+                case FidTag.LastTradeVolume:
                     LastTradeVolume = value.GetLong();
                     return true;
-                case FidTag.Numeric.UpdateTime:
+                case FidTag.UpdateTime:
                     UpdateTime = value;
                     return true;
-                case FidTag.Numeric.TradeVolume:
+                case FidTag.TradeVolume:
                     // The TradeVolume tag fills TotalTradeVolume, not LastTradeVolume.
                     TotalTradeVolume = value.GetLong();
                     return true;
-                case FidTag.Numeric.PublishedSpread:
+                case FidTag.PublishedSpread:
                     PublishedSpread = value.GetDouble();
                     return true;
-                case FidTag.Numeric.NonControlledRiskDealFlag:
+                case FidTag.NonControlledRiskDealFlag:
                     NonControlledRiskDealFlag = value.GetLong();
                     // This tag also overwrites MarketStatus by casting the flag. MarketState
                     // writes MarketStatus as well, so whichever of the two is applied later in a
                     // message wins.
                     MarketStatus = (MarketStatus)(int)NonControlledRiskDealFlag;
                     return true;
-                case FidTag.Numeric.VWAP:
+                case FidTag.VWAP:
                     VWAP = value.GetDouble();
                     return true;
-                case FidTag.Numeric.SETSVol:
+                case FidTag.SETSVol:
                     SETSVol = value.GetLong();
                     return true;
-                case FidTag.Numeric.SETSBase:
+                case FidTag.SETSBase:
                     Base = value.GetDouble();
                     return true;
-                case FidTag.Numeric.MarketState:
+                case FidTag.MarketState:
                     MarketStatus = value.GetMarketStatus();
                     return true;
-                case FidTag.Numeric.TradingState:
+                case FidTag.TradingState:
                     TradeAtLast = value.GetMarketStatusTradeAtLast();
                     return true;
-                case FidTag.Numeric.MatchPrice:
+                case FidTag.MatchPrice:
                     MatchPrice = value.GetDouble();
                     return true;
-                case FidTag.Numeric.SurplusVolume:
+                case FidTag.SurplusVolume:
                     SurplusVolume = value.GetLong();
                     return true;
-                case FidTag.Numeric.AuctionPrice:
+                case FidTag.AuctionPrice:
                     AuctionPrice = value.GetDouble();
                     return true;
-                case FidTag.Numeric.AuctionVolume:
+                case FidTag.AuctionVolume:
                     AuctionVolume = value.GetLong();
                     return true;
-                case FidTag.Numeric.SellVolume:
+                case FidTag.SellVolume:
                     SellVolume = value.GetLong();
                     return true;
-                case FidTag.Numeric.BuyVolume:
+                case FidTag.BuyVolume:
                     BuyVolume = value.GetLong();
                     return true;
-                case FidTag.Numeric.SETSTradeHigh:
+                case FidTag.SETSTradeHigh:
                     SETSTradeHigh = value.GetDouble();
                     return true;
-                case FidTag.Numeric.SETSTradeLow:
+                case FidTag.SETSTradeLow:
                     SETSTradeLow = value.GetDouble();
                     return true;
-                case FidTag.Numeric.ScaleFactor:
+                case FidTag.ScaleFactor:
                     ScaleFactor = value.GetDecimal();
                     return true;
-                case FidTag.Numeric.InternalScalingFactor:
+                case FidTag.InternalScalingFactor:
                     InternalScalingFactor = value.GetDouble();
                     return true;
-                case FidTag.Numeric.Timestamp:
+                case FidTag.Timestamp:
                     Timestamp = value.GetLong();
                     return true;
-                case FidTag.Numeric.ADFCOL1:
+                case FidTag.ADFCOL1:
                     ADFCOL1 = value;
                     return true;
-                case FidTag.Numeric.LiquidityLadder:
+                case FidTag.LiquidityLadder:
                     // The ladder is not stored in this object. It is passed to the price-in-size
                     // service together with the epic read from the same message.
                     priceInSizeService.UpdatePriceInSizeTierLadder(value, epic);

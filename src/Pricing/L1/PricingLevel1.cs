@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using L2.GeneralFunctionLibrary.Delegates;
+using CALRIRIX.GeneralFunctionLibrary.Delegates;
 using CALRIRIX.Business.Pricing.Common;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.GeneralFunctionLibrary.Fid;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.Fid;
 using CALRIRIX.Business.Pricing.L1.Tier;
 
 namespace CALRIRIX.Business.Pricing.L1
@@ -70,15 +70,15 @@ namespace CALRIRIX.Business.Pricing.L1
             }
         }
 
-        private void SnapshotResponse_UpdateEvent(L2.GeneralFunctionLibrary.IL2Message args)
+        private void SnapshotResponse_UpdateEvent(CALRIRIX.GeneralFunctionLibrary.IL2Message args)
         {
             if (args is FidMessage message)
             {
                 // The handler can deliver responses for other requests, so only a message carrying
                 // this request's id is applied.
-                if (message.TryGet((FidTag)FidTag.Numeric.MarketDataRequestID, out string requestId) && requestId == MarketDataRequestID)
+                if (message.TryGet((FidTag)FidTag.MarketDataRequestID, out string requestId) && requestId == MarketDataRequestID)
                 {
-                    message.TryGet((FidTag)FidTag.Numeric.Epic, out string epic);
+                    message.TryGet((FidTag)FidTag.Epic, out string epic);
                     foreach (var item in message)
                     {
                         L1.Update(item.Key, item.Value, epic);
@@ -103,7 +103,7 @@ namespace CALRIRIX.Business.Pricing.L1
         protected override void OnUpdate(FidMessage msg)
         {
             bool literalValuePriceUpdated = false;
-            msg.TryGet((FidTag)FidTag.Numeric.Epic, out string epic);
+            msg.TryGet((FidTag)FidTag.Epic, out string epic);
             foreach (var item in msg)
             {
                 // The |= operator evaluates Update for every field. Using || would skip the
@@ -145,30 +145,30 @@ namespace CALRIRIX.Business.Pricing.L1
         {
             string tagValue;
 
-            if (msg.TryGet((FixTag)FixTag.SimpleNumeric.Override, out tagValue))
+            if (msg.TryGet((FixTag)FixTag.Override, out tagValue))
             {
                 // The comparison ignores case, so only Y or y sets Override.
                 Override = tagValue.ToUpper().Equals("Y");
             }
 
-            if (msg.TryGet((FixTag)FixTag.Text.PricePusher, out tagValue))
+            if (msg.TryGet((FixTag)FixTag.PricePusher, out tagValue))
             {
                 PricePusher = tagValue;
             }
 
-            if (msg.TryGet((FixTag)FixTag.Text.InterestGroup, out tagValue))
+            if (msg.TryGet((FixTag)FixTag.InterestGroup, out tagValue))
             {
                 this.InterestGroup = tagValue;
             }
 
-            FixComplexEntry relatedSymbols = msg.GetComplexEntry(FixTag.Numeric.NoRelatedSym);
+            FixComplexEntry relatedSymbols = msg.GetComplexEntry(FixTag.NoRelatedSym);
 
             // cannot parse if there are no related symbols...
             if (relatedSymbols != null && relatedSymbols.Entries.Count > 0)
             {
                 FixSimpleEntry em;
                 // Only the first related symbol entry is read.
-                if (relatedSymbols.Entries[0].Dictionary.TryGetValue(FixTag.Numeric.Symbol, out em))
+                if (relatedSymbols.Entries[0].Dictionary.TryGetValue(FixTag.Symbol, out em))
                 {
                     WorkingSymbol = ((FixEntry)em).Value;
                 }

@@ -5,9 +5,9 @@ namespace CALRIRIX.Business.Pricing.Level2
 
     using CALRIRIX.Business.Pricing.Common;
     using CALRIRIX.Business.Pricing.Common.Interfaces;
-    using L2.GeneralFunctionLibrary;
-    using L2.GeneralFunctionLibrary.Fid;
-    using L2.GeneralFunctionLibrary.Logger;
+    using CALRIRIX.GeneralFunctionLibrary;
+    using CALRIRIX.GeneralFunctionLibrary.Fid;
+    using CALRIRIX.GeneralFunctionLibrary.Logger;
 
     /// <summary>
     /// Holds the summary figures of one symbol's book. Every setter compares before it assigns, so

@@ -1,5 +1,5 @@
 using CALRIRIX.Business.Pricing.Common;
-using L2.GeneralFunctionLibrary.Fid;
+using CALRIRIX.GeneralFunctionLibrary.Fid;
 using System.Collections.Generic;
 
 namespace CALRIRIX.Business.Pricing.Level2

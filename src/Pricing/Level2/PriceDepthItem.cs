@@ -1,6 +1,6 @@
 using System;
 using CALRIRIX.Business.Pricing.Level1;
-using L2.GeneralFunctionLibrary.EnumTypes;
+using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 
 namespace CALRIRIX.Business.Pricing.Level2
 {

@@ -6,12 +6,12 @@ namespace CALRIRIX.Business.Pricing.Level2
 
     using CALRIRIX.Business.Pricing.Common;
     using CALRIRIX.Business.Pricing.Pram;
-    using L2.GeneralFunctionLibrary;
-    using L2.GeneralFunctionLibrary.Delegates;
-    using L2.GeneralFunctionLibrary.Fid;
-    using L2.GeneralFunctionLibrary.Fix;
-    using L2.GeneralFunctionLibrary.Logger;
-    using L2.Messaging.RemoteLogging;
+    using CALRIRIX.GeneralFunctionLibrary;
+    using CALRIRIX.GeneralFunctionLibrary.Delegates;
+    using CALRIRIX.GeneralFunctionLibrary.Fid;
+    using CALRIRIX.GeneralFunctionLibrary.Fix;
+    using CALRIRIX.GeneralFunctionLibrary.Logger;
+    using CALRIRIX.Messaging.RemoteLogging;
 
     /// <summary>
     /// Subscribes one symbol. Updates that arrive before the snapshot are queued, replayed after it
@@ -32,8 +32,8 @@ namespace CALRIRIX.Business.Pricing.Level2
         private readonly object _pendingUpdateMessagesLock = new object();
 
         private PriceDataL2_Updater _PricingL2 = new PriceDataL2_Updater();
-        private InterestHandler _Snapshot = new InterestHandler(global::L2.Business.InterestGroup.PricingSnapshotResponse);
-        private InterestHandler _Transactional = new InterestHandler(global::L2.Business.InterestGroup.Transactional);
+        private InterestHandler _Snapshot = new InterestHandler(global::CALRIRIX.Business.InterestGroup.PricingSnapshotResponse);
+        private InterestHandler _Transactional = new InterestHandler(global::CALRIRIX.Business.InterestGroup.Transactional);
 
         private Queue<FidMessage> PendingUpdateMessages
         {

@@ -1,4 +1,4 @@
-using L2.GeneralFunctionLibrary.Fid;
+using CALRIRIX.GeneralFunctionLibrary.Fid;
 
 namespace CALRIRIX.Business.Pricing.Level2
 {

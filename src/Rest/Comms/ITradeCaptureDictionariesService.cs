@@ -1,11 +1,9 @@
 using CALRIRIX.Business.PartyDetailsManagement;
-using L2.GeneralFunctionLibrary.Delegates;
-using L2.Messaging.Protobuf_Models;
-using L2.Messaging.Protobuf_Services.Interface;
+using CALRIRIX.GeneralFunctionLibrary.Delegates;
+using CALRIRIX.Messaging.Protobuf_Services.Interface;
 using RestSharp;
 using System;
 using System.Collections.Generic;
-using Messages = L2.Messaging.Protobuf_Models;
 
 namespace CALRIRIX.Business.Rest.Comms
 {

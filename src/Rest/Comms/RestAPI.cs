@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using RestSharp;
 using CALRIRIX.Business.Rest.Utils;
 using CALRIRIX.Business.Rest.Session;
-using L2.GeneralFunctionLibrary.Logger;
+using CALRIRIX.GeneralFunctionLibrary.Logger;
 using Environment = CALRIRIX.Business.Rest.Session.Environment;
 
 namespace CALRIRIX.Business.Rest.Comms

@@ -1,10 +1,10 @@
 using CALRIRIX.Business.Rest.Utils;
-using L2.GeneralFunctionLibrary.Delegates;
+using CALRIRIX.GeneralFunctionLibrary.Delegates;
 using RestSharp;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using static L2.Business.Rest.Common;
+using static CALRIRIX.Business.Rest.Common;
 
 namespace CALRIRIX.Business.Rest.Comms
 {

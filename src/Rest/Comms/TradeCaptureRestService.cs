@@ -8,7 +8,6 @@ using CALRIRIX.Business.Rest.TradeCapture.TradeCaptureDictionaries;
 using CALRIRIX.Business.TradeCaptureService.Utils;
 using CALRIRIX.GeneralFunctionLibrary.Logger;
 using CALRIRIX.Protobuf.Models;
-using CALRIRIX.Protobuf.Models.Deserializer;
 using OneOf;
 using RestSharp;
 

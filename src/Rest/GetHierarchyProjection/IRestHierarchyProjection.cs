@@ -1,4 +1,4 @@
-using L2.Protobuf.Models;
+using CALRIRIX.Protobuf.Models;
 using RestSharp;
 using System;
 using System.Threading.Tasks;

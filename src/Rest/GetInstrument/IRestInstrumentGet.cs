@@ -1,6 +1,6 @@
 using CALRIRIX.Business.Rest.GetInstrument.Utilities;
 using CALRIRIX.Business.Rest.Tests;
-using L2.Protobuf.Models;
+using CALRIRIX.Protobuf.Models;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

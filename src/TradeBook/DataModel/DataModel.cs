@@ -1,8 +1,7 @@
 using CALRIRIX.Business.OrderManager;
-using L2.GeneralFunctionLibrary.EnumTypes;
+using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 using System;
 
-using static L2.GeneralFunctionLibrary.EnumTypes.OrderType;
 
 namespace CALRIRIX.Business.TradeBook.DataModel
 {
@@ -37,7 +36,7 @@ namespace CALRIRIX.Business.TradeBook.DataModel
         /// <summary>
         /// Raised when the order is updated; it passes two IOrder instances.
         /// </summary>
-        event L2.GeneralFunctionLibrary.Delegates.TwoParamsDelegate<OrderManager.IOrder, CALRIRIX.Business.OrderManager.IOrder> OrderUpdateEvent;
+        event CALRIRIX.GeneralFunctionLibrary.Delegates.TwoParamsDelegate<OrderManager.IOrder, CALRIRIX.Business.OrderManager.IOrder> OrderUpdateEvent;
 
         TradeDirection StopSide { get; }
         string ClientOrderId { get; }
@@ -138,7 +137,7 @@ namespace CALRIRIX.Business.TradeBook.DataModel
         /// <summary>
         /// Handles a FIX cancel reject for this order.
         /// </summary>
-        void OnOrderCancelReject(L2.GeneralFunctionLibrary.Fix.FixMessage msg);
+        void OnOrderCancelReject(CALRIRIX.GeneralFunctionLibrary.Fix.FixMessage msg);
         object Clone();
         string ToString();
     }

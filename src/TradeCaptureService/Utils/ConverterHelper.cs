@@ -1,6 +1,6 @@
 using CALRIRIX.Business.OrderManager;
-using L2.Protobuf.Models;
-using L2.GeneralFunctionLibrary.EnumTypes;
+using CALRIRIX.Protobuf.Models;
+using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 using System;
 using System.Net;
 using System.Net.NetworkInformation;

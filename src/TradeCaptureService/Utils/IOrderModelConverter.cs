@@ -1,5 +1,5 @@
 using CALRIRIX.Business.OrderManager.CommissionOverride;
-using L2.Protobuf.Models;
+using CALRIRIX.Protobuf.Models;
 
 namespace CALRIRIX.Business.TradeCaptureService.Utils
 {
@@ -28,11 +28,11 @@ namespace CALRIRIX.Business.TradeCaptureService.Utils
         /// <summary>
         /// Builds a new trade capture report; the amend conversion also relies on this mapping.
         /// </summary>
-        L2.Protobuf.Models.TradeCaptureReport ConvertL2Order_FixToTradeCaptureNew(L2Order_Fix l2Order_Fix);
+        CALRIRIX.Protobuf.Models.TradeCaptureReport ConvertL2Order_FixToTradeCaptureNew(L2Order_Fix l2Order_Fix);
 
         ClientTradeCaptureReport ConvertL2Order_FixToClientTradeCaptureNew(L2Order_Fix l2Order_Fix);
 
-        L2Order_Fix ConvertTradeCaptureToL2Order_Fix(L2.Protobuf.Models.TradeCaptureReport tradeCapture);
+        L2Order_Fix ConvertTradeCaptureToL2Order_Fix(CALRIRIX.Protobuf.Models.TradeCaptureReport tradeCapture);
 
         ClientTradeCaptureAccept GetClientTCAccept(string orderID, char fillType, string userName = "");
 
@@ -41,6 +41,6 @@ namespace CALRIRIX.Business.TradeCaptureService.Utils
         /// <summary>
         /// Maps the order manager's commission type to the protobuf enum of the same name.
         /// </summary>
-        L2.Protobuf.Models.CommissionType ConvertCommissionType(CALRIRIX.Business.OrderManager.CommissionOverride.CommissionType commission);
+        CALRIRIX.Protobuf.Models.CommissionType ConvertCommissionType(CALRIRIX.Business.OrderManager.CommissionOverride.CommissionType commission);
     }
 }

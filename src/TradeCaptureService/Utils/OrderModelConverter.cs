@@ -5,8 +5,8 @@ using CALRIRIX.Business.OrderManager.CommissionOverride;
 using CALRIRIX.Business.PartyDetailsManagement;
 using CALRIRIX.Business.TradeBook.DataModel.FactSheet;
 using CALRIRIX.Business.TradeBook.DataModel.GetTradeSummary;
-using L2.GeneralFunctionLibrary.EnumTypes;
-using L2.Protobuf.Models;
+using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
+using CALRIRIX.Protobuf.Models;
 using System;
 using System.Globalization;
 using CommissionType = CALRIRIX.Business.OrderManager.CommissionOverride.CommissionType;
@@ -209,7 +209,7 @@ namespace CALRIRIX.Business.TradeCaptureService.Utils
         /// Only 'M' (manual) and 'A' (electronic) are accepted; any other fill type or a null id
         /// returns null instead of throwing.
         /// </summary>
-        public L2.Protobuf.Models.ClientTradeCaptureAccept GetClientTCAccept(String orderID, Char fillType, String userName = null)
+        public CALRIRIX.Protobuf.Models.ClientTradeCaptureAccept GetClientTCAccept(String orderID, Char fillType, String userName = null)
         {
             if ((fillType == 'M' || fillType == 'A') == false || orderID == null)
             {
@@ -220,7 +220,7 @@ namespace CALRIRIX.Business.TradeCaptureService.Utils
                 // An empty or null user name falls back to the logged-in user.
                 if (String.IsNullOrEmpty(userName))
                     userName = UserManager.Instance.UserName;
-                var accept = new L2.Protobuf.Models.ClientTradeCaptureAccept()
+                var accept = new CALRIRIX.Protobuf.Models.ClientTradeCaptureAccept()
                 {
                     TradeReportId = orderID,
                     L2Username = userName,
@@ -231,7 +231,7 @@ namespace CALRIRIX.Business.TradeCaptureService.Utils
             }
         }
 
-        public L2.Protobuf.Models.ClientTradeCaptureReject GetClientTCReject(String orderId, String rejectOrderId, String reason, String userName = null)
+        public CALRIRIX.Protobuf.Models.ClientTradeCaptureReject GetClientTCReject(String orderId, String rejectOrderId, String reason, String userName = null)
         {
             // The reject id may be null or empty; only the order id and reason are required.
             if (String.IsNullOrEmpty(orderId) || String.IsNullOrEmpty(reason))
@@ -242,7 +242,7 @@ namespace CALRIRIX.Business.TradeCaptureService.Utils
             {
                 if (String.IsNullOrEmpty(userName))
                     userName = UserManager.Instance.UserName;
-                var reject = new L2.Protobuf.Models.ClientTradeCaptureReject()
+                var reject = new CALRIRIX.Protobuf.Models.ClientTradeCaptureReject()
                 {
                     L2Username = userName,
                     Reason = reason,
@@ -260,7 +260,7 @@ namespace CALRIRIX.Business.TradeCaptureService.Utils
     internal class PartyDetailsMapper : Profile
     {
         /// <summary>
-        /// Mappings from IPartyDetails to the trade capture participant response and to L2.Protobuf.Models.Counterparty
+        /// Mappings from IPartyDetails to the trade capture participant response and to CALRIRIX.Protobuf.Models.Counterparty
         /// </summary>
         public PartyDetailsMapper()
         {

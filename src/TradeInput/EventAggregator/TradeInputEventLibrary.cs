@@ -1,5 +1,5 @@
 using CALRIRIX.Business.AccountManagement;
-using L2.GeneralFunctionLibrary.EnumTypes;
+using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 using System;
 
 namespace CALRIRIX.Business.TradeInput.EventAggregator

@@ -1,6 +1,6 @@
 using System;
 using CALRIRIX.Business.Dictionary.DataModel;
-using L2.GeneralFunctionLibrary.Launcher;
+using CALRIRIX.GeneralFunctionLibrary.Launcher;
 
 
 namespace CALRIRIX.Business.Dictionary.Interfaces.Models

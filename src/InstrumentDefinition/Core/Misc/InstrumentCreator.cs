@@ -1,8 +1,8 @@
 using CALRIRIX.Business.CacheService;
 using CALRIRIX.Business.InstrumentDefinition.Core.Mappers;
 using CALRIRIX.Business.InstrumentDefinition.Interfaces;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.Protobuf.Models;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.Protobuf.Models;
 using System.Runtime.InteropServices;
 
 namespace CALRIRIX.Business.InstrumentDefinition.Core.Misc

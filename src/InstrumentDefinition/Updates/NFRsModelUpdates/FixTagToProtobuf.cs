@@ -1,8 +1,8 @@
-using L2.GeneralFunctionLibrary.Extension;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.Messaging.Protobuf_Services.Interface;
-using L2.Messaging.Protobuf_Services.Utilities;
-using L2.Protobuf.Models;
+using CALRIRIX.GeneralFunctionLibrary.Extension;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.Messaging.Protobuf_Services.Interface;
+using CALRIRIX.Messaging.Protobuf_Services.Utilities;
+using CALRIRIX.Protobuf.Models;
 using System;
 using System.IO;
 using System.Threading.Tasks;

@@ -1,8 +1,8 @@
 using CALRIRIX.Business.InstrumentDefinition.Interfaces;
 using CALRIRIX.Business.InstrumentDefinition.Updates.Interfaces;
 using CALRIRIX.Business.SORLookupService;
-using L2.GeneralFunctionLibrary.Fix;
-using L2.Protobuf.Models;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.Protobuf.Models;
 
 namespace CALRIRIX.Business.InstrumentDefinition.Updates.NFRsModelUpdates
 {

@@ -1,4 +1,4 @@
-using L2.GeneralFunctionLibrary.Fid;
+using CALRIRIX.GeneralFunctionLibrary.Fid;
 using System;
 
 namespace CALRIRIX.Business.Pricing.Common.Interfaces

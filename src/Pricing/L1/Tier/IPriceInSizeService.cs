@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using CALRIRIX.Business.Pricing.L1.Tier;
-using L2.GeneralFunctionLibrary.EnumTypes;
+using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 
 namespace CALRIRIX.Business.Pricing.L1.Tier
 {
@@ -12,7 +12,7 @@ namespace CALRIRIX.Business.Pricing.L1.Tier
         /// <summary>
         /// Check order quantity is out of size from L1 feed
         /// </summary>
-        PriceInSizeWarning CheckPriceInSizeOTCDealTicket(global::L2.Business.OrderManager.Orders.L2Order_OTC l2OrderOtc, decimal quantity);
+        PriceInSizeWarning CheckPriceInSizeOTCDealTicket(global::CALRIRIX.Business.OrderManager.Orders.L2Order_OTC l2OrderOtc, decimal quantity);
 
         /// <summary>
         /// Get the Price In Size Tier Ladder for a given currency and epic
@@ -32,11 +32,11 @@ namespace CALRIRIX.Business.Pricing.L1.Tier
         /// <summary>
         /// Get currency
         /// </summary>
-        string GetCurrency(global::L2.Business.OrderManager.Orders.IL2Order l2OrderFix);
+        string GetCurrency(global::CALRIRIX.Business.OrderManager.Orders.IL2Order l2OrderFix);
         /// <summary>
         /// Overload that takes the currency enum instead of an order.
         /// </summary>
-        string GetCurrency(global::L2.GeneralFunctionLibrary.EnumTypes.Currency currency);
+        string GetCurrency(global::CALRIRIX.GeneralFunctionLibrary.EnumTypes.Currency currency);
 
         /// <summary>
         /// check if currency is enabled
@@ -51,7 +51,7 @@ namespace CALRIRIX.Business.Pricing.L1.Tier
         /// <summary>
         /// check if currency is enabled for L2Order_Fix instance
         /// </summary>
-        bool PriceInSizeEnabled(global::L2.Business.OrderManager.Orders.L2Order_Fix order, string epic);
+        bool PriceInSizeEnabled(global::CALRIRIX.Business.OrderManager.Orders.L2Order_Fix order, string epic);
 
         /// <summary>
         /// update price in size tier ladder from data string for the given epic
@@ -62,16 +62,16 @@ namespace CALRIRIX.Business.Pricing.L1.Tier
         /// Gets the price in tier size model for a given price update, ask, bid, volumes and an order
         /// Only for level 2 customers
         /// </summary>
-        PriceInSizeUpdated GetPriceInSize(global::L2.Business.Pricing.L1.IPriceUpdateL1 update,
-            global::L2.Business.OrderManager.Orders.IL2Order l2Order_Fix, double ask, double bid, decimal askVol,
+        PriceInSizeUpdated GetPriceInSize(global::CALRIRIX.Business.Pricing.L1.IPriceUpdateL1 update,
+            global::CALRIRIX.Business.OrderManager.Orders.IL2Order l2Order_Fix, double ask, double bid, decimal askVol,
             decimal bidVol);
 
         /// <summary>
         /// work out the quantity from distance rules and order type (tranch or count)
         /// </summary>
         /// <exception cref="OrderException"></exception>
-        decimal CalculateMinDistance(global::L2.Business.InstrumentDistanceRules.IInstrumentDistanceRule distanceRules,
-            global::L2.Business.OrderManager.Orders.IL2Order l2OrderFix, EStopTypes eStopType);
+        decimal CalculateMinDistance(global::CALRIRIX.Business.InstrumentDistanceRules.IInstrumentDistanceRule distanceRules,
+            global::CALRIRIX.Business.OrderManager.Orders.IL2Order l2OrderFix, EStopTypes eStopType);
 
         /// <summary>
         /// Get tier model by quantity

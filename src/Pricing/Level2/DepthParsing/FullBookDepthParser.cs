@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using CALRIRIX.Business.Pricing.Common;
-using L2.GeneralFunctionLibrary.Fid;
+using CALRIRIX.GeneralFunctionLibrary.Fid;
 
 namespace CALRIRIX.Business.Pricing.Level2.DepthParsing
 {

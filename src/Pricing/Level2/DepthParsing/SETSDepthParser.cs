@@ -1,4 +1,4 @@
-using L2.GeneralFunctionLibrary.Fid;
+using CALRIRIX.GeneralFunctionLibrary.Fid;
 using CALRIRIX.Business.Pricing.Common;
 using System.Collections.Generic;
 using System;

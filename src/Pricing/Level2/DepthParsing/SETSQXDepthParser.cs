@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using L2.GeneralFunctionLibrary.Fid;
+using CALRIRIX.GeneralFunctionLibrary.Fid;
 
 namespace CALRIRIX.Business.Pricing.Level2.DepthParsing
 {

@@ -1,7 +1,7 @@
 using CALRIRIX.Business.Instruments;
 using CALRIRIX.Business.Rest.Stubs;
 using CALRIRIX.Business.Rest.Tests;
-using L2.Protobuf.Models;
+using CALRIRIX.Protobuf.Models;
 using RestSharp;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using CALRIRIX.Business.Instruments;
-using L2.Protobuf.Models;
+using CALRIRIX.Protobuf.Models;
 using System.Linq;
 
 namespace CALRIRIX.Business.Rest.RestSearch.Utilities
@@ -11,7 +11,7 @@ namespace CALRIRIX.Business.Rest.RestSearch.Utilities
     public interface ISearchMapper
     {
         /// <summary>
-        /// Converts the from received protobuf <![CDATA[L2.Protobuf.Models.InstrumentSearchResult]]> to a SymbolSearchResultElement,
+        /// Converts the from received protobuf <![CDATA[CALRIRIX.Protobuf.Models.InstrumentSearchResult]]> to a SymbolSearchResultElement,
         /// as used in the front end as SearchService Protobuf Message.
         /// </summary>
         /// <param name="protobuf">The protobuf.</param>

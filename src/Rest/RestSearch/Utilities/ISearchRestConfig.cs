@@ -1,5 +1,5 @@
 using CALRIRIX.Business.Rest.Tests;
-using L2.Protobuf.Models;
+using CALRIRIX.Protobuf.Models;
 using System.Collections.Generic;
 
 namespace CALRIRIX.Business.Rest.RestSearch.Utilities

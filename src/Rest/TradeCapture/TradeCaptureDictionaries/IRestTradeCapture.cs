@@ -1,6 +1,5 @@
 using CALRIRIX.Business.Rest.TradeCapture;
-using L2.Httpclientprotobuf.Model;
-using L2.Protobuf.Models;
+using CALRIRIX.Protobuf.Models;
 using OneOf;
 using RestSharp;
 using System.Net.Http;
