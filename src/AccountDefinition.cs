@@ -1,11 +1,8 @@
 using System;
 
 using CALRIRIX.Business;
-using CALRIRIX.Business.Stream;
-using CALRIRIX.Business.Utilities.Extensions;
 
 using CALRIRIX.Business.AccountManagement;
-using CALRIRIX.GeneralFunctionLibrary.Exceptions;
 
 namespace CALRIRIX.Business
 {

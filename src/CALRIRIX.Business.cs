@@ -9,8 +9,6 @@ using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.Delegates;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.GeneralFunctionLibrary.Logger;
-using CALRIRIX.GeneralFunctionLibrary.Status;
-using CALRIRIX.GeneralFunctionLibrary.Status.FIX;
 using CALRIRIX.Business.Pricing.L1.Tier;
 using CALRIRIX.GeneralFunctionLibrary.ConfigDatabase;
 using Microsoft.Win32;

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.Delegates;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
-using CALRIRIX.GeneralFunctionLibrary.UI;
 
 namespace CALRIRIX.Business
 {

@@ -1,5 +1,4 @@
 using CALRIRIX.GeneralFunctionLibrary;
-using L2Msg;
 
 namespace CALRIRIX.Business
 {

@@ -24,7 +24,7 @@ namespace CALRIRIX.Business
     /// object before listeners are notified.
     /// </summary>
     public class InstrumentDefinitionClass : CALRIRIX.Business.InstrumentDefinition.InstrumentTypes.InstrumentDefinitionFields,
-                  IInstrumentDefinitionClass
+                  IInstrumentDefinitionClass, IInstrumentHandler
     {
         protected InstrumentDefinitionUpdate _update;
         protected CALRIRIX.Business.InstrumentDefinition.Updates.Interfaces.IInstrumentUpdate _noFixTagUpdate;

@@ -11,7 +11,6 @@ using CALRIRIX.Business.TickMatricies.Core;
 using CALRIRIX.Business.TradeBook.DataModel;
 using CALRIRIX.Business.InstrumentDefinition.Interfaces;
 using CALRIRIX.GeneralFunctionLibrary;
-using CALRIRIX.GeneralFunctionLibrary.Compression;
 using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 using CALRIRIX.GeneralFunctionLibrary.Extension;
 using CALRIRIX.GeneralFunctionLibrary.Fix;

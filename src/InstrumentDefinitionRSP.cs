@@ -1,7 +1,6 @@
 using CALRIRIX.Business.InstrumentDefinition.Core;
 using CALRIRIX.Business.InstrumentDefinition.Interfaces;
 using CALRIRIX.Business.InstrumentDefinition.Core.Misc;
-using CALRIRIX.Business.TickMatricies.Core;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 

@@ -1,6 +1,5 @@
 using System;
 using CALRIRIX.GeneralFunctionLibrary;
-using CALRIRIX.GeneralFunctionLibrary.Exceptions;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.Business.Accounts.Public;
 using CALRIRIX.Business.Pricing.Common;

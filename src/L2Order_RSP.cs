@@ -9,7 +9,6 @@ using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.Business.OrderManager.Orders;
 using CALRIRIX.Business.TradeBook.DataModel;
 using System.Globalization;
-using CALRIRIX.GeneralFunctionLibrary.Internationalization;
 using CALRIRIX.GeneralFunctionLibrary.Extension;
 
 namespace CALRIRIX.Business

@@ -1,6 +1,5 @@
 using System;
 using CALRIRIX.Business;
-using CALRIRIX.Business.Stream;
 
 namespace CALRIRIX.Business
 {

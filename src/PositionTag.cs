@@ -80,5 +80,7 @@ namespace CALRIRIX.Business
         ISIN_CODE = 82,
 
         LR_PREMIUM_FACTOR = 90,
+        STOP_TYPE = 91,
+        InvalidPositionTag = -1,
     }
 }

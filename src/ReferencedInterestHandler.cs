@@ -1,5 +1,4 @@
 using CALRIRIX.Messaging;
-using CALRIRIX.GeneralFunctionLibrary.Data;
 using CALRIRIX.GeneralFunctionLibrary.Delegates;
 
 namespace CALRIRIX.Business

@@ -1,7 +1,6 @@
 using System;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.Business.Positions.Model;
-using CALRIRIX.Business.Positions.Model.Updates;
 
 namespace CALRIRIX.Business
 {

@@ -187,7 +187,7 @@ namespace CALRIRIX.Business.BetInputAccountService
 
                 foreach (CALRIRIX.GeneralFunctionLibrary.Fix.FixMessage message in reqsToSend)
                 {
-                    _instrumentDataHandler.SendMessage(message, _userManager.InstrumentServerName);
+                    _instrumentDataHandler.SendMessage(message, _userManager.InstrumentServerName, 1u);
 
                     PerformanceTracker.Instance.AddUTMRequest(message[CALRIRIX.GeneralFunctionLibrary.Fix.FixTag.ACCOUNT], message[CALRIRIX.GeneralFunctionLibrary.Fix.FixTag.SYMBOL]);
                 }

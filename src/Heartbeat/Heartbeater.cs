@@ -87,7 +87,7 @@ namespace CALRIRIX.Business.Heartbeat
         {
             priceHandlerL1 = new PriceHandlerL1(new CALRIRIX.Business.Pricing.L1PriceUpdateDelegate(this.PricingCallback));
             // Only the timestamp field is requested for the heartbeat symbol.
-            priceHandlerL1.AddInterest(symbol, "POS", fields);
+            priceHandlerL1.AddInterest(symbol, "POS", Array.ConvertAll(fields, f => (CALRIRIX.GeneralFunctionLibrary.Fid.FidTag)(int)f));
         }
         public static void DisposeInstance()
         {

@@ -1,6 +1,5 @@
 #region using
 
-using CALRIRIX.Business.Connections;
 using CALRIRIX.GeneralFunctionLibrary.Delegates;
 using CALRIRIX.Messaging;
 

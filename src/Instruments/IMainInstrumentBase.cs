@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using CALRIRIX.Business.CacheService;
-using CALRIRIX.Business.Instruments.InstrumentCacheDatabase;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 
 namespace CALRIRIX.Business.Instruments

@@ -1,4 +1,3 @@
-using CALRIRIX.Business.Definitions;
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,3 @@
-using CALRIRIX.Business.Catalog;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 using System;
 using System.Globalization;

@@ -10,6 +10,8 @@ namespace CALRIRIX.Business.OrderManager
         AmountPerPoint,
         AmountPerPointAbbreviation,
         Contracts,
-        Shares
+        Shares,
+        Pieces,
+        ContractSize
     }
 }

@@ -1,7 +1,5 @@
 using CALRIRIX.Business.AccountManagement;
 using CALRIRIX.Business.AccountManagement.Coordination;
-using CALRIRIX.Business.Direct.ApiDataModels;
-using CALRIRIX.Business.ServerManagement.DataModel;
 
 namespace CALRIRIX.Business.OrderManager
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using String = System.String;
-using CALRIRIX.Business.InterestManagement;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.GeneralFunctionLibrary.Logger;

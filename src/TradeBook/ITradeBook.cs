@@ -2,7 +2,6 @@ using CALRIRIX.Business.Instruments;
 using CALRIRIX.Business.OrderManager;
 using CALRIRIX.Business.TradeBook.DataModel;
 using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
-using CALRIRIX.GeneralFunctionLibrary.Logging;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

@@ -1,4 +1,3 @@
-using CALRIRIX.Business.TradeBook.DataModel.FactSheet;
 using System;
 using System.Collections.Generic;
 

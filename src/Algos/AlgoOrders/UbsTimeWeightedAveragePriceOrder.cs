@@ -3,7 +3,6 @@ using System.Globalization;
 using CALRIRIX.Business.Algos.AlgoOrders.Ubs;
 using CALRIRIX.Business.Algos.Trade;
 using CALRIRIX.GeneralFunctionLibrary.Logger;
-using CALRIRIX.GeneralFunctionLibrary.Xml;
 using System.Xml.Schema;
 using CALRIRIX.Business.Algos.Enumerations;
 

@@ -32,7 +32,7 @@ namespace CALRIRIX.Business.Algos.EventAggregator
         /// The instrument that the ticket is dealing in; listeners rely on InstrumentChanged to
         /// reload instrument-specific settings.
         /// </summary>
-        InstrumentDefinition.InstrumentDefinitionClass Instrument { get; set; }
+        InstrumentDefinitionClass Instrument { get; set; }
         event EventHandler InstrumentChanged;
         #endregion Instrument
 
@@ -122,7 +122,7 @@ namespace CALRIRIX.Business.Algos.EventAggregator
         bool IsAmend { get; }
         #endregion AmendState
         #region ActionMode
-        AlgosConstants.EActionModes ActionMode { get; set; }
+        EActionModes ActionMode { get; set; }
         #endregion
         #region POA
         string POA { get; set; }

@@ -32,6 +32,7 @@ namespace CALRIRIX.Business.Dictionary.DataModel
             set { _symbol = value; }
         }
 
+        public string IsPermissioned { get; set; }
         public string Name => _name;
         public string ISIN => _isin;
         public string Currency => _currency;

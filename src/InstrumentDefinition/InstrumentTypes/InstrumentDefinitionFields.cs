@@ -61,7 +61,7 @@ namespace CALRIRIX.Business.InstrumentDefinition.InstrumentTypes
         protected Currency _currency = null;
         protected ExchangeSegment _exchangeSegment = null;
         protected double? _LRPremiumFactor = null;
-        protected LimitedRiskPremiumFactorUnit _LRPremiumFactorUnit = null;
+        protected LimitedRiskPremiumFactorUnit _LRPremiumFactorUnit = LimitedRiskPremiumFactorUnit.None;
 
         /// <summary>
         /// Grows for the lifetime of the instrument; the first text is a fixed heading, so an empty

@@ -4,7 +4,7 @@ using CALRIRIX.GeneralFunctionLibrary.Delegates;
 using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 
-namespace CALRIRIX.Business.OrderManager.Orders
+namespace CALRIRIX.Business.OrderManager
 {
     /// <summary>
     /// A keyed, displayable item that raises UpdateEvent with its new T payload.

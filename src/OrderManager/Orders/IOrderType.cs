@@ -2,7 +2,7 @@ using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 
-namespace CALRIRIX.Business.OrderManager.Orders
+namespace CALRIRIX.Business.OrderManager
 {
     public interface IOrderSide
     {

@@ -3,7 +3,7 @@ using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 
-namespace CALRIRIX.Business.OrderManager.Orders
+namespace CALRIRIX.Business.OrderManager
 {
     public interface ITimeInForce_Date
     {

@@ -3,10 +3,9 @@ using CALRIRIX.Business.AccountManagement;
 using CALRIRIX.Business.Pricing.L1;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
-using CALRIRIX.GeneralFunctionLibrary.Exceptions;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 
-namespace CALRIRIX.Business.OrderManager.Orders
+namespace CALRIRIX.Business.OrderManager
 {
     /// <summary>
     /// Order fields used for OTC deals, layered on top of the FIX order contract.

@@ -2,7 +2,6 @@ namespace CALRIRIX.Business.Positions.Repository
 {
     using System.Collections.Generic;
 
-    using CALRIRIX.Business.Repository;
     using GeneralFunctionLibrary.Logger;
 
     using GeneralFunctionLibrary;

@@ -1,5 +1,4 @@
 using System;
-using CALRIRIX.Business.Pricing.Level1;
 using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 
 namespace CALRIRIX.Business.Pricing.Level2

@@ -5,7 +5,6 @@ using CALRIRIX.Business.Rest.TradeCapture;
 using CALRIRIX.Business.Rest.TradeCapture.TradeCaptureDictionaries;
 using CALRIRIX.Business.TradeCaptureService.Utils;
 using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
-using CALRIRIX.GeneralFunctionLibrary.Logging;
 using CALRIRIX.Protobuf.Models;
 using OneOf;
 using Polly;

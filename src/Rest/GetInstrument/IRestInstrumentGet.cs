@@ -1,5 +1,4 @@
 using CALRIRIX.Business.Rest.GetInstrument.Utilities;
-using CALRIRIX.Business.Rest.Tests;
 using CALRIRIX.Protobuf.Models;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using System.Reflection;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
-using CALRIRIX.GeneralFunctionLibrary.Log;
 
 namespace CALRIRIX.Business.TradeBook.DataModel
 {

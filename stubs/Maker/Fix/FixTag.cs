@@ -428,6 +428,13 @@ namespace CALRIRIX.GeneralFunctionLibrary.Fix
         TransactDate = 42155,
         UpdateType = 42156,
         VersionNo = 42157,
-        XAWCode = 42158
+        XAWCode = 42158,
+        L2_InstrumentType = InstrumentType,
+        L2_RICCodeFutures = FuturesRICCode,
+        L2_RICCodeMultileg = MultilegRICCode,
+        L2_IsOrderBook = IsOrderBook,
+        L2_IsQuoteRequired = IsQuoteBook,
+        L2_SOR_Exchange = 42160,
+        MIN_TICK_INCREMENT_STRUCTURE_TYPE = 42161
     }
 }

@@ -1,5 +1,4 @@
 using CALRIRIX.Business.CacheService;
-using CALRIRIX.Business.InstrumentDefinition.Core.Mappers;
 using CALRIRIX.Business.InstrumentDefinition.Interfaces;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.Protobuf.Models;

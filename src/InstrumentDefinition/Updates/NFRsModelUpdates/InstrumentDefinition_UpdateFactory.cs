@@ -124,6 +124,14 @@ namespace CALRIRIX.Business.InstrumentDefinition.Updates.NFRsModelUpdates
             // treated as a removal.
             return CheckInstrumetUpdateType(message, InstrumentUpdate.InstrumentUpdateType.Cancel);
         }
+        /// <summary>
+        /// <see cref="InstrumentDefinition_FactoryBase{T}"/>. As for protobuf instruments, updates
+        /// decoded to an <see cref="InstrumentUpdate"/> are not validated here.
+        /// </summary>
+        public override bool ValidateUpdateMessage(FixMessage Message, IInstrumentHandler obj)
+        {
+            throw new System.NotSupportedException();
+        }
         #region Private methods
         /// <summary>
         /// Returns false when no update can be decoded, whatever type is asked for.

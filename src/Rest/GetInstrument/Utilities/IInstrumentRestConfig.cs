@@ -1,4 +1,3 @@
-using CALRIRIX.Business.Rest.Tests;
 using CALRIRIX.Protobuf.Models;
 
 namespace CALRIRIX.Business.Rest.GetInstrument.Utilities

@@ -1,4 +1,3 @@
-using CALRIRIX.Business.Rest.Tests;
 using CALRIRIX.Protobuf.Models;
 using System.Collections.Generic;
 
