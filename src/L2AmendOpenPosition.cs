@@ -296,7 +296,7 @@ namespace CALRIRIX.Business
                 // Dordalix users are checked here as well, but the account segment is only
                 // appended for bet-input users. Otherwise the placeholder isn't present and this
                 // Replace has no effect.
-                if (UserManager.IsBetInputUser || UserManager.IsDordalixUser)
+                if (UserManager.IsBetInputUser || UserManager.IsBrightpoolUser)
                 {
                     messageText = messageText.Replace("<BETINPUT_AC>", BetInputUser);
                 }

@@ -212,7 +212,7 @@ namespace CALRIRIX.Business {
           fixMessage += _templateProfile;
         }
 
-        if (UserManager.IsBetInputUser || UserManager.IsDordalixUser)
+        if (UserManager.IsBetInputUser || UserManager.IsBrightpoolUser)
         {
           fixMessage += _templateBetInputAccountID;
         }
@@ -274,7 +274,7 @@ namespace CALRIRIX.Business {
           fixMessage = fixMessage.Replace("<ASK_PRICE>", AskPx);
         }
 
-        if (UserManager.IsBetInputUser || UserManager.IsDordalixUser)
+        if (UserManager.IsBetInputUser || UserManager.IsBrightpoolUser)
         {
           fixMessage = fixMessage.Replace("<BETINPUT_AC>", this.BetInputUser);
         }

@@ -619,7 +619,7 @@ namespace CALRIRIX.Business
                 msg.Set(FixTag.EF_Currency, Currency);
             }
 
-            if (UserManager.IsDordalixUser)
+            if (UserManager.IsBrightpoolUser)
             {
                 if (AccountProfile == null)
                     Logger.LogCritical("Cannot set dordalix account, profile null");
@@ -761,7 +761,7 @@ namespace CALRIRIX.Business
         /// </summary>
         protected void CheckUnconditionalOrder(ref FixMessage msg)
         {
-            if (UserManager.IsBetInputUser || UserManager.IsDordalixUser) msg.Set(FixTag.MIFID2ClientID, BetInputUser);
+            if (UserManager.IsBetInputUser || UserManager.IsBrightpoolUser) msg.Set(FixTag.MIFID2ClientID, BetInputUser);
         }
 
         /// <summary>

@@ -17,6 +17,14 @@ namespace CALRIRIX.Business
 		RiskType,
 		TimeZoneOffset,
 		WebsiteId,
-		AllowedTrailingStops
+		AllowedTrailingStops,
+
+		// Logon fields that UserManager also reads as FIX tags, so each value is its tag number.
+		SettingsTag = 9001,
+		L1ViewNames = 9002,
+		AllowTradeAudit = 9003,
+		L2EmployeeTag = 9004,
+		L1ResourceNamesTag = 9005,
+		L1FeatureFlagTag = 9006
 	}
 }

@@ -226,7 +226,7 @@ namespace CALRIRIX.Business.Instruments
         {
             StoredInstrument storedInstrument = new StoredInstrument(instrumentUpdateMessage);
             //If we are a user that cares about bp we will accept exchange messages
-            if (_userManager.IsDordalixUser && !InstrumetHelperCls.IsDordaLixExchange(storedInstrument.SymbolSFX) && !InstrumetHelperCls.IsCurrencyExchange(storedInstrument.SymbolSFX))
+            if (_userManager.IsBrightpoolUser && !InstrumetHelperCls.IsDordaLixExchange(storedInstrument.SymbolSFX) && !InstrumetHelperCls.IsCurrencyExchange(storedInstrument.SymbolSFX))
                 return;
             _diskBasedInstruments.Add(storedInstrument);
             InstrumentDefinitionClass id;

@@ -1,0 +1,79 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using Autofac;
+using CALRIRIX.Business;
+using CALRIRIX.Business.InformationMessages;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.Messaging;
+using CALRIRIX.StandIns;
+
+namespace CALRIRIX.Example
+{
+    /// <summary>
+    /// Does what the trading client's GUI does with the library: starts the servers (here the
+    /// stand-ins), hands in the logon, creates the services and runs a user's main flow.
+    /// </summary>
+    internal static class Program
+    {
+        private static int Main(string[] args)
+        {
+            string userName = args.Length > 0 ? args[0] : "jsmith";
+
+            using (var userManagerServer = new UserManagerServer())
+            {
+                // The host's sign-in gives the logon strings it hands the library.
+                if (!userManagerServer.TrySignIn(userName, out string webServiceInfo, out string secomInfo))
+                {
+                    Console.WriteLine("Unknown user " + userName);
+                    return 1;
+                }
+                LogonInfo.Instance.WebServiceInfo = webServiceInfo;
+                LogonInfo.Instance.SecomInfo = secomInfo;
+
+                IContainer container = DependencyLoader.Configure();
+                container.Resolve<IUserDefinitionService>();
+
+                var messages = new InformationMessageListener();
+                messages.OnMessageReceived += text => Console.WriteLine("Dashboard: " + text);
+
+                AccountManager accounts = AccountManager.Instance;
+                accounts.UpdateEvent += update => Console.WriteLine("User update: " + update.TypeID());
+
+                // Logs on: this UserManager asks the service for the logon.
+                using (var userManager = new UserManager(update => { }))
+                {
+                    WaitFor(() => UserManager.Instance.UserName != null && accounts.MasterAccount != null);
+
+                    Console.WriteLine("User:              " + UserManager.Instance.UserName + (UserManager.Instance.IGUser ? " (employee)" : ""));
+                    Console.WriteLine("Trade server:      " + UserManager.Instance.TradeServerName);
+                    Console.WriteLine("Instrument server: " + UserManager.Instance.InstrumentServerName);
+                    Console.WriteLine("Figures server:    " + UserManager.Instance.StreamingFiguresServerName);
+                    Console.WriteLine("Bet input user:    " + UserManager.Instance.IsBetInputUser + ", price in size: " + UserManager.Instance.PriceInSizeEnabled);
+                    Console.WriteLine("Master account:    " + accounts.MasterAccount.Account + " " + accounts.MasterAccount.Description);
+                    foreach (AccountDefinition account in accounts.SubAccounts)
+                        Console.WriteLine("Sub-account:       " + account.Account + " " + account.Description + " (" + account.SiteTypeFullText + ")");
+                    Console.WriteLine("Trades on L / N:   " + accounts.IsExchangeTradeable("L") + " / " + accounts.IsExchangeTradeable("N"));
+                    Console.WriteLine("Order ids:         " + UserManager.Instance.NewClientOrderID + ", " + UserManager.Instance.NewClientOrderID + ", parent " + UserManager.Instance.NewParentOrderID);
+
+                    userManagerServer.SendDashboardMessage("Markets open at 08:00");
+                    userManagerServer.LogOff(userName);
+                    SecomConnection.Instance.Flush(5000);
+                    Console.WriteLine("After log off:     user " + (UserManager.Instance.UserName ?? "(none)") + ", master account " + (accounts.MasterAccount?.Account ?? "(none)"));
+                }
+
+                // Shuts the services down (BusinessServiceInstanceManager.CleanUpBusinessServices once
+                // every service it disposes is built).
+                UserDefinitionService.DisposeInstance();
+            }
+            return 0;
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition() && clock.ElapsedMilliseconds < 10000)
+                Thread.Sleep(20);
+        }
+    }
+}

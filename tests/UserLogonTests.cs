@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Threading;
+using Autofac;
+using CALRIRIX.Business.InformationMessages;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.Messaging;
+using CALRIRIX.StandIns;
+using Xunit;
+
+namespace CALRIRIX.Business.Tests
+{
+    /// <summary>
+    /// Logs "jsmith" on once, as the host does: sign-in strings from the user-manager stand-in,
+    /// the container from DependencyLoader, then a UserManager that asks for the logon.
+    /// </summary>
+    public sealed class LogonFixture : IDisposable
+    {
+        public LogonFixture()
+        {
+            Server = new UserManagerServer();
+            Assert.True(Server.TrySignIn("jsmith", out string web, out string secom));
+            LogonInfo.Instance.WebServiceInfo = web;
+            LogonInfo.Instance.SecomInfo = secom;
+
+            DependencyLoader.Configure().Resolve<IUserDefinitionService>();
+            AccountManager.Instance.UpdateEvent += update => { };
+            Logon = new UserManager(update => { });
+            EnsureLoggedOn();
+        }
+
+        public UserManagerServer Server { get; }
+        public UserManager Logon { get; }
+
+        public void EnsureLoggedOn()
+        {
+            if (UserManager.Instance.UserName == null)
+                UserDefinitionService.Instance.DoRequest();
+            WaitFor(() => UserManager.Instance.UserName != null && AccountManager.Instance.MasterAccount != null);
+        }
+
+        public static void WaitFor(Func<bool> condition)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition() && clock.ElapsedMilliseconds < 10000)
+                Thread.Sleep(10);
+            Assert.True(condition());
+        }
+
+        public void Dispose()
+        {
+            Logon.Dispose();
+            Server.Dispose();
+        }
+    }
+
+    public class UserLogonTests : IClassFixture<LogonFixture>
+    {
+        private readonly LogonFixture _logon;
+
+        public UserLogonTests(LogonFixture logon)
+        {
+            _logon = logon;
+            _logon.EnsureLoggedOn();
+        }
+
+        [Fact]
+        public void LogonGivesUserServersAndPermissions()
+        {
+            UserManager user = UserManager.Instance;
+
+            Assert.Equal("jsmith", user.UserName);
+            Assert.Equal("TradeSvr", user.TradeServerName);
+            Assert.Equal("InstrumentSvr", user.InstrumentServerName);
+            Assert.True(user.IGUser);
+            Assert.True(user.AllowTradeAudit);
+            Assert.True(user.IsBetInputUser);
+            Assert.False(user.HasFeature("Bet"));
+            Assert.True(user.PriceInSizeEnabled);
+            Assert.Contains("Positions", user.L1_ViewList);
+        }
+
+        [Fact]
+        public void UserChangeAfterLogonReachesSubscribers()
+        {
+            IUpdate received = null;
+            SingleParamHandler handler = new SingleParamHandler(u => received = u);
+            UserManager.Instance.UpdateEvent += handler.Invoke;
+            try
+            {
+                _logon.Server.SetUserField((FixTag)UserManagerUpdateFields.L1ViewNames, "Dealing,Alerts");
+                LogonFixture.WaitFor(() => received != null);
+
+                Assert.True(((UserDefinitionUpdate)received).Contains((FixTag)UserManagerUpdateFields.L1ViewNames));
+                Assert.Equal(new[] { "Dealing", "Alerts" }, UserManager.Instance.L1_ViewList);
+            }
+            finally
+            {
+                UserManager.Instance.UpdateEvent -= handler.Invoke;
+                _logon.Server.SetUserField((FixTag)UserManagerUpdateFields.L1ViewNames, "Dealing,Positions,Orders");
+                SecomConnection.Instance.Flush(5000);
+            }
+        }
+
+        [Fact]
+        public void OrderIdsKeepThePrefixAndCountUp()
+        {
+            string first = UserManager.Instance.NewClientOrderID;
+            string parent = UserManager.Instance.NewParentOrderID;
+            string next = UserManager.Instance.NewClientOrderID;
+
+            Assert.StartsWith("JS7-", first);
+            int n = int.Parse(first.Substring(4));
+            Assert.Equal("JS7*" + (n + 1), parent);
+            Assert.Equal("JS7-" + (n + 2), next);
+        }
+
+        [Fact]
+        public void AccountsComeFromTheDownload()
+        {
+            AccountManager accounts = AccountManager.Instance;
+
+            Assert.Equal("ABC12", accounts.MasterAccount.Account);
+            Assert.Same(accounts.MasterAccount, accounts.GetAccount("abc12"));
+            Assert.True(accounts.HasAccount("CFD34"));
+            Assert.False(accounts.HasAccount("XYZ90"));
+            Assert.True(accounts.GetAccount("SHR56").IsPhysicalAccount);
+            Assert.Equal(new[] { "CFD34", "SHR56" }, accounts.SubAccounts.ConvertAll(a => a.Account));
+            Assert.Equal("CFD34", Assert.Single(accounts.CFDSubAccounts).Account);
+            Assert.True(accounts.IsExchangeTradeable("DE"));
+            Assert.False(accounts.IsExchangeTradeable("HK"));
+        }
+
+        [Fact]
+        public void LogOffClearsTheUserAndItsAccounts()
+        {
+            IUpdate received = null;
+            SingleParamHandler handler = new SingleParamHandler(u => received = u);
+            UserManager.Instance.UpdateEvent += handler.Invoke;
+            try
+            {
+                _logon.Server.LogOff("jsmith");
+                LogonFixture.WaitFor(() => received != null);
+                SecomConnection.Instance.Flush(5000);
+
+                Assert.Equal(UpdateType.UserDefinition, received.TypeID());
+                Assert.False(UserManager.Instance.UserDefinition.IsLoggedOn);
+                Assert.Null(UserManager.Instance.UserName);
+                Assert.Null(AccountManager.Instance.MasterAccount);
+                Assert.False(AccountManager.Instance.HasAccount("CFD34"));
+            }
+            finally
+            {
+                UserManager.Instance.UpdateEvent -= handler.Invoke;
+            }
+        }
+
+        [Fact]
+        public void DashboardBroadcastsReachTheListenerAndEmptyOnesDoNot()
+        {
+            var received = new ConcurrentQueue<string>();
+            var listener = new InformationMessageListener();
+            listener.OnMessageReceived += received.Enqueue;
+
+            _logon.Server.SendDashboardMessage(string.Empty);
+            _logon.Server.SendDashboardMessage("Markets open at 08:00");
+            SecomConnection.Instance.Flush(5000);
+
+            Assert.Equal(new[] { "Markets open at 08:00" }, received.ToArray());
+        }
+
+        private sealed class SingleParamHandler
+        {
+            private readonly Action<IUpdate> _action;
+            public SingleParamHandler(Action<IUpdate> action) { _action = action; }
+            public void Invoke(IUpdate update) { _action(update); }
+        }
+    }
+}
