@@ -49,7 +49,7 @@ namespace CALRIRIX.Example
                     Console.WriteLine("Trade server:      " + UserManager.Instance.TradeServerName);
                     Console.WriteLine("Instrument server: " + UserManager.Instance.InstrumentServerName);
                     Console.WriteLine("Figures server:    " + UserManager.Instance.StreamingFiguresServerName);
-                    Console.WriteLine("Bet input user:    " + UserManager.Instance.IsBetInputUser + ", price in size: " + UserManager.Instance.PriceInSizeEnabled);
+                    Console.WriteLine("Bet input user:    " + UserManager.Instance.IsBetInputUser + ", price in size: " + UserManager.Instance.PriceInSizeEnabled + ", XCON trades: " + UserManager.Instance.ShowXConTrades);
                     Console.WriteLine("Master account:    " + accounts.MasterAccount.Account + " " + accounts.MasterAccount.Description);
                     foreach (AccountDefinition account in accounts.SubAccounts)
                         Console.WriteLine("Sub-account:       " + account.Account + " " + account.Description + " (" + account.SiteTypeFullText + ")");
