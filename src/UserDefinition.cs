@@ -289,6 +289,7 @@ namespace CALRIRIX.Business
                 // message.
                 IUpdate update = iupdate.Clone();
                 Update.Clear();
+                Update_Web.Clear();
                 return update;
             }
             else
@@ -366,8 +367,8 @@ namespace CALRIRIX.Business
                 }
             }
 
-            // The web update set is returned itself, not cleared here; Process clones it
-            // afterwards.
+            // The web update set is returned itself, not cleared here; Process clones it and then
+            // clears it.
             if (Update_Web.Count > 0)
             {
                 return Update_Web;
