@@ -55,7 +55,7 @@ namespace CALRIRIX.Business
         /// unitTest counts only on the call that creates the instance. Later calls return the
         /// existing one whatever they pass.
         /// </summary>
-        public static IExchangeDefinitionService Instance(bool unitTest)
+        public static IExchangeDefinitionService Instance(bool unitTest = false)
         {
             if (_instance == null)
             {
