@@ -39,6 +39,7 @@ namespace CALRIRIX.Business
             // Subscribed before RequestData so that responses to the first request reach
             // ExchangeData_UpdateEvent.
             _ExchangeData.UpdateEvent += new InterestHandler.OnUpdate(ExchangeData_UpdateEvent);
+            _userManager.UpdateEvent += _um_UpdateEvent;
             if (_userManager.LogonStatus)
             { 
                 RequestData();
@@ -68,7 +69,7 @@ namespace CALRIRIX.Business
         private bool _downloadComplete = false;
         private bool _disposed = false;
         /// <summary>
-        /// Set on the first RequestData call and never reset here, so RequestData does its work at
+        /// Set once the request has been sent and never reset here, so the request goes out at
         /// most once per instance.
         /// </summary>
         private bool alreadyRequested = false;
@@ -98,6 +99,7 @@ namespace CALRIRIX.Business
                     // removes the handler added in the constructor.
                     _ExchangeData.UpdateEvent -= new InterestHandler.OnUpdate(ExchangeData_UpdateEvent);
                     _ExchangeData.Dispose();
+                    _userManager.UpdateEvent -= _um_UpdateEvent;
                 }
             }
         }
@@ -118,9 +120,6 @@ namespace CALRIRIX.Business
             if (Assembly.GetEntryAssembly() == null) return;
 
             if (alreadyRequested) return;
-            // The flag is set before the logon check, so a call made while logged off also blocks
-            // every later request on this instance.
-            alreadyRequested = true;
 
             if (_userManager.LogonStatus)
             { 
@@ -134,6 +133,7 @@ namespace CALRIRIX.Business
                 {
                     fixMessage.Set(FixTag.SenderCompID, userName);
                     _ExchangeData.SendMessage(fixMessage, _userManager.InstrumentServerName, 1);
+                    alreadyRequested = true;
                 }
                 else
                 {
@@ -188,8 +188,8 @@ namespace CALRIRIX.Business
             if (userDefinitionUpdate != null)
             {
                 // Also asks again when the update carries InstrumentServerPermission, even if the
-                // logon state is unchanged.
-                if (_loggedOn != _userManager.LogonStatus ||
+                // logon state is unchanged, and while no request has gone out yet.
+                if (!alreadyRequested || _loggedOn != _userManager.LogonStatus ||
                     userDefinitionUpdate.Contains(FixTag.InstrumentServerPermission))
                 {
                     RequestData();

@@ -474,11 +474,11 @@ namespace CALRIRIX.Business
 	    internal void AddInstrument(string symbol, string symbolSfx)
         {
             _priceHandlerL1.AddInterest(
-                symbol, symbolSfx,
+                symbol, symbolSfx, new[] {
                 Fields.BEST_BID_F,
                 Fields.BEST_ASK_F,
                 Fields.MID_POINT_F,
-                Fields.INTERNAL_SCALING_F);
+                Fields.INTERNAL_SCALING_F });
         }
 
         internal void RemoveInstrument(string symbol)

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using CALRIRIX.Business.InstrumentDefinition.Core.Common;
 using CALRIRIX.Business.InstrumentDefinition.Core.Misc;
 using CALRIRIX.Business.InstrumentDefinition.Updates;
 using CALRIRIX.Business.InstrumentDefinition.Updates.Interfaces;
-using CALRIRIX.Business.L2PricingService;
 using CALRIRIX.Business.ScaleFactor;
 using CALRIRIX.Business.TickMatricies.Core;
 using CALRIRIX.Business.TradeBook.DataModel;

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using CALRIRIX.Business.InstrumentDefinition.Core;
-using CALRIRIX.Business.InstrumentDefinition.Core.Interfaces;
 using CALRIRIX.Business.InstrumentDefinition.Core.Misc;
 using CALRIRIX.Business.Instruments;
 using CALRIRIX.Business.InstrumentProviderService.Factory;
@@ -19,7 +18,6 @@ using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.GeneralFunctionLibrary.Logger;
 using CALRIRIX.Messaging;
 using CALRIRIX.Business.InstrumentDefinition.Interfaces;
-using CALRIRIX.Business.Instruments.SegmentDefinition;
 using CALRIRIX.Protobuf.Models;
 using CALRIRIX.Business.InstrumentDefinition.Updates.NFRsModelUpdates;
 

@@ -1,13 +1,9 @@
 using System;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
-using CALRIRIX.Business.Accounts.Public;
 using CALRIRIX.Business.Pricing.Common;
-using CALRIRIX.Business.OrderManager.BetInput;
-using CALRIRIX.Business.OrderManager.Logic;
 using CALRIRIX.Business.OrderManager.Public;
 using CALRIRIX.Business.TradeBook.DataModel;
-using CALRIRIX.Business.Accounts.Public.Objects;
 
 namespace CALRIRIX.Business {
   public class L2ClosePosition : L2Order, IL2Position {

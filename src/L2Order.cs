@@ -382,7 +382,7 @@ namespace CALRIRIX.Business
 			if (strOrder.Length > 0)
 			{
 				PrivateProcessOrder(ref strOrder);
-				string strOrderId = OrderManager.PlaceOrder(strOrder, Server, Parent);
+				string strOrderId = OrderManager.PlaceOrder(strOrder, Server, Parent, null);
 				return strOrderId;
 			}
 			else
@@ -415,14 +415,14 @@ namespace CALRIRIX.Business
 
 		public string BetInputUser
 		{
-			get { return String.Format("{0}_{1}({2})", Environment.MachineName, Environment.UserName, OrderManager.AccountMan.UserName); }
+			get { return String.Format("{0}_{1}({2})", System.Environment.MachineName, System.Environment.UserName, OrderManager.AccountMan.UserName); }
 		}
 
 		public virtual string PlaceOrderWithOptionalOrderId(string orderId = null)
 		{
 			// The locale is set before the order text is built, so that numbers in the message use
 			// the GB format.
-			Utils.SetLocaleToGB();
+			Pricing.Common.Utils.SetLocaleToGB();
 
 			string strOrder = Order;
 
@@ -604,15 +604,14 @@ namespace CALRIRIX.Business
 
 		public void SetPositionList(FixMessage msg)
 		{
-			// Joins the ids with commas and skips any id already contained in the string built so
-			// far. The check is a substring test, so "12" is skipped if "123" is already there.
+			// Joins the ids with commas, skipping empty ids and ids already listed earlier.
 			// Trailing commas are stripped afterwards; for example ["A","B","A"] gives "A,B".
 			if (ListOfPositionOrderIDs.Count > 0)
 			{
 				string strListOfPositionOrderIDs = "";
 				for (int i = 0; i < ListOfPositionOrderIDs.Count; i++)
 				{
-					if (strListOfPositionOrderIDs.Contains(ListOfPositionOrderIDs[i]))
+					if (string.IsNullOrEmpty(ListOfPositionOrderIDs[i]) || ListOfPositionOrderIDs.IndexOf(ListOfPositionOrderIDs[i]) < i)
 						continue;
 
 					strListOfPositionOrderIDs += ListOfPositionOrderIDs[i];

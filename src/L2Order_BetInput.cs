@@ -8,6 +8,7 @@ using CALRIRIX.GeneralFunctionLibrary.Delegates;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.GeneralFunctionLibrary.Logger;
 using EnumTypes = CALRIRIX.GeneralFunctionLibrary.EnumTypes;
+using CommissionOverride = CALRIRIX.Business.OrderManager.CommissionOverride;
 using System;
 
 namespace CALRIRIX.Business
@@ -498,11 +499,11 @@ namespace CALRIRIX.Business
                 // it is treated as new.
                 if (BaseOrder != null)
                 {
-                    ActionMode = EActionModes.EAMOpenOrderFromStack;
+                    ActionMode = EActionModes.AmendOrder;
                 }
                 else
                 {
-                    ActionMode = EActionModes.EAMNewOrder;
+                    ActionMode = EActionModes.NewOrder;
                 }
             }
             else
@@ -514,7 +515,7 @@ namespace CALRIRIX.Business
                     BaseOrder = BaseOrder;
                     _originalWorkingOrderID = details.DealID;
                     // The working order's account is used for both account fields.
-                    AccountProfile = new AccountDefinition(details.Account, details.Account, "N", "N");
+                    AccountProfile = new AccountDefinition(new[] { details.Account, details.Account, "N", "N" });
 
                     Side.Direction = details.bDirection ? EnumTypes.TradeDirection.EBuy : EnumTypes.TradeDirection.ESell;
                     SetType(details.GetOrderType());
@@ -543,11 +544,11 @@ namespace CALRIRIX.Business
 
                 if (BaseOrder != null)
                 {
-                    ActionMode = EActionModes.EAMOpenOrderFromStack;
+                    ActionMode = EActionModes.AmendOrder;
                 }
                 else
                 {
-                    ActionMode = EActionModes.EAMNewOrder;
+                    ActionMode = EActionModes.NewOrder;
                 }
             }
         }
@@ -645,7 +646,7 @@ namespace CALRIRIX.Business
             bool subAccountStringIsValid = !string.IsNullOrEmpty(SubAccount);
             // Non-physical trades skip these settlement checks. Physical trades need all three
             // valid flags, and a session that can correct trades.
-            bool settlementOfBetIsValid = !IsPhysicalTrade || (IsLinkedOrderIdValid && IsSettlementOffsetValid && IsTradeDateValid && Session.MainSessionView.SessionState.CanCorrectTrade);
+            bool settlementOfBetIsValid = !IsPhysicalTrade || (IsLinkedOrderIdValid && IsSettlementOffsetValid && IsTradeDateValid && MainSessionView.SessionState.CanCorrectTrade);
 
             // The base checks run last, only after every bet-input check has passed.
             return accountProfileIsValid && subAccountProfileIsValid && subAccountStringIsValid && settlementOfBetIsValid && base.Validate();

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Threading;
 using CALRIRIX.Business.BetInputAccountService;
-using CALRIRIX.Business.ExchangeLookup;
 using CALRIRIX.Business.Hedging;
-using CALRIRIX.Business.InstrumentManagement.TradeController;
 using CALRIRIX.Business.Instruments;
 using CALRIRIX.Business.OrderManager;
 using CALRIRIX.Business.ScaleFactor;
@@ -430,7 +428,7 @@ namespace CALRIRIX.Business
                 }
 
                 ResetOrderType();
-                ActionMode = (BaseOrder != null) ? EActionModes.AMEND : EActionModes.NEW;
+                ActionMode = (BaseOrder != null) ? EActionModes.AmendOrder : EActionModes.NewOrder;
             }
             else
             {
@@ -490,7 +488,7 @@ namespace CALRIRIX.Business
                 }
 
                 // An existing base order makes this an amend, otherwise it is a new order.
-                ActionMode = (BaseOrder != null) ? EActionModes.AMEND : EActionModes.NEW;
+                ActionMode = (BaseOrder != null) ? EActionModes.AmendOrder : EActionModes.NewOrder;
             }
         }
 

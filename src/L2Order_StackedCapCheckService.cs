@@ -1,5 +1,6 @@
 using System;
 using CALRIRIX.Business.OrderManager;
+using CALRIRIX.Business.OrderManager.Orders;
 using CALRIRIX.GeneralFunctionLibrary.Delegates;
 
 namespace CALRIRIX.Business

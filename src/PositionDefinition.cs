@@ -6,22 +6,12 @@ using EnumTypes = CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 using CALRIRIX.Business;
 using CALRIRIX.Business.OrderManager;
 using CALRIRIX.Business.OrderManager.OrderTypes;
-using CALRIRIX.Business.PosKeeperSpecification;
-using CALRIRIX.Business.PriceCache;
 using CALRIRIX.Business.ScaleFactor;
-using CALRIRIX.Business.DataSources.Service;
 using CALRIRIX.Business.Positions.Decorators;
 using CALRIRIX.Business.Positions.PositionTypes;
-using CALRIRIX.Business.Rate.Model;
-using CALRIRIX.Business.Environment.Service;
-using CALRIRIX.Business.Instruments.Factory;
 using CALRIRIX.Business.Positions.Core;
 using CALRIRIX.Business.Positions.Model;
-using CALRIRIX.Business.Positions.Model.ModelInterface;
-using CALRIRIX.Business.Positions.Model.Updates;
-using CALRIRIX.Business.Positions.Service;
 using CALRIRIX.Business.Positions.XMLBinding;
-using CALRIRIX.Business.Rate.Model.ModelInterface;
 
 namespace CALRIRIX.Business
 {
@@ -237,9 +227,8 @@ namespace CALRIRIX.Business
             get
             {
                 DateTime? dateTime = GetTradeDate();
-                // GetTradeDate returns a non-nullable DateTime, so this test never succeeds; a
-                // failed parse gives the time of day of DateTime.MinValue, which is midnight.
-                if (dateTime == null)
+                // DateTime.MinValue means neither format matched.
+                if (dateTime == DateTime.MinValue)
                     return null;
 
                 return ((DateTime)dateTime).TimeOfDay;
@@ -278,8 +267,8 @@ namespace CALRIRIX.Business
 
         public bool Deleted
         {
-            // True when the Deleted attribute is null or empty.
-            get { return string.IsNullOrEmpty(GetAttribute<string>("Deleted")); }
+            // True when the Deleted attribute is set.
+            get { return !string.IsNullOrEmpty(GetAttribute<string>("Deleted")); }
         }
 
         public decimal ScaleFactor

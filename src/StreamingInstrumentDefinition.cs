@@ -7,7 +7,6 @@ using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.Business.InstrumentDefinition.Core.Misc;
 using CALRIRIX.Business.InstrumentDefinition.Interfaces;
 using CALRIRIX.Business.TickMatricies.Core;
-using CALRIRIX.Business.Orders;
 
 namespace CALRIRIX.Business
 {

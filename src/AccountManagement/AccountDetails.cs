@@ -1278,7 +1278,7 @@ namespace CALRIRIX.Business.AccountManagement
         private void PopulateCorporateActions(XmlReader reader)
         {
             // "<CorporateActionTypes><ActionType>MERGER</ActionType>....</CorporateActionTypes>"
-            reader.ReadToFollowing("ActionType");
+            reader.ReadToDescendant("ActionType");
             List<string> actions = new List<string>();
             while (reader.Name == "ActionType") {
                 string action = reader.ReadElementContentAsString();

@@ -78,10 +78,10 @@ namespace CALRIRIX.Business.Alerts
         {
             lock (_syncRoot)
             {
-                // Alerts are disposed here but not passed to the manager's RemoveAlert, unlike
-                // Remove.
+                // Each alert is unregistered from the manager and disposed, as Remove does.
                 foreach (var a in _alerts)
                 {
+                    _parent.RemoveAlert(a);
                     a.Dispose();
                 }
                 _alerts.Clear();

@@ -60,10 +60,9 @@ namespace CALRIRIX.Business.Alerts
 
             set
             {
-                // Any value that is not both non-zero and equal to the decimal minimum is replaced
-                // by 1, as is any negative value. Only a value that passes both tests is stored as
-                // given.
-                if (!(!value.IsZero() && value.IsMinValue()) || value < (decimal)0.0)
+                // Zero, the decimal minimum (the feed's "not set" marker) and any negative value
+                // are replaced by 1; any other value is stored as given.
+                if (!(!value.IsZero() && !value.IsMinValue()) || value < (decimal)0.0)
                     _scaleFactor = (decimal)1.0;
                 else _scaleFactor = value;
             }
@@ -75,11 +74,10 @@ namespace CALRIRIX.Business.Alerts
 
         public SimplePrices(double bid, double ask, double last, double net, double rel, decimal scalefactor)
         {
-            // Every price starts at zero and the scale factor at 1 before Update runs. The
-            // scalefactor argument is not passed on here; 1 is passed in its place.
+            // Every price starts at zero and the scale factor at 1 before Update runs.
             _bid = _ask = _last = _netChange = _relChange = 0;
             _scaleFactor = (decimal)1.0;
-            this.Update(bid, ask, last, net, rel, (decimal)1.0);
+            this.Update(bid, ask, last, net, rel, scalefactor);
         }
 
         public SimplePrices Update(double bid, double ask, double last, double net, double rel, decimal scalefactor)

@@ -465,13 +465,12 @@ namespace CALRIRIX.Business.BetInputAccountService
           TryGetAccountLocationFromCache(accData[i], out var foundMap);
           if (foundMap == null && !_pendingAccountRequests.Contains(accData[i]))
           {
+            // Only requested accounts are listed, comma separated.
+            if (builder.Length > 0) builder.Append(',');
             builder.Append(accData[i]);
             _pendingAccountRequests.Add(accData[i]);
             requestNecessary = true;
           }
-          // A comma is appended for every position except the last, even for skipped accounts, so
-          // the list can contain empty entries such as ",B" when the first account is cached.
-          if (i < n - 1) builder.Append(',');
         }
       }
       if (requestNecessary)

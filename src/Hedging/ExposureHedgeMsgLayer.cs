@@ -254,6 +254,46 @@ namespace CALRIRIX.Business.Hedging
             }
         }
 
+        /// <summary>
+        /// Raises one entry of a hedging orders list as a snapshot response, built locally like the
+        /// reject above. clOrdId is the exposure id; lastTrade marks the list finished and numMsgs
+        /// is passed as the update index.
+        /// </summary>
+        public void FireHedgingOrdersListResponse(string symbol, double price, string orderId, string execId,
+            string clOrdId, TradeDirection side, decimal size, string ordType,
+            string timeInForce, string ordStatus, string senderCompId, string targetCompId, DateTime sendingTime,
+            string updateType, string lockedBy, bool locked, bool lastTrade, int numMsgs)
+        {
+            var handler = AdvisedHedgeTradeSnapshotResponse;
+
+            if (handler is not null)
+            {
+                var eventArgs = new AdvisedHedgeTradeSnapshotResponseEventArgs(
+                    clOrdId,
+                    locked,
+                    lockedBy,
+                    "UXHLR",
+                    double.IsNaN(price) ? (decimal?)null : (decimal)price,
+                    ordStatus,
+                    ordType,
+                    size.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                    senderCompId,
+                    sendingTime,
+                    side,
+                    symbol,
+                    targetCompId,
+                    timeInForce,
+                    lastTrade,
+                    numMsgs,
+                    null,
+                    orderId,
+                    null
+                    );
+
+                handler(this, eventArgs);
+            }
+        }
+
         public void FireAdvisedHedgeOrderStateChangeReject(string msgType, string exposureId, string text)
         {
             var handler = AdvisedHedgeOrderStateChangeReject;
@@ -264,6 +304,46 @@ namespace CALRIRIX.Business.Hedging
                     msgType,
                     exposureId,
                     text
+                    );
+
+                handler(this, eventArgs);
+            }
+        }
+
+        /// <summary>
+        /// Raises an order update locally, as the broadcast would: clOrdId is the exposure id and
+        /// orderId the order reference; the price is passed on as invariant text.
+        /// </summary>
+        public void FireAdvisedHedgeOrderUpdateBroadcast(string clOrdId, string symbol, double price, string orderId, string execId,
+            TradeDirection side, decimal size, string ordType, string timeInForce,
+            string ordStatus, string senderCompId, string targetCompId, UpdateType2 updateType, string username,
+            bool locked, string lockedBy, DateTime sendingTime)
+        {
+            var handler = AdvisedHedgeOrderUpdateBroadcast;
+
+            if (handler is not null)
+            {
+                var eventArgs = new AdvisedHedgeOrderUpdateBroadcastEventArgs(
+                    clOrdId,
+                    orderId,
+                    symbol,
+                    price.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                    execId,
+                    side,
+                    size,
+                    ordType,
+                    timeInForce,
+                    ordStatus,
+                    senderCompId,
+                    targetCompId,
+                    sendingTime,
+                    updateType,
+                    lockedBy ?? username,
+                    locked,
+                    "UXHOUB",
+                    null,
+                    null,
+                    null
                     );
 
                 handler(this, eventArgs);

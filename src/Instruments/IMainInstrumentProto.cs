@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using CALRIRIX.Business.CacheService;
 using CALRIRIX.Business.Instruments;
-using CALRIRIX.Business.Instruments.InstrumentCacheDatabase;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.GeneralFunctionLibrary.Launcher;

@@ -177,8 +177,8 @@ namespace CALRIRIX.Business.Instruments
             field8.Value = isFX;
             field9.Value = isOTC;
             field10.Value = symSFX;
-            field11.Value = isEquity;
-            field12.Value = instrumentType;
+            field11.Value = instrumentType;
+            field12.Value = isEquity;
 
             try
             {

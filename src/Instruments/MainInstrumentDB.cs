@@ -1,14 +1,8 @@
 using Autofac;
-using CALRIRIX.Business.Authentication;
-using CALRIRIX.Business.BookPaneLibrary;
-using CALRIRIX.Business.FixMessagingLibrary;
 using CALRIRIX.Business.InstrumentDefinition;
 using CALRIRIX.Business.InstrumentDefinition.Core;
-using CALRIRIX.Business.InstrumentDefinition.Core.Interfaces;
 using CALRIRIX.Business.InstrumentDefinition.Core.Misc;
-using CALRIRIX.Business.InstrumentDefinition.Core.Models;
 using CALRIRIX.Business.InstrumentDefinition.Interfaces;
-using CALRIRIX.Business.InstrumentDefinition.SearchLookup.Helpers;
 using CALRIRIX.Business.InstrumentDefinition.Utilities;
 using CALRIRIX.Business.SORLookupService;
 using CALRIRIX.Business.TradeBook.DataModel;
@@ -115,8 +109,8 @@ namespace CALRIRIX.Business.Instruments
             DataTable dt = ds.Tables[0];
             foreach (DataRow dr in dt.Rows)
             {
-                // Column 0 holds the SOR field value and column 1 the security description; rows
-                // with either value null or empty are skipped.
+                // Column 0 holds the symbol and column 1 its SOR (parent) symbol; rows with either
+                // value null or empty are skipped.
                 string SORFieldValue = dr[0] as string;
                 string SecurityDescription = dr[1] as string;
                 if (!string.IsNullOrEmpty(SORFieldValue) && !string.IsNullOrEmpty(SecurityDescription))
@@ -226,7 +220,7 @@ namespace CALRIRIX.Business.Instruments
         {
             StoredInstrument storedInstrument = new StoredInstrument(instrumentUpdateMessage);
             //If we are a user that cares about bp we will accept exchange messages
-            if (_userManager.IsBrightpoolUser && !InstrumetHelperCls.IsDordaLixExchange(storedInstrument.SymbolSFX) && !InstrumetHelperCls.IsCurrencyExchange(storedInstrument.SymbolSFX))
+            if (_userManager.IsBrightpoolUser && !InstrumetHelperCls.IsBrightPoolExchange(storedInstrument.SymbolSFX) && !InstrumetHelperCls.IsCurrencyExchange(storedInstrument.SymbolSFX))
                 return;
             _diskBasedInstruments.Add(storedInstrument);
             InstrumentDefinitionClass id;

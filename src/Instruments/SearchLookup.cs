@@ -46,6 +46,7 @@ namespace CALRIRIX.Business.Instruments
             if (string.IsNullOrEmpty(item))
                 return returnString;
 
+            item = item.ToUpper();
             char c = item[0];
             Node n;
             if (_nodeDic.TryGetValue(c, out n))

@@ -55,7 +55,7 @@ namespace CALRIRIX.Business.OrderManager
                 decimal sizeFilled =  parent != null ? parent.SizeFilled : -1; 
                 BaseOrder bo =  _order.BaseOrder as BaseOrder;
                 var parentQuantity = _order.ParentQuantity;
-                var sizeOfChildOrders = DataModel.Utils.GetCumulativeChildOrderSize(_order.ParentOrder.ClientOrderId);
+                var sizeOfChildOrders = TradeBook.DataModel.Utils.GetCumulativeChildOrderSize(_order.ParentOrder.ClientOrderId);
                 var modifier = _order.ActionMode == EActionModes.AmendWave ? bo.SizeTotal : decimal.Zero;
 
                 decimal maxSizeAllowed = parentQuantity - sizeOfChildOrders - modifier;

@@ -1,8 +1,5 @@
-using CALRIRIX.Business.Main;
-using CALRIRIX.Business.OrderManager.About;
 using CALRIRIX.Business.OrderManager.Orders;
 using CALRIRIX.Business.OrderManager.TimeInForces;
-using CALRIRIX.Business.Params;
 using CALRIRIX.Business.TradeBook;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.Fix;

@@ -1,4 +1,4 @@
-using CALRIRIX.Business.OrderManager.About;
+using DataModel = CALRIRIX.Business.TradeBook.DataModel;
 using CALRIRIX.GeneralFunctionLibrary.Extension;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.Fix;

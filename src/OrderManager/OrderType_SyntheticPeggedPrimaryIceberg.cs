@@ -1,6 +1,4 @@
 using System;
-using CALRIRIX.Business.Direct;
-using CALRIRIX.Business.ServerManagement.DataModel;
 using CALRIRIX.Business.TradeBook.DataModel;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 

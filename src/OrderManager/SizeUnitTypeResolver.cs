@@ -6,7 +6,7 @@ namespace CALRIRIX.Business.OrderManager
     /// <summary>
     /// Chooses the size unit for an OTC contract.
     /// </summary>
-    public class SizeUnitTypeResolver
+    public class SizeUnitTypeResolver : ISizeUnitTypeResolver
     {
         public SizeUnitType Resolve(InstrumentDefinitionOTC instrumentDefinitionOtc)
         {

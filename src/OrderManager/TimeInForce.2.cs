@@ -5,7 +5,6 @@ using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.Delegates;
 using CALRIRIX.Business.TradeBook.DataModel;
 using CALRIRIX.Business.Positions.Model;
-using CALRIRIX.Business.L2TradingService.DataTransfer;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.Business.OrderManager.TimeInForces;
 

@@ -102,9 +102,9 @@ namespace CALRIRIX.Business.Pricing
         {
             lock (_singletonPadlock)
             {
-                // The instance is disposed but not reset to null, so Instance keeps returning the
-                // disposed provider.
+                // Reset, so the next Instance (after a new logon) builds a working provider.
                 _instance?.Dispose();
+                _instance = null;
             }
         }
 

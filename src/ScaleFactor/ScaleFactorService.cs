@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using CALRIRIX.Business.Instruments;
-using CALRIRIX.Business.L2Services;
-using CALRIRIX.Business.Quotes;
 using CALRIRIX.GeneralFunctionLibrary.Extension;
 using CALRIRIX.GeneralFunctionLibrary.Logger;
 using CALRIRIX.Protobuf.Models;

@@ -22,7 +22,7 @@ namespace CALRIRIX.Business.TradeBook
         /// Orders with no size left are never counted, so a fully filled order adds nothing and
         /// returns false, which suppresses the update event.
         /// </summary>
-        protected override bool privateAddOrder(TradeBook.DataModel.BaseOrder order)
+        protected override bool privateAddOrder(DataModel.BaseOrder order)
         {
             if (order.SizeLeft > 0)
             {
@@ -48,7 +48,7 @@ namespace CALRIRIX.Business.TradeBook
         /// Only subtracts what a matching add could have counted, so an order with no size left or
         /// at an unknown price changes nothing and returns false.
         /// </summary>
-        protected override bool privateRemoveOrder(TradeBook.DataModel.BaseOrder order)
+        protected override bool privateRemoveOrder(DataModel.BaseOrder order)
         {
 
             if (order.SizeLeft > 0)
@@ -77,7 +77,7 @@ namespace CALRIRIX.Business.TradeBook
             return false;
         }
 
-        protected override void FireUpdate(TradeBook.DataModel.BaseOrder order)
+        protected override void FireUpdate(DataModel.BaseOrder order)
         {
             // Copying the event to a local keeps a subscriber that unsubscribes between the null
             // check and the call from causing a null reference.

@@ -46,7 +46,7 @@ namespace CALRIRIX.Business.TradeBook
         /// A second order with the same key is not counted twice, and returns false so no update
         /// fires for it.
         /// </summary>
-        protected override bool privateAddOrder(TradeBook.DataModel.BaseOrder order)
+        protected override bool privateAddOrder(DataModel.BaseOrder order)
         {
             if (order.SizeLeft > 0)
             {
@@ -65,7 +65,7 @@ namespace CALRIRIX.Business.TradeBook
         /// Remove returns false for an unknown key, so removing an order that was never added fires
         /// no update.
         /// </summary>
-        protected override bool privateRemoveOrder(TradeBook.DataModel.BaseOrder order)
+        protected override bool privateRemoveOrder(DataModel.BaseOrder order)
         {
             if (order.SizeLeft > 0)
             {
@@ -103,7 +103,7 @@ namespace CALRIRIX.Business.TradeBook
         /// Unlike the price-level pad, this does not call the base FireUpdate, so TradeUpdateEvent
         /// subscribers hear nothing from this pad.
         /// </summary>
-        protected override void FireUpdate(TradeBook.DataModel.BaseOrder order)
+        protected override void FireUpdate(DataModel.BaseOrder order)
         {
             TwoParamsDelegate<string, bool> update = PublicOrderUpdate;
             if (update != null)
@@ -124,7 +124,7 @@ namespace CALRIRIX.Business.TradeBook
             }
         }
 
-        private string Key(TradeBook.DataModel.BaseOrder order)
+        private string Key(DataModel.BaseOrder order)
         {
             // Iceberg child orders sharing one public code collapse onto a single key, so the
             // first one added makes the code public and the first removal clears it.

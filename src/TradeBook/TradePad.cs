@@ -178,7 +178,7 @@ namespace CALRIRIX.Business.TradeBook
         /// A create for an order already held acts as an update: the old order is passed along so
         /// handlers subtract it before adding the new one.
         /// </summary>
-        protected void AddOrder(TradeBook.DataModel.BaseOrder baseOrder)
+        protected void AddOrder(DataModel.BaseOrder baseOrder)
         {
             BaseOrder oldOrder = null;
 
@@ -212,7 +212,7 @@ namespace CALRIRIX.Business.TradeBook
         /// An update for an order this pad never held is ignored, with no event, so handlers are
         /// not told about an order they never counted.
         /// </summary>
-        protected void UpdateOrder(TradeBook.DataModel.BaseOrder baseOrder)
+        protected void UpdateOrder(DataModel.BaseOrder baseOrder)
         {
             BaseOrder oldOrder = null;
 
@@ -234,7 +234,7 @@ namespace CALRIRIX.Business.TradeBook
         /// Subscribers receive a null new order, which is how handlers tell a delete from an
         /// update.
         /// </summary>
-        protected void DeleteOrder(TradeBook.DataModel.BaseOrder baseOrder)
+        protected void DeleteOrder(DataModel.BaseOrder baseOrder)
         {
             BaseOrder oldOrder = null;
 
@@ -257,15 +257,15 @@ namespace CALRIRIX.Business.TradeBook
         /// Create an event you can subscribe to so your application can be aware of changes to the TradePad
         /// and hence to the Orders collection.
         /// </summary>
-        public event TwoParamsDelegate<TradeBook.DataModel.BaseOrder, TradeBook.DataModel.BaseOrder> OrderUpdateEvent;
+        public event TwoParamsDelegate<DataModel.BaseOrder, DataModel.BaseOrder> OrderUpdateEvent;
 
         /// <summary>
         /// Subscribers run on the serializer thread, or on the caller's thread when OnExecute is
         /// used.
         /// </summary>
-        protected void FireOrderUpdate(TradeBook.DataModel.BaseOrder oldorder, TradeBook.DataModel.BaseOrder neworder)
+        protected void FireOrderUpdate(DataModel.BaseOrder oldorder, DataModel.BaseOrder neworder)
         {
-            TwoParamsDelegate<TradeBook.DataModel.BaseOrder, TradeBook.DataModel.BaseOrder> update = OrderUpdateEvent;
+            TwoParamsDelegate<DataModel.BaseOrder, DataModel.BaseOrder> update = OrderUpdateEvent;
             if (update != null)
             {
                 update(oldorder, neworder);

@@ -387,7 +387,7 @@ namespace CALRIRIX.Business.TradeBook
         /// <param name="symbolPrice"></param>
         private void SubscribeToPriceUpdates(SymbolPrice symbolPrice)
         {
-            _priceHandlerL1.AddInterest(symbolPrice.Symbol, symbolPrice.SymbolSfx, FidTag.BID, FidTag.ASK);
+            _priceHandlerL1.AddInterest(symbolPrice.Symbol, symbolPrice.SymbolSfx, new[] { FidTag.BID, FidTag.ASK });
 
             symbolPrice.IsSubscribed = true;
         }

@@ -43,13 +43,24 @@ namespace CALRIRIX.Business.AccountManagement.Coordination
 
         /// <summary>
         /// Two identifiers are equal when both their type and their string match; Details are
-        /// ignored. This method does not override object.Equals.
+        /// ignored. object.Equals and GetHashCode follow it, so lists and dictionaries of the
+        /// generic interface match the same way.
         /// </summary>
         public bool Equals(IAbstractIdentifier other)
         {
             if (other == null) return false;
 
             return IdentifierType == other.IdentifierType && Identifier == other.Identifier;
+        }
+
+        public override bool Equals(object obj)
+        {
+            return Equals(obj as IAbstractIdentifier);
+        }
+
+        public override int GetHashCode()
+        {
+            return IdentifierType.GetHashCode() ^ (Identifier ?? string.Empty).GetHashCode();
         }
 
         public abstract IdentifierType IdentifierType { get; }

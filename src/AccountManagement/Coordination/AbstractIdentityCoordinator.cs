@@ -14,7 +14,7 @@ namespace CALRIRIX.Business.AccountManagement.Coordination
     /// </summary>
     public abstract class AbstractIdentityCoordinator<TCoordinator> : IAbstractCoordinator<TCoordinator> where TCoordinator : ICoordinator
     {
-        private readonly Mutex _mutex;
+        private readonly SemaphoreSlim _mutex;
         private readonly Queue<AsyncResult<IdentityCoordinationToken<AbstractIdentityCoordinator<TCoordinator>>>> _queue;
 
         private readonly ICoordinatationServiceFactory _identityCoordinatorFactory;
@@ -38,8 +38,9 @@ namespace CALRIRIX.Business.AccountManagement.Coordination
 
         protected AbstractIdentityCoordinator()
         {
-            // Unnamed, so the mutex is local to this process and to this coordinator.
-            _mutex = new Mutex(false);
+            // One holder at a time. A semaphore has no thread affinity, so the token taken on the
+            // worker thread can be released from the caller's thread.
+            _mutex = new SemaphoreSlim(1, 1);
             // Holds the pending async results in FIFO order; each worker thread dequeues one.
             _queue = new Queue<AsyncResult<IdentityCoordinationToken<AbstractIdentityCoordinator<TCoordinator>>>>();
 
@@ -153,8 +154,8 @@ namespace CALRIRIX.Business.AccountManagement.Coordination
 
         /// <summary>
         /// Queues the async result, then starts a background thread that waits on the mutex. The
-        /// background thread does not keep the process alive at exit. The wait runs on that thread,
-        /// so it also owns the mutex, and the token must be released from that same thread.
+        /// background thread does not keep the process alive at exit. The token may be released
+        /// from any thread.
         /// </summary>
         public IAsyncResult BeginAcquireIdentityCoordinationToken(int millisecondsTimeout, AsyncCallback asyncCallback, object state)
         {
@@ -181,7 +182,7 @@ namespace CALRIRIX.Business.AccountManagement.Coordination
                 asyncResult = _queue.Dequeue();
 
             // A timeout of -1 waits forever, and 0 only tests the mutex.
-            bool mutexAcquired = _mutex.WaitOne(millisecondsTimeout);
+            bool mutexAcquired = _mutex.Wait(millisecondsTimeout);
 
             // The callback, if any, is invoked from the worker thread, not the caller's thread.
             if (mutexAcquired)

@@ -4,25 +4,24 @@ using System.Threading;
 namespace CALRIRIX.Business.AccountManagement.Coordination
 {
     /// <summary>
-    /// Holds the coordinator's mutex for as long as it is alive. Release or Dispose must be called
-    /// on the thread that acquired it, because ReleaseMutex throws on any other thread.
+    /// Holds the coordinator's lock for as long as it is alive. Release or Dispose gives it back,
+    /// from any thread.
     /// </summary>
     public class IdentityCoordinationToken<T> : IDisposable where T : ICoordinator
     {
         private readonly T _coordinator;
-        private readonly Mutex _mutex;
+        private readonly SemaphoreSlim _mutex;
 
         private bool _isDisposed;
 
-        internal IdentityCoordinationToken(T coordinator, Mutex mutex)
+        internal IdentityCoordinationToken(T coordinator, SemaphoreSlim mutex)
         {
             _coordinator = coordinator;
             _mutex = mutex;
         }
 
         /// <summary>
-        /// The finalizer never releases the mutex because it runs on the finalizer thread. A token
-        /// that is never disposed leaves the mutex owned.
+        /// The finalizer never releases the lock. A token that is never disposed leaves it held.
         /// </summary>
         ~IdentityCoordinationToken()
         {
@@ -49,7 +48,7 @@ namespace CALRIRIX.Business.AccountManagement.Coordination
                 return;
 
             if (isDisposing)
-                _mutex.ReleaseMutex();
+                _mutex.Release();
 
             _isDisposed = true;
         }

@@ -63,7 +63,7 @@ namespace CALRIRIX.Business.Algos.AlgoOrders
                 tap.OrderStartCriteria = new OrderStartCriteriaType();
                 if (algorithmicTrade.StartTime.HasValue)
                 {
-                    tap.OrderStartCriteria.Item = algorithmicTrade.StartTime.Value.ToString(TZTimeStampFormat);
+                    tap.OrderStartCriteria.Item = algorithmicTrade.StartTime.Value;
                 }
             }
 
@@ -77,7 +77,7 @@ namespace CALRIRIX.Business.Algos.AlgoOrders
             {
                 if (algorithmicTrade.EndTime.HasValue)
                 {
-                    tap.OrderEndCriteria.Item = algorithmicTrade.EndTime.Value.ToString(TZTimeStampFormat);
+                    tap.OrderEndCriteria.Item = algorithmicTrade.EndTime.Value;
                 }
             }
 

@@ -59,7 +59,7 @@ namespace CALRIRIX.Business.Algos.AlgoOrders
                 vwap.OrderStartCriteria = new OrderStartCriteriaType();
                 if (algorithmicTrade.StartTime.HasValue)
                 {
-                    vwap.OrderStartCriteria.Item = algorithmicTrade.StartTime.Value.ToString(TZTimeStampFormat);
+                    vwap.OrderStartCriteria.Item = algorithmicTrade.StartTime.Value;
                 }
             }
 
@@ -73,7 +73,7 @@ namespace CALRIRIX.Business.Algos.AlgoOrders
             {
                 if (algorithmicTrade.EndTime.HasValue)
                 {
-                    vwap.OrderEndCriteria.Item = algorithmicTrade.EndTime.Value.ToString(TZTimeStampFormat);
+                    vwap.OrderEndCriteria.Item = algorithmicTrade.EndTime.Value;
                 }
             }
 

@@ -61,7 +61,7 @@ namespace CALRIRIX.Business.Algos.AlgoOrders
                 volumeInLine.OrderStartCriteria = new OrderStartCriteriaType();
                 if (algorithmicTrade.StartTime.HasValue)
                 {
-                    volumeInLine.OrderStartCriteria.Item = algorithmicTrade.StartTime.Value.ToString(TZTimeStampFormat);
+                    volumeInLine.OrderStartCriteria.Item = algorithmicTrade.StartTime.Value;
                 }
             }
 
@@ -76,7 +76,7 @@ namespace CALRIRIX.Business.Algos.AlgoOrders
             {
                 if (algorithmicTrade.EndTime.HasValue)
                 {
-                    volumeInLine.OrderEndCriteria.Item = algorithmicTrade.EndTime.Value.ToString(TZTimeStampFormat);
+                    volumeInLine.OrderEndCriteria.Item = algorithmicTrade.EndTime.Value;
                 }
             }
 

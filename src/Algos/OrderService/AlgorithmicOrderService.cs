@@ -143,9 +143,9 @@ namespace CALRIRIX.Business.Algos.OrderService
             var clientOrderId = _userManager.NewClientOrderID;
             var fixMessage = algorithmicOrder.GetFixMessage(clientOrderId);
 
-            // Runs before the null check, so SetCommissionOverride may receive a null message when
-            // serialization failed.
-            if (algorithmicOrder.CommissionOverrideParams != null)
+            // Skipped when the message is null (parameters failed their schema); that case is
+            // reported below.
+            if (fixMessage != null && algorithmicOrder.CommissionOverrideParams != null)
             {
                 algorithmicOrder.SetCommissionOverride(fixMessage);
             }

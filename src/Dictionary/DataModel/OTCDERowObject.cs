@@ -82,9 +82,7 @@ namespace CALRIRIX.Business.Dictionary.DataModel
                 if (_dealState != value)
                 {
                     _dealState = value;
-                    // The state change is reported under the name Market, so a view bound to
-                    // OTCState gets no notification of its own.
-                    NotifyParent(nameof(Market));
+                    NotifyParent(nameof(OTCState));
                 }
             }
         }

@@ -31,6 +31,7 @@ namespace CALRIRIX.Business.Dictionary.DataModel
         private bool _isShare;
         private double _lastTick;
         private Color _tickColor;
+        private FlashTimer _flashTimer;
 
         public string Symbol
         {
@@ -173,6 +174,42 @@ namespace CALRIRIX.Business.Dictionary.DataModel
 
         public Color TickColor { get => _tickColor;
             set => _tickColor = value;
+        }
+
+        public string IsPermissioned { get; set; }
+
+        /// <summary>
+        /// The grid's shared flash clock; a row without one never shows a flash.
+        /// </summary>
+        public FlashTimer FlashTimer
+        {
+            set { _flashTimer = value; }
+        }
+
+        /// <summary>
+        /// Tells the view to redraw the tick cell and its colour from the row's current state.
+        /// </summary>
+        public void SetTickCells()
+        {
+            NotifyPropertyChanged(nameof(Tick));
+            NotifyPropertyChanged(nameof(TickColor));
+        }
+
+        /// <summary>
+        /// A flashing row shows its tick colour as background while the flash clock is in its on
+        /// phase; otherwise Color.Empty leaves the grid's own colour.
+        /// </summary>
+        public Color GetBackColor(string cellName)
+        {
+            return Flash && _flashTimer != null && _flashTimer.FlashOn ? TickColor : Color.Empty;
+        }
+
+        /// <summary>
+        /// The tick cell is written in the tick colour; other cells keep the grid's colour.
+        /// </summary>
+        public Color GetTextColor(string cellName)
+        {
+            return cellName == nameof(Tick) ? TickColor : Color.Empty;
         }
 
         private void SetTickColour(double tickVal)

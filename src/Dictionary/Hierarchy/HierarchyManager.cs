@@ -12,7 +12,6 @@ using CALRIRIX.GeneralFunctionLibrary.Delegates;
 using CALRIRIX.GeneralFunctionLibrary.InstrumentDatabase;
 using CALRIRIX.Business.Dictionary.DataModel;
 using CALRIRIX.Business.Dictionary.DataModel.DTO;
-using CALRIRIX.Business.Brokerage.DataModel;
 using CALRIRIX.Business.InstrumentDefinition.Core.Misc;
 
 
@@ -686,6 +685,7 @@ namespace CALRIRIX.Business.Dictionary.Hierarchy
                 if (_exchangeVersions.ContainsKey(exchange))
                 {
                     var versionNumber = _exchangeVersions[exchange];
+                    exchangeVersions.Add(exchange, versionNumber);
                     _dbhHierarchyRequester.RequestDBHExchangeDeltas(exchangeVersions, versionNumber);
                 }
                 else
@@ -977,7 +977,7 @@ namespace CALRIRIX.Business.Dictionary.Hierarchy
         /// </summary>
         private void AddOrUpdateSymbolDictionary(SymbolEntry updateNode)
         {
-            if (_um.IsBrightpoolUser && !(InstrumetHelperCls.IsBrightPoolExchange(updateNode.SymbolSfx) || InstrumetHelperCls.IsCurrencyExchange(updateNode.Symbol)))
+            if (_um.IsBrightpoolUser && !(InstrumetHelperCls.IsBrightPoolExchange(updateNode.SymbolSfx) || InstrumetHelperCls.IsCurrencyExchange(updateNode.SymbolSfx)))
             {
                 return;    // do not allow an update that is not brightpool, we get all the updates by default
             }

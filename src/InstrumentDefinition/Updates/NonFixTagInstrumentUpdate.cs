@@ -103,9 +103,9 @@ namespace CALRIRIX.Business.InstrumentDefinition.Updates
                 !nonFixUpdate.Instrument.Identifier.Value.Equals(Instrument.Identifier.Value))
                 return false;
 
-            // Map returns the destination object, so after this line _instrument refers to the
-            // incoming update's instrument.
-            _instrument = _mapper.Map<InstrumentDefinitionClass, InstrumentDefinitionClass>(Instrument, nonFixUpdate.Instrument);
+            // The incoming update's values are copied onto this update's instrument, which Map
+            // returns as the destination.
+            _instrument = _mapper.Map<InstrumentDefinitionClass, InstrumentDefinitionClass>(nonFixUpdate.Instrument, Instrument);
 
             // Returns true only when the merged update was final. A plain successful merge still
             // returns false.

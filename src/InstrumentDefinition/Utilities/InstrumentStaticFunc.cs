@@ -15,8 +15,7 @@ namespace CALRIRIX.Business.InstrumentDefinition.Utilities
         /// <returns>String representing the name of an instrument.</returns>
         public static string GetShortName(SymbolSearchResultElementBase searchtElement)
         {
-            // Default label "Name (Symbol)". It is returned unchanged for Forex, which writes its
-            // own label to ShortName on the element instead.
+            // Default label "Name (Symbol)"; Forex gives "Symbol (SymSfx)".
             string strName = searchtElement.Name + " (" + searchtElement.Symbol + ")";
 
             if (searchtElement.IsEquity)
@@ -64,7 +63,7 @@ namespace CALRIRIX.Business.InstrumentDefinition.Utilities
                     {
                         if (searchtElement.IsForex)
                         {
-                            searchtElement.ShortName = searchtElement.Symbol + " (" + searchtElement.SymSfx + ")";
+                            strName = searchtElement.Symbol + " (" + searchtElement.SymSfx + ")";
                         }
                         else
                         {

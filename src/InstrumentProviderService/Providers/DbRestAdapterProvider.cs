@@ -12,7 +12,6 @@ using CALRIRIX.Business.Rest.RestSearch;
 using CALRIRIX.Business.Rest.RestSearch.Interface;
 using CALRIRIX.Business.Rest.RestSearch.Model;
 using CALRIRIX.Business.Rest.RestSearch.Utilities;
-using CALRIRIX.Business.SymbolDecode;
 using CALRIRIX.Business.InstrumentDefinition.Core.Misc;
 using CALRIRIX.Business.InstrumentDefinition.Interfaces;
 using CALRIRIX.Business.InstrumentDefinition.Updates;

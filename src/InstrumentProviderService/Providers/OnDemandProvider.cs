@@ -11,7 +11,6 @@ using CALRIRIX.Business.InstrumentDefinition.Interfaces;
 using CALRIRIX.Business.InstrumentProviderService.Interface;
 using CALRIRIX.Business.InstrumentProviderService.Misc;
 using CALRIRIX.Business.Instruments;
-using CALRIRIX.Business.ProtobufHelper;
 using CALRIRIX.Business.Rest.GetInstrument;
 using CALRIRIX.Business.Rest.GetInstrument.Utilities;
 using CALRIRIX.Business.Rest.RestSearch;

@@ -265,7 +265,7 @@ namespace CALRIRIX.Business.OrderManager.Internal
 
             foreach(NestedOrder_Descriptor order in _orders.Values)
             { 
-                if (String.IsNullOrEmpty(order.GroupName))
+                if (!order.IsAlgorithmicOrder)
                     continue;
 
                 groupNames.Add(order.GroupName);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Design;
 using System.Windows;
 using CALRIRIX.Business.OrderManager;
-using CALRIRIX.Business.OrderManager.Exceptions;
 using CALRIRIX.Business.OrderManager.OrderTypes;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.Delegates;
@@ -23,13 +22,12 @@ namespace CALRIRIX.Business.OrderManager.Orders
         /// Created once and shared by all instances. It is static because the base constructor call
         /// needs it before any instance field exists.
         /// </summary>
-        private static L2OrderManager _orderManager = L2OrderManager.GetInstance(suppressInit: false);
+        private static L2OrderManager _orderManager = L2OrderManager.GetInstance(unitTest: false);
         /// <summary>
-        /// These two stay null until PlaceOrderWithOptionalOrderId or DeleteOrder creates them.
-        /// Each call then starts tracking from empty.
+        /// Each call of PlaceOrderWithOptionalOrderId or DeleteOrder starts tracking from empty.
         /// </summary>
-        private Dictionary<string, L2Order> _acceptedOrders;
-        private Dictionary<string, L2Order> _rejectedOrders;
+        private Dictionary<string, L2Order> _acceptedOrders = new Dictionary<string, L2Order>();
+        private Dictionary<string, L2Order> _rejectedOrders = new Dictionary<string, L2Order>();
         /// <summary>
         /// Keyed by the member's BaseOrder.DealID. A later order with the same DealID replaces the
         /// earlier one here, but both stay subscribed to updates.
@@ -52,6 +50,11 @@ namespace CALRIRIX.Business.OrderManager.Orders
 
         private void Init(List<L2Order_OTC> orders)
         {
+            // The first order's values are the group's values until another order differs.
+            _Quantity = orders[0].Quantity;
+            _limitDistance = orders[0].LimitDistance;
+            _stopDistance = orders[0].StopDistance;
+            _trailingStep = orders[0].TrailingStep;
             foreach (var order in orders)
             {
                 this._orders[order.BaseOrder.DealID] = order;

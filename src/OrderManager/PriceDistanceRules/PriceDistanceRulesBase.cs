@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace CALRIRIX.Business.OrderManager.PriceDistanceRules
 {
@@ -57,12 +58,12 @@ namespace CALRIRIX.Business.OrderManager.PriceDistanceRules
         {
             foreach (var value in cValues)
             {
-                // Each entry has the form "limit:distance". Convert uses the current culture, so
-                // decimals like "1.5" depend on locale. A repeated limit keeps its first value.
+                // Each entry has the form "limit:distance", written with a '.' decimal point
+                // (e.g. "5000:1.5"). A repeated limit keeps its first value.
                 var kvp = value.Split(':');
                 if (! _dicValues.ContainsKey( Convert.ToInt32( kvp[0] )))
                 {
-                    _dicValues.Add(Convert.ToInt32(kvp[0]), Convert.ToDecimal(kvp[1]));
+                    _dicValues.Add(Convert.ToInt32(kvp[0]), Convert.ToDecimal(kvp[1], CultureInfo.InvariantCulture));
                 }
             }
         }

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Linq;
 
-using CALRIRIX.Business.MarketData;
 
 
 namespace CALRIRIX.Business.OrderManager.PriceDistanceRules

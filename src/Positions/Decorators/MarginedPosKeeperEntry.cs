@@ -2,7 +2,6 @@ namespace CALRIRIX.Business.Positions.Decorators
 {
     using CALRIRIX.Business.Positions.Repository;
     using CALRIRIX.Business.Positions.XMLBinding;
-    using CALRIRIX.Business.Repository;
     using CALRIRIX.Business.ScaleFactor;
 
     /// <summary>
@@ -29,6 +28,12 @@ namespace CALRIRIX.Business.Positions.Decorators
         {
             get { return this.GetAttribute<decimal>("BaseCurrencyDeposit"); }
             set { this.SetAttribute<decimal>("BaseCurrencyDeposit", value); }
+        }
+
+        public bool IsMargined
+        {
+            get { return this.GetAttribute<bool>("IsMargined"); }
+            set { this.SetAttribute<bool>("IsMargined", value); }
         }
 
         public override void Initialise()

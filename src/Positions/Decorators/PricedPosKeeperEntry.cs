@@ -26,8 +26,8 @@ namespace CALRIRIX.Business.Positions.Decorators
         public PricedPosKeeperEntry(PosKeeperEntry baseData, IScaleFactorService scaleFactorService) : base(baseData, scaleFactorService)
         {
             // Every priced value starts at decimal.MaxValue, which this class uses as the "not yet
-            // priced" marker; CODAskDelta tests for it, so keep the same sentinel when adding
-            // fields.
+            // priced" marker; CODBidDelta and CODAskDelta test for it, so keep the same sentinel
+            // when adding fields.
             Bid = decimal.MaxValue;
             Ask = decimal.MaxValue;
             ClosingPrice = decimal.MaxValue;
@@ -248,10 +248,7 @@ namespace CALRIRIX.Business.Positions.Decorators
                 decimal bid = GetAttribute<decimal>("Bid");
                 decimal closingPrice = GetAttribute<decimal>("ClosingPrice");
 
-                // This delta treats zero as "no price", while CODAskDelta treats decimal.MaxValue
-                // as "no price"; with the MaxValue defaults an unpriced bid gives MaxValue minus
-                // MaxValue, which is 0.
-                if (decimal.Zero != bid && decimal.Zero != closingPrice)
+                if (decimal.MaxValue != bid && decimal.MaxValue != closingPrice)
                 {
                     return bid - closingPrice;
                 }

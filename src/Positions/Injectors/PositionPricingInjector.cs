@@ -124,14 +124,13 @@ namespace CALRIRIX.Business.Positions.Injectors
                     {
                         try
                         {
-                            // BestAsk is written to the "Bid" attribute and BestBid to "Ask";
-                            // values that are zero or fail IsValidDouble are skipped so the last
+                            // Values that are zero or fail IsValidDouble are skipped so the last
                             // good value stays.
-                            if (MathsHelper.IsValidDouble(update.L1.BestAsk) && !MathsHelper.DoublesEqual(update.L1.BestAsk, 0))
-                                this.UpdatePrice(pos, "Bid", update.L1.BestAsk.ToDecimal());
-
                             if (MathsHelper.IsValidDouble(update.L1.BestBid) && !MathsHelper.DoublesEqual(update.L1.BestBid, 0))
-                                this.UpdatePrice(pos, "Ask", update.L1.BestBid.ToDecimal());
+                                this.UpdatePrice(pos, "Bid", update.L1.BestBid.ToDecimal());
+
+                            if (MathsHelper.IsValidDouble(update.L1.BestAsk) && !MathsHelper.DoublesEqual(update.L1.BestAsk, 0))
+                                this.UpdatePrice(pos, "Ask", update.L1.BestAsk.ToDecimal());
 
                             if (MathsHelper.IsValidDouble(update.L1.ClosingPrice) && !MathsHelper.DoublesEqual(update.L1.ClosingPrice, 0))
                                 this.UpdatePrice(pos, "ClosingPrice", update.L1.ClosingPrice.ToDecimal());

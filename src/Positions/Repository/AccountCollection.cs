@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using CALRIRIX.Business.Positions.XMLBinding;
-using CALRIRIX.Business.Core.DTO;
 using System.Timers;
-using CALRIRIX.Business.Core.Services;
 using CALRIRIX.GeneralFunctionLibrary.Logger;
 
 

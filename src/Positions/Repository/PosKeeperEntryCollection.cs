@@ -1,13 +1,9 @@
 using System.Collections.Generic;
-using CALRIRIX.Business.Core.DTO;
 using CALRIRIX.Business.Positions.XMLBinding;
 using CALRIRIX.Business.ScaleFactor;
 using CALRIRIX.GeneralFunctionLibrary.Logger;
-using CALRIRIX.Business.Users;
-using CALRIRIX.Business.Instruments.DataObjects;
 using System.Threading;
 using CALRIRIX.Business.Positions.Core;
-using CALRIRIX.Business.Core.Services;
 
 namespace CALRIRIX.Business.Positions.Repository {
 // Indexed Collection

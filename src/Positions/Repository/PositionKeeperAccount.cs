@@ -1,7 +1,5 @@
-using CALRIRIX.Business.Core.DTO;
 using CALRIRIX.Business.Positions.XMLBinding;
 using CALRIRIX.Business.ScaleFactor;
-using CALRIRIX.Business.Users;
 using CALRIRIX.GeneralFunctionLibrary.Logger;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using CALRIRIX.Business.Users;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

@@ -115,11 +115,8 @@ namespace CALRIRIX.Business.Pricing.L1
         /// <param name="symbolSfx">The symbol suffix of the instrument we want to get price updates for.</param>
         /// <param name="fields">FIDs of the contents of the requested data.</param>
         public PriceHandlerL1(L1PriceUpdateDelegate callback, String symbol, String symbolSfx, FidTag[] fields)
-            : this(callback, symbol, symbolSfx)
+            : this(callback)
         {
-            // The chained constructor has already added every FidTag for this symbol, so these
-            // fields merge in without adding entries, and the provider is asked for the symbol a
-            // second time.
             AddInterest(symbol, symbolSfx, fields);
         }
 

@@ -1,6 +1,5 @@
 using CALRIRIX.Business.InstrumentProviderService.Interface;
 using CALRIRIX.Business.Pricing.Common;
-using CALRIRIX.Business.Pricing.Interfaces;
 using CALRIRIX.Business.Pricing.Level2;
 using CALRIRIX.Business.Pricing.LSE_Contention.Misc;
 using CALRIRIX.Business.Pricing.LSE_Contention.Model;

@@ -319,9 +319,9 @@ namespace CALRIRIX.Business.Pricing.Pram
                     // Takes a snapshot so requesters may subscribe or unsubscribe from inside
                     // PramUpdate without breaking the enumeration.
                     List<PramRequest> requesters = new List<PramRequest>(_activeRequests.Values);
-                    foreach (var requester in requesters)
+                    foreach (var activeRequester in requesters)
                     {
-                        requester.PramUpdate(fixMsg);
+                        activeRequester.PramUpdate(fixMsg);
                     }
                 }
             }

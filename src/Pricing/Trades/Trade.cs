@@ -81,9 +81,7 @@ namespace CALRIRIX.Business.Pricing.Trades
             {
                 Double.TryParse(strValue, out _touchBid);
             }
-            // Reads the BID tag again, so TouchAsk ends up holding the bid value rather than an
-            // ask.
-            if (msg.TryGet(FidTag.BID, out strValue))
+            if (msg.TryGet(FidTag.ASK, out strValue))
             {
                 Double.TryParse(strValue, out _touchAsk);
             }

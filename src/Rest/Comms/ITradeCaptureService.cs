@@ -1,6 +1,4 @@
 using CALRIRIX.Business.Rest.Session;
-using CALRIRIX.Business.Rest.Stubs;
-using CALRIRIX.Business.Rest.Tests;
 using CALRIRIX.Business.Rest.TradeCapture;
 using CALRIRIX.Business.Rest.TradeCapture.TradeCaptureDictionaries;
 using CALRIRIX.Business.TradeCaptureService.Utils;

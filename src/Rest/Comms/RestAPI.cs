@@ -58,7 +58,7 @@ namespace CALRIRIX.Business.Rest.Comms
             {
                 // The state is set to LoggingIn before sending, so a Logout issued while the
                 // request is still in flight can still move the state to LoggedOff.
-                LoginState = Utils.Login.LoginStates.LoggingIn;
+                LoginState = Utils.LoginStates.LoggingIn;
 
                 if (async)
                 {
@@ -94,9 +94,9 @@ namespace CALRIRIX.Business.Rest.Comms
             {
                 // Logout only changes the local login state. The callback and request are not used
                 // here, and states other than LoggedOn or LoggingIn are left as they are.
-                if (LoginState == Utils.Login.LoginStates.LoggedOn || LoginState == Utils.Login.LoginStates.LoggingIn)
+                if (LoginState == Utils.LoginStates.LoggedOn || LoginState == Utils.LoginStates.LoggingIn)
                 {
-                    LoginState = Utils.Login.LoginStates.LoggedOff;
+                    LoginState = Utils.LoginStates.LoggedOff;
                 }
             }
         }

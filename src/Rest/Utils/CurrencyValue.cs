@@ -67,6 +67,11 @@ namespace CALRIRIX.Business.Rest.Utils
             
         }
 
+        public override string ToString()
+        {
+            return Currency != null ? Currency.FormatValue(_value, true) : (_value.HasValue ? _value.Value.ToString() : string.Empty);
+        }
+
         public string Display
         {
             get { return _display; }

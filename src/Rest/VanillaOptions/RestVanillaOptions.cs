@@ -1,4 +1,4 @@
-using CALRIRIX.Business.Rest.Comms.Common;
+using static CALRIRIX.Business.Rest.Common;
 using CALRIRIX.Business.Rest.Session;
 using CALRIRIX.Business.Rest.Utils;
 using CALRIRIX.Business.Rest.VanillaOptions.Utilities;
@@ -17,7 +17,7 @@ namespace CALRIRIX.Business.Rest.VanillaOptions
     public class RestVanillaOptions :
         IRestVanillaOptions
     {
-        public RestVanillaOptions(Utils.IRestConfig restConfig,
+        public RestVanillaOptions(IRestConfig restConfig,
             Comms.IRestApiClient restAPI)
         {
             _restAPI = restAPI;
@@ -110,7 +110,7 @@ namespace CALRIRIX.Business.Rest.VanillaOptions
         private RestRequest GetDmaRestRequestParams()
         {
             // Each call builds a fresh request, so headers and token are added once per send.
-            RestRequest request = new RestRequest() { Method = Method.GET };
+            DMARestRequest request = new DMARestRequest() { Method = Method.GET };
 
             request.AddHeaders(_restConfig.RESTHeaders);
 

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using Autofac;
 using CALRIRIX.Business.OrderManager;
-using CALRIRIX.Business.OrderManager.Waves;
-using CALRIRIX.Business.TradeBook.Repository;
-using CALRIRIX.Business.TradeBook.Service;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 

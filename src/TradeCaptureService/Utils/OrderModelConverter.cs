@@ -3,8 +3,6 @@ using CALRIRIX.Business.InstrumentProviderService.Interface;
 using CALRIRIX.Business.OrderManager;
 using CALRIRIX.Business.OrderManager.CommissionOverride;
 using CALRIRIX.Business.PartyDetailsManagement;
-using CALRIRIX.Business.TradeBook.DataModel.FactSheet;
-using CALRIRIX.Business.TradeBook.DataModel.GetTradeSummary;
 using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 using CALRIRIX.Protobuf.Models;
 using System;

@@ -4,12 +4,14 @@ using ProtoBuf;
 namespace CALRIRIX.Protobuf.Models
 {
     // The REST services' result messages. The callers only pass these through (their interfaces
-    // name them); none of their fields is read, so none is declared.
+    // name them); only the fields read are declared.
 
-    /// <summary>A search hit of the instrument search service.</summary>
+    /// <summary>A search hit of the instrument search service: the instrument found.</summary>
     [ProtoContract]
     public class InstrumentSearchResult
     {
+        [ProtoMember(1)]
+        public Instrument Instrument { get; set; }
     }
 
     /// <summary>A part of the instrument hierarchy.</summary>

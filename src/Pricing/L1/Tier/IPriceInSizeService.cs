@@ -12,7 +12,7 @@ namespace CALRIRIX.Business.Pricing.L1.Tier
         /// <summary>
         /// Check order quantity is out of size from L1 feed
         /// </summary>
-        PriceInSizeWarning CheckPriceInSizeOTCDealTicket(global::CALRIRIX.Business.OrderManager.Orders.L2Order_OTC l2OrderOtc, decimal quantity);
+        PriceInSizeWarning CheckPriceInSizeOTCDealTicket(global::CALRIRIX.Business.L2Order_OTC l2OrderOtc, decimal quantity);
 
         /// <summary>
         /// Get the Price In Size Tier Ladder for a given currency and epic
@@ -32,7 +32,7 @@ namespace CALRIRIX.Business.Pricing.L1.Tier
         /// <summary>
         /// Get currency
         /// </summary>
-        string GetCurrency(global::CALRIRIX.Business.OrderManager.Orders.IL2Order l2OrderFix);
+        string GetCurrency(global::CALRIRIX.Business.IL2Order l2OrderFix);
         /// <summary>
         /// Overload that takes the currency enum instead of an order.
         /// </summary>
@@ -51,7 +51,7 @@ namespace CALRIRIX.Business.Pricing.L1.Tier
         /// <summary>
         /// check if currency is enabled for L2Order_Fix instance
         /// </summary>
-        bool PriceInSizeEnabled(global::CALRIRIX.Business.OrderManager.Orders.L2Order_Fix order, string epic);
+        bool PriceInSizeEnabled(global::CALRIRIX.Business.L2Order_Fix order, string epic);
 
         /// <summary>
         /// update price in size tier ladder from data string for the given epic
@@ -63,7 +63,7 @@ namespace CALRIRIX.Business.Pricing.L1.Tier
         /// Only for level 2 customers
         /// </summary>
         PriceInSizeUpdated GetPriceInSize(global::CALRIRIX.Business.Pricing.L1.IPriceUpdateL1 update,
-            global::CALRIRIX.Business.OrderManager.Orders.IL2Order l2Order_Fix, double ask, double bid, decimal askVol,
+            global::CALRIRIX.Business.IL2Order l2Order_Fix, double ask, double bid, decimal askVol,
             decimal bidVol);
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace CALRIRIX.Business.Pricing.L1.Tier
         /// </summary>
         /// <exception cref="OrderException"></exception>
         decimal CalculateMinDistance(global::CALRIRIX.Business.InstrumentDistanceRules.IInstrumentDistanceRule distanceRules,
-            global::CALRIRIX.Business.OrderManager.Orders.IL2Order l2OrderFix, EStopTypes eStopType);
+            global::CALRIRIX.Business.IL2Order l2OrderFix, EStopTypes eStopType);
 
         /// <summary>
         /// Get tier model by quantity

@@ -1,6 +1,4 @@
 using CALRIRIX.Business.Instruments;
-using CALRIRIX.Business.Rest.Stubs;
-using CALRIRIX.Business.Rest.Tests;
 using CALRIRIX.Protobuf.Models;
 using RestSharp;
 using System;

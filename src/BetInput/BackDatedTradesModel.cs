@@ -1,0 +1,29 @@
+using System;
+
+namespace CALRIRIX.Business.BetInput
+{
+    /// <summary>
+    /// What a back-dated trades controller reads and writes: whether the trade is back dated and
+    /// the date and time it is booked at.
+    /// </summary>
+    public class BackDatedTradesModel
+    {
+        public BackDatedTradesModel()
+        {
+            BackdatedDateAndTime = DateTime.Now;
+        }
+
+        public bool IsBackDated { get; set; }
+
+        public DateTime BackdatedDateAndTime { get; set; }
+
+        /// <summary>
+        /// The value for an order's BackdatedDateAndTime: the chosen time when back dated,
+        /// DateTime.MaxValue (not back dated) otherwise.
+        /// </summary>
+        public DateTime OrderDateAndTime
+        {
+            get { return IsBackDated ? BackdatedDateAndTime : DateTime.MaxValue; }
+        }
+    }
+}

@@ -1,0 +1,240 @@
+// Stand-in for the instrument server (not available here): answers from stubs/data/exchanges.xml,
+// tickmatrices.xml and ordertypes.xml, for the users in stubs/data/users.xml.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Xml.Linq;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+
+namespace CALRIRIX.StandIns
+{
+    /// <summary>
+    /// The instrument server (InstrumentSvr). It answers the exchange download (Ue: one Ue per
+    /// exchange with its XML in tag 58, the last one flagged ExchDownloadDone=Y), the tick matrix
+    /// request (UM: one Um with the DOC/Matrix XML of the segment or named matrix asked for) and
+    /// the order-type request (UO: one Uo per order the exchange offers, then Uo with
+    /// DownloadComplete=Y). Only users it knows get an answer.
+    /// </summary>
+    public class InstrumentServer : StandInServer
+    {
+        public const string Name = "InstrumentSvr";
+
+        private readonly HashSet<string> _users;
+        private readonly XElement _exchanges;
+        private readonly XElement _tickMatrices;
+        private readonly XElement _orderTypes;
+
+        public InstrumentServer() : base(Name)
+        {
+            _users = new HashSet<string>(XElement.Load(DataFile("users.xml")).Elements("User").Select(u => (string)u.Attribute("Name")));
+            _exchanges = XElement.Load(DataFile("exchanges.xml"));
+            _tickMatrices = XElement.Load(DataFile("tickmatrices.xml"));
+            _orderTypes = XElement.Load(DataFile("ordertypes.xml"));
+        }
+
+        protected override void OnMessage(string text, string replyGroup)
+        {
+            var request = new FixMessage(text);
+            if (!_users.Contains(request.Get(FixTag.SenderCompID) ?? string.Empty))
+                return;
+
+            switch (request.Get(FixTag.MsgType))
+            {
+                case "Ue":
+                    SendExchanges(replyGroup);
+                    break;
+                case "UM":
+                    SendTickMatrix(request, replyGroup);
+                    break;
+                case "UO":
+                    SendOrderTypes(request.Get(FixTag.ExchangeSymbol), replyGroup);
+                    break;
+            }
+        }
+
+        #region Exchanges
+
+        /// <summary>
+        /// One Ue per exchange: ExchangeSymbol, and in tag 58 an ExchangeID element holding the
+        /// exchange's attributes, its aliases and its segments. The last carries ExchDownloadDone=Y.
+        /// </summary>
+        private void SendExchanges(string replyGroup)
+        {
+            List<XElement> exchanges = _exchanges.Elements("Exchange").ToList();
+            for (int i = 0; i < exchanges.Count; i++)
+            {
+                XElement exchange = exchanges[i];
+                var reply = new FixMessage();
+                reply.Set(FixTag.MsgType, "Ue");
+                reply.Set(FixTag.ExchangeSymbol, (string)exchange.Attribute("ID"));
+                reply.Set(FixTag.Text, ExchangeXml(exchange).ToString(SaveOptions.DisableFormatting));
+                if (i == exchanges.Count - 1)
+                    reply.Set(FixTag.ExchDownloadDone, "Y");
+                Reply(replyGroup, reply);
+            }
+        }
+
+        private static XElement ExchangeXml(XElement exchange)
+        {
+            return new XElement("Exchange",
+                new XElement("ExchangeID",
+                    exchange.Attributes().Where(a => a.Name != "ID").Select(a => new XAttribute(a.Name, a.Value)),
+                    new XElement("Alias", exchange.Elements("Alias").Select(a => new XElement("Name", new XAttribute("Value", a.Value)))),
+                    exchange.Elements("Segment").Select(s => new XElement("Segment",
+                        new XAttribute("Name", s.Value),
+                        new XAttribute("Deleted", (string)s.Attribute("Deleted") ?? "N")))));
+        }
+
+        #endregion
+
+        #region Tick matrices
+
+        /// <summary>
+        /// By segment (tag 65): DOC/Matrix@Segment with a Currency per currency and a LowerBound per
+        /// bound. By name (tag 5138): DOC/Matrix@Name with a Minimum per bound. Only bounds newer
+        /// than the version asked for (tag 20003) are sent; an unknown segment or name gets no reply.
+        /// </summary>
+        private void SendTickMatrix(FixMessage request, string replyGroup)
+        {
+            string asked = request.Get(FixTag.TickMatrixVersion_20003) ?? "0";
+            string name = request.Get(FixTag.UnderlyingSymbol_5138);
+            string segmentId = request.Get(FixTag.Currency_65);
+            XElement matrix;
+
+            if (!string.IsNullOrEmpty(name))
+            {
+                XElement data = _tickMatrices.Elements("Matrix").FirstOrDefault(m => (string)m.Attribute("Name") == name);
+                if (data == null)
+                    return;
+                matrix = new XElement("Matrix", new XAttribute("Name", name),
+                    Bounds(data, asked).Select(b => BoundXml("Minimum", "Increment", b.Item1, b.Item2)));
+            }
+            else if (!string.IsNullOrEmpty(segmentId))
+            {
+                XElement data = _tickMatrices.Elements("Segment").FirstOrDefault(s => (string)s.Attribute("Name") == segmentId);
+                if (data == null)
+                    return;
+                matrix = new XElement("Matrix", new XAttribute("Segment", segmentId),
+                    data.Elements("Currency").Select(c => new XElement("Currency", new XAttribute("value", (string)c.Attribute("Code")),
+                        Bounds(c, asked).Select(b => BoundXml("LowerBound", "TickSize", b.Item1, b.Item2)))));
+            }
+            else
+            {
+                return;
+            }
+
+            var reply = new FixMessage();
+            reply.Set(FixTag.MsgType, "Um");
+            reply.Set(FixTag.Text, new XElement("DOC", matrix).ToString(SaveOptions.DisableFormatting));
+            Reply(replyGroup, reply);
+        }
+
+        /// <summary>
+        /// The element's bounds newer than the asked version, each with its version.
+        /// </summary>
+        private static IEnumerable<Tuple<XElement, string>> Bounds(XElement parent, string asked)
+        {
+            foreach (XElement bound in parent.Elements("Bound"))
+            {
+                string version = (string)bound.Attribute("Version")
+                    ?? (string)bound.Ancestors().FirstOrDefault(a => a.Attribute("Version") != null)?.Attribute("Version")
+                    ?? "0";
+                if (IsNewer(version, asked))
+                    yield return Tuple.Create(bound, version);
+            }
+        }
+
+        private static bool IsNewer(string version, string asked)
+        {
+            if (long.TryParse(version, NumberStyles.Integer, CultureInfo.InvariantCulture, out long v)
+                && long.TryParse(asked, NumberStyles.Integer, CultureInfo.InvariantCulture, out long a))
+                return v > a;
+            return string.CompareOrdinal(version, asked) > 0;
+        }
+
+        private static XElement BoundXml(string boundName, string tickName, XElement bound, string version)
+        {
+            return new XElement(boundName, new XAttribute("value", (string)bound.Attribute("Lower")),
+                new XElement(tickName, new XAttribute("value", (string)bound.Attribute("Tick"))),
+                new XElement("Deleted", new XAttribute("value", (string)bound.Attribute("Deleted") ?? "N")),
+                new XElement("Version", new XAttribute("value", version)));
+        }
+
+        #endregion
+
+        #region Order types
+
+        /// <summary>
+        /// One Uo per order the exchange lists, carrying the order, its global order, order type and
+        /// time in force; then the end marker. An exchange without orders gets the end marker only.
+        /// </summary>
+        private void SendOrderTypes(string exchangeId, string replyGroup)
+        {
+            if (string.IsNullOrEmpty(exchangeId))
+                return;
+
+            XElement exchange = _orderTypes.Elements("Exchange").FirstOrDefault(e => (string)e.Attribute("ID") == exchangeId);
+            if (exchange != null)
+            {
+                foreach (XElement order in exchange.Elements("Order"))
+                {
+                    XElement global = Find("GlobalOrder", (string)order.Attribute("GlobalOrder"));
+                    XElement orderType = Find("OrderType", (string)global?.Attribute("OrderType"));
+                    if (orderType == null)
+                        continue;
+                    XElement tif = Find("TimeInForce", (string)global.Attribute("TimeInForce"));
+
+                    FixMessage reply = OrderTypeReply(exchangeId);
+                    reply.Set(FixTag.ExchangeOrderPosition, (string)order.Attribute("Position") ?? "0");
+                    reply.Set(FixTag.Delete, Flag(order));
+                    reply.Set(FixTag.GlobalOrderID, (string)global.Attribute("ID"));
+                    reply.Set(FixTag.GlobalOrderName, (string)global.Attribute("Name"));
+                    reply.Set(FixTag.GlobalOrderDeleted, Flag(global));
+                    SetIfAny(reply, FixTag.AlgoGroupName, (string)global.Attribute("Group"));
+                    SetIfAny(reply, FixTag.AlgoParamsSchema, (string)global.Attribute("Schema"));
+                    reply.Set(FixTag.OrdType, (string)orderType.Attribute("ID"));
+                    reply.Set(FixTag.OrderTypeName, (string)orderType.Attribute("Name"));
+                    reply.Set(FixTag.OrderTypeDeleted, Flag(orderType));
+                    if (tif != null)
+                    {
+                        reply.Set(FixTag.TimeInForce, (string)tif.Attribute("ID"));
+                        reply.Set(FixTag.TimeInForceName, (string)tif.Attribute("Name"));
+                        reply.Set(FixTag.TimeInForceDeleted, Flag(tif));
+                    }
+                    Reply(replyGroup, reply);
+                }
+            }
+
+            FixMessage done = OrderTypeReply(exchangeId);
+            done.Set(FixTag.DownloadComplete, "Y");
+            Reply(replyGroup, done);
+        }
+
+        private XElement Find(string element, string id)
+        {
+            return id == null ? null : _orderTypes.Elements(element).FirstOrDefault(e => (string)e.Attribute("ID") == id);
+        }
+
+        private static FixMessage OrderTypeReply(string exchangeId)
+        {
+            var reply = new FixMessage();
+            reply.Set(FixTag.MsgType, "Uo");
+            reply.Set(FixTag.ExchangeSymbol, exchangeId);
+            return reply;
+        }
+
+        private static string Flag(XElement element)
+        {
+            return (string)element.Attribute("Deleted") == "Y" ? "Y" : "N";
+        }
+
+        private static void SetIfAny(FixMessage message, FixTag tag, string value)
+        {
+            if (!string.IsNullOrEmpty(value))
+                message.Set(tag, value);
+        }
+
+        #endregion
+    }
+}
