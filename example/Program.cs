@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 using Autofac;
 using CALRIRIX.Business;
 using CALRIRIX.Business.InformationMessages;
 using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.Business.TickMatricies.Core;
 using CALRIRIX.Messaging;
 using CALRIRIX.StandIns;
 
@@ -21,6 +23,7 @@ namespace CALRIRIX.Example
             string userName = args.Length > 0 ? args[0] : "jsmith";
 
             using (var userManagerServer = new UserManagerServer())
+            using (new InstrumentServer())
             {
                 // The host's sign-in gives the logon strings it hands the library.
                 if (!userManagerServer.TrySignIn(userName, out string webServiceInfo, out string secomInfo))
@@ -33,6 +36,8 @@ namespace CALRIRIX.Example
 
                 IContainer container = DependencyLoader.Configure();
                 container.Resolve<IUserDefinitionService>();
+                // Asks for the exchanges once the user is logged on.
+                IExchangeDefinitionService exchanges = ExchangeDefinitionService.Instance();
 
                 var messages = new InformationMessageListener();
                 messages.OnMessageReceived += text => Console.WriteLine("Dashboard: " + text);
@@ -56,6 +61,8 @@ namespace CALRIRIX.Example
                     Console.WriteLine("Trades on L / N:   " + accounts.IsExchangeTradeable("L") + " / " + accounts.IsExchangeTradeable("N"));
                     Console.WriteLine("Order ids:         " + UserManager.Instance.NewClientOrderID + ", " + UserManager.Instance.NewClientOrderID + ", parent " + UserManager.Instance.NewParentOrderID);
 
+                    ShowExchanges(exchanges);
+
                     userManagerServer.SendDashboardMessage("Markets open at 08:00");
                     userManagerServer.LogOff(userName);
                     SecomConnection.Instance.Flush(5000);
@@ -67,6 +74,37 @@ namespace CALRIRIX.Example
                 UserDefinitionService.DisposeInstance();
             }
             return 0;
+        }
+
+        /// <summary>
+        /// The exchange list, one tradable exchange's order types and times in force, and a
+        /// price stepped on a tick matrix the server sends.
+        /// </summary>
+        private static void ShowExchanges(IExchangeDefinitionService exchanges)
+        {
+            // The host names the environment the tick matrices are stored under.
+            TickMatrixDatabase.Instance.Environment = "Example";
+
+            WaitFor(() => exchanges.DownloadComplete);
+            foreach (ExchangeDefinition exchange in exchanges.GetExchanges().Values)
+                Console.WriteLine("Exchange:          " + exchange.ExchangeID + " " + exchange.DisplayName + (exchange.Tradable ? " (tradable)" : ""));
+
+            var lse = (ExchangeDefinition)exchanges.GetExchange("L");
+            WaitFor(() => lse.GetOrderTypes().Count > 0);
+            foreach (DisplayItem<string, string> orderType in lse.GetOrderTypes().Data)
+            {
+                var timesInForce = new List<string>();
+                foreach (DisplayItem<string, string> timeInForce in lse.TimeInForce(orderType.Data).Data)
+                    timesInForce.Add(timeInForce.Display);
+                Console.WriteLine("LSE order type:    " + orderType.Display + ": " + string.Join(", ", timesInForce));
+            }
+            Console.WriteLine("LSE default:       " + lse.GetOrderTypeDisplayName(lse.DefaultOrderTypeID) + ", " + lse.GetTimeInForceDisplayName(lse.DefaultOrderTypeID, lse.DefaultTimeInForceID(lse.DefaultOrderTypeID)));
+
+            Currency pence = CurrencyMappingFactory.Instance.GetCurrency("GBX");
+            TickMatrixFactory.GetGeneralMatrix("L", "LSE_FTSE100", pence);
+            WaitFor(() => TickMatrixDatabase.Instance.GetTickMatrix("LSE_FTSE100") != null);
+            ITickMatrix matrix = TickMatrixFactory.GetGeneralMatrix("L", "LSE_FTSE100", pence);
+            Console.WriteLine("LSE_FTSE100 ticks: 1234.56 -> up " + matrix.Increment(1234.56m) + ", down " + matrix.Decrement(1234.56m) + ", valid " + matrix.Validate(1234.56m));
         }
 
         private static void WaitFor(Func<bool> condition)

@@ -14,24 +14,29 @@ namespace CALRIRIX.Business.Tests
 {
     /// <summary>
     /// Logs "jsmith" on once, as the host does: sign-in strings from the user-manager stand-in,
-    /// the container from DependencyLoader, then a UserManager that asks for the logon.
+    /// the container from DependencyLoader, then a UserManager that asks for the logon; the
+    /// instrument-server stand-in answers beside it.
     /// </summary>
     public sealed class LogonFixture : IDisposable
     {
         public LogonFixture()
         {
             Server = new UserManagerServer();
+            Instruments = new InstrumentServer();
             Assert.True(Server.TrySignIn("jsmith", out string web, out string secom));
             LogonInfo.Instance.WebServiceInfo = web;
             LogonInfo.Instance.SecomInfo = secom;
 
             DependencyLoader.Configure().Resolve<IUserDefinitionService>();
             AccountManager.Instance.UpdateEvent += update => { };
+            // Built before the logon, as the host builds its services: it asks once logged on.
+            ExchangeDefinitionService.Instance();
             Logon = new UserManager(update => { });
             EnsureLoggedOn();
         }
 
         public UserManagerServer Server { get; }
+        public InstrumentServer Instruments { get; }
         public UserManager Logon { get; }
 
         public void EnsureLoggedOn()
@@ -52,11 +57,21 @@ namespace CALRIRIX.Business.Tests
         public void Dispose()
         {
             Logon.Dispose();
+            Instruments.Dispose();
             Server.Dispose();
         }
     }
 
-    public class UserLogonTests : IClassFixture<LogonFixture>
+    /// <summary>
+    /// The tests that need a logged-on user share one logon and run one after another.
+    /// </summary>
+    [CollectionDefinition("Logon")]
+    public class LogonCollection : ICollectionFixture<LogonFixture>
+    {
+    }
+
+    [Collection("Logon")]
+    public class UserLogonTests
     {
         private readonly LogonFixture _logon;
 

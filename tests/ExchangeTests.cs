@@ -1,0 +1,84 @@
+using System.Linq;
+using CALRIRIX.Business.OrderManager.Internal;
+using CALRIRIX.Business.TickMatricies.Core;
+using Xunit;
+
+namespace CALRIRIX.Business.Tests
+{
+    [Collection("Logon")]
+    public class ExchangeTests
+    {
+        private readonly IExchangeDefinitionService _exchanges;
+
+        public ExchangeTests(LogonFixture logon)
+        {
+            logon.EnsureLoggedOn();
+            _exchanges = ExchangeDefinitionService.Instance();
+            LogonFixture.WaitFor(() => _exchanges.DownloadComplete);
+        }
+
+        [Fact]
+        public void ExchangeDownloadAnswersQueries()
+        {
+            var lse = (ExchangeDefinition)_exchanges.GetExchange("L");
+
+            Assert.Equal("London Stock Exchange", lse.DisplayName);
+            Assert.True(lse.Tradable);
+            Assert.Same(lse, _exchanges.GetExchangeBySegmentID("LIOB"));
+            Assert.Same(lse, _exchanges.GetSegment("LIOB").Exchange);
+            Assert.Equal(new[] { "FX" }, _exchanges.GetExchangesByAlias("FOREX").Keys.ToArray());
+            Assert.Contains("CME", _exchanges.GetExchanges().Keys);
+            Assert.Null(_exchanges.GetExchange("XX"));
+        }
+
+        [Fact]
+        public void TradableExchangeGetsItsOrderTypesAndTimesInForce()
+        {
+            var nyse = (ExchangeDefinition)_exchanges.GetExchange("N");
+            LogonFixture.WaitFor(() => nyse.GetOrderTypes().Count == 5);
+
+            Assert.Equal(new[] { "1", "2", "3", "4", "PM" }, nyse.GetOrderTypes().Data.Select(i => i.Data).OrderBy(d => d).ToArray());
+
+            Assert.Equal("2", nyse.DefaultOrderTypeID);
+            Assert.Equal("0", nyse.DefaultTimeInForceID("2"));
+            Assert.Equal(new[] { "0", "1", "X", "3" }, nyse.TimeInForce("2").Data.Select(i => i.Data).ToArray());
+            Assert.Equal(new[] { "0", "X", "3" }, nyse.TimeInForceExpireSameDay("2").Data.Select(i => i.Data).ToArray());
+            Assert.True(nyse.SupportsAlgorithmicTrading);
+            Assert.Equal(new[] { "NEUTRAL", "NEUTRAL" }, nyse.GetAlgorithmicGroupNames());
+        }
+
+        [Fact]
+        public void NamedTickMatrixIsDownloadedStoredAndReadBack()
+        {
+            TickMatrixDatabase.Instance.Environment = "Tests";
+            TickMatrixDatabase.Instance.DBRemoveTickMatrixByName("OTC_INDEX");
+            Currency pounds = CurrencyMappingFactory.Instance.GetCurrency("GBP");
+
+            TickMatrixFactory.GetGeneralMatrix("OTC", "OTC_INDEX", pounds);
+            LogonFixture.WaitFor(() => TickMatrixDatabase.Instance.GetTickMatrix("OTC_INDEX") != null);
+            ITickMatrix matrix = TickMatrixFactory.GetGeneralMatrix("OTC", "OTC_INDEX", pounds);
+
+            Assert.Equal(5000.1m, matrix.Increment(5000.05m));
+            Assert.Equal(5001m, _exchanges.GetSegment("OTC").TickMatrixByCurrency(pounds).Increment(5000.05m));
+        }
+
+        [Fact]
+        public void SegmentLookupsMarkAmbiguousSegmentsAndDenyUnknownOnes()
+        {
+            var lse = (ExchangeDefinition)_exchanges.GetExchange("L");
+            ExchangeSegment first = new ExchangeSegment("TSEG", lse);
+            SegmentLookup.Instance.AddSafe("TSEG", first);
+            Assert.True(SegmentLookup.Instance.TryGetValueSafe("TSEG", out ExchangeSegment found));
+            Assert.Same(first, found);
+
+            SegmentLookup.Instance.AddSafe("TSEG", new ExchangeSegment("TSEG", lse));
+            Assert.True(SegmentLookup.Instance.TryGetValueSafe("TSEG", out found));
+            Assert.Null(found);
+            SegmentLookup.Instance.RemoveSafe("TSEG");
+
+            Assert.True(SegmentToExchangeLookup.Instance.CanUserViewExchangeIns("LIOB"));
+            Assert.False(SegmentToExchangeLookup.Instance.CanUserViewExchangeIns("NOSUCH"));
+            Assert.Contains("N", SegmentToExchangeLookup.Instance.GetUserExchangeList());
+        }
+    }
+}
