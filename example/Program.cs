@@ -5,7 +5,9 @@ using System.Threading;
 using Autofac;
 using CALRIRIX.Business;
 using CALRIRIX.Business.InformationMessages;
+using CALRIRIX.Business.Instruments;
 using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.Business.TickMatricies.Core;
 using CALRIRIX.Messaging;
 using CALRIRIX.StandIns;
@@ -23,7 +25,7 @@ namespace CALRIRIX.Example
             string userName = args.Length > 0 ? args[0] : "jsmith";
 
             using (var userManagerServer = new UserManagerServer())
-            using (new InstrumentServer())
+            using (var instrumentServer = new InstrumentServer())
             {
                 // The host's sign-in gives the logon strings it hands the library.
                 if (!userManagerServer.TrySignIn(userName, out string webServiceInfo, out string secomInfo))
@@ -62,6 +64,7 @@ namespace CALRIRIX.Example
                     Console.WriteLine("Order ids:         " + UserManager.Instance.NewClientOrderID + ", " + UserManager.Instance.NewClientOrderID + ", parent " + UserManager.Instance.NewParentOrderID);
 
                     ShowExchanges(exchanges);
+                    ShowInstruments(instrumentServer);
 
                     userManagerServer.SendDashboardMessage("Markets open at 08:00");
                     userManagerServer.LogOff(userName);
@@ -105,6 +108,38 @@ namespace CALRIRIX.Example
             WaitFor(() => TickMatrixDatabase.Instance.GetTickMatrix("LSE_FTSE100") != null);
             ITickMatrix matrix = TickMatrixFactory.GetGeneralMatrix("L", "LSE_FTSE100", pence);
             Console.WriteLine("LSE_FTSE100 ticks: 1234.56 -> up " + matrix.Increment(1234.56m) + ", down " + matrix.Decrement(1234.56m) + ", valid " + matrix.Validate(1234.56m));
+        }
+
+        /// <summary>
+        /// The instrument download, a lookup with its formatted price and tick, a search and a
+        /// live change.
+        /// </summary>
+        private static void ShowInstruments(InstrumentServer instrumentServer)
+        {
+            // The host names the environment and the user the instrument store is kept for.
+            InstrumentDefinitionService instruments = InstrumentDefinitionService.Instance;
+            instruments.Environment = "Example";
+            instruments.User = UserManager.Instance.UserName;
+            WaitFor(() => instruments.DownloadComplete);
+
+            foreach (string symbol in new[] { "VOD", "EURUSD", "ESZ6", "FTSE.DFB" })
+            {
+                if (instruments.GetInstrument(symbol, out InstrumentDefinitionClass instrument))
+                    Console.WriteLine("Instrument:        " + symbol + " " + instrument.GetType().Name + " " + instrument.SecurityDescription + ", 1234.5678 shows as " + instrument.FormatPriceAsString(1234.5678) + ", next tick " + instrument.TickMatrix?.Increment(1234.5678m));
+                else
+                    Console.WriteLine("Instrument:        " + symbol + " not found");
+            }
+            foreach (SymbolSearchResultElement found in instruments.SearchForSymbolBegining("IBM"))
+                Console.WriteLine("Search IBM:        " + found.Symbol + " " + found.SymSfx + " " + found.Name);
+
+            // The server changes an instrument: the record arrives live, then a version-change batch.
+            InstrumentVersionChangedEventArgs changed = null;
+            instruments.UpdateEvent1 += (sender, update) => Console.WriteLine("Live update:       " + update.Symbol + " " + update.Operation);
+            instruments.InstrumentVersionChanged += (sender, versions) => changed = versions;
+            instrumentServer.PublishInstrumentChange("L", "BARC", new Dictionary<FixTag, string> { { FixTag.Name, "Barclays Plc" }, { FixTag.VersionNumber, "5" } });
+            WaitFor(() => changed != null);
+            instruments.GetInstrument("BARC", out InstrumentDefinitionClass barclays);
+            Console.WriteLine("Version change:    " + string.Join(", ", changed?.ChangedSymbols ?? new List<string>()) + ", now " + barclays?.Name);
         }
 
         private static void WaitFor(Func<bool> condition)

@@ -68,8 +68,7 @@ namespace CALRIRIX.Business
 		}
 		public void DownloadInstrumentsSnapshot(string strExchangeID)
 		{
-			// The permit is released only when an end-of-batch "Y" arrives in the bulk handler,
-			// and only while the overall download is incomplete.
+			// The permit is released when an end-of-batch "Y" arrives in the bulk handler.
 			_requestSem.WaitOne();
 			if (Logger.IsDebugEnabled()) Logger.Log(LogLevel.Debug, "Requesting instrument download for Exchange " + strExchangeID + " version no 0");
 			FixMessage fixMessage = new FixMessage();
@@ -172,14 +171,15 @@ namespace CALRIRIX.Business
 										if (messageType == "d")
 										{
 											string endOfBatchIndicator = string.Empty;
-											if (!InstrumentDefinitionService.Instance.DownloadComplete && fixMessage.TryGet(FixTag.DownloadComplete,out endOfBatchIndicator))
+											if (fixMessage.TryGet(FixTag.DownloadComplete,out endOfBatchIndicator))
 											{
 												if (endOfBatchIndicator == "Y")
 												{
 													// Counts one completed exchange per end-of-batch
-													// marker.
-													ExchangeCounter.Instance.Recieved++;
-													if (!InstrumentDefinitionService.Instance.DownloadComplete) _requestSem.TrySemaphoreRelease(null);
+													// marker of the first download; every marker
+													// frees its request's permit.
+													if (!InstrumentDefinitionService.Instance.DownloadComplete) ExchangeCounter.Instance.Recieved++;
+													_requestSem.TrySemaphoreRelease(null);
 												}
 											}
 											OnFixUpdate(this, new System.EventArgs<FixMessage>(fixMessage));

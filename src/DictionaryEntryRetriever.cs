@@ -83,7 +83,7 @@ namespace CALRIRIX.Business
                 // Stored before subscribers run, so InstrumentDef already shows the new definition
                 // inside their handlers.
                 instrumentDef = instrumentDefUpdate.Instrument;
-                SymbolSuffixReceived(SymbolSuffixReceived, new DictionaryEntryRetrieverEventArgs(instrumentDef));
+                SymbolSuffixReceived(this, new DictionaryEntryRetrieverEventArgs(instrumentDef));
             }
         }
 

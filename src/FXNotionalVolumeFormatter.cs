@@ -25,10 +25,8 @@ namespace CALRIRIX.Business
 
         public override double ClipVolume(double vol)
         {
-            // Resolution already includes the multiplier, so this step is multiplier squared times
-            // the exchange size. For example, with a multiplier of 1000 and an exchange size of
-            // 0.01, the step is 10000.
-            var reso = _fxScaleFactor * Resolution;
+            // Resolution already includes the multiplier.
+            var reso = Resolution;
             var valueRest = vol % reso;
             if (!MathsHelper.DoublesEqual(valueRest, 0.0))
             {

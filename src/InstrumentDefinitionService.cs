@@ -387,6 +387,7 @@ namespace CALRIRIX.Business
                 _exchangeHandler = new ExchangeDefinition_Handler();
                 _exchangeHandler.ExchangeUpdateEvent +=
                     OnExchangeEvent;
+                _exchangeHandler.OnDownloadComplete += RequestInstrumentsForExchanges;
             }
 
             //Check if this is already downloaded and do stuff if it has
@@ -764,7 +765,7 @@ namespace CALRIRIX.Business
             set
             {
                 // Setting User also runs Initialise. It builds a new exchange handler and timer,
-                // and requests instruments if the exchange list has already downloaded.
+                // and requests instruments once the exchange list has downloaded.
                 _instrumentProvider.User = value;
                 Initialise();
             }

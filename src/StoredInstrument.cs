@@ -457,10 +457,8 @@ namespace CALRIRIX.Business
         {
             foreach (KeyValuePair<FixTag, FixEntry> pair in instrumentUpdateMessage.Entries)
             {
-                // Writes to _message directly, not through Message, so if the raw string has not
-                // been parsed yet this throws a NullReferenceException. Incoming entries overwrite
-                // existing ones tag by tag.
-                _message.Set(pair.Value);
+                // Incoming entries overwrite existing ones tag by tag.
+                Message.Set(pair.Value);
             }
         }
 

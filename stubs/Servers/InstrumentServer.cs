@@ -1,11 +1,12 @@
 // Stand-in for the instrument server (not available here): answers from stubs/data/exchanges.xml,
-// tickmatrices.xml and ordertypes.xml, for the users in stubs/data/users.xml.
+// tickmatrices.xml, ordertypes.xml and instruments.xml, for the users in stubs/data/users.xml.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.Messaging;
 
 namespace CALRIRIX.StandIns
 {
@@ -14,7 +15,10 @@ namespace CALRIRIX.StandIns
     /// exchange with its XML in tag 58, the last one flagged ExchDownloadDone=Y), the tick matrix
     /// request (UM: one Um with the DOC/Matrix XML of the segment or named matrix asked for) and
     /// the order-type request (UO: one Uo per order the exchange offers, then Uo with
-    /// DownloadComplete=Y). Only users it knows get an answer.
+    /// DownloadComplete=Y) and the instrument download (c: the exchange's instruments newer than
+    /// the version asked for, as d records in bulk messages on InstrumentData2, then a d with the
+    /// exchange and DownloadComplete=Y). Only users it knows get an answer. Live instrument
+    /// changes go out on the exchange's "Instrument" group.
     /// </summary>
     public class InstrumentServer : StandInServer
     {
@@ -24,6 +28,7 @@ namespace CALRIRIX.StandIns
         private readonly XElement _exchanges;
         private readonly XElement _tickMatrices;
         private readonly XElement _orderTypes;
+        private readonly XElement _instruments;
 
         public InstrumentServer() : base(Name)
         {
@@ -31,6 +36,7 @@ namespace CALRIRIX.StandIns
             _exchanges = XElement.Load(DataFile("exchanges.xml"));
             _tickMatrices = XElement.Load(DataFile("tickmatrices.xml"));
             _orderTypes = XElement.Load(DataFile("ordertypes.xml"));
+            _instruments = XElement.Load(DataFile("instruments.xml"));
         }
 
         protected override void OnMessage(string text, string replyGroup)
@@ -49,6 +55,9 @@ namespace CALRIRIX.StandIns
                     break;
                 case "UO":
                     SendOrderTypes(request.Get(FixTag.ExchangeSymbol), replyGroup);
+                    break;
+                case "c":
+                    SendInstruments(request);
                     break;
             }
         }
@@ -233,6 +242,90 @@ namespace CALRIRIX.StandIns
         {
             if (!string.IsNullOrEmpty(value))
                 message.Set(tag, value);
+        }
+
+        #endregion
+
+        #region Instruments
+
+        /// <summary>
+        /// Bulk messages start with two record separators and a header (the number of records),
+        /// then the records, each after a separator.
+        /// </summary>
+        private const char RecordSeparator = (char)5;
+
+        /// <summary>
+        /// The exchange's instruments whose version is above the one asked for, BulkSize records a
+        /// message, the last followed by the exchange's end marker.
+        /// </summary>
+        private void SendInstruments(FixMessage request)
+        {
+            string exchangeId = request.Get(FixTag.SymbolSfx);
+            long.TryParse(request.Get(FixTag.VersionNo), NumberStyles.Integer, CultureInfo.InvariantCulture, out long version);
+            if (!int.TryParse(request.Get(FixTag.BulkSize), out int bulkSize) || bulkSize <= 0)
+                bulkSize = 1;
+
+            var records = new List<FixMessage>();
+            XElement exchange = _instruments.Elements("Exchange").FirstOrDefault(e => (string)e.Attribute("ID") == exchangeId);
+            if (exchange != null)
+            {
+                foreach (XElement instrument in exchange.Elements("Instrument"))
+                {
+                    if ((long?)instrument.Attribute("VersionNumber") > version)
+                        records.Add(InstrumentRecord(instrument));
+                }
+            }
+            string snapshot = request.Get(FixTag.SenderSubID);
+            var end = new FixMessage();
+            end.Set(FixTag.MsgType, "d");
+            end.Set(FixTag.SymbolSfx, exchangeId);
+            end.Set(FixTag.DownloadComplete, "Y");
+            records.Add(end);
+            if (!string.IsNullOrEmpty(snapshot))
+                records.ForEach(r => r.Set(FixTag.Snapshot, snapshot));
+
+            for (int i = 0; i < records.Count; i += bulkSize)
+                Broadcast(InterestGroupName.InstrumentData2, Bulk(records.Skip(i).Take(bulkSize)));
+        }
+
+        /// <summary>
+        /// Sends a changed instrument record, as the server does when an instrument changes: the
+        /// instrument's data with the given tags set (a tag "Delete"/20037 of Y deletes it).
+        /// </summary>
+        public void PublishInstrumentChange(string exchangeId, string symbol, IDictionary<FixTag, string> changes)
+        {
+            XElement instrument = _instruments.Elements("Exchange").Where(e => (string)e.Attribute("ID") == exchangeId)
+                .Elements("Instrument").First(i => (string)i.Attribute("Symbol") == symbol);
+            FixMessage record = InstrumentRecord(instrument);
+            foreach (KeyValuePair<FixTag, string> change in changes)
+                record.Set(change.Key, change.Value);
+            Broadcast("Instrument" + exchangeId, Bulk(new[] { record }));
+        }
+
+        /// <summary>
+        /// The flags every record carries, N unless the data says otherwise.
+        /// </summary>
+        private static readonly FixTag[] RecordFlags = { FixTag.IsRSPEnabled, FixTag.IsQuoteBook, FixTag.IsOrderBook, FixTag.TradeSuspended, FixTag.EffectiveTime };
+
+        /// <summary>
+        /// A 35=d record: every attribute of the data is a tag by its FixTag name.
+        /// </summary>
+        private static FixMessage InstrumentRecord(XElement instrument)
+        {
+            var record = new FixMessage();
+            record.Set(FixTag.MsgType, "d");
+            foreach (FixTag flag in RecordFlags)
+                record.Set(flag, "N");
+            foreach (XAttribute attribute in instrument.Attributes())
+                record.Set((FixTag)Enum.Parse(typeof(FixTag), attribute.Name.LocalName), attribute.Value);
+            return record;
+        }
+
+        private static string Bulk(IEnumerable<FixMessage> records)
+        {
+            List<string> texts = records.Select(r => r.ToString()).ToList();
+            return new string(RecordSeparator, 2) + texts.Count.ToString(CultureInfo.InvariantCulture)
+                + string.Concat(texts.Select(text => RecordSeparator + text));
         }
 
         #endregion
