@@ -51,15 +51,15 @@ namespace CALRIRIX.Business.Tests
         public void NamedTickMatrixIsDownloadedStoredAndReadBack()
         {
             TickMatrixDatabase.Instance.Environment = "Tests";
-            TickMatrixDatabase.Instance.DBRemoveTickMatrixByName("OTC_INDEX");
-            Currency pounds = CurrencyMappingFactory.Instance.GetCurrency("GBP");
+            TickMatrixDatabase.Instance.DBRemoveTickMatrixByName("LSE_FTSE100");
+            Currency pence = CurrencyMappingFactory.Instance.GetCurrency("GBX");
 
-            TickMatrixFactory.GetGeneralMatrix("OTC", "OTC_INDEX", pounds);
-            LogonFixture.WaitFor(() => TickMatrixDatabase.Instance.GetTickMatrix("OTC_INDEX") != null);
-            ITickMatrix matrix = TickMatrixFactory.GetGeneralMatrix("OTC", "OTC_INDEX", pounds);
+            TickMatrixFactory.GetGeneralMatrix("L", "LSE_FTSE100", pence);
+            LogonFixture.WaitFor(() => TickMatrixDatabase.Instance.GetTickMatrix("LSE_FTSE100") != null);
+            ITickMatrix matrix = TickMatrixFactory.GetGeneralMatrix("L", "LSE_FTSE100", pence);
 
-            Assert.Equal(5000.1m, matrix.Increment(5000.05m));
-            Assert.Equal(5001m, _exchanges.GetSegment("OTC").TickMatrixByCurrency(pounds).Increment(5000.05m));
+            Assert.Equal(60.1m, matrix.Increment(60.03m));
+            Assert.Equal(60.05m, _exchanges.GetSegment("L").TickMatrixByCurrency(pence).Increment(60.03m));
         }
 
         [Fact]

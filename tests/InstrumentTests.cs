@@ -1,0 +1,116 @@
+using System.Collections.Generic;
+using System.Linq;
+using CALRIRIX.Business.Instruments;
+using CALRIRIX.Business.ScaleFactor;
+using CALRIRIX.Business.SORLookupService;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using Xunit;
+
+namespace CALRIRIX.Business.Tests
+{
+    [Collection("Logon")]
+    public class InstrumentTests
+    {
+        private readonly LogonFixture _logon;
+        private readonly InstrumentDefinitionService _instruments;
+
+        public InstrumentTests(LogonFixture logon)
+        {
+            _logon = logon;
+            logon.EnsureLoggedOn();
+            _instruments = InstrumentDefinitionService.Instance;
+            if (_instruments.User == null)
+            {
+                // As the host: the environment, then the user.
+                _instruments.Environment = "Tests";
+                _instruments.User = UserManager.Instance.UserName;
+            }
+            LogonFixture.WaitFor(() => _instruments.DownloadComplete);
+        }
+
+        private InstrumentDefinitionClass Get(string symbol)
+        {
+            Assert.True(_instruments.GetInstrument(symbol, out InstrumentDefinitionClass instrument), symbol);
+            return instrument;
+        }
+
+        [Fact]
+        public void DownloadedInstrumentsTakeTheirExchangesKindAndTicks()
+        {
+            Assert.IsType<InstrumentDefinitionSets>(Get("VOD"));
+            Assert.Equal(1234.58m, Get("VOD").TickMatrix.Increment(1234.5678m));
+            Assert.IsType<InstrumentDefinitionForex>(Get("EURUSD"));
+            Assert.Equal(1.2350m, Get("EURUSD").TickMatrix.Increment(1.23456m));
+            Assert.IsType<InstrumentDefinitionFuture>(Get("ESZ6"));
+            Assert.Equal("1234.57", Get("ESZ6").FormatPriceAsString(1234.5678));
+            Assert.IsType<InstrumentDefinitionOTC>(Get("FTSE.DFB"));
+            Assert.False(_instruments.GetInstrument("NOSUCH", out InstrumentDefinitionClass none));
+        }
+
+        [Fact]
+        public void SearchFindsEveryVenueOfASymbol()
+        {
+            IList<SymbolSearchResultElement> found = _instruments.SearchForSymbolBegining("IBM");
+
+            Assert.Equal(new[] { "IBM", "IBM.PA", "IBM.SOR" }, found.Select(f => f.Symbol).OrderBy(s => s).ToArray());
+            Assert.Equal("International Business Machines (Paris)", found.Single(f => f.Symbol == "IBM.PA").Name);
+        }
+
+        [Fact]
+        public void HandleReportsLiveChangesOfItsInstruments()
+        {
+            using (var handle = new InstrumentDefinition_Handler(_instruments))
+            {
+                IUpdate received = null;
+                handle.InstrumentUpdateEvent += update => received = update;
+                Assert.NotNull(handle.AddInstrument("TSCO"));
+
+                _logon.Instruments.PublishInstrumentChange("L", "TSCO", new Dictionary<FixTag, string> { { FixTag.Name, "Tesco Plc" }, { FixTag.VersionNumber, "7" } });
+                LogonFixture.WaitFor(() => received != null);
+
+                Assert.Equal("TSCO", ((InstrumentDefinitionUpdate)received).Instrument.Symbol);
+                Assert.Equal("Tesco Plc", Get("TSCO").Name);
+            }
+        }
+
+        [Fact]
+        public void VenuesHangUnderTheirSorParent()
+        {
+            Get("IBM");
+            Get("IBM.PA");
+
+            Assert.Equal("IBM.SOR", SORLookup.Instance.GetParent("IBM.PA"));
+            Assert.Contains("IBM", SORLookup.Instance.GetNodes("IBM.SOR"));
+        }
+
+        [Fact]
+        public void ShareTakesTheScaleFactorOfItsOtcAlt()
+        {
+            ScaleFactorService scaleFactors = ScaleFactorService.GetInstance(_instruments);
+            ScalingFactorUpdatedEventArgs reported = null;
+
+            scaleFactors.BeginGetScaleFactor(Get("VOD"), (sender, e) => reported = e);
+
+            Assert.Equal("VOD.DFB", reported.Symbol);
+            Assert.Equal(100m, reported.ScalingFactor);
+            Assert.Equal(100m, scaleFactors.GetSFFromCache("VOD.DFB"));
+        }
+
+        [Fact]
+        public void StoredInstrumentRoundTripsItsTags()
+        {
+            var message = new FixMessage();
+            message.Set(FixTag.Symbol, "VOD");
+            message.Set(FixTag.SymbolSfx, "L");
+            message.Set(FixTag.SecurityDesc, "Vodafone Group");
+
+            var stored = new StoredInstrument(message);
+            var readBack = new StoredInstrument(stored.Fields);
+
+            Assert.Equal("VOD", readBack.Symbol);
+            Assert.Equal("L", readBack.SymbolSFX);
+            Assert.Equal("Vodafone Group", readBack.Message.Get(FixTag.SecurityDesc));
+        }
+    }
+}
