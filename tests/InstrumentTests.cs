@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using CALRIRIX.Business.Instruments;
@@ -5,6 +6,7 @@ using CALRIRIX.Business.ScaleFactor;
 using CALRIRIX.Business.SORLookupService;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.Protobuf.Models;
 using Xunit;
 
 namespace CALRIRIX.Business.Tests
@@ -72,6 +74,30 @@ namespace CALRIRIX.Business.Tests
                 Assert.Equal("TSCO", ((InstrumentDefinitionUpdate)received).Instrument.Symbol);
                 Assert.Equal("Tesco Plc", Get("TSCO").Name);
             }
+        }
+
+        [Fact]
+        public void ModelUpdatesAndPremiumChangesReachTheirInstruments()
+        {
+            InstrumentUpdate modified = null;
+            EventHandler<InstrumentUpdate> handler = (sender, update) => modified = update;
+            _instruments.InstrumentUpdateEventModified += handler;
+            try
+            {
+                _logon.Instruments.PublishInstrumentUpdate("L", "BARC", InstrumentUpdate.InstrumentUpdateType.MODIFY, "Shares/UK/Banks");
+                LogonFixture.WaitFor(() => modified != null);
+                Assert.Equal("BARC", modified.Instrument.Identifier.Value);
+                Assert.Equal("Shares/UK/Banks", modified.HierarchyPath);
+            }
+            finally
+            {
+                _instruments.InstrumentUpdateEventModified -= handler;
+            }
+
+            var otc = (InstrumentDefinitionOTC)Get("FTSE.DFB");
+            _logon.Instruments.PublishLimitedRiskPremium("FTSE.DFB", "0.3", "pct");
+            LogonFixture.WaitFor(() => otc.LRPremiumFactor == 0.3);
+            Assert.Equal(LimitedRiskPremiumFactorUnit.Pct, otc.LRPremiumFactorUnit);
         }
 
         [Fact]

@@ -3,10 +3,13 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.Messaging;
+using CALRIRIX.Protobuf.Models;
+using ProtoBuf;
 
 namespace CALRIRIX.StandIns
 {
@@ -300,6 +303,55 @@ namespace CALRIRIX.StandIns
             foreach (KeyValuePair<FixTag, string> change in changes)
                 record.Set(change.Key, change.Value);
             Broadcast("Instrument" + exchangeId, Bulk(new[] { record }));
+        }
+
+        /// <summary>
+        /// Sends an instrument update in the protobuf model (35=ISUp, the InstrumentUpdate in
+        /// CustomBase64Protobuf) on the exchange's "Instrument" group, built from the instrument's
+        /// data, with the hierarchy path it is filed under.
+        /// </summary>
+        public void PublishInstrumentUpdate(string exchangeId, string symbol, InstrumentUpdate.InstrumentUpdateType type, string hierarchyPath)
+        {
+            XElement data = _instruments.Elements("Exchange").Where(e => (string)e.Attribute("ID") == exchangeId)
+                .Elements("Instrument").First(i => (string)i.Attribute("Symbol") == symbol);
+            var update = new InstrumentUpdate
+            {
+                UpdateType = type,
+                HierarchyPath = hierarchyPath,
+                Instrument = new Instrument
+                {
+                    Identifier = new InstrumentIdentifier { Value = symbol, Type = InstrumentIdentifier.IdentifierType.Ticker },
+                    SymbolSfx = (string)data.Attribute("SymbolSfx"),
+                    SecurityDescription = (string)data.Attribute("Name"),
+                    InstrumentType = (string)data.Attribute("InstrumentType"),
+                    SecurityId = (string)data.Attribute("SecurityID"),
+                    VersionNumber = (long?)data.Attribute("VersionNumber") ?? 0,
+                    IgDetails = new IgInstrumentDetails()
+                }
+            };
+            byte[] bytes;
+            using (var stream = new MemoryStream())
+            {
+                Serializer.Serialize(stream, update);
+                bytes = stream.ToArray();
+            }
+            var message = new FixMessage();
+            message.Set(FixTag.MsgType, "ISUp");
+            message.Set(FixTag.CustomBase64Protobuf, Convert.ToBase64String(bytes));
+            Broadcast("Instrument" + exchangeId, message.ToString());
+        }
+
+        /// <summary>
+        /// Sends an OTC market's new limited-risk premium (35=Ulrt) on InstrumentData2.
+        /// </summary>
+        public void PublishLimitedRiskPremium(string symbol, string factor, string unit)
+        {
+            var message = new FixMessage();
+            message.Set(FixTag.MsgType, "Ulrt");
+            message.Set(FixTag.Symbol, symbol);
+            message.Set(FixTag.MFPercent, factor);
+            message.Set(FixTag.MFPercentType, unit);
+            Broadcast(InterestGroupName.InstrumentData2, message.ToString());
         }
 
         /// <summary>
