@@ -26,6 +26,7 @@ namespace CALRIRIX.Example
 
             using (var userManagerServer = new UserManagerServer())
             using (var instrumentServer = new InstrumentServer())
+            using (new RestServer())
             {
                 // The host's sign-in gives the logon strings it hands the library.
                 if (!userManagerServer.TrySignIn(userName, out string webServiceInfo, out string secomInfo))
