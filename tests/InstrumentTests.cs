@@ -60,6 +60,20 @@ namespace CALRIRIX.Business.Tests
         }
 
         [Fact]
+        public void StoreAnswersAltsExpiriesAndExchangeListings()
+        {
+            Assert.Equal(new[] { "VOD.DFB" }, _instruments.GetAlts(new List<string> { "VOD" }).Select(a => a.Symbol).Distinct().ToArray());
+            Assert.Contains("ESZ5", _instruments.GetExpiredInstruments());
+            Assert.DoesNotContain("ESZ6", _instruments.GetExpiredInstruments());
+
+            var listed = new List<string>();
+            _instruments.SearchForSymbolsInExchange("L", (results, op) => listed.AddRange(results.Select(r => op + " " + r.Symbol)));
+            LogonFixture.WaitFor(() => listed.Count >= 2);
+            Assert.Contains("Added VOD", listed);
+            Assert.Contains("Added BARC", listed);
+        }
+
+        [Fact]
         public void HandleReportsLiveChangesOfItsInstruments()
         {
             using (var handle = new InstrumentDefinition_Handler(_instruments))
