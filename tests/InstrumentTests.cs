@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CALRIRIX.Business.InstrumentProviderService;
 using CALRIRIX.Business.Instruments;
 using CALRIRIX.Business.ScaleFactor;
 using CALRIRIX.Business.SORLookupService;
@@ -71,6 +72,30 @@ namespace CALRIRIX.Business.Tests
             LogonFixture.WaitFor(() => listed.Count >= 2);
             Assert.Contains("Added VOD", listed);
             Assert.Contains("Added BARC", listed);
+        }
+
+        [Fact]
+        public void SearchServiceCallsItsClientBackWithMatches()
+        {
+            IList<SymbolSearchResultElement> results = null;
+            int history = 0;
+
+            SearchService.Instance.SearchFor("EUR", 10, null, (expression, found, historyEntries) => results = found, ref history);
+            LogonFixture.WaitFor(() => results != null);
+
+            Assert.True(results.Single(r => r.Symbol == "EURUSD").IsForex);
+            Assert.DoesNotContain(results, r => r.Symbol == "VOD");
+        }
+
+        [Fact]
+        public void VolumesFormatByKind()
+        {
+            IVolumeFormatter share = Get("VOD").CreateVolumeFormatter();
+            IVolumeFormatter otc = Get("FTSE.DFB").CreateVolumeFormatter();
+
+            Assert.Equal(1235.0, share.ClipVolume(1234.5));
+            Assert.Equal(1234.5, otc.ClipVolume(1234.5));
+            Assert.Equal("1,234.50", otc.FormatVolume(1234.5));
         }
 
         [Fact]
