@@ -23,7 +23,7 @@ namespace CALRIRIX.StandIns
     /// exchange and DownloadComplete=Y). Only users it knows get an answer. Live instrument
     /// changes go out on the exchange's "Instrument" group.
     /// </summary>
-    public class InstrumentServer : StandInServer
+    public partial class InstrumentServer : StandInServer
     {
         public const string Name = "InstrumentSvr";
 
@@ -62,8 +62,16 @@ namespace CALRIRIX.StandIns
                 case "c":
                     SendInstruments(request);
                     break;
+                default:
+                    OnOtherRequest(request, replyGroup);
+                    break;
             }
         }
+
+        /// <summary>
+        /// The requests the other parts of this server answer (InstrumentServer.*.cs).
+        /// </summary>
+        partial void OnOtherRequest(FixMessage request, string replyGroup);
 
         #region Exchanges
 
