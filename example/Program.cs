@@ -94,7 +94,16 @@ namespace CALRIRIX.Example
                 Console.WriteLine("Exchange:          " + exchange.ExchangeID + " " + exchange.DisplayName + (exchange.Tradable ? " (tradable)" : ""));
 
             var lse = (ExchangeDefinition)exchanges.GetExchange("L");
-            WaitFor(() => lse.GetOrderTypes().Count > 0);
+            // The order types arrive one by one: wait until they stop coming.
+            int count = -1;
+            WaitFor(() =>
+            {
+                int now = lse.GetOrderTypes().Count;
+                bool settled = now > 0 && now == count;
+                count = now;
+                Thread.Sleep(200);
+                return settled;
+            });
             foreach (DisplayItem<string, string> orderType in lse.GetOrderTypes().Data)
             {
                 var timesInForce = new List<string>();
