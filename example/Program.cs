@@ -1,13 +1,24 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics;
 using System.Threading;
 using Autofac;
 using CALRIRIX.Business;
+using CALRIRIX.Business.Dictionary.Controllers;
+using CALRIRIX.Business.Dictionary.DataModel;
+using CALRIRIX.Business.Dictionary.Hierarchy;
 using CALRIRIX.Business.InformationMessages;
+using CALRIRIX.Business.InstrumentProviderService;
+using CALRIRIX.Business.InstrumentDistanceRules;
+using CALRIRIX.Business.InstrumentStopDistanceRules;
+using CALRIRIX.Business.Pricing.Common;
+using CALRIRIX.Business.Pricing.L1;
 using CALRIRIX.Business.Instruments;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.InstrumentDatabase;
 using CALRIRIX.Business.TickMatricies.Core;
 using CALRIRIX.Messaging;
 using CALRIRIX.StandIns;
@@ -27,6 +38,8 @@ namespace CALRIRIX.Example
             using (var userManagerServer = new UserManagerServer())
             using (var instrumentServer = new InstrumentServer())
             using (new RestServer())
+            using (new PricingServer(1000))
+            using (new TaxServer())
             {
                 // The host's sign-in gives the logon strings it hands the library.
                 if (!userManagerServer.TrySignIn(userName, out string webServiceInfo, out string secomInfo))
@@ -36,6 +49,8 @@ namespace CALRIRIX.Example
                 }
                 LogonInfo.Instance.WebServiceInfo = webServiceInfo;
                 LogonInfo.Instance.SecomInfo = secomInfo;
+                // The environment the host keeps local instrument data under.
+                InstrumentDatabase.Instance.Environment = "Example";
 
                 IContainer container = DependencyLoader.Configure();
                 container.Resolve<IUserDefinitionService>();
@@ -66,6 +81,9 @@ namespace CALRIRIX.Example
 
                     ShowExchanges(exchanges);
                     ShowInstruments(instrumentServer);
+                    ShowDictionary();
+                    ShowIndicesAndClearingAccounts();
+                    ShowPrices();
 
                     userManagerServer.SendDashboardMessage("Markets open at 08:00");
                     userManagerServer.LogOff(userName);
@@ -150,6 +168,100 @@ namespace CALRIRIX.Example
             WaitFor(() => changed != null);
             instruments.GetInstrument("BARC", out InstrumentDefinitionClass barclays);
             Console.WriteLine("Version change:    " + string.Join(", ", changed?.ChangedSymbols ?? new List<string>()) + ", now " + barclays?.Name);
+        }
+
+        /// <summary>
+        /// The instrument hierarchy and its expiry sweep, a dictionary search, launches from the
+        /// universal launcher and a dealing rule's text.
+        /// </summary>
+        private static void ShowDictionary()
+        {
+            HierarchyManager hierarchy = HierarchyManager.Instance;
+            bool loaded = false;
+            hierarchy.HierarchyDataLoadedEvent += (sender, e) => loaded = true;
+            hierarchy.Initialize();
+            WaitFor(() => loaded);
+            SecomConnection.Instance.Flush(5000);
+            var roots = new List<string>();
+            hierarchy.HierarchyDataRequestedEvent += (sender, e) => roots.Add(e.SymbolEntry?.Name);
+            hierarchy.RequestHierarchyData();
+            Console.WriteLine("Hierarchy roots:   " + string.Join(", ", roots.Where(r => r != null)));
+
+            SymbolEntryMassUpdateEventArgs expired = null;
+            hierarchy.InstrumentsExpiredEvent += (sender, e) => { if (e.SymbolEntries.Count > 0) expired = e; };
+            InstrumentDefinitionService.Instance.StartInstrumentExpiryService();
+            WaitFor(() => expired != null);
+            Console.WriteLine("Expired:           " + string.Join(", ", expired?.SymbolEntries.Select(n => n.Symbol) ?? new string[0]));
+
+            var search = new SearchController();
+            SearchService.Instance.UpdateExpressionForClient("Dictionary", "EUR", 10);
+            search.UpdateActiveFilters("FX", true);
+            WaitFor(() => search.Model.SearchResults.Count > 0);
+            Console.WriteLine("Dictionary search: EUR, FX -> " + string.Join(", ", search.Model.SearchResults.Select(r => r.Symbol).Distinct()));
+
+            // The host's command sink.
+            var commands = new L2Commands();
+            L2Application.Commands = commands;
+            using (var launcher = new UniversalLauncher())
+            {
+                Console.WriteLine("IBM.PA access:     L1 " + launcher.IsInstrumentAccessAllowedL1("IBM.PA") + ", L2 " + launcher.IsInstrumentAccessAllowedL2("IBM.PA"));
+                launcher.LaunchL2Screen("VOD");
+                launcher.LaunchTimeAndSales("VOD");
+            }
+            Console.WriteLine("Launched:          " + string.Join(", ", commands.Issued.Select(c => c.Command + " " + c.Argument)) + ", " + L2Application.ComponentRequests.Last().ComponentType);
+
+            InstrumentDistanceRule rule = InstrumentDistanceRule_Factory.BuildInstrumentDistanceRule("<dealing_rules minDealSize=\"0.5\" minDealSizeUnit=\"points\"/>");
+            InstrumentDefinitionService.Instance.GetInstrument("FTSE.DFB", out InstrumentDefinitionClass otc);
+            Console.WriteLine("Dealing rule:      FTSE.DFB " + new InstrumentDistanceRuleHandler(otc, null, rule, null).GetDistanceRuleText().Text);
+        }
+
+        /// <summary>
+        /// The stock index list with one index's constituents, and an account's clearing accounts.
+        /// </summary>
+        private static void ShowIndicesAndClearingAccounts()
+        {
+            IndicesManager.SenderCompID = UserManager.Instance.UserName;
+            WaitFor(() => { lock (IndicesManager.SyncRoot) return IndicesManager.Indices.Count > 0; });
+            string constituents = null;
+            IndicesManager.RequestIndex("000879", key => constituents = string.Join(", ", IndicesManager.Indices[key].StockSymbols));
+            WaitFor(() => constituents != null);
+            lock (IndicesManager.SyncRoot)
+                Console.WriteLine("Indices:           " + string.Join(", ", IndicesManager.Indices.Values.Select(i => i.Name + " (" + i.Group + ")")) + "; FTSE100: " + constituents);
+
+            using (var tax = new TaxBucketService())
+            {
+                TaxStatusEventArgs reply = null;
+                tax.OnUpdateStatus += (sender, e) => reply = e;
+                tax.RequestClearingAccounts(UserManager.Instance.UserName, "VOD", "L", "SHR56");
+                WaitFor(() => reply != null);
+                Console.WriteLine("Clearing accounts: SHR56 on L: " + string.Join(", ", reply?.ClearingAccounts.Select(a => a.Account + " " + a.Description) ?? new string[0]));
+            }
+        }
+
+        /// <summary>
+        /// One instrument's L1 prices (the snapshot and an update) and an FX conversion rate.
+        /// </summary>
+        private static void ShowPrices()
+        {
+            var batches = new BlockingCollection<List<PriceUpdateL1>>();
+            using (var prices = new PriceHandlerL1(batch => batches.Add(batch)))
+            using (var pounds = new CurrencyConverter(CurrencyMappingFactory.Instance.GetCurrency("GBP"), CurrencyMappingFactory.Instance.GetCurrency("USD"), 0))
+            {
+                prices.AddInterest("VOD", "L");
+                int shown = 0;
+                while (shown < 2 && batches.TryTake(out List<PriceUpdateL1> batch, 10000))
+                {
+                    PriceUpdateL1 update = batch.FirstOrDefault(u => u.Symbol == "VOD");
+                    if (update == null || update.SubscriptionDetails.Status != SubscriptionStatus.Successful)
+                        continue;
+                    Console.WriteLine((shown == 0 ? "VOD snapshot:      " : "VOD update:        ") + "bid " + update.L1.BestBid + ", ask " + update.L1.BestAsk + ", close " + update.L1.ClosingPrice);
+                    shown++;
+                }
+                prices.RemoveInterest("VOD");
+
+                WaitFor(() => pounds.Rate > 0 && pounds.IsRateValid);
+                Console.WriteLine("GBP to USD:        " + pounds.Rate);
+            }
         }
 
         private static void WaitFor(Func<bool> condition)

@@ -57,6 +57,14 @@ namespace CALRIRIX.Business
             _style = style;
         }
 
+        /// <summary>
+        /// The same conversion priced in another style (0 mid, 1 bid, 2 offer).
+        /// </summary>
+        internal CurrencyConversionItem WithStyle(int style)
+        {
+            return new CurrencyConversionItem(_fromCurrency, _toCurrency, _inverted, _currencyExchangeItem, style);
+        }
+
         public string CurrencyId
         {
             get

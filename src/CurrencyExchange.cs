@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using CALRIRIX.Business.Instruments;
 using CALRIRIX.Business.Pricing.Common;
 using CALRIRIX.Business.Pricing.L1;
@@ -352,20 +353,21 @@ namespace CALRIRIX.Business
         }
 
         /// <summary>
-        /// Cached chains are shared between converters. A null return means no path exists among
+        /// Cached chains are shared between converters of the same style; a bid or offer chain is
+        /// built from copies of the items in that style. A null return means no path exists among
         /// the currently known items.
         /// </summary>
         internal CurrencyConversionChain BuildConverter(Currency fromCurrency, Currency toCurrency, int style)
         {
             CurrencyConversionChain currencyConversionChain;
-            string currencyName = Currency.GetName(fromCurrency, toCurrency);
+            string currencyName = Currency.GetName(fromCurrency, toCurrency) + (style == 0 ? string.Empty : "#" + style);
             if (_currencyConversionChains.TryGetValue(currencyName, out currencyConversionChain))
                 return currencyConversionChain;
 
             bool bResult = RecurseConversionChain(
                 fromCurrency,
                 toCurrency,
-                new List<CurrencyConversionItem>(_currencyConverionItems.Values),
+                new List<CurrencyConversionItem>(_currencyConverionItems.Values.Select(item => style == 0 ? item : item.WithStyle(style))),
                 ref currencyConversionChain);
             
             if (!bResult)

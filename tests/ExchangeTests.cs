@@ -55,10 +55,9 @@ namespace CALRIRIX.Business.Tests
             Currency pence = CurrencyMappingFactory.Instance.GetCurrency("GBX");
 
             TickMatrixFactory.GetGeneralMatrix("L", "LSE_FTSE100", pence);
-            LogonFixture.WaitFor(() => TickMatrixDatabase.Instance.GetTickMatrix("LSE_FTSE100") != null);
-            ITickMatrix matrix = TickMatrixFactory.GetGeneralMatrix("L", "LSE_FTSE100", pence);
+            LogonFixture.WaitFor(() => TickMatrixFactory.GetGeneralMatrix("L", "LSE_FTSE100", pence).Increment(60.03m) == 60.1m);
 
-            Assert.Equal(60.1m, matrix.Increment(60.03m));
+            Assert.NotNull(TickMatrixDatabase.Instance.GetTickMatrix("LSE_FTSE100"));
             Assert.Equal(60.05m, _exchanges.GetSegment("L").TickMatrixByCurrency(pence).Increment(60.03m));
         }
 

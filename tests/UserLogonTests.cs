@@ -6,6 +6,7 @@ using Autofac;
 using CALRIRIX.Business.InformationMessages;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.GeneralFunctionLibrary.InstrumentDatabase;
 using CALRIRIX.Messaging;
 using CALRIRIX.StandIns;
 using Xunit;
@@ -15,7 +16,7 @@ namespace CALRIRIX.Business.Tests
     /// <summary>
     /// Logs "jsmith" on once, as the host does: sign-in strings from the user-manager stand-in,
     /// the container from DependencyLoader, then a UserManager that asks for the logon; the
-    /// instrument-server stand-in answers beside it.
+    /// instrument-server and tax-service stand-ins answer beside it.
     /// </summary>
     public sealed class LogonFixture : IDisposable
     {
@@ -23,20 +24,28 @@ namespace CALRIRIX.Business.Tests
         {
             Server = new UserManagerServer();
             Instruments = new InstrumentServer();
+            Prices = new PricingServer();
+            Tax = new TaxServer();
             Assert.True(Server.TrySignIn("jsmith", out string web, out string secom));
             LogonInfo.Instance.WebServiceInfo = web;
             LogonInfo.Instance.SecomInfo = secom;
 
+            // As the host: the environment local instrument data is kept under.
+            InstrumentDatabase.Instance.Environment = "Tests";
             DependencyLoader.Configure().Resolve<IUserDefinitionService>();
             AccountManager.Instance.UpdateEvent += update => { };
             // Built before the logon, as the host builds its services: it asks once logged on.
             ExchangeDefinitionService.Instance();
             Logon = new UserManager(update => { });
             EnsureLoggedOn();
+            // The exchanges (and the order-type requests they start) come in while logged on.
+            WaitFor(() => ExchangeDefinitionService.Instance().DownloadComplete);
         }
 
         public UserManagerServer Server { get; }
         public InstrumentServer Instruments { get; }
+        public PricingServer Prices { get; }
+        public TaxServer Tax { get; }
         public UserManager Logon { get; }
 
         public void EnsureLoggedOn()
@@ -57,7 +66,9 @@ namespace CALRIRIX.Business.Tests
         public void Dispose()
         {
             Logon.Dispose();
+            Tax.Dispose();
             Instruments.Dispose();
+            Prices.Dispose();
             Server.Dispose();
         }
     }

@@ -39,11 +39,11 @@ namespace CALRIRIX.Business.Heartbeat
                 }
                 else
                 {
-                    // Takes the last entry, drops it and recurses, so the value ends at the first
-                    // entry's timestamp: three updates set it from [2], then [1], then [0]. The
-                    // caller's list is left with one element.
-                    LatestTimeStamp = prices[prices.Count - 1].L1.Timestamp;
-                    prices.RemoveAt(prices.Count - 1);
+                    // Takes the first entry, drops it and recurses, so the value ends at the last
+                    // (newest) entry's timestamp: three updates set it from [0], then [1], then
+                    // [2]. The caller's list is left with one element.
+                    LatestTimeStamp = prices[0].L1.Timestamp;
+                    prices.RemoveAt(0);
                     ProcessPrices(prices);  // recursive call
                 }
             }

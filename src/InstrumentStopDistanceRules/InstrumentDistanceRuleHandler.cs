@@ -49,7 +49,7 @@ namespace CALRIRIX.Business.InstrumentStopDistanceRules
             {
                 // For CFD shares on a CFD account the rule size is divided by the lot size, e.g.
                 // 100 with LotSize 10 gives "10". A zero LotSize would throw on the division.
-                if(isCfd && decimal.TryParse(_rule.MinDealSize, out var actualValue))
+                if(isCfd && decimal.TryParse(_rule.MinDealSize, NumberStyles.Number, CultureInfo.InvariantCulture, out var actualValue))
                 {
                     minSize = (actualValue/otc.LotSize).ToString(CultureInfo.InvariantCulture);
                 }
@@ -57,9 +57,7 @@ namespace CALRIRIX.Business.InstrumentStopDistanceRules
 
             text = $"(Min: {minSize} {_rule.MinDealSizeUnit})";
 
-            // Parsing uses the current culture while the value above was written invariant, so the
-            // fallback is taken whenever the two disagree on the decimal separator.
-            if (decimal.TryParse(minSize, out decimal tempIntSize))
+            if (decimal.TryParse(minSize, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal tempIntSize))
             {
                 return new MinDistanceText(tempIntSize, text);
             }

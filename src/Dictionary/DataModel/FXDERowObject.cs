@@ -46,7 +46,7 @@ namespace CALRIRIX.Business.Dictionary.DataModel
             get { return _ask; }
             protected set
             {
-                if (double.IsNaN(_ask) || _ask != value)
+                if (double.IsNaN(_ask) || _ask != Scaler.ScalePrice(Symbol, IsOTC, value, ScaleVal))
                 {
                     var theScaledAsk = Scaler.ScalePrice(Symbol, IsOTC, value, ScaleVal);
                     _ask = theScaledAsk;

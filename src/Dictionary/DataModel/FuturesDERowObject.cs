@@ -62,10 +62,7 @@ namespace CALRIRIX.Business.Dictionary.DataModel
             get { return _high; }
             set
             {
-                // The comparison is against the stored scaled value while the incoming value is
-                // raw, so with a scale other than 1 an unchanged raw price still counts as
-                // changed.
-                if (double.IsNaN(_high) || _high != value)
+                if (double.IsNaN(_high) || _high != Scaler.ScalePrice(Symbol, IsOTC, value, ScaleVal))
                 {
                     _high = Scaler.ScalePrice(Symbol, IsOTC, value, ScaleVal);
                     NotifyPropertyChanged(nameof(High));
@@ -78,7 +75,7 @@ namespace CALRIRIX.Business.Dictionary.DataModel
             get { return _low; }
             set
             {
-                if (double.IsNaN(_low) || _low != value)
+                if (double.IsNaN(_low) || _low != Scaler.ScalePrice(Symbol, IsOTC, value, ScaleVal))
                 {
                     _low = Scaler.ScalePrice(Symbol, IsOTC, value, ScaleVal);
                     NotifyPropertyChanged(nameof(Low));

@@ -122,7 +122,7 @@ namespace CALRIRIX.Business.Dictionary.DataModel
             get { return _high; }
             set
             {
-                if (double.IsNaN(_high) || _high != value)
+                if (double.IsNaN(_high) || _high != Scaler.ScalePrice(Symbol, IsOTC, value, ScaleVal))
                 {
                     // High and low are scaled with the row's symbol, OTC flag and scale factor
                     // before storing.
@@ -137,7 +137,7 @@ namespace CALRIRIX.Business.Dictionary.DataModel
             get { return _low; }
             set
             {
-                if (double.IsNaN(_low) || _low != value)
+                if (double.IsNaN(_low) || _low != Scaler.ScalePrice(Symbol, IsOTC, value, ScaleVal))
                 {
                     _low = Scaler.ScalePrice(Symbol, IsOTC, value, ScaleVal);
                     NotifyParent(nameof(Low));

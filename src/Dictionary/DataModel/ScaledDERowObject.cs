@@ -67,7 +67,7 @@ namespace CALRIRIX.Business.Dictionary.DataModel
             get { return _bid; }
             protected set
             {
-                if (double.IsNaN(_bid) || _bid != value)
+                if (double.IsNaN(_bid) || _bid != Scaler.ScalePrice(Symbol, IsOTC, value, ScaleVal))
                 {
                     var scaledBid = Scaler.ScalePrice(Symbol, IsOTC, value, ScaleVal); 
                     _bid = scaledBid;
@@ -107,7 +107,7 @@ namespace CALRIRIX.Business.Dictionary.DataModel
             get { return _ask; }
             protected set
             {
-                if (double.IsNaN(_ask) || _ask != value)
+                if (double.IsNaN(_ask) || _ask != Scaler.ScalePrice(Symbol, IsOTC, value, ScaleVal))
                 {
                     var scaledAsk = Scaler.ScalePrice(Symbol, IsOTC, value, ScaleVal);
                     _ask = scaledAsk;

@@ -23,7 +23,7 @@ namespace CALRIRIX.Business.Dictionary.DataModel
         public string Name { get; private set; }
         public string Path { get; private set; }
         /// <summary>
-        /// Root the node hangs under when that is not the first chunk of Path; empty otherwise.
+        /// Root the node hangs under, the key of its tree; empty for a root itself.
         /// </summary>
         public string ParentRoot { get; set; }
         /// <summary>

@@ -14,7 +14,8 @@ namespace CALRIRIX.Business.Dictionary.DataModel.DTO
         public string PATH { get; set; }
 
         /// <summary>
-        /// Root the node hangs under when that is not the first chunk of PATH; empty otherwise.
+        /// Root the node hangs under, the key of its tree (the first chunk of PATH); empty for a
+        /// root itself, whose PATH is that key.
         /// </summary>
         [XmlElement("PARENT_ROOT")]
         public string PARENT_ROOT { get; set; }

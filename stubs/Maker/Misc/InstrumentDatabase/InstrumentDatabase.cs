@@ -12,17 +12,17 @@ namespace CALRIRIX.GeneralFunctionLibrary.InstrumentDatabase
         /// Name of the environment (for example UAT or PROD) whose data this machine keeps; local
         /// files are kept apart per environment. Empty when none is configured.
         /// </summary>
-        string Environment { get; }
+        string Environment { get; set; }
     }
 
     /// <summary>
-    /// The process-wide instrument store settings, read from the application settings key
-    /// "Environment".
+    /// The process-wide instrument store settings; the environment is read from the application
+    /// settings key "Environment" unless the host sets it.
     /// </summary>
     public sealed class InstrumentDatabase : IInstrumentDatabase
     {
         private static readonly InstrumentDatabase _instance = new InstrumentDatabase();
-        private readonly string _environment;
+        private string _environment;
 
         private InstrumentDatabase()
         {
@@ -37,6 +37,7 @@ namespace CALRIRIX.GeneralFunctionLibrary.InstrumentDatabase
         public string Environment
         {
             get { return _environment; }
+            set { _environment = value; }
         }
     }
 }
