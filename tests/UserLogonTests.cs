@@ -26,6 +26,7 @@ namespace CALRIRIX.Business.Tests
             Instruments = new InstrumentServer();
             Prices = new PricingServer();
             Tax = new TaxServer();
+            Trades = new TradeServer();
             Assert.True(Server.TrySignIn("jsmith", out string web, out string secom));
             LogonInfo.Instance.WebServiceInfo = web;
             LogonInfo.Instance.SecomInfo = secom;
@@ -46,6 +47,7 @@ namespace CALRIRIX.Business.Tests
         public InstrumentServer Instruments { get; }
         public PricingServer Prices { get; }
         public TaxServer Tax { get; }
+        public TradeServer Trades { get; }
         public UserManager Logon { get; }
 
         public void EnsureLoggedOn()
@@ -67,6 +69,7 @@ namespace CALRIRIX.Business.Tests
         {
             Logon.Dispose();
             Tax.Dispose();
+            Trades.Dispose();
             Instruments.Dispose();
             Prices.Dispose();
             Server.Dispose();

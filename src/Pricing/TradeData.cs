@@ -13,7 +13,8 @@ namespace CALRIRIX.Business.Pricing
     /// Time and sales of one symbol, subscribed through PRAM with PricingRole "2". The snapshot
     /// arrives on TradesSnapshotResponse as FID messages carrying the request's MDReqID, one trade
     /// each (TR, TD, TM, TP, VN, TRDPRC_1, TRDVOL_1, BID, ASK); the one with mtyp "srsp" ends it.
-    /// Each later trade comes as such a message on the feed's group.
+    /// Each later trade comes as such a message on the feed's group. A new snapshot replaces the
+    /// trades held; its trades, like later ones, are handed on by the next update.
     /// </summary>
     public class TradeData : PramRequest, ITradeData
     {
@@ -71,6 +72,9 @@ namespace CALRIRIX.Business.Pricing
                     _snapshot = new InterestHandler(global::CALRIRIX.Business.InterestGroup.TradesSnapshotResponse);
                     _snapshot.UpdateEvent += Snapshot_UpdateEvent;
                 }
+
+                _trades = new List<Trade>();
+                _updateCache = new List<Trade>();
             }
 
             if (!string.IsNullOrEmpty(PricePusher))
@@ -93,7 +97,11 @@ namespace CALRIRIX.Business.Pricing
         {
             if (Msg.TryGet(FidTag.TR, out _))
                 lock (_sync)
-                    AddTrade(new Trade(Symbol, Msg));
+                {
+                    var trade = new Trade(Symbol, Msg);
+                    AddTrade(trade);
+                    _updateCache.Add(trade);
+                }
 
             if (Msg.TryGet(FidTag.MsgType, out var type) && type == SnapshotEnd)
                 SnapshotResponse();

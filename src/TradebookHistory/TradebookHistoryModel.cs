@@ -417,14 +417,14 @@ namespace CALRIRIX.Business.TradebookHistory
                         hasDisplayQty = true;
 
                     // With a display quantity, SizeTotal shows "total \ display", for example
-                    // "1000 \ 100", while SizeTotalValue keeps 1000 for sorting. Without one,
-                    // SizeTotal is reset to "0" even when OrderQty was present.
+                    // "1000 \ 100", while SizeTotalValue keeps 1000 for sorting. Without either,
+                    // SizeTotal is "0".
                     if (hasDisplayQty)
                     {
                         model.SizeTotalValue = ConverStringToDecimal(model.SizeTotal);
                         model.SizeTotal = model.SizeTotal + " \\ " + tempDispQty;
                     }
-                    else
+                    else if (sizeoriginal == null)
                     {
                         model.SizeTotal = "0";
                         model.SizeTotalValue = new decimal();
@@ -602,7 +602,7 @@ namespace CALRIRIX.Business.TradebookHistory
                         // For finished orders that have no order type, the type comes from the
                         // trade report subtype. "OC" means trade report, and any other non-empty
                         // value means off book. "O" also sets the order type literal to off book,
-                        // so MergeType picks it up.
+                        // so MergeType picks it up. A literal of "Trade Report" or "RSP" is the type.
                         switch (hm.Get(FixTag.OrdStatus))
                     {
                         case OrderStatus.Filled:
@@ -623,9 +623,9 @@ namespace CALRIRIX.Business.TradebookHistory
                                             model.OrderTypeLiteral = _channelOffBook;
                                         }
                                     }
-                                    else if (model.OrderTypeLiteral.ToUpper() == _trName.ToUpper()) model.Type = _trName;
-                                    else if (model.OrderTypeLiteral == "RSP") model.Type = model.OrderTypeLiteral;
                                 }
+                                else if (model.OrderTypeLiteral.ToUpper() == _trName.ToUpper()) model.Type = _trName;
+                                else if (model.OrderTypeLiteral == "RSP") model.Type = model.OrderTypeLiteral;
                             }
                             break;
 
@@ -683,11 +683,11 @@ namespace CALRIRIX.Business.TradebookHistory
                             if (AlgorithmicStrategyService.IsNeutralUrgencyOrder(strategyType))
                             {
                                 trade = NeutralUrgencyOrder.GetAlgorithmicTrade(valueStr, strategyType);
-                                if (!String.IsNullOrEmpty(trade.BreachPercent))
+                                if (trade != null && !String.IsNullOrEmpty(trade.BreachPercent))
                                 {
                                     model.AlgoPctBreach = trade.BreachPercent;
                                 }
-                                model.AlgoUrgency = NeutralUrgencyOrder.ConvertUrgencyToString(trade.BreachUrgencyLevel);
+                                if (trade != null) model.AlgoUrgency = NeutralUrgencyOrder.ConvertUrgencyToString(trade.BreachUrgencyLevel);
                             }
                         }
                     }

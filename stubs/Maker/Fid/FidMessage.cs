@@ -10,15 +10,16 @@ namespace CALRIRIX.GeneralFunctionLibrary.Fid
     /// <summary>
     /// A price feed message: an ordered list of field/value pairs. The text form is the field key,
     /// '\x02', the value, '\x01', repeated. A key is the field's four-character code when it has
-    /// one, otherwise its number in decimal. Parsing accepts any of the separators
-    /// GeneralFunctions.CreateFIDMessageDictionary splits on and pairs the tokens as key and value;
+    /// one, otherwise its number in decimal. Parsing accepts the separators
+    /// GeneralFunctions.CreateFIDMessageDictionary splits on but '\x1e' and pairs the tokens as key and value;
     /// a repeated field keeps its first place and takes the later value.
     /// </summary>
     public class FidMessage : IL2Message, IEnumerable<KeyValuePair<FidTag, string>>
     {
         private const char ValueSeparator = '\x02';
         private const char FieldSeparator = '\x01';
-        private static readonly char[] Separators = { '\x01', '\x02', '\x03', '\x04', '\x1f', '\x1e', '\x00', '\n' };
+        // Not '\x1e': it separates the tiers inside a LiquidityLadder value (PriceInSizeConsts).
+        private static readonly char[] Separators = { '\x01', '\x02', '\x03', '\x04', '\x1f', '\x00', '\n' };
 
         private readonly List<FidTag> _order = new List<FidTag>();
         private readonly Dictionary<FidTag, string> _values = new Dictionary<FidTag, string>();

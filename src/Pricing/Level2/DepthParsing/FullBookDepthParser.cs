@@ -67,8 +67,8 @@ namespace CALRIRIX.Business.Pricing.Level2.DepthParsing
             // In two cases size could be empty: MBP Deletethru Entry (279 = 4)The orderId in Tag 1181 should be removed from the book. Size (Tag 271) and Price(Tag 270) should not be populated.   and:  MBO Delete (279 = 2)
             string[] prices = strPrice.Split(new char[] { ',' });
             string[] sizes = strSize.Split(new char[] { ',' });
-            // The three lists are read by the same index, so each must have at least as many
-            // entries as prices.
+            // Sizes are read by the same index as prices, so they must have at least as many
+            // entries; ITEM_ID is required but its values are not read.
             string[] it_ids = strItemId.Split(new char[] { ',' });
 
             Dictionary<string, PriceDepthItemUpdate> updates = null;
@@ -85,9 +85,9 @@ namespace CALRIRIX.Business.Pricing.Level2.DepthParsing
                     history.Remove(prices[idx]);
                     // An empty volume entry leaves the volume unchanged, and only the price may
                     // then be updated.
-                    if (!String.IsNullOrEmpty(it_ids[idx]))
+                    if (!String.IsNullOrEmpty(sizes[idx]))
                     {
-                        long vol = Utils.GetLong(it_ids[idx]);
+                        long vol = Utils.GetLong(sizes[idx]);
                         // A zero volume removes the level, and volTotal drops by the old volume.
                         if (vol == 0)
                         {
@@ -107,9 +107,9 @@ namespace CALRIRIX.Business.Pricing.Level2.DepthParsing
                     }
                     if (actionType != PriceDepthItemUpdateAction.Delete)
                     {
-                        if (!String.IsNullOrEmpty(sizes[idx]))
+                        if (!String.IsNullOrEmpty(prices[idx]))
                         {
-                            double price = Utils.GetDouble(sizes[idx]);
+                            double price = Utils.GetDouble(prices[idx]);
                             if (price != item.Price)
                             {
                                 item.Price = price;
@@ -127,12 +127,12 @@ namespace CALRIRIX.Business.Pricing.Level2.DepthParsing
                 else
                 {
                     // An unknown key with zero volume is ignored rather than created.
-                    long vol = Utils.GetLong(it_ids[idx]);
+                    long vol = Utils.GetLong(sizes[idx]);
                     if (vol != 0)
                     {
                         item = new PriceDepthItem(prices[idx])
                         {
-                            Price = Utils.GetDouble(sizes[idx]),
+                            Price = Utils.GetDouble(prices[idx]),
                             Volume = vol
                         };
                         volTotal += vol;

@@ -1,0 +1,312 @@
+// Stand-in for the trade server (not available here): the trade book's orders from stubs/data/orders.xml,
+// for the users and accounts in stubs/data/users.xml.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+
+namespace CALRIRIX.StandIns
+{
+    /// <summary>
+    /// The trade server (TradeSvr), for the trade book. Requests name the user by Account: the
+    /// user's main account stands for all its accounts, other accounts (comma separated) for
+    /// themselves.
+    /// - Orders of a day (35=AF with TradeDate) and history pages (35=AF with StartDate/EndDate,
+    ///   list filters Account, OrdType, SecurityID, Symbol, SenderCompID, Side, OrdStatus,
+    ///   ExcludeOrdStatus, and LastUpdateTime to continue after) are answered on the request's
+    ///   group in one bulk message (char 5 separated, led by two): an execution report (35=8) per
+    ///   order, each with the request's MassStatusReqID, the last with LastMsgSeqNumProcessed=Y; an
+    ///   empty answer is one 35=AF with only the marker. A history page holds PageSize orders by
+    ///   time; when more follow, its last message has LastRptRequested=N and LastUpdateTime.
+    /// - Trades of an order (35=AD with ClOrdID): a bulk message of trade reports (35=AE,
+    ///   LastFragment=Y), then the end (LastMsgSeqNumProcessed=Y).
+    /// - Cancel (35=F, OrigClientOrderID): a working order of the user is cancelled: 35=8
+    ///   OrdStatus=4 with the cancel's ClOrdID on the request's group, and the order's new
+    ///   execution report broadcast on AllBlotterOrders; otherwise 35=9 with the reason in Text.
+    /// - Fill: a live fill of an order held, broadcast as its execution report on AllBlotterOrders.
+    /// </summary>
+    public class TradeServer : StandInServer
+    {
+        public const string Name = "TradeSvr";
+        public const string OrderBroadcastGroup = "AllBlotterOrders";
+        public const int PageSize = 3;
+
+        private const char RecordSeparator = (char)5;
+        private const string LocalTimeFormat = "HH:mm:ss";
+
+        private readonly XElement _users;
+        private readonly List<Dictionary<FixTag, string>> _orders = new List<Dictionary<FixTag, string>>();
+        private readonly Dictionary<string, List<Dictionary<FixTag, string>>> _trades = new Dictionary<string, List<Dictionary<FixTag, string>>>();
+        private readonly Dictionary<string, DateTime> _times = new Dictionary<string, DateTime>();
+        private readonly object _sync = new object();
+        private int _execIds;
+
+        public TradeServer() : base(Name)
+        {
+            _users = XElement.Load(DataFile("users.xml"));
+            foreach (XElement o in XElement.Load(DataFile("orders.xml")).Elements("Order"))
+            {
+                DateTime day = DateTime.Today.AddDays((int)o.Attribute("Day"));
+                var order = Fields(o);
+                string id = order[FixTag.ClOrdID];
+                _orders.Add(order);
+                _times[id] = LocalTime(day, (string)o.Attribute("Time"));
+                _trades[id] = o.Elements("Trade").Select(t =>
+                {
+                    var trade = Fields(t);
+                    trade[FixTag.TransactTime] = FixValueConvert.From(LocalTime(day, (string)t.Attribute("Time")).ToUniversalTime());
+                    return trade;
+                }).ToList();
+            }
+        }
+
+        private static Dictionary<FixTag, string> Fields(XElement element)
+        {
+            var fields = new Dictionary<FixTag, string>();
+            foreach (XAttribute a in element.Attributes())
+                if (Enum.TryParse(a.Name.LocalName, out FixTag tag))
+                    fields[tag] = a.Value;
+            return fields;
+        }
+
+        private static DateTime LocalTime(DateTime day, string time)
+        {
+            return day + DateTime.ParseExact(time, LocalTimeFormat, CultureInfo.InvariantCulture).TimeOfDay;
+        }
+
+        protected override void OnMessage(string text, string replyGroup)
+        {
+            var request = new FixMessage(text);
+            switch (request.Get(FixTag.MsgType))
+            {
+                case "AF":
+                    if (request.Exists(FixTag.TradeDate))
+                        AnswerDay(request, replyGroup);
+                    else
+                        AnswerHistory(request, replyGroup);
+                    break;
+                case "AD":
+                    AnswerTrades(request, replyGroup);
+                    break;
+                case "F":
+                    AnswerCancel(request, replyGroup);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The accounts a request's Account names: all of a user's for its main account.
+        /// </summary>
+        private HashSet<string> Accounts(FixMessage request)
+        {
+            string account = request.Get(FixTag.Account) ?? string.Empty;
+            XElement user = _users.Elements("User").FirstOrDefault(u => (string)u.Attribute("Account") == account);
+            IEnumerable<string> accounts = user != null
+                ? user.Elements("Account").Select(a => (string)a.Attribute("ID"))
+                : account.Split(',').Where(a => _users.Elements("User").Elements("Account").Any(e => (string)e.Attribute("ID") == a));
+            return new HashSet<string>(accounts);
+        }
+
+        private void AnswerDay(FixMessage request, string replyGroup)
+        {
+            var accounts = Accounts(request);
+            string date = request.Get(FixTag.TradeDate);
+            List<FixMessage> reports;
+            lock (_sync)
+                reports = _orders.Where(o => accounts.Contains(o[FixTag.Account]) && _times[o[FixTag.ClOrdID]].ToString("yyyyMMdd", CultureInfo.InvariantCulture) == date)
+                    .OrderBy(o => _times[o[FixTag.ClOrdID]]).Select(ExecutionReport).ToList();
+            SendBulk(replyGroup, request.Get(FixTag.MassStatusReqID), reports, null);
+        }
+
+        private void AnswerHistory(FixMessage request, string replyGroup)
+        {
+            var accounts = Accounts(request);
+            DateTime from = ParseUtc(request.Get(FixTag.StartDate)) ?? DateTime.MinValue;
+            DateTime to = ParseUtc(request.Get(FixTag.EndDate)) ?? DateTime.MaxValue;
+            DateTime after = ParseUtc(request.Get(FixTag.LastUpdateTime)) ?? DateTime.MinValue;
+            var filters = new[] { FixTag.OrdType, FixTag.SecurityID, FixTag.Symbol, FixTag.SenderCompID, FixTag.Side, FixTag.OrdStatus }
+                .Where(request.Exists).ToDictionary(t => t, t => request.Get(t).Split(','));
+            string[] excluded = request.Exists(FixTag.ExcludeOrdStatus) ? request.Get(FixTag.ExcludeOrdStatus).Split(',') : new string[0];
+
+            List<Dictionary<FixTag, string>> found;
+            lock (_sync)
+                found = _orders.Where(o =>
+                {
+                    DateTime time = _times[o[FixTag.ClOrdID]].ToUniversalTime();
+                    return accounts.Contains(o[FixTag.Account]) && time >= from && time <= to && time > after
+                        && filters.All(f => o.TryGetValue(f.Key, out string v) && f.Value.Contains(v))
+                        && !excluded.Contains(o[FixTag.OrdStatus]);
+                }).OrderBy(o => _times[o[FixTag.ClOrdID]]).ToList();
+
+            var page = found.Take(PageSize).ToList();
+            string more = found.Count > PageSize ? FixValueConvert.From(_times[page.Last()[FixTag.ClOrdID]].ToUniversalTime()) : null;
+            List<FixMessage> reports;
+            lock (_sync)
+                reports = page.Select(ExecutionReport).ToList();
+            SendBulk(replyGroup, request.Get(FixTag.MassStatusReqID), reports, more);
+        }
+
+        private void AnswerTrades(FixMessage request, string replyGroup)
+        {
+            var accounts = Accounts(request);
+            string id = request.Get(FixTag.ClOrdID) ?? string.Empty;
+            var reports = new List<FixMessage>();
+            lock (_sync)
+            {
+                var order = Find(id);
+                if (order != null && accounts.Contains(order[FixTag.Account]))
+                    foreach (var trade in _trades[id])
+                    {
+                        var report = new FixMessage();
+                        report.Set(FixTag.MsgType, "AE");
+                        report.Set(FixTag.ClOrdID, id);
+                        report.Set(FixTag.Symbol, order[FixTag.Symbol]);
+                        report.Set(FixTag.Side, order[FixTag.Side]);
+                        foreach (var field in trade)
+                            report.Set(field.Key, field.Value);
+                        report.Set(FixTag.LastFragment, "Y");
+                        reports.Add(report);
+                    }
+            }
+            var end = new FixMessage();
+            end.Set(FixTag.MsgType, "AE");
+            end.Set(FixTag.ClOrdID, id);
+            reports.Add(end);
+            SendBulk(replyGroup, request.Get(FixTag.MassStatusReqID), reports, null);
+        }
+
+        private void AnswerCancel(FixMessage request, string replyGroup)
+        {
+            var accounts = Accounts(request);
+            string id = request.Get(FixTag.OrigClientOrderID) ?? string.Empty;
+            FixMessage reply;
+            FixMessage cancelled = null;
+            lock (_sync)
+            {
+                var order = Find(id);
+                string reason = order == null || !accounts.Contains(order[FixTag.Account]) ? "Unknown order"
+                    : !IsWorking(order) ? "Order not working"
+                    : null;
+                if (reason == null)
+                {
+                    order[FixTag.OrdStatus] = "4";
+                    order[FixTag.LeavesQty] = "0";
+                    _times[id] = DateTime.Now;
+                    cancelled = ExecutionReport(order);
+                    reply = ExecutionReport(order);
+                }
+                else
+                {
+                    reply = new FixMessage();
+                    reply.Set(FixTag.MsgType, "9");
+                    reply.Set(FixTag.OrdStatus, order == null ? "8" : order[FixTag.OrdStatus]);
+                    reply.Set(FixTag.Text, reason);
+                }
+            }
+            reply.Set(FixTag.ClOrdID, request.Get(FixTag.ClOrdID));
+            reply.Set(FixTag.OrigClientOrderID, id);
+            Reply(replyGroup, reply);
+            if (cancelled != null)
+                Broadcast(OrderBroadcastGroup, cancelled.ToString());
+        }
+
+        /// <summary>
+        /// Fills quantity of a working order at its price and broadcasts its execution report on
+        /// AllBlotterOrders (status 1 while size is left, else 2). False for an order not held or
+        /// not working.
+        /// </summary>
+        public bool Fill(string clientOrderId, decimal quantity)
+        {
+            FixMessage report;
+            lock (_sync)
+            {
+                var order = Find(clientOrderId);
+                if (order == null || !IsWorking(order) || quantity <= 0)
+                    return false;
+
+                decimal size = Number(order[FixTag.OrderQty]);
+                decimal before = Number(order[FixTag.CumQty]);
+                decimal filled = Math.Min(size, before + quantity);
+                decimal price = Number(order[FixTag.Price]);
+                decimal average = (Number(order[FixTag.AvgPx]) * before + price * (filled - before)) / filled;
+                order[FixTag.CumQty] = filled.ToString(CultureInfo.InvariantCulture);
+                order[FixTag.LeavesQty] = (size - filled).ToString(CultureInfo.InvariantCulture);
+                order[FixTag.AvgPx] = Math.Round(average, 6).ToString(CultureInfo.InvariantCulture);
+                order[FixTag.OrdStatus] = filled < size ? "1" : "2";
+                _times[clientOrderId] = DateTime.Now;
+                report = ExecutionReport(order);
+                report.Set(FixTag.LAST_QUANTITY, (filled - before).ToString(CultureInfo.InvariantCulture));
+                report.Set(FixTag.LAST_PRICE, order[FixTag.Price]);
+            }
+            Broadcast(OrderBroadcastGroup, report.ToString());
+            return true;
+        }
+
+        private Dictionary<FixTag, string> Find(string clientOrderId)
+        {
+            return _orders.FirstOrDefault(o => o[FixTag.ClOrdID] == clientOrderId);
+        }
+
+        private static bool IsWorking(Dictionary<FixTag, string> order)
+        {
+            return order[FixTag.OrdStatus] == "0" || order[FixTag.OrdStatus] == "1";
+        }
+
+        private static decimal Number(string value)
+        {
+            return decimal.Parse(value, CultureInfo.InvariantCulture);
+        }
+
+        private static DateTime? ParseUtc(string value)
+        {
+            return DateTime.TryParseExact(value, "yyyyMMdd-HH:mm:ss.fff", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime time)
+                ? time : (DateTime?)null;
+        }
+
+        private FixMessage ExecutionReport(Dictionary<FixTag, string> order)
+        {
+            var report = new FixMessage();
+            report.Set(FixTag.MsgType, "8");
+            foreach (var field in order)
+                report.Set(field.Key, field.Value);
+            report.Set(FixTag.ExecID, "X" + (++_execIds).ToString(CultureInfo.InvariantCulture));
+            report.Set(FixTag.TransactTime, FixValueConvert.From(_times[order[FixTag.ClOrdID]].ToUniversalTime()));
+            return report;
+        }
+
+        /// <summary>
+        /// One bulk message: the reports with the request's id, the last marked as the end (and,
+        /// when more pages follow, with where to continue).
+        /// </summary>
+        private void SendBulk(string replyGroup, string requestId, List<FixMessage> reports, string moreAfter)
+        {
+            if (reports.Count == 0)
+            {
+                var empty = new FixMessage();
+                empty.Set(FixTag.MsgType, "AF");
+                reports.Add(empty);
+            }
+            var last = reports[reports.Count - 1];
+            last.Set(FixTag.LastMsgSeqNumProcessed, "Y");
+            if (moreAfter != null)
+            {
+                last.Set(FixTag.LastRptRequested, "N");
+                last.Set(FixTag.LastUpdateTime, moreAfter);
+            }
+
+            var bulk = new StringBuilder();
+            bulk.Append(RecordSeparator).Append(RecordSeparator);
+            for (int i = 0; i < reports.Count; i++)
+            {
+                reports[i].Set(FixTag.MassStatusReqID, requestId);
+                if (i > 0)
+                    bulk.Append(RecordSeparator);
+                bulk.Append(reports[i]);
+            }
+            Broadcast(replyGroup, bulk.ToString());
+        }
+    }
+}
