@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.Diagnostics;
 using System.Threading;
@@ -14,9 +15,17 @@ using CALRIRIX.Business.InstrumentProviderService;
 using CALRIRIX.Business.InstrumentDistanceRules;
 using CALRIRIX.Business.InstrumentStopDistanceRules;
 using CALRIRIX.Business.Pricing.Common;
+using CALRIRIX.Business.Alerts;
 using CALRIRIX.Business.Pricing.L1;
+using CALRIRIX.Business.Pricing.L1.Tier;
+using CALRIRIX.Business.Pricing.Level2;
+using CALRIRIX.Business.Pricing.Trades;
+using CALRIRIX.Business.QuoteView;
+using CALRIRIX.Business.TradeBook;
+using CALRIRIX.Business.TradeBook.DataModel;
 using CALRIRIX.Business.Instruments;
 using CALRIRIX.GeneralFunctionLibrary;
+using TradeDirection = CALRIRIX.GeneralFunctionLibrary.EnumTypes.TradeDirection;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.GeneralFunctionLibrary.InstrumentDatabase;
 using CALRIRIX.Business.TickMatricies.Core;
@@ -40,6 +49,7 @@ namespace CALRIRIX.Example
             using (new RestServer())
             using (new PricingServer(1000))
             using (new TaxServer())
+            using (new TradeServer())
             {
                 // The host's sign-in gives the logon strings it hands the library.
                 if (!userManagerServer.TrySignIn(userName, out string webServiceInfo, out string secomInfo))
@@ -84,6 +94,7 @@ namespace CALRIRIX.Example
                     ShowDictionary();
                     ShowIndicesAndClearingAccounts();
                     ShowPrices();
+                    ShowTradeBook();
 
                     userManagerServer.SendDashboardMessage("Markets open at 08:00");
                     userManagerServer.LogOff(userName);
@@ -262,6 +273,74 @@ namespace CALRIRIX.Example
                 WaitFor(() => pounds.Rate > 0 && pounds.IsRateValid);
                 Console.WriteLine("GBP to USD:        " + pounds.Rate);
             }
+
+            var books = new BlockingCollection<List<PriceUpdateL2>>();
+            var depth = new PriceHandlerL2(batch => books.Add(batch));
+            depth.AddInterest("VOD", "L");
+            if (books.TryTake(out List<PriceUpdateL2> depthBatch, 10000))
+            {
+                PriceUpdateL2 book = depthBatch.First();
+                Console.WriteLine("VOD depth:         " + string.Join(", ", book.Bids.Select(b => b.Item.Price + " x " + b.Item.Volume)) + " / " + string.Join(", ", book.Asks.Select(a => a.Item.Price + " x " + a.Item.Volume)));
+            }
+            depth.RemoveInterest("VOD");
+            depth.Dispose();
+
+            var tradeBatches = new BlockingCollection<List<TradeUpdate>>();
+            using (var trades = new TradeHandler(batch => tradeBatches.Add(batch)))
+            {
+                trades.AddInterest("VOD", "L");
+                if (tradeBatches.TryTake(out List<TradeUpdate> tradeBatch, 10000))
+                    foreach (Trade trade in tradeBatch.SelectMany(u => u.Trades).Take(1))
+                        Console.WriteLine("VOD trade:         " + trade.Volume + " at " + trade.Price + " (" + trade.Type + ", " + trade.Venue + ")");
+                trades.RemoveInterest("VOD");
+            }
+
+            using (var ladder = new PriceHandlerL1(batch => { }))
+            {
+                ladder.AddInterest("VOD.DFB", "OTC");
+                IPriceInSizeService tiers = PriceInSizeService.Instance(InstrumentDefinitionService.Instance);
+                WaitFor(() => tiers.PriceInSizeEnabled("GBP", "VOD.DFB"));
+                TierModel tier = tiers.GetTierByQuantity(TradeDirection.Buy, 6000m, "GBP", "VOD.DFB");
+                Console.WriteLine("VOD.DFB 6000 buy:  tier " + tier?.Tier + ", " + tier?.Bid + " / " + tier?.Ask);
+                ladder.RemoveInterest("VOD.DFB");
+            }
+
+            // A price alert; its action flashes the host's toolbar (a sound needs a sound device).
+            var alert = new Alert("VOD", "L", AlertableField.Bid, AlertCondition.BigEquals, 72.52);
+            alert.Actions.Add(new UniversalLauncherAction(UniversalLauncherAction.LauncherAction.Flash));
+            bool alerted = false;
+            alert.Triggered += (sender, e) => alerted = true;
+            AlertsManager.Instance.Alerts.Add(alert);
+            WaitFor(() => alerted);
+            Console.WriteLine("Alert:             VOD bid >= 72.52 fired " + alerted);
+            AlertsManager.Instance.Alerts.Remove(alert);
+
+            var quotes = new QuoteViewService<QuoteViewCommsMockStrategy>();
+            quotes.OnResponseReceived += (sender, e) => Console.WriteLine("Quote view:        " + e.Value.Count + " cells, " + e.Value.Count(q => q.Active) + " prices");
+            quotes.SendRequest();
+            quotes.StopComms();
+        }
+
+        /// <summary>
+        /// Today's orders from the trade server, one order's line, and a filter over them.
+        /// </summary>
+        private static void ShowTradeBook()
+        {
+            var book = CALRIRIX.Business.TradeBook.TradeBook.Instance;
+            book.Start(null);
+            WaitFor(() => book.IsTodayDataReady);
+            TradeBookDataSet.OrdersDataTable orders = book.DataSet.Orders;
+            Console.WriteLine("Trade book:        " + orders.Rows.Count + " orders today");
+            if (orders.Rows.Count > 0)
+            {
+                TradeBookDataSet.OrdersRow row = orders[0];
+                Console.WriteLine("First order:       " + row.ClientOrderId + " " + row[TradeBookDataSet.OrdersDataTable.EColumns.v_Buy_Sell.ToString()] + " " + row[TradeBookDataSet.OrdersDataTable.EColumns.inv_Size.ToString()] + " " + row[TradeBookDataSet.OrdersDataTable.EColumns.v_Symbol.ToString()] + " @ " + row[TradeBookDataSet.OrdersDataTable.EColumns.inv_Price.ToString()]);
+            }
+            var filter = new ANDCondition();
+            filter.Conditions.Add(new SymbolCondition(SelectionType.Custom, "VOD"));
+            filter.Conditions.Add(new StatusCondition(SelectionType.Custom, OrderStatusName.STATUS_NEW));
+            Console.WriteLine("Working VOD:       " + new DataView(orders) { RowFilter = filter.ToSQL() }.Count + " orders (" + filter.ToSQL() + ")");
+            book.Stop();
         }
 
         private static void WaitFor(Func<bool> condition)
