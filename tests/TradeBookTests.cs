@@ -189,5 +189,24 @@ namespace CALRIRIX.Business.Tests
             Assert.False(refused.Success);
             Assert.Equal("Order not working", refused.Reason);
         }
+
+        [Fact]
+        public void PriceRepositoryPassesOnTouchPricesOnlyWhileEnabled()
+        {
+            using (var prices = new PriceRepository())
+            {
+                var changed = new BlockingCollection<List<SymbolPrice>>();
+                prices.SymbolPriceChanged += symbols => changed.Add(symbols);
+
+                SymbolPrice vod = prices.AddInterest("VOD", "L");
+                Assert.False(vod.IsSubscribed);
+
+                prices.EnablePriceUpdates = true;
+                Assert.True(changed.TryTake(out List<SymbolPrice> update, 10000));
+                Assert.Same(vod, update.Single());
+                Assert.InRange(vod.BidPrice, 72.50m, 72.52m);
+                Assert.Equal(0.06m, vod.AskPrice - vod.BidPrice);
+            }
+        }
     }
 }
