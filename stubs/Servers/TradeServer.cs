@@ -28,7 +28,7 @@ namespace CALRIRIX.StandIns
     ///   execution report broadcast on AllBlotterOrders; otherwise 35=9 with the reason in Text.
     /// - Fill: a live fill of an order held, broadcast as its execution report on AllBlotterOrders.
     /// </summary>
-    public class TradeServer : StandInServer
+    public partial class TradeServer : StandInServer
     {
         public const string Name = "TradeSvr";
         public const string OrderBroadcastGroup = "AllBlotterOrders";
@@ -94,8 +94,22 @@ namespace CALRIRIX.StandIns
                 case "F":
                     AnswerCancel(request, replyGroup);
                     break;
+                default:
+                    OnOrderMessage(request, replyGroup);
+                    OnAlgoOrHedgeMessage(request, replyGroup);
+                    break;
             }
         }
+
+        /// <summary>
+        /// New orders, amends and the other order-entry messages (TradeServer.Orders.cs).
+        /// </summary>
+        partial void OnOrderMessage(FixMessage request, string replyGroup);
+
+        /// <summary>
+        /// Algorithmic orders, RSP quotes and exposure-hedge messages (TradeServer.Algos.cs).
+        /// </summary>
+        partial void OnAlgoOrHedgeMessage(FixMessage request, string replyGroup);
 
         /// <summary>
         /// The accounts a request's Account names: all of a user's for its main account.
