@@ -27,6 +27,9 @@ namespace CALRIRIX.Business.Tests
             Prices = new PricingServer();
             Tax = new TaxServer();
             Trades = new TradeServer();
+            Figures = new StreamingFiguresServer();
+            Rest = new RestServer(0);
+            Positions = new PositionKeeperServer();
             Assert.True(Server.TrySignIn("jsmith", out string web, out string secom));
             LogonInfo.Instance.WebServiceInfo = web;
             LogonInfo.Instance.SecomInfo = secom;
@@ -48,6 +51,9 @@ namespace CALRIRIX.Business.Tests
         public PricingServer Prices { get; }
         public TaxServer Tax { get; }
         public TradeServer Trades { get; }
+        public StreamingFiguresServer Figures { get; }
+        public RestServer Rest { get; }
+        public PositionKeeperServer Positions { get; }
         public UserManager Logon { get; }
 
         public void EnsureLoggedOn()
@@ -70,6 +76,9 @@ namespace CALRIRIX.Business.Tests
             Logon.Dispose();
             Tax.Dispose();
             Trades.Dispose();
+            Figures.Dispose();
+            Rest.Dispose();
+            Positions.Dispose();
             Instruments.Dispose();
             Prices.Dispose();
             Server.Dispose();

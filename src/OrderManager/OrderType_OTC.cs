@@ -59,8 +59,8 @@ namespace CALRIRIX.Business.OrderManager
             Msg.Set(FixTag.Price, (Price / Convert.ToDouble(scaleFactor)).ToString(CultureInfo.InvariantCulture));
             base.ProcessFixMessage(ref Msg, Def);
             // Set after the base call on purpose, so that it overwrites the exchange ID the base
-            // writes to SenderCompID.
-            Msg.Set(FixTag.SenderCompID, "XCON_TRADING"); //Export broker check on vanilla form mandates field only for these exchanges.
+            // writes to TargetCompID.
+            Msg.Set(FixTag.TargetCompID, "XCON_TRADING"); //Export broker check on vanilla form mandates field only for these exchanges.
         }
         internal override void ProcessOrder(IOrder orgOrder)
         {

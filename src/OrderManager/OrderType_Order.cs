@@ -55,8 +55,8 @@ namespace CALRIRIX.Business.OrderManager
 
         internal override void ProcessFixMessage(ref FixMessage Msg, InstrumentDefinitionClass Def)
         {
-            // tag 56 SenderCompID
-            Msg.Set(FixTag.SenderCompID, Def.Exchange.ExchangeID);
+            // tag 56 TargetCompID
+            Msg.Set(FixTag.TargetCompID, Def.Exchange.ExchangeID);
 
             // Only known prices are written. A NaN bid or offer leaves tags 133 and 132 absent
             // instead of sending the text "NaN".

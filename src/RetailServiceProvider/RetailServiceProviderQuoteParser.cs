@@ -119,10 +119,8 @@ namespace CALRIRIX.Business.RetailServiceProvider
                     op = 0;
                 }
 
-                long os;
-                // Offer size is parsed as a whole number, unlike bid size, so a fractional value
-                // such as "1.5" fails and becomes 0.
-                if (!long.TryParse(offerSize, NumberStyles.Any, CultureInfo.InvariantCulture, out os))
+                decimal os;
+                if (!decimal.TryParse(offerSize, NumberStyles.Any, CultureInfo.InvariantCulture, out os))
                 {
                     os = 0;
                 }

@@ -82,8 +82,8 @@ namespace CALRIRIX.Business.SharesCharges
                     {
                         _interestedExternalParties[epic] = callback;                                                
                     }
-                    // Only the latest account and symbol are kept, so a reply is matched only if
-                    // it belongs to the most recent request of either kind; replies to older
+                    // Only the latest commission request's account and symbol are kept, so a
+                    // reply is matched only if it belongs to that request; replies to older
                     // requests are ignored.
                     _account = account;
                     _symbol = epic;
@@ -115,8 +115,8 @@ namespace CALRIRIX.Business.SharesCharges
             if (string.IsNullOrEmpty(account))
                 return;
 
-            // Same as the commission overload, but the callback goes to the charges table and the
-            // message type is "Utc2".
+            // Same as the commission overload, but the callback goes to the charges table, the
+            // request is kept apart from the commission one and the message type is "Utc2".
             using (var interestedExternalTimedLock = new TimedAccessLock<object>(_interestedExternalPartiesLock, 3000))
             {
                 if (interestedExternalTimedLock.LockSuccessful)
@@ -129,8 +129,8 @@ namespace CALRIRIX.Business.SharesCharges
                     {
                         _interestedExternalPartiesCharges[epic] = callback;
                     }
-                    _account = account;
-                    _symbol = epic;
+                    _chargesAccount = account;
+                    _chargesSymbol = epic;
 
                     ThreadPool.UnsafeQueueUserWorkItem(a => SendMessage(account, epic, size, direction, price, currency, channel, executionType, MessageTypeCommissions2), null);
                 }
@@ -148,8 +148,12 @@ namespace CALRIRIX.Business.SharesCharges
             try
             {
                 //Generate unique ReqID
-                _refId = string.Format("{0}{1}{2}{3}{4}{5}{6}{7}", account, DateTime.Today.Year, DateTime.Today.Month, DateTime.Today.Day, DateTime.Now.ToUniversalTime().Hour,
+                string refId = string.Format("{0}{1}{2}{3}{4}{5}{6}{7}", account, DateTime.Today.Year, DateTime.Today.Month, DateTime.Today.Day, DateTime.Now.ToUniversalTime().Hour,
                 DateTime.Now.ToUniversalTime().Minute, DateTime.Now.ToUniversalTime().Second, DateTime.Now.ToUniversalTime().Millisecond);
+                if (messageType == MessageTypeCommissions)
+                    _refId = refId;
+                else
+                    _chargesRefId = refId;
 
                 var quoteMessage = new FixMessage();
                 quoteMessage.Set(FixTag.MessageType, messageType);// "Utc" for commission values
@@ -161,7 +165,7 @@ namespace CALRIRIX.Business.SharesCharges
                 quoteMessage.Set(FixTag.Price, price);//Price that we are pricing for
                 quoteMessage.Set(FixTag.RequestChannel, channel);
                 quoteMessage.Set(FixTag.Currency, currency);
-                quoteMessage.Set(FixTag.RefReqId, _refId); //Unique ReqID (see above)
+                quoteMessage.Set(FixTag.RefReqId, refId); //Unique ReqID (see above)
                 quoteMessage.Set(FixTag.ExecutionType, executionType);
                 quoteMessage.Set(FixTag.SenderCompId, _userManager.L2UserName);
 
@@ -223,7 +227,7 @@ namespace CALRIRIX.Business.SharesCharges
                                     }
                                     else if(msgtype == MessageTypeCommissions2)
                                     {
-                                        if (account == _account && symbol == _symbol && refId == _refId)
+                                        if (account == _chargesAccount && symbol == _chargesSymbol && refId == _chargesRefId)
                                         {
                                             if (Logger.IsDebugEnabled())
                                             {
@@ -231,7 +235,7 @@ namespace CALRIRIX.Business.SharesCharges
                                             }
                                             var commissionCharges = ChargesFactory.BuildDynamicCommissonValues(response);
 
-                                            NotifyInterestedPartiesForEpicCharges(_symbol, commissionCharges);
+                                            NotifyInterestedPartiesForEpicCharges(_chargesSymbol, commissionCharges);
                                         }
 
                                     }
@@ -284,6 +288,9 @@ namespace CALRIRIX.Business.SharesCharges
         private string _account;
         private string _symbol;
         private string _refId;
+        private string _chargesAccount;
+        private string _chargesSymbol;
+        private string _chargesRefId;
 
         /// <summary>
         /// The finalizer path does nothing beyond setting the flag; unsubscribing and disposing the

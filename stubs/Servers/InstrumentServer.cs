@@ -45,6 +45,9 @@ namespace CALRIRIX.StandIns
         protected override void OnMessage(string text, string replyGroup)
         {
             var request = new FixMessage(text);
+            // The account services (tiered margins, commission, party details) check their own users.
+            if (AccountServicesServer.Answer(this, request, replyGroup))
+                return;
             if (!_users.Contains(request.Get(FixTag.SenderCompID) ?? string.Empty))
                 return;
 

@@ -1,6 +1,7 @@
 // Stand-in for the REST servers (the instrument REST service and the trade capture REST service; not
 // available here): an HTTP server on 127.0.0.1 that answers from stubs/data/instruments.xml,
-// tradecapture.xml and vanillaoptions.xml, and keeps the trade reports it is sent in memory.
+// tradecapture.xml, vanillaoptions.xml and users.xml with restlogins.xml, and keeps the trade
+// reports it is sent in memory.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -22,6 +23,7 @@ namespace CALRIRIX.StandIns
     /// The REST servers the library reaches through RestSharp (the app settings
     /// InstrumentRestServerURL and TradeCaptureRestServerURL point at BaseUrl):
     /// <list type="bullet">
+    /// <item>GET session/encryptionKey and POST session: the session login (RestServer.Session.cs);</item>
     /// <item>GET instruments?identifier=&amp;type= : one InstrumentProtobufDefinition (the instrument
     /// and its alternate), 404 when no instrument has that identifier;</item>
     /// <item>GET instruments/search?query=&amp;limit=[&amp;exchanges=A,B] and
@@ -35,7 +37,7 @@ namespace CALRIRIX.StandIns
     /// object of code and description).</item>
     /// </list>
     /// </summary>
-    public class RestServer : IDisposable
+    public partial class RestServer : IDisposable
     {
         public const int DefaultPort = 18431;
         public const string DefaultUrl = "http://127.0.0.1:18431/";
@@ -58,8 +60,20 @@ namespace CALRIRIX.StandIns
         {
         }
 
-        public RestServer(int port) : this("http://127.0.0.1:" + port.ToString(CultureInfo.InvariantCulture) + "/")
+        /// <summary>
+        /// Listens on the port; 0 takes a free one (so runs side by side do not meet).
+        /// </summary>
+        public RestServer(int port) : this("http://127.0.0.1:" + (port == 0 ? FreePort() : port).ToString(CultureInfo.InvariantCulture) + "/")
         {
+        }
+
+        private static int FreePort()
+        {
+            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         /// <summary>
@@ -164,7 +178,11 @@ namespace CALRIRIX.StandIns
             string method = request.HttpMethod;
             string route = string.Join("/", parts.Take(3)).ToLowerInvariant();
 
-            if (parts.Length == 1 && parts[0] == "instruments" && method == "GET")
+            if (route == "session" && parts.Length == 1 && method == "POST")
+                LogIn(request, reply);
+            else if (route == "session/encryptionkey" && parts.Length == 2 && method == "GET")
+                SendJson(reply, new { encryptionKey = Convert.ToBase64String(PublicKey), timeStamp = _keyTimeStamp });
+            else if (parts.Length == 1 && parts[0] == "instruments" && method == "GET")
                 GetInstrument(request, reply);
             else if (route == "instruments/search" && parts.Length == 2 && method == "GET")
                 Search(request, reply);

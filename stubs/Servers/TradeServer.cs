@@ -24,9 +24,10 @@ namespace CALRIRIX.StandIns
     /// - Trades of an order (35=AD with ClOrdID): a bulk message of trade reports (35=AE,
     ///   LastFragment=Y), then the end (LastMsgSeqNumProcessed=Y).
     /// - Cancel (35=F, OrigClientOrderID): a working order of the user is cancelled: 35=8
-    ///   OrdStatus=4 with the cancel's ClOrdID on the request's group, and the order's new
+    ///   ExecType=4 OrdStatus=4 with the cancel's ClOrdID on the request's group, and the order's new
     ///   execution report broadcast on AllBlotterOrders; otherwise 35=9 with the reason in Text.
     /// - Fill: a live fill of an order held, broadcast as its execution report on AllBlotterOrders.
+    /// New orders, amends, order lists and cap checks: TradeServer.Orders.cs.
     /// </summary>
     public partial class TradeServer : StandInServer
     {
@@ -210,7 +211,9 @@ namespace CALRIRIX.StandIns
                     order[FixTag.LeavesQty] = "0";
                     _times[id] = DateTime.Now;
                     cancelled = ExecutionReport(order);
+                    cancelled.Set(FixTag.ExecType, "4");
                     reply = ExecutionReport(order);
+                    reply.Set(FixTag.ExecType, "4");
                 }
                 else
                 {
@@ -241,22 +244,32 @@ namespace CALRIRIX.StandIns
                 if (order == null || !IsWorking(order) || quantity <= 0)
                     return false;
 
-                decimal size = Number(order[FixTag.OrderQty]);
-                decimal before = Number(order[FixTag.CumQty]);
-                decimal filled = Math.Min(size, before + quantity);
-                decimal price = Number(order[FixTag.Price]);
-                decimal average = (Number(order[FixTag.AvgPx]) * before + price * (filled - before)) / filled;
-                order[FixTag.CumQty] = filled.ToString(CultureInfo.InvariantCulture);
-                order[FixTag.LeavesQty] = (size - filled).ToString(CultureInfo.InvariantCulture);
-                order[FixTag.AvgPx] = Math.Round(average, 6).ToString(CultureInfo.InvariantCulture);
-                order[FixTag.OrdStatus] = filled < size ? "1" : "2";
-                _times[clientOrderId] = DateTime.Now;
-                report = ExecutionReport(order);
-                report.Set(FixTag.LAST_QUANTITY, (filled - before).ToString(CultureInfo.InvariantCulture));
-                report.Set(FixTag.LAST_PRICE, order[FixTag.Price]);
+                report = FillAt(order, quantity, Number(order[FixTag.Price]));
             }
             Broadcast(OrderBroadcastGroup, report.ToString());
             return true;
+        }
+
+        /// <summary>
+        /// Fills quantity (at most what is left) of a held order at price: its sizes, average price
+        /// and status (1 while size is left, else 2), and the fill's execution report. Call under _sync.
+        /// </summary>
+        private FixMessage FillAt(Dictionary<FixTag, string> order, decimal quantity, decimal price)
+        {
+            string clientOrderId = order[FixTag.ClOrdID];
+            decimal size = Number(order[FixTag.OrderQty]);
+            decimal before = Number(order[FixTag.CumQty]);
+            decimal filled = Math.Min(size, before + quantity);
+            decimal average = (Number(order[FixTag.AvgPx]) * before + price * (filled - before)) / filled;
+            order[FixTag.CumQty] = filled.ToString(CultureInfo.InvariantCulture);
+            order[FixTag.LeavesQty] = (size - filled).ToString(CultureInfo.InvariantCulture);
+            order[FixTag.AvgPx] = Math.Round(average, 6).ToString(CultureInfo.InvariantCulture);
+            order[FixTag.OrdStatus] = filled < size ? "1" : "2";
+            _times[clientOrderId] = DateTime.Now;
+            FixMessage report = ExecutionReport(order);
+            report.Set(FixTag.LAST_QUANTITY, (filled - before).ToString(CultureInfo.InvariantCulture));
+            report.Set(FixTag.LAST_PRICE, price.ToString(CultureInfo.InvariantCulture));
+            return report;
         }
 
         private Dictionary<FixTag, string> Find(string clientOrderId)

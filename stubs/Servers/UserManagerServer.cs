@@ -101,6 +101,10 @@ namespace CALRIRIX.StandIns
             {
                 SendAccounts(request, replyGroup);
             }
+            else
+            {
+                AccountServicesServer.Answer(this, request, replyGroup);
+            }
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace CALRIRIX.Business.Algos.AlgoOrders
             var message = base.GetFixMessage(clientOrderId);
 
             //set to G amend
-            message.Set(FixTag.MsgType, "G");
+            message?.Set(FixTag.MsgType, "G");
 
             return message;
         }

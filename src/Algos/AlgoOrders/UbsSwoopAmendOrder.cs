@@ -22,7 +22,7 @@ namespace CALRIRIX.Business.Algos.AlgoOrders
             FixMessage fixMessage = base.GetFixMessage(clientOrderId);
             // FIX MsgType "G" marks an order cancel/replace request, so the new-order message from
             // the base becomes a replace.
-            fixMessage.Set(FixTag.MsgType, "G");
+            fixMessage?.Set(FixTag.MsgType, "G");
             return fixMessage;
         }
         #endregion // Override Methods

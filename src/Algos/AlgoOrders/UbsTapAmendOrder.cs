@@ -22,7 +22,7 @@ namespace CALRIRIX.Business.Algos.AlgoOrders
             FixMessage fixMessage = base.GetFixMessage(clientOrderId);
             // FIX MsgType "G" marks an order cancel/replace request, turning the base new-order
             // message into a replace.
-            fixMessage.Set(FixTag.MsgType, "G");
+            fixMessage?.Set(FixTag.MsgType, "G");
             return fixMessage;
         }
         #endregion // Override Methods

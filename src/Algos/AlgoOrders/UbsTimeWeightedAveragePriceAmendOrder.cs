@@ -14,7 +14,7 @@ namespace CALRIRIX.Business.Algos.AlgoOrders
             // The base builds the full new-order message first; overwriting MsgType afterwards
             // with FIX "G" sends it as a cancel/replace request.
             var fixMessage = base.GetFixMessage(clientOrderId);
-            fixMessage.Set(FixTag.MsgType, "G");
+            fixMessage?.Set(FixTag.MsgType, "G");
             return fixMessage;
         }
     }

@@ -25,6 +25,7 @@ namespace CALRIRIX.Business.Algos.PricingService
         {
             _algorithmicEventAggregator = algorithmicEventAggregator;
             _algorithmicEventAggregator.InstrumentChanged += AlgorithmicEventAggregatorOnInstrumentChanged;
+            _instrumentDefinition = _algorithmicEventAggregator.Instrument;
             _priceHandlerL1 = new PriceHandlerL1(PriceHandlerL1OnPriceUpdate);
         }
 

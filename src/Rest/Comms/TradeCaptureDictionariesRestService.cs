@@ -29,6 +29,14 @@ namespace CALRIRIX.Business.Rest.Comms
             _restTradeCapture = new RestTradeCapture(_logger, new RestApiGateway(_logger));
         }
 
+        /// <summary>
+        /// Reads through the given client, as TradeCaptureRestService(ILogger, IRestTradeCapture) does.
+        /// </summary>
+        public TradeCaptureDictionariesRestService(IRestTradeCapture restTradeCapture)
+        {
+            _restTradeCapture = restTradeCapture;
+        }
+
         public TradeTypeDictionary GetTradeCaptureDictionariesTradeType()
         {
             return Read<TradeTypeDictionary>(TradeCaptureService.TradeTypes) ?? new TradeTypeDictionary();

@@ -56,14 +56,16 @@ namespace CALRIRIX.Business.Rest.TradeCapture
         }
 
         /// <summary>
-        /// Takes the server address from the settings when the config has none, and points the
-        /// client at it when it is not there yet.
+        /// A config with no server address takes the one the client is on, else the one in the
+        /// settings; the client is pointed at the config's address when it is not there yet.
         /// </summary>
         public void InitialiseREST(IRestConfig restConfig)
         {
             if (string.IsNullOrEmpty(restConfig.RESTServerURL))
             {
-                restConfig.RESTServerURL = restConfig.GetURLFromConfig();
+                string serverUrl;
+                lock (_sync) serverUrl = _serverUrl;
+                restConfig.RESTServerURL = string.IsNullOrEmpty(serverUrl) ? restConfig.GetURLFromConfig() : serverUrl;
             }
 
             lock (_sync)

@@ -1,0 +1,324 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using CALRIRIX.Business.Positions;
+using CALRIRIX.Business.Positions.Autoroll;
+using CALRIRIX.Business.Positions.Binding;
+using CALRIRIX.Business.Positions.Core;
+using CALRIRIX.Business.Positions.Portfolio;
+using CALRIRIX.Business.Positions.Repository;
+using CALRIRIX.Business.Positions.Session;
+using CALRIRIX.Business.Positions.Status;
+using CALRIRIX.Business.Positions.Updates;
+using CALRIRIX.Business.Positions.XMLBinding;
+using CALRIRIX.Business.OrderManager;
+using CALRIRIX.Business.ScaleFactor;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
+using Xunit;
+
+namespace CALRIRIX.Business.Tests
+{
+    [Collection("Logon")]
+    public class PositionTests
+    {
+        private readonly LogonFixture _logon;
+        private readonly PositionsController _controller = PositionsController.Instance;
+
+        public PositionTests(LogonFixture logon)
+        {
+            _logon = logon;
+            logon.EnsureLoggedOn();
+            var instruments = InstrumentDefinitionService.Instance;
+            if (instruments.User == null)
+            {
+                instruments.Environment = "Tests";
+                instruments.User = UserManager.Instance.UserName;
+            }
+            LogonFixture.WaitFor(() => instruments.DownloadComplete);
+        }
+
+        /// <summary>
+        /// What a grid row of the host wraps a position in.
+        /// </summary>
+        private sealed class Row : IPositionAdapter
+        {
+            public Row(PosKeeperEntry entry) { BaseElement = entry; }
+            public PosKeeperEntry BaseElement { get; }
+            public string PrimaryKey => BaseElement.PrimaryKey;
+            public event PropertyChangedEventHandler PropertyChanged
+            {
+                add { BaseElement.PropertyChanged += value; }
+                remove { BaseElement.PropertyChanged -= value; }
+            }
+        }
+
+        private sealed class Rows : IPositionAdapterFactory<Row>
+        {
+            public Row GetAdapter(PosKeeperEntry entry) => new Row(entry);
+        }
+
+        private static AdaptedPositionList<Row> NewList() => new AdaptedPositionList<Row>(new Rows(), ListChangedTypeMask.All, null);
+
+        private static string[] Deals(AdaptedPositionList<Row> list) => list.ToList().Select(r => r.PrimaryKey).OrderBy(k => k).ToArray();
+
+        [Fact]
+        public void BindingDownloadsTheAccountsPositionsAndOrders()
+        {
+            var open = NewList();
+            var working = NewList();
+            try
+            {
+                _controller.BindToOpenPositions(open, "ABC12");
+                _controller.BindToWorkingOrders(working, "ABC12");
+                LogonFixture.WaitFor(() => open.Count == 2 && working.Count == 1);
+
+                Assert.Equal(new[] { "DIAAAAFTSDFB02", "DIAAAAVODDFB01" }, Deals(open));
+                var vod = (OpenPositionDefinition)open.ToList().Single(r => r.PrimaryKey == "DIAAAAVODDFB01").BaseElement;
+                Assert.Equal("VOD.DFB", vod.EPIC);
+                Assert.Equal("ABC12", vod.Account);
+                Assert.Equal("GBP", vod.BaseCurrencyName);
+                Assert.Equal("68.00", vod.StopPrice);
+                Assert.Equal("76.00", vod.LimitPrice);
+                Assert.IsType<WorkingOrderDefinition>(working[0].BaseElement);
+                Assert.Equal("8200.0", ((WorkingOrderDefinition)working[0].BaseElement).Price);
+                LogonFixture.WaitFor(() => _controller.GetSession("ABC12").CurrentState == SessionState.Streaming);
+            }
+            finally
+            {
+                _controller.Unsubscribe(open);
+                _controller.Unsubscribe(working);
+            }
+        }
+
+        [Fact]
+        public void LiveChangesAddAndRemovePositions()
+        {
+            var open = NewList();
+            var removed = new List<string>();
+            open.OnAdaptedItemRemoved += row => removed.Add(row.PrimaryKey);
+            try
+            {
+                _controller.BindToOpenPositions(open, "CFD34");
+                LogonFixture.WaitFor(() => open.Count == 2 && _controller.GetSession("CFD34").CurrentState == SessionState.Streaming);
+
+                _logon.Positions.Push("CFD34", "<Op A10=\"DIAAAATSCO0099\" A11=\"14-Dec-26\" A8=\"09:00\" A13=\"+\" A17=\"TSCO\" A20=\"1\" A27=\"298.00\" A28=\"200\" A29=\"GBX\" A43=\"1\" A57=\"S\" />");
+                LogonFixture.WaitFor(() => open.Count == 3);
+                _logon.Positions.Push("CFD34", "<Op A10=\"DIAAAATSCO0099\" A11=\"14-Dec-26\" A8=\"09:00\" A13=\"+\" A17=\"TSCO\" A20=\"1\" A27=\"298.00\" A28=\"150\" A29=\"GBX\" A43=\"1\" A57=\"S\" />");
+                var tsco = (OpenPositionDefinition)open.ToList().Single(r => r.PrimaryKey == "DIAAAATSCO0099").BaseElement;
+                LogonFixture.WaitFor(() => tsco.Quantity == "150");
+                Assert.Equal(3, open.Count);
+
+                Assert.True(_logon.Positions.Delete("CFD34", "DIAAAATSCO0099"));
+                LogonFixture.WaitFor(() => open.Count == 2);
+                Assert.Equal(new[] { "DIAAAATSCO0099" }, removed);
+            }
+            finally
+            {
+                _controller.Unsubscribe(open);
+            }
+        }
+
+        [Fact]
+        public void PositionsArePricedFromLevel1WithTheSignOfTheirDirection()
+        {
+            var open = NewList();
+            try
+            {
+                _controller.BindToOpenPositions(open, "ABC12");
+                LogonFixture.WaitFor(() => open.Count == 2);
+                var positions = open.ToList().Select(r => (OpenPositionDefinition)r.BaseElement).ToList();
+                var longVod = positions.Single(p => p.EPIC == "VOD.DFB");
+                var shortFtse = positions.Single(p => p.EPIC == "FTSE.DFB");
+                LogonFixture.WaitFor(() => longVod.ProfitLoss != decimal.MaxValue && shortFtse.ProfitLoss != decimal.MaxValue);
+
+                // A long is valued at the bid, a short at the ask; the feed has VOD.DFB above its
+                // open level of 70.10 and FTSE.DFB below the 8300 it was sold at, so both gain.
+                Assert.True(longVod.Bid < longVod.Ask);
+                Assert.Equal(longVod.Bid * longVod.ScaleFactor, longVod.CurrentPrice);
+                Assert.Equal(shortFtse.Ask * shortFtse.ScaleFactor, shortFtse.CurrentPrice);
+                Assert.Equal((longVod.CurrentPrice - 70.10m) * 10, longVod.ProfitLoss);
+                Assert.Equal((8300.0m - shortFtse.CurrentPrice) * 2, shortFtse.ProfitLoss);
+                Assert.True(longVod.ProfitLoss > 0 && shortFtse.ProfitLoss > 0);
+                Assert.Equal(longVod.ProfitLoss, longVod.BaseCurrencyProfitLoss);
+            }
+            finally
+            {
+                _controller.Unsubscribe(open);
+            }
+        }
+
+        [Fact]
+        public void AnAccountNotTheUsersEndsTheSessionInError()
+        {
+            var open = NewList();
+            try
+            {
+                _controller.BindToOpenPositions(open, "XYZ90");
+                PositionKeeperSession session = _controller.GetSession("XYZ90");
+                LogonFixture.WaitFor(() => session.CurrentState == SessionState.Error);
+
+                Assert.Equal("Account XYZ90 is not the user's", session.ErrorText);
+                Assert.Equal(PositionControllerStatus.Error, _controller.Status);
+                Assert.Empty(open);
+                // No transition leaves Error.
+                Assert.Throws<SessionStateException>(() => session.Stop());
+            }
+            finally
+            {
+                _controller.Unsubscribe(open);
+            }
+            Assert.Null(_controller.GetSession("XYZ90"));
+        }
+
+        [Fact]
+        public void ARestartOfThePositionKeeperReloadsEverySession()
+        {
+            var open = NewList();
+            int resets = 0;
+            _controller.OnPosKeeperReset = (sender, e) => resets++;
+            try
+            {
+                _controller.BindToOpenPositions(open, "SHR56");
+                _controller.BindToPhysicalHoldings(open, "SHR56");
+                LogonFixture.WaitFor(() => open.Count == 1 && _controller.Status == PositionControllerStatus.Streaming);
+                PositionKeeperSession first = _controller.GetSession("SHR56");
+
+                _logon.Positions.Restart();
+                LogonFixture.WaitFor(() => resets == 1 && _controller.GetSession("SHR56") != first);
+                LogonFixture.WaitFor(() => open.Count == 1 && _controller.GetSession("SHR56").CurrentState == SessionState.Streaming);
+                Assert.Equal(SessionState.Inactive, first.CurrentState);
+                Assert.IsType<PortfolioDefinition>(open[0].BaseElement);
+            }
+            finally
+            {
+                _controller.OnPosKeeperReset = null;
+                _controller.Unsubscribe(open);
+            }
+        }
+
+        [Fact]
+        public void CloseAndDeleteOrdersTakeTheOppositeSideOfThePosition()
+        {
+            var open = NewList();
+            try
+            {
+                _controller.BindToOpenPositions(open, "ABC12");
+                LogonFixture.WaitFor(() => open.Count == 2);
+                var positions = open.ToList().Select(r => (OpenPositionDefinition)r.BaseElement).ToList();
+                var longVod = positions.Single(p => p.EPIC == "VOD.DFB");
+                var shortFtse = positions.Single(p => p.EPIC == "FTSE.DFB");
+
+                string close = L2OrderManager.Instance.CloseOrder(longVod).Order;
+                Assert.Contains("\x000154=2\x0001", close);
+                Assert.Contains("\x000137=DIAAAAVODDFB01\x0001", close);
+                Assert.Contains("\x000138=10\x0001", close);
+                Assert.Contains("\x000155=VOD.DFB\x0001", close);
+                Assert.Contains("\x000154=1\x0001", L2OrderManager.Instance.CloseOrder(shortFtse).Order);
+
+                var delete = (L2DeletePosition)L2OrderManager.Instance.DeleteOrder(shortFtse);
+                delete.Reason = "Booked in error";
+                string deleteText = delete.Order;
+                Assert.Contains("\x000158=Booked in error\x0001", deleteText);
+                Assert.Contains("\x000154=1\x0001", deleteText);
+                Assert.Contains("\x000137=DIAAAAFTSDFB02\x0001", deleteText);
+
+                FixMessage capCheck = new DeletePositionCapCheckMessageBuilder(new List<IL2Position> { delete }).GetMessage();
+                Assert.Equal(CapCheckConstants.MESSAGETYPE_CAPCHECK, capCheck.Get(FixTag.MsgType));
+                Assert.True(capCheck.TryGetComplexEntry(FixTag.NoOrders, out FixComplexEntry orders));
+                Assert.Equal("DIAAAAFTSDFB02", orders.Entries.Single().Get(FixTag.OrderID));
+                Assert.Equal("1", orders.Entries.Single().Get(FixTag.Side));
+            }
+            finally
+            {
+                _controller.Unsubscribe(open);
+            }
+        }
+
+        [Fact]
+        public void AnAmendSendsTheNewStopAndFlagsARemovedLimit()
+        {
+            var open = NewList();
+            try
+            {
+                _controller.BindToOpenPositions(open, "ABC12");
+                LogonFixture.WaitFor(() => open.Count == 2);
+                var longVod = (OpenPositionDefinition)open.ToList().Single(r => r.PrimaryKey == "DIAAAAVODDFB01").BaseElement;
+
+                var amend = (L2AmendOpenPosition)L2OrderManager.Instance.AmendOrder(longVod);
+                amend.StopLevel = "69.00";
+                amend.LimitLevel = string.Empty;
+                string text = amend.Order;
+
+                Assert.Contains("\x000137=DIAAAAVODDFB01\x0001", text);
+                Assert.Contains("\x000154=1\x0001", text);
+                Assert.Contains("20045=69.00\x0001", text);
+                Assert.Contains("20052=N\x0001", text);
+                Assert.Contains("20051=Y\x0001", text);
+            }
+            finally
+            {
+                _controller.Unsubscribe(open);
+            }
+        }
+
+        [Fact]
+        public void BookCostAmendIsConfirmedAndBroadcast()
+        {
+            var results = new List<string>();
+            var broadcasts = new List<string>();
+            AmendPortfolioRequester.Instance.UpdateStatusEvent += results.Add;
+            AmendPortfolioRequester.Instance.BroadcastUpdateEvent += (account, bookCost) => broadcasts.Add(account + " " + bookCost);
+
+            AmendPortfolioRequester.Instance.AmendPortfolio(new BookCostUpdate
+            {
+                Account = "SHR56", DealId = "DIAAAAVODHLD06", Size = "10000", PreviousBookCost = "7000.00", NewBookCost = "7100.00"
+            });
+            LogonFixture.WaitFor(() => results.Count == 1 && broadcasts.Count == 1);
+
+            Assert.Equal("Success", results[0]);
+            Assert.Equal("SHR56 7100.00", broadcasts[0]);
+        }
+
+        [Fact]
+        public void RollInstructionsReachThePositionKeeper()
+        {
+            int before = _logon.Positions.RollInstructions.Count;
+            var instruction = new PositionRollInstructions { accountId = "CFD34", dealId = "DIAAAABARC0004" };
+
+            Assert.Equal(1, AutorollMessaging.SendAutoRollInstructions(new List<PositionRollInstructions> { instruction }, true));
+            LogonFixture.WaitFor(() => _logon.Positions.RollInstructions.Count == before + 1);
+            Assert.Contains("DIAAAABARC0004", _logon.Positions.RollInstructions.Last());
+        }
+
+        [Fact]
+        public void RecordsMapTheirTagsAndTakeTheClassOfTheirOperation()
+        {
+            var page = (PosKeeperAccountBinding)new XmlSerializer(typeof(PosKeeperAccountBinding)).Deserialize(new StringReader(
+                "<Pos A1=\"SHR56\" A2=\"GBP\" remain=\"0\"><Op A10=\"D1\" A17=\"VOD\" A13=\"+\" A79=\"7000\" /><Op A10=\"D2\" A17=\"BARC\" A99=\"x\" />" +
+                "<Op A0=\"1\" A10=\"D3\" /><Wk A10=\"D4\" A17=\"TSCO\" /></Pos>"));
+
+            Assert.Equal("SHR56", page.AccountID);
+            Assert.Equal("0", page.BatchRemaining);
+            PosKeeperEntry holding = page.OpenPositions[0];
+            Assert.Equal("D1", holding.PrimaryKey);
+            Assert.Equal("VOD", holding.EPIC);
+            Assert.Equal("7000", holding.GetAttribute("BookCost"));
+            Assert.Equal("x", page.OpenPositions[1].GetAttribute("A99"));
+
+            foreach (var entry in page.OpenPositions)
+                entry.PosKeeperOperation = PosKeeperConstants.OPENPOSITION;
+            page.WorkingOrders[0].PosKeeperOperation = PosKeeperConstants.WORKINGORDER;
+            Type Class(PosKeeperEntry e) => PositionClassFactory.GetPosition(e, UserManager.Instance, ScaleFactorService.Instance).GetType();
+
+            Assert.Equal(typeof(PortfolioDefinition), Class(holding));
+            Assert.Equal(typeof(OpenPositionDefinition), Class(page.OpenPositions[1]));
+            Assert.Equal(PosKeeperConstants.DELETE, page.OpenPositions[2].PosKeeperOperation);
+            Assert.Equal(typeof(PosKeeperEntry), Class(page.OpenPositions[2]));
+            Assert.Equal(typeof(WorkingOrderDefinition), Class(page.WorkingOrders[0]));
+            Assert.Throws<Exception>(() => Class(new PosKeeperEntry()));
+        }
+    }
+}
