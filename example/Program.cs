@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Diagnostics;
 using System.Threading;
 using Autofac;
 using CALRIRIX.Business;
+using CALRIRIX.Business.BusinessServiceManager;
 using CALRIRIX.Business.Dictionary.Controllers;
 using CALRIRIX.Business.Dictionary.DataModel;
 using CALRIRIX.Business.Dictionary.Hierarchy;
@@ -14,6 +16,12 @@ using CALRIRIX.Business.InformationMessages;
 using CALRIRIX.Business.InstrumentProviderService;
 using CALRIRIX.Business.InstrumentDistanceRules;
 using CALRIRIX.Business.InstrumentStopDistanceRules;
+using CALRIRIX.Business.OrderManager;
+using CALRIRIX.Business.OrderManager.Orders;
+using CALRIRIX.Business.Positions;
+using CALRIRIX.Business.Positions.Binding;
+using CALRIRIX.Business.Positions.Repository;
+using CALRIRIX.Business.Positions.XMLBinding;
 using CALRIRIX.Business.Pricing.Common;
 using CALRIRIX.Business.Alerts;
 using CALRIRIX.Business.Pricing.L1;
@@ -50,6 +58,9 @@ namespace CALRIRIX.Example
             using (new PricingServer(1000))
             using (new TaxServer())
             using (new TradeServer())
+            using (new PositionKeeperServer())
+            using (new ExposureGatewayServer())
+            using (new StreamingFiguresServer())
             {
                 // The host's sign-in gives the logon strings it hands the library.
                 if (!userManagerServer.TrySignIn(userName, out string webServiceInfo, out string secomInfo))
@@ -62,7 +73,7 @@ namespace CALRIRIX.Example
                 // The environment the host keeps local instrument data under.
                 InstrumentDatabase.Instance.Environment = "Example";
 
-                IContainer container = DependencyLoader.Configure();
+                Autofac.IContainer container = DependencyLoader.Configure();
                 container.Resolve<IUserDefinitionService>();
                 // Asks for the exchanges once the user is logged on.
                 IExchangeDefinitionService exchanges = ExchangeDefinitionService.Instance();
@@ -95,6 +106,7 @@ namespace CALRIRIX.Example
                     ShowIndicesAndClearingAccounts();
                     ShowPrices();
                     ShowTradeBook();
+                    ShowPositions();
 
                     userManagerServer.SendDashboardMessage("Markets open at 08:00");
                     userManagerServer.LogOff(userName);
@@ -102,9 +114,8 @@ namespace CALRIRIX.Example
                     Console.WriteLine("After log off:     user " + (UserManager.Instance.UserName ?? "(none)") + ", master account " + (accounts.MasterAccount?.Account ?? "(none)"));
                 }
 
-                // Shuts the services down (BusinessServiceInstanceManager.CleanUpBusinessServices once
-                // every service it disposes is built).
-                UserDefinitionService.DisposeInstance();
+                // Shuts the services down, as the host does on exit.
+                BusinessServiceInstanceManager.CleanUpBusinessServices();
             }
             return 0;
         }
@@ -340,7 +351,101 @@ namespace CALRIRIX.Example
             filter.Conditions.Add(new SymbolCondition(SelectionType.Custom, "VOD"));
             filter.Conditions.Add(new StatusCondition(SelectionType.Custom, OrderStatusName.STATUS_NEW));
             Console.WriteLine("Working VOD:       " + new DataView(orders) { RowFilter = filter.ToSQL() }.Count + " orders (" + filter.ToSQL() + ")");
+            ShowOrders();
             book.Stop();
+        }
+
+        /// <summary>
+        /// A limit and a market order on Tesco with their reports as they arrive, the fill, an
+        /// amend and a cancel of the limit order, and a cap check (the trade book must be running).
+        /// </summary>
+        private static void ShowOrders()
+        {
+            L2OrderManager orders = L2OrderManager.Instance;
+            GeneralFunctionLibrary.Delegates.SingleParamDelegate<FixMessage> print = m =>
+            {
+                if (m.Get(FixTag.MsgType) == "8" || m.Get(FixTag.MsgType) == "9")
+                    Console.WriteLine("Order report:      " + m.Get(FixTag.ClOrdID) + " 35=" + m.Get(FixTag.MsgType) + " ExecType " + m.Get(FixTag.ExecType)
+                        + " status " + m.Get(FixTag.OrdStatus) + (m.Exists(FixTag.LAST_PRICE) ? " filled " + m.Get(FixTag.LAST_QUANTITY) + " @ " + m.Get(FixTag.LAST_PRICE) : "")
+                        + (m.Exists(FixTag.Text) ? " " + m.Get(FixTag.Text) : ""));
+            };
+            orders.OnBusinessEvent += print;
+            InstrumentDefinitionService.Instance.GetInstrument("TSCO", out InstrumentDefinitionClass tesco);
+
+            var limit = (L2Order_Fix)orders.NewOrder(tesco);
+            limit.Side = new OrderSide(TradeDirection.Buy);
+            limit.Quantity = 200;
+            limit.Type = new OrderType_Limit(tesco) { LimitPrice = 290 };
+            Console.WriteLine("Limit order:       " + limit.PlaceOrderWithOptionalOrderId() + " buy 200 TSCO @ 290");
+            WaitFor(() => limit.GetStatusFromOrder() == EOrderState.ORDER_CONFIRMED && ((BaseOrder)limit.BaseOrder).OrderId != null);
+
+            var market = (L2Order_Fix)orders.NewOrder(tesco);
+            market.Side = new OrderSide(TradeDirection.Buy);
+            market.Quantity = 100;
+            market.Type = new OrderType_Market(tesco);
+            Console.WriteLine("Market order:      " + market.PlaceOrderWithOptionalOrderId() + " buy 100 TSCO");
+            WaitFor(() => market.GetStatusFromOrder() == EOrderState.ORDER_FILL);
+            var filled = (BaseOrder)market.BaseOrder;
+            Console.WriteLine("Filled:            " + filled.ClientOrderId + " " + filled.SizeFilled + " @ " + filled.AveragePrice + " (" + market.GetStatusFromOrder() + ")");
+
+            limit.Quantity = 150;
+            ((OrderType_Limit)limit.Type).LimitPrice = 295;
+            Console.WriteLine("Amend:             " + limit.PlaceOrderWithOptionalOrderId() + " to 150 @ 295");
+            WaitFor(() => ((BaseOrder)limit.BaseOrder).SizeTotal == 150);
+            Console.WriteLine("Cancel:            " + limit.DeleteOrder());
+            WaitFor(() => ((BaseOrder)limit.BaseOrder).StatusCode == "4");
+            SecomConnection.Instance.Flush(5000);
+            foreach (var order in new[] { limit, market })
+            {
+                TradeBookDataSet.OrdersRow row = CALRIRIX.Business.TradeBook.TradeBook.Instance.DataSet.Orders.FindByClientOrderId(((BaseOrder)order.BaseOrder).ClientOrderId);
+                Console.WriteLine("Trade book line:   " + row.ClientOrderId + " " + row[TradeBookDataSet.OrdersDataTable.EColumns.v_Buy_Sell.ToString()] + " " + row[TradeBookDataSet.OrdersDataTable.EColumns.inv_Size.ToString()] + " " + row[TradeBookDataSet.OrdersDataTable.EColumns.v_Symbol.ToString()] + " status " + row[TradeBookDataSet.OrdersDataTable.EColumns.inv_Status.ToString()] + " filled " + row[TradeBookDataSet.OrdersDataTable.EColumns.inv_Size_filled.ToString()]);
+            }
+            orders.OnBusinessEvent -= print;
+
+            var results = new System.Collections.Concurrent.BlockingCollection<ICapCheckResult>();
+            var big = (L2Order_Fix)orders.NewOrder(tesco);
+            big.Side = new OrderSide(TradeDirection.Buy);
+            big.Quantity = 6000;
+            big.Type = new OrderType_Market(tesco);
+            new L2OrderCapCheckService(big, (sender, result) => results.Add(result)).SendCapCheck();
+            results.TryTake(out ICapCheckResult cap, 10000);
+            Console.WriteLine("Cap check:         6000 TSCO " + cap.Status + " " + string.Join("; ", cap.FailureDescriptionList));
+        }
+
+        /// <summary>
+        /// The host's row over a position record.
+        /// </summary>
+        private sealed class PositionRow : IPositionAdapter
+        {
+            public PositionRow(PosKeeperEntry entry) { BaseElement = entry; }
+            public PosKeeperEntry BaseElement { get; }
+            public string PrimaryKey => BaseElement.PrimaryKey;
+            public event PropertyChangedEventHandler PropertyChanged
+            {
+                add { BaseElement.PropertyChanged += value; }
+                remove { BaseElement.PropertyChanged -= value; }
+            }
+        }
+
+        private sealed class PositionRows : IPositionAdapterFactory<PositionRow>
+        {
+            public PositionRow GetAdapter(PosKeeperEntry entry) => new PositionRow(entry);
+        }
+
+        /// <summary>
+        /// The master account's open positions from the position keeper, priced live.
+        /// </summary>
+        private static void ShowPositions()
+        {
+            var open = new AdaptedPositionList<PositionRow>(new PositionRows(), ListChangedTypeMask.All, null);
+            PositionsController.Instance.BindToOpenPositions(open, AccountManager.Instance.MasterAccount.Account);
+            WaitFor(() => open.Count > 0 && open.ToList().All(r => ((OpenPositionDefinition)r.BaseElement).ProfitLoss != decimal.MaxValue));
+            foreach (PositionRow row in open.ToList())
+            {
+                var position = (OpenPositionDefinition)row.BaseElement;
+                Console.WriteLine("Position:          " + position.EPIC + " " + position.Direction + " " + position.Quantity + " from " + position.Price + ", now " + position.CurrentPrice + ", P&L " + position.ProfitLoss);
+            }
+            PositionsController.Instance.Unsubscribe(open);
         }
 
         private static void WaitFor(Func<bool> condition)
