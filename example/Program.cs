@@ -439,13 +439,33 @@ namespace CALRIRIX.Example
         {
             var open = new AdaptedPositionList<PositionRow>(new PositionRows(), ListChangedTypeMask.All, null);
             PositionsController.Instance.BindToOpenPositions(open, AccountManager.Instance.MasterAccount.Account);
-            WaitFor(() => open.Count > 0 && open.ToList().All(r => ((OpenPositionDefinition)r.BaseElement).ProfitLoss != decimal.MaxValue));
-            foreach (PositionRow row in open.ToList())
+            WaitFor(() => open.Count > 0 && Rows(open).All(r => ((OpenPositionDefinition)r.BaseElement).ProfitLoss != decimal.MaxValue));
+            foreach (PositionRow row in Rows(open))
             {
                 var position = (OpenPositionDefinition)row.BaseElement;
                 Console.WriteLine("Position:          " + position.EPIC + " " + position.Direction + " " + position.Quantity + " from " + position.Price + ", now " + position.CurrentPrice + ", P&L " + position.ProfitLoss);
             }
+
+            // Closes the first position; the store loses it once the close is filled.
+            int before = open.Count;
+            var first = (OpenPositionDefinition)Rows(open).First().BaseElement;
+            Console.WriteLine("Close:             " + first.EPIC + " " + L2OrderManager.Instance.CloseOrder(first).PlaceOrderWithOptionalOrderId());
+            WaitFor(() => open.Count < before);
+            Console.WriteLine("Positions after:   " + string.Join(", ", Rows(open).Select(r => ((OpenPositionDefinition)r.BaseElement).EPIC)));
             PositionsController.Instance.Unsubscribe(open);
+        }
+
+        /// <summary>
+        /// A copy of the rows; the list changes on the positions' own thread (the host reads it on
+        /// its UI thread), so a copy taken while it changes is taken again.
+        /// </summary>
+        private static List<PositionRow> Rows(AdaptedPositionList<PositionRow> list)
+        {
+            while (true)
+            {
+                try { return list.ToList(); }
+                catch (ArgumentException) { Thread.Sleep(10); }
+            }
         }
 
         private static void WaitFor(Func<bool> condition)

@@ -42,12 +42,11 @@ namespace CALRIRIX.Business
 		}
 
         /// <summary>
-        /// This constructor runs before any table is built, so the field is still null and the view
-        /// has no table.
+        /// Starts with an empty sub-account table, filtered by strFilter.
         /// </summary>
         public SubAccountsDefinitionView( string strFilter )
 		{
-			Table = _subAccounts;
+			Table = _subAccounts = BuildSubAccountsTable(new List<AccountDefinition>());
 			RowStateFilter = DataViewRowState.CurrentRows;
             RowFilter = strFilter;
 		}

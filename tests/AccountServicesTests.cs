@@ -1,5 +1,8 @@
 using System;
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using CALRIRIX.Business.AccountManagement;
 using CALRIRIX.Business.AccountManagement.Accounts;
@@ -168,6 +171,35 @@ namespace CALRIRIX.Business.Tests
             Assert.Equal(new[] { "20", "25", "50" }, margins.Bands.Select(b => b.MarginFactor).ToArray());
             Assert.Equal(MarginUnit.PCT, margins.DepositFactorType);
         }
+
+        [Fact]
+        public void TheShippedConfigGivesEachLocationItsDepositCorrection()
+        {
+            // The table reads its section once from the application's config: a domain whose config is the
+            // example's app.config reads the section shipped there.
+            AppDomain domain = AppDomain.CreateDomain("CRDepositCorrectionTable", null, new AppDomainSetup
+            {
+                ApplicationBase = Path.GetDirectoryName(typeof(AccountServicesTests).Assembly.Location),
+                ConfigurationFile = Path.Combine(Path.GetDirectoryName(SourceFile()), "..", "example", "app.config")
+            });
+            try
+            {
+                domain.DoCallBack(ReadCorrectionFactors);
+                Assert.Equal("IGUK True 1.0, IGEU True 1.0, IGXX False 1", domain.GetData("factors"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void ReadCorrectionFactors()
+        {
+            AppDomain.CurrentDomain.SetData("factors", string.Join(", ", new[] { "IGUK", "IGEU", "IGXX" }.Select(location =>
+                location + " " + AccountLocationDepositTable.GetCorrectionFactor(location, out decimal factor) + " " + factor.ToString(CultureInfo.InvariantCulture))));
+        }
+
+        private static string SourceFile([CallerFilePath] string path = null) => path;
 
         [Fact]
         public void PartyDetailsArriveInFragmentsUntilTheLast()

@@ -3,7 +3,9 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using CALRIRIX.Business.OrderManager;
+using CALRIRIX.Business.OrderManager.CommissionOverride;
 using CALRIRIX.Business.OrderManager.Orders;
+using CALRIRIX.Business.OrderManager.PriceDistanceRules;
 using CALRIRIX.Business.TradeBook.DataModel;
 using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
@@ -13,8 +15,8 @@ namespace CALRIRIX.Business.Tests
 {
     /// <summary>
     /// Orders through the order manager against the trade-server stand-in. Only buys of 1000 or
-    /// less on TSCO, IBM.PA and IBM.SOR, so the trade book's own tests (which filter the whole
-    /// book) see none of them.
+    /// less on TSCO, IBM.PA, IBM.SOR, FTSE.DFB and VOD.DFB, so the trade book's own tests (which
+    /// filter the whole book) see none of them.
     /// </summary>
     [Collection("Logon")]
     public class OrderTests
@@ -261,6 +263,106 @@ namespace CALRIRIX.Business.Tests
             noPrice.Type = new OrderType_Limit(Get("TSCO"));
             Assert.Equal("Unable to send order, order invalid", noPrice.PlaceOrderWithOptionalOrderId());
             Assert.Equal("Unable to send order, order invalid", Buy("TSCO", 0, 290).PlaceOrderWithOptionalOrderId());
+        }
+
+        [Fact]
+        public void SeveralWorkingOtcOrdersAreAmendedAndCancelledAsOne()
+        {
+            var bets = new List<L2Order_OTC>();
+            foreach (var (symbol, size, limit) in new[] { ("FTSE.DFB", 2m, 8000.0), ("VOD.DFB", 2m, 70.0) })
+            {
+                var bet = Assert.IsType<L2Order_OTC>(_orders.NewOrder(Get(symbol)));
+                bet.Side = new OrderSide(TradeDirection.Buy);
+                bet.Quantity = size;
+                bet.Type = new OrderType_LimitOTC((InstrumentDefinitionOTC)Get(symbol)) { LimitPrice = limit };
+                bet.AccountProfile = AccountManager.Instance.MasterAccount;
+                bet.PlaceOrderWithOptionalOrderId();
+                LogonFixture.WaitFor(() => bet.GetStatusFromOrder() == EOrderState.ORDER_CONFIRMED && Held(bet).OrderId != null);
+                bets.Add(bet);
+            }
+            var group = new MultipleOrder(bets, UserManager.Instance, _instruments);
+            // The orders agree on their size, so the group has it; a new one goes to every order.
+            Assert.Equal(2m, group.Quantity);
+            group.Quantity = 4;
+
+            int updates = 0;
+            group.BaseOrderUpdateEvent += o => System.Threading.Interlocked.Increment(ref updates);
+            group.PlaceOrderWithOptionalOrderId();
+            LogonFixture.WaitFor(() => group.AcceptedOrders.Count == 2);
+            Assert.All(bets, b => Assert.Equal(4m, Held(b).SizeTotal));
+            Assert.Empty(group.RejectedOrders);
+            Assert.True(updates >= 2);
+
+            // The cancel starts the lists afresh; a cancelled order is in neither.
+            group.DeleteOrder();
+            LogonFixture.WaitFor(() => bets.All(b => Held(b).StatusCode == "4"));
+            Assert.Empty(group.AcceptedOrders);
+        }
+
+        [Fact]
+        public void ACommissionOverrideChosenForTheAccountKindGoesOutWithTheOrder()
+        {
+            var service = new CommissionService();
+            Assert.Equal(new[] { "No Comm. Override" }, service.GetCommissionTypes(CommissionOverrideMode.None).Select(c => c.Name));
+            Assert.Equal(new[] { CommissionType.NoCommissionOverride, CommissionType.CommissionAmount, CommissionType.BasisPoints, CommissionType.ElectronicTemplate },
+                service.GetCommissionTypes(CommissionOverrideMode.ContractForDifference).Select(c => c.Value).ToArray());
+            var both = service.GetCommissionTypes(CommissionOverrideMode.SpreadBetting | CommissionOverrideMode.CashEquity);
+            Assert.Equal(6, both.Count);
+            Assert.Equal(CommissionType.OverrideCommission, both.Last().Value);
+
+            var replies = new ConcurrentQueue<FixMessage>();
+            GeneralFunctionLibrary.Delegates.SingleParamDelegate<FixMessage> handler = replies.Enqueue;
+            _orders.OnBusinessEvent += handler;
+            try
+            {
+                var order = Buy("TSCO", 20, 280);
+                order.CommissionType = CommissionType.BasisPoints;
+                order.CommissionAmount = 1.2345678;
+                string id = order.PlaceOrderWithOptionalOrderId();
+                LogonFixture.WaitFor(() => replies.Any(r => r.Get(FixTag.ClOrdID) == id));
+                var ack = replies.First(r => r.Get(FixTag.ClOrdID) == id);
+                Assert.Equal("2", ack.Get(FixTag.CommType));
+                Assert.Equal("1.234568", ack.Get(FixTag.Commission));
+                order.DeleteOrder();
+            }
+            finally
+            {
+                _orders.OnBusinessEvent -= handler;
+            }
+        }
+
+        [Fact]
+        public void EachDistanceRuleWarnsBeyondItsBandAndBrightpoolWantsTenThousandEuros()
+        {
+            // Equity: percent of the current price, by price band (at 50 the band is 10%).
+            var equity = new EquityPriceDistanceRules(DistanceRulesValues.EquityValues);
+            Assert.True(DistanceRulesInjector.CheckPriceDistanceForInstrument(equity, 45, 50));
+            Assert.False(DistanceRulesInjector.CheckPriceDistanceForInstrument(equity, 56, 50));
+            Assert.Equal("10%", equity.DistanceText);
+            Assert.False(DistanceRulesInjector.CheckPriceDistanceForInstrument(equity, 5100, 5000));
+            Assert.Equal("1%", equity.DistanceText);
+
+            // Non-equity: points either side (75 below 15000).
+            var points = new NonEquityPriceDistanceRules();
+            Assert.True(DistanceRulesInjector.CheckPriceDistanceForInstrument(points, 8220, 8284.5));
+            Assert.False(DistanceRulesInjector.CheckPriceDistanceForInstrument(points, 8360, 8284.5));
+            Assert.Equal("75 points", points.DistanceText);
+
+            var us = new USAccountPriceDistanceRules();
+            Assert.False(DistanceRulesInjector.CheckPriceDistanceForInstrument(us, 150, 221.33));
+            Assert.Equal("50 points", us.DistanceText);
+
+            // Brightpool: its tighter table, and an order worth at least 10000 EUR.
+            var brightpool = new BrightpoolDistanceRules();
+            Assert.False(DistanceRulesInjector.CheckPriceDistanceForInstrument(brightpool, 204.15 * 0.93, 204.15));
+            Assert.Equal("6%", brightpool.DistanceText);
+            Currency euro = CurrencyMappingFactory.Instance.GetCurrency("EUR");
+            Assert.True(DistanceRulesInjector.CheckNotionalValue(brightpool, 204.15, 50, euro));
+            Assert.False(DistanceRulesInjector.CheckNotionalValue(brightpool, 204.15, 40, euro));
+            Assert.False(DistanceRulesInjector.CheckNotionalValue(equity, 204.15, 5000, euro));
+            // 3000 TSCO at 298.45p is 8953.50 GBP: enough only at the GBP/EUR rate of the prices.
+            LogonFixture.WaitFor(() => DistanceRulesInjector.CheckNotionalValue(brightpool, 298.45, 3000, CurrencyMappingFactory.Instance.GetCurrency("GBX")));
+            Assert.False(DistanceRulesInjector.CheckNotionalValue(brightpool, 298.45, 2500, CurrencyMappingFactory.Instance.GetCurrency("GBX")));
         }
     }
 }

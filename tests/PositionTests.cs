@@ -14,6 +14,7 @@ using CALRIRIX.Business.Positions.Session;
 using CALRIRIX.Business.Positions.Status;
 using CALRIRIX.Business.Positions.Updates;
 using CALRIRIX.Business.Positions.XMLBinding;
+using CALRIRIX.Business.BetSplits;
 using CALRIRIX.Business.OrderManager;
 using CALRIRIX.Business.ScaleFactor;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
@@ -200,6 +201,34 @@ namespace CALRIRIX.Business.Tests
         }
 
         [Fact]
+        public void AClosedPositionLeavesTheStoreOnceFilled()
+        {
+            var open = NewList();
+            try
+            {
+                _logon.Positions.Push("ABC12", "<Op A10=\"DIAAAATSCO0010\" A11=\"14-Dec-26\" A8=\"09:00\" A13=\"+\" A17=\"TSCO\" A20=\"1\" A27=\"298.00\" A28=\"200\" A29=\"GBX\" A43=\"1\" A57=\"S\" />");
+                _controller.BindToOpenPositions(open, "ABC12");
+                LogonFixture.WaitFor(() => open.Count == 3);
+                var tsco = (OpenPositionDefinition)open.ToList().Single(r => r.PrimaryKey == "DIAAAATSCO0010").BaseElement;
+
+                // A part closed leaves the rest open; closing that takes the position away.
+                var part = (L2ClosePosition)L2OrderManager.Instance.CloseOrder(tsco);
+                part.VolToUse = 50;
+                part.PlaceOrderWithOptionalOrderId();
+                LogonFixture.WaitFor(() => tsco.Quantity == "150");
+                Assert.Equal(3, open.Count);
+
+                L2OrderManager.Instance.CloseOrder(tsco).PlaceOrderWithOptionalOrderId();
+                LogonFixture.WaitFor(() => open.Count == 2);
+                Assert.Equal(new[] { "DIAAAAFTSDFB02", "DIAAAAVODDFB01" }, Deals(open));
+            }
+            finally
+            {
+                _controller.Unsubscribe(open);
+            }
+        }
+
+        [Fact]
         public void CloseAndDeleteOrdersTakeTheOppositeSideOfThePosition()
         {
             var open = NewList();
@@ -230,6 +259,39 @@ namespace CALRIRIX.Business.Tests
                 Assert.True(capCheck.TryGetComplexEntry(FixTag.NoOrders, out FixComplexEntry orders));
                 Assert.Equal("DIAAAAFTSDFB02", orders.Entries.Single().Get(FixTag.OrderID));
                 Assert.Equal("1", orders.Entries.Single().Get(FixTag.Side));
+            }
+            finally
+            {
+                _controller.Unsubscribe(open);
+            }
+        }
+
+        [Fact]
+        public void ASplitCarriesTheAccountsSiteTypeAndOneEntryPerSplit()
+        {
+            var open = NewList();
+            try
+            {
+                _controller.BindToOpenPositions(open, "ABC12");
+                LogonFixture.WaitFor(() => open.Count == 2);
+                var longVod = (OpenPositionDefinition)open.ToList().Single(r => r.PrimaryKey == "DIAAAAVODDFB01").BaseElement;
+
+                var split = (L2Order_Split)SplitOrderManager.GetInstance(false).SplitOrder(longVod);
+                split.BetSplits = new List<BetSplit> { new BetSplit("76.00", null, "N", "68.00", null, "6", null), new BetSplit("78.00", null, "N", "0", null, "4", null) };
+                var sent = new FixMessage(split.Order);
+
+                Assert.Equal("D", sent.Get(FixTag.MsgType));
+                Assert.Equal("DIAAAAVODDFB01", sent.Get(FixTag.OrderID));
+                Assert.Equal("1", sent.Get(FixTag.Side));
+                Assert.Equal("10", sent.Get(FixTag.OrderQty));
+                Assert.Equal("B", sent.Get(FixTag.TwxAccountSiteType));
+                Assert.True(sent.TryGetComplexEntry(FixTag.BetSplits, out FixComplexEntry splits));
+                var entries = splits.Entries.Cast<FixSimpleEntrySortedDictionary>().ToList();
+                Assert.Equal(new[] { "6", "4" }, entries.Select(e => e.Get(FixTag.BetSplitSize)));
+                Assert.Equal(new[] { "76.00", "78.00" }, entries.Select(e => e.Get(FixTag.BetSplitLimitLevel)));
+                // A split's stop goes only when it is above 0; each split takes its own order id.
+                Assert.Equal(new[] { "68.00", null }, entries.Select(e => e.Get(FixTag.BetSplitStopLevel)));
+                Assert.Equal(2, entries.Select(e => e.Get(FixTag.BetSplitClientOrderId)).Distinct().Count());
             }
             finally
             {

@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.Messaging;
 
 namespace CALRIRIX.StandIns
 {
@@ -23,6 +24,7 @@ namespace CALRIRIX.StandIns
     ///   acknowledged on the request's group with their count in NoPositions.
     /// - Live changes: Push (a record added or changed), Delete (sent with A0="1") and Restart
     ///   (a message on PositionKeeperAnnounce).
+    /// - Closes: it follows the fills on the trade server's AllBlotterOrders (OnOrderReport).
     /// </summary>
     public class PositionKeeperServer : StandInServer
     {
@@ -47,6 +49,50 @@ namespace CALRIRIX.StandIns
                 _baseCurrencies[id] = (string)account.Attribute("BaseCurrency");
                 _records[id] = account.Elements().Select(e => new XElement(e)).ToList();
             }
+            SecomConnection.Instance.AddInterest(TradeServer.OrderBroadcastGroup, "broadcast", OnOrderReport);
+        }
+
+        /// <summary>
+        /// A fill on the trade book (35=8 with LastQty) of a close: the deal it names (Dealid), or
+        /// else the account's position on the instrument on the other side that was opened at the
+        /// order's price (the level a close carries), is reduced by the size filled and sent, or
+        /// deleted when nothing is left.
+        /// </summary>
+        private void OnOrderReport(string text, string group, int number, string fromUser)
+        {
+            var report = new FixMessage(text);
+            if (report.Get(FixTag.MsgType) != "8" || !decimal.TryParse(report.Get(FixTag.LAST_QUANTITY), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal filled))
+                return;
+
+            string dealId = report.Get(FixTag.Dealid);
+            string account = report.Get(FixTag.Account) ?? string.Empty;
+            string direction = report.Get(FixTag.Side) == "1" ? "-" : "+";
+            decimal.TryParse(report.Get(FixTag.Price), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal level);
+            XElement record = null;
+            decimal left = 0m;
+            lock (_sync)
+            {
+                foreach (var held in _records)
+                {
+                    record = held.Value.FirstOrDefault(r => r.Name == "Op" && (dealId != null ? (string)r.Attribute("A10") == dealId
+                        : held.Key == account && (string)r.Attribute("A17") == report.Get(FixTag.Symbol) && (string)r.Attribute("A13") == direction
+                            && decimal.TryParse((string)r.Attribute("A27"), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal open) && open == level));
+                    if (record != null)
+                    {
+                        account = held.Key;
+                        break;
+                    }
+                }
+                if (record == null)
+                    return;
+                left = decimal.Parse((string)record.Attribute("A28"), CultureInfo.InvariantCulture) - filled;
+                record = new XElement(record);
+                record.SetAttributeValue("A28", left.ToString(CultureInfo.InvariantCulture));
+            }
+            if (left > 0m)
+                Push(account, record.ToString(SaveOptions.DisableFormatting));
+            else
+                Delete(account, (string)record.Attribute("A10"));
         }
 
         /// <summary>

@@ -27,7 +27,8 @@ namespace CALRIRIX.StandIns
     /// - Amend (35=G, OrigClientOrderID the order's ClOrdID): a working order of the account takes
     ///   the request's OrderQty (not below the size filled), OrdType, Price, StopPx and TimeInForce
     ///   and keeps its ClOrdID: 35=8 ExecType=5, then fills as a new order would; otherwise 35=9
-    ///   with the amend's ClOrdID and the reason in Text.
+    ///   with the amend's ClOrdID and the reason in Text. An OTC order is amended by a new order
+    ///   (35=D) naming the order's OrderID, and cancelled so when it also carries EF_RfqReqID=1.
     /// - Order list (35=E, ListID, a NoOrders group): each entry (ClOrdID, Account, AllocQty,
     ///   Symbol, Side, OrdType, Price, Currency, TimeInForce) is a new order as above, carrying
     ///   the ListID.
@@ -55,12 +56,13 @@ namespace CALRIRIX.StandIns
         private const string OtcExchange = "OTC";
 
         /// <summary>
-        /// The fields of a request an order keeps.
+        /// The fields of a request an order keeps (and its execution reports carry).
         /// </summary>
         private static readonly FixTag[] OrderFields =
         {
             FixTag.Account, FixTag.Symbol, FixTag.SymbolSfx, FixTag.SecurityID, FixTag.Side, FixTag.OrdType, FixTag.Price,
             FixTag.StopPx, FixTag.OrderQty, FixTag.Currency, FixTag.SenderCompID, FixTag.TimeInForce, FixTag.ExpireDate, FixTag.ListID,
+            FixTag.Commission, FixTag.CommType,
         };
 
         partial void OnOrderMessage(FixMessage request, string replyGroup)
@@ -70,9 +72,19 @@ namespace CALRIRIX.StandIns
                 return;
             switch (request.Get(FixTag.MsgType))
             {
+                case "D" when TryFindOtcOrder(request):
+                    // An OTC amend or cancel: a new-order message naming the held order's OrderID.
+                    if (request.Get(FixTag.EF_RfqReqID) == "1")
+                        AnswerCancel(request, replyGroup);
+                    else
+                        AnswerAmend(request, replyGroup);
+                    break;
                 case "D":
-                    NewOrder(OrderFields.Where(request.Exists).ToDictionary(t => t, request.Get),
-                        request.Get(FixTag.ClOrdID), request.Get(FixTag.ParentClOrdID), replyGroup);
+                    var fields = OrderFields.Where(request.Exists).ToDictionary(t => t, request.Get);
+                    // A position's close names its deal in OrderID; the fills carry it as Dealid.
+                    if (request.Exists(FixTag.OrderID))
+                        fields[FixTag.Dealid] = request.Get(FixTag.OrderID);
+                    NewOrder(fields, request.Get(FixTag.ClOrdID), request.Get(FixTag.ParentClOrdID), replyGroup);
                     break;
                 case "G":
                     AnswerAmend(request, replyGroup);
@@ -84,6 +96,24 @@ namespace CALRIRIX.StandIns
                     AnswerCapCheck(request, replyGroup);
                     break;
             }
+        }
+
+        /// <summary>
+        /// True when the request names (OrderID) an order held here; its ClOrdID is then put in
+        /// OrigClientOrderID, as an amend or cancel names it.
+        /// </summary>
+        private bool TryFindOtcOrder(FixMessage request)
+        {
+            string orderId = request.Get(FixTag.OrderID);
+            if (string.IsNullOrEmpty(orderId))
+                return false;
+            Dictionary<FixTag, string> order;
+            lock (_sync)
+                order = _orders.FirstOrDefault(o => o[FixTag.OrderID] == orderId);
+            if (order == null)
+                return false;
+            request.Set(FixTag.OrigClientOrderID, order[FixTag.ClOrdID]);
+            return true;
         }
 
         private void NewOrder(Dictionary<FixTag, string> order, string clientOrderId, string parentId, string replyGroup)
