@@ -439,11 +439,11 @@ namespace CALRIRIX.Example
         {
             var open = new AdaptedPositionList<PositionRow>(new PositionRows(), ListChangedTypeMask.All, null);
             PositionsController.Instance.BindToOpenPositions(open, AccountManager.Instance.MasterAccount.Account);
-            WaitFor(() => open.Count > 0 && Rows(open).All(r => ((OpenPositionDefinition)r.BaseElement).ProfitLoss != decimal.MaxValue));
+            WaitFor(() => open.Count > 0 && Rows(open).All(r => ((OpenPositionDefinition)r.BaseElement).ProfitLoss != decimal.MaxValue && ((OpenPositionDefinition)r.BaseElement).Deposit != decimal.MaxValue));
             foreach (PositionRow row in Rows(open))
             {
                 var position = (OpenPositionDefinition)row.BaseElement;
-                Console.WriteLine("Position:          " + position.EPIC + " " + position.Direction + " " + position.Quantity + " from " + position.Price + ", now " + position.CurrentPrice + ", P&L " + position.ProfitLoss);
+                Console.WriteLine("Position:          " + position.EPIC + " " + position.Direction + " " + position.Quantity + " from " + position.Price + ", now " + position.CurrentPrice + ", P&L " + position.ProfitLoss + ", deposit " + (position.Deposit == decimal.MaxValue ? "-" : position.Deposit.ToString()));
             }
 
             // Closes the first position; the store loses it once the close is filled.

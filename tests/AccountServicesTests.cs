@@ -163,7 +163,7 @@ namespace CALRIRIX.Business.Tests
         public void AccountLocationAndTieredMarginsComeFromTheServers()
         {
             MelteRixMap location = Wait<MelteRixMap>(found => AccountLocationRequesterService.Instance.RequestAccountLocation("SHR56", map => found(map)));
-            Assert.Equal("IGEU", location.Company);
+            Assert.Equal("DUB", location.Company);
 
             AccountTieredMarginsV2 margins = Wait<AccountTieredMarginsV2>(found =>
                 AccountTieredMarginsRequesterService.Instance.GetTieredMargin("ABC12", "VOD", "1", (account, epic, m) => found(m)));
@@ -185,7 +185,7 @@ namespace CALRIRIX.Business.Tests
             try
             {
                 domain.DoCallBack(ReadCorrectionFactors);
-                Assert.Equal("IGUK True 1.0, IGEU True 1.0, IGXX False 1", domain.GetData("factors"));
+                Assert.Equal("LDN True 1.0, DUB True 1.0, XXX False 1", domain.GetData("factors"));
             }
             finally
             {
@@ -195,7 +195,7 @@ namespace CALRIRIX.Business.Tests
 
         private static void ReadCorrectionFactors()
         {
-            AppDomain.CurrentDomain.SetData("factors", string.Join(", ", new[] { "IGUK", "IGEU", "IGXX" }.Select(location =>
+            AppDomain.CurrentDomain.SetData("factors", string.Join(", ", new[] { "LDN", "DUB", "XXX" }.Select(location =>
                 location + " " + AccountLocationDepositTable.GetCorrectionFactor(location, out decimal factor) + " " + factor.ToString(CultureInfo.InvariantCulture))));
         }
 
@@ -214,7 +214,7 @@ namespace CALRIRIX.Business.Tests
             Assert.False(timedOut);
             Assert.True(completed.Wait(10000));
             Assert.Equal(PartyDetailsSubscriptionStatus.Completed, subscription.Status);
-            Assert.Equal(new[] { "P1 IGMKT IGM CREST IG01", "P2 IGIND IGI CREST IG02" },
+            Assert.Equal(new[] { "P1 MKTA MKA CREST ST01", "P2 MKTB MKB CREST ST02" },
                 parties.Select(p => string.Join(" ", p.ReportId, p.PartyId, p.Mnemonic, p.SettlesIn, p.SettlementCode)).ToArray());
         }
 

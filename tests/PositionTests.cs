@@ -152,6 +152,46 @@ namespace CALRIRIX.Business.Tests
         }
 
         [Fact]
+        public void DepositsComeFromTheTieredMarginsOrTheRiskToTheStop()
+        {
+            var open = NewList();
+            try
+            {
+                _controller.BindToOpenPositions(open, "ABC12");
+                LogonFixture.WaitFor(() => open.Count == 2);
+                // 3 FTSE.DFB bought at 8300 with a guaranteed stop (transaction type 3) at 8250.
+                _logon.Positions.Push("ABC12", "<Op A10=\"DIAAAAFTSDFB09\" A11=\"14-Dec-26\" A8=\"09:00\" A13=\"+\" A17=\"FTSE.DFB\" A20=\"1\" A27=\"8300.0\" A28=\"3\" A29=\"GBP\" A42=\"8250.0\" A43=\"3\" A57=\"A\" />");
+                LogonFixture.WaitFor(() => open.Count == 3);
+                var positions = open.ToList().ToDictionary(r => r.PrimaryKey, r => (OpenPositionDefinition)r.BaseElement);
+                var vod = positions["DIAAAAVODDFB01"];
+                var ftse = positions["DIAAAAFTSDFB02"];
+                var guaranteed = positions["DIAAAAFTSDFB09"];
+
+                // A deposit is worked out when a price moves once the account's margins are in.
+                LogonFixture.WaitFor(() =>
+                {
+                    _logon.Prices.Feed.Tick();
+                    return positions.Values.All(p => p.Deposit != decimal.MaxValue);
+                });
+
+                // FTSE.DFB has one band of 400 points a contract: 2 x 400.
+                Assert.Equal(800m, ftse.Deposit);
+                // A guaranteed stop risks no more than the distance to it: 3 x 50.
+                Assert.Equal(150m, guaranteed.Deposit);
+                // VOD.DFB's stop is not guaranteed: the risk to it (10 x 2.10) plus a slippage of 10%
+                // of the price, under its tiered deposit (5 at 10% and 5 at 20% of the price).
+                LogonFixture.WaitFor(() => vod.Deposit == 21m + 10 * vod.CurrentPrice * 0.10m);
+                Assert.Equal(21m + vod.CurrentPrice, vod.Deposit);
+                Assert.True(vod.Deposit < 1.5m * vod.CurrentPrice);
+            }
+            finally
+            {
+                _controller.Unsubscribe(open);
+                _logon.Positions.Delete("ABC12", "DIAAAAFTSDFB09");
+            }
+        }
+
+        [Fact]
         public void AnAccountNotTheUsersEndsTheSessionInError()
         {
             var open = NewList();
@@ -266,22 +306,30 @@ namespace CALRIRIX.Business.Tests
             }
         }
 
+        /// <summary>
+        /// A long VOD.DFB like the data's, under another deal id, for a test to change.
+        /// </summary>
+        private static string VodRecord(string dealId) =>
+            "<Op A10=\"" + dealId + "\" A11=\"12-Nov-26\" A8=\"09:41\" A13=\"+\" A17=\"VOD.DFB\" A20=\"1\" A27=\"70.10\" A28=\"10\" A29=\"GBP\" A42=\"68.00\" A45=\"76.00\" A43=\"1\" A57=\"A\" />";
+
         [Fact]
-        public void ASplitCarriesTheAccountsSiteTypeAndOneEntryPerSplit()
+        public void ASplitCarriesTheAccountsSiteTypeAndReplacesThePositionWithItsSplits()
         {
             var open = NewList();
             try
             {
                 _controller.BindToOpenPositions(open, "ABC12");
                 LogonFixture.WaitFor(() => open.Count == 2);
-                var longVod = (OpenPositionDefinition)open.ToList().Single(r => r.PrimaryKey == "DIAAAAVODDFB01").BaseElement;
+                _logon.Positions.Push("ABC12", VodRecord("DIAAAAVODDFB31"));
+                LogonFixture.WaitFor(() => open.Count == 3);
+                var longVod = (OpenPositionDefinition)open.ToList().Single(r => r.PrimaryKey == "DIAAAAVODDFB31").BaseElement;
 
                 var split = (L2Order_Split)SplitOrderManager.GetInstance(false).SplitOrder(longVod);
                 split.BetSplits = new List<BetSplit> { new BetSplit("76.00", null, "N", "68.00", null, "6", null), new BetSplit("78.00", null, "N", "0", null, "4", null) };
                 var sent = new FixMessage(split.Order);
 
                 Assert.Equal("D", sent.Get(FixTag.MsgType));
-                Assert.Equal("DIAAAAVODDFB01", sent.Get(FixTag.OrderID));
+                Assert.Equal("DIAAAAVODDFB31", sent.Get(FixTag.OrderID));
                 Assert.Equal("1", sent.Get(FixTag.Side));
                 Assert.Equal("10", sent.Get(FixTag.OrderQty));
                 Assert.Equal("B", sent.Get(FixTag.TwxAccountSiteType));
@@ -292,9 +340,16 @@ namespace CALRIRIX.Business.Tests
                 // A split's stop goes only when it is above 0; each split takes its own order id.
                 Assert.Equal(new[] { "68.00", null }, entries.Select(e => e.Get(FixTag.BetSplitStopLevel)));
                 Assert.Equal(2, entries.Select(e => e.Get(FixTag.BetSplitClientOrderId)).Distinct().Count());
+
+                split.PlaceOrderWithOptionalOrderId();
+                LogonFixture.WaitFor(() => open.Count == 4);
+                var vods = open.ToList().Select(r => (OpenPositionDefinition)r.BaseElement).Where(p => p.EPIC == "VOD.DFB" && p.PrimaryKey != "DIAAAAVODDFB01").ToList();
+                Assert.Equal(new[] { "4 78.00 ", "6 76.00 68.00" }, vods.Select(p => p.Quantity + " " + p.LimitPrice + " " + p.StopPrice).OrderBy(t => t));
             }
             finally
             {
+                foreach (string dealId in Deals(open).Concat(new[] { "DIAAAAVODDFB31" }).Where(d => d != "DIAAAAVODDFB01" && d != "DIAAAAFTSDFB02"))
+                    _logon.Positions.Delete("ABC12", dealId);
                 _controller.Unsubscribe(open);
             }
         }
@@ -307,22 +362,30 @@ namespace CALRIRIX.Business.Tests
             {
                 _controller.BindToOpenPositions(open, "ABC12");
                 LogonFixture.WaitFor(() => open.Count == 2);
-                var longVod = (OpenPositionDefinition)open.ToList().Single(r => r.PrimaryKey == "DIAAAAVODDFB01").BaseElement;
+                _logon.Positions.Push("ABC12", VodRecord("DIAAAAVODDFB32"));
+                LogonFixture.WaitFor(() => open.Count == 3);
+                var longVod = (OpenPositionDefinition)open.ToList().Single(r => r.PrimaryKey == "DIAAAAVODDFB32").BaseElement;
 
                 var amend = (L2AmendOpenPosition)L2OrderManager.Instance.AmendOrder(longVod);
                 amend.StopLevel = "69.00";
                 amend.LimitLevel = string.Empty;
                 string text = amend.Order;
 
-                Assert.Contains("\x000137=DIAAAAVODDFB01\x0001", text);
+                Assert.Contains("\x000137=DIAAAAVODDFB32\x0001", text);
                 Assert.Contains("\x000154=1\x0001", text);
                 Assert.Contains("20045=69.00\x0001", text);
                 Assert.Contains("20052=N\x0001", text);
                 Assert.Contains("20051=Y\x0001", text);
+
+                amend.PlaceOrderWithOptionalOrderId();
+                LogonFixture.WaitFor(() => longVod.StopPrice == "69.00");
+                Assert.Equal("69.00", longVod.StopPrice);
+                Assert.True(string.IsNullOrEmpty(longVod.LimitPrice));
             }
             finally
             {
                 _controller.Unsubscribe(open);
+                _logon.Positions.Delete("ABC12", "DIAAAAVODDFB32");
             }
         }
 

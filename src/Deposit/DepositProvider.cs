@@ -15,7 +15,8 @@ namespace CALRIRIX.Business.Deposit
     /// percentage of price * lot size, or points * lot size). A guaranteed stop limits it to the risk
     /// up to the stop plus the limited-risk premium, scaled by the account location's correction
     /// factor (CRDepositCorrectionTable); another stop limits it to the risk up to the stop plus the
-    /// slippage factor. Binaries risk their premium, knockouts the distance to the knockout level.</para>
+    /// slippage factor, in a band's units. Binaries risk their premium, knockouts the distance to the
+    /// knockout level.</para>
     /// </summary>
     public class DepositProvider : IDepositProvider
     {
@@ -127,7 +128,7 @@ namespace CALRIRIX.Business.Deposit
                 case StopType.Trailing:
                     {
                         decimal slippage;
-                        if (inputData.StopDistance > 0 && TryGetSlippage(margins, size, lotSize, tiered, out slippage))
+                        if (inputData.StopDistance > 0 && TryGetSlippage(margins, size, lotSize, price, out slippage))
                             return DepositOutputData.GetOkDeposit(Math.Min(tiered, stopRisk + slippage));
                         break;
                     }
@@ -168,7 +169,7 @@ namespace CALRIRIX.Business.Deposit
         }
 
         private static bool TryGetSlippage(AccountTieredMarginsV2 margins, decimal size, decimal lotSize,
-            decimal tiered, out decimal slippage)
+            decimal price, out decimal slippage)
         {
             slippage = decimal.Zero;
             decimal factor;
@@ -176,7 +177,7 @@ namespace CALRIRIX.Business.Deposit
                 return false;
 
             slippage = margins.SlippageFactorType == MarginUnit.PCT
-                ? tiered * factor / 100m
+                ? size * lotSize * price * factor / 100m
                 : size * lotSize * factor;
             return true;
         }

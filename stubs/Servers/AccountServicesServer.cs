@@ -146,20 +146,21 @@ namespace CALRIRIX.StandIns
         }
 
         /// <summary>
-        /// A Utm with Account, Symbol and the epic's tiered-margin XML in Text; an epic without
-        /// margins gets an empty tiered_margins.
+        /// A Utm with Account, Symbol and in Text the tiered-margin XML of each epic the Symbol lists
+        /// (comma separated, as the bulk requester asks); an epic without margins is left out.
         /// </summary>
         private static FixMessage TieredMargins(FixMessage request)
         {
-            string epic = request.Get(FixTag.Symbol);
-            XElement margin = Data.Value.Elements("Margin").FirstOrDefault(m => (string)m.Attribute("Epic") == epic);
+            string symbols = request.Get(FixTag.Symbol);
+            string[] epics = symbols.Split(',');
+            var margins = new XElement("tiered_margins", Data.Value.Elements("Margin")
+                .Where(m => epics.Contains((string)m.Attribute("Epic")))
+                .Select(m => m.Element("tiered_margins").Element("margin")));
             var reply = new FixMessage();
             reply.Set(FixTag.MsgType, "Utm");
             reply.Set(FixTag.Account, request.Get(FixTag.Account));
-            reply.Set(FixTag.Symbol, epic);
-            reply.Set(FixTag.Text, margin != null
-                ? margin.Element("tiered_margins").ToString(SaveOptions.DisableFormatting)
-                : new XElement("tiered_margins").ToString(SaveOptions.DisableFormatting));
+            reply.Set(FixTag.Symbol, symbols);
+            reply.Set(FixTag.Text, margins.ToString(SaveOptions.DisableFormatting));
             return reply;
         }
 

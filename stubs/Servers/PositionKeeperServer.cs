@@ -24,7 +24,8 @@ namespace CALRIRIX.StandIns
     ///   acknowledged on the request's group with their count in NoPositions.
     /// - Live changes: Push (a record added or changed), Delete (sent with A0="1") and Restart
     ///   (a message on PositionKeeperAnnounce).
-    /// - Closes: it follows the fills on the trade server's AllBlotterOrders (OnOrderReport).
+    /// - Closes, amends and splits: it follows the trade server's reports on AllBlotterOrders
+    ///   (OnOrderReport, ChangePosition).
     /// </summary>
     public class PositionKeeperServer : StandInServer
     {
@@ -61,6 +62,11 @@ namespace CALRIRIX.StandIns
         private void OnOrderReport(string text, string group, int number, string fromUser)
         {
             var report = new FixMessage(text);
+            if (report.Get(FixTag.MsgType) == "8" && report.Get(FixTag.ExecType) == "5" && report.Exists(FixTag.Dealid))
+            {
+                ChangePosition(report);
+                return;
+            }
             if (report.Get(FixTag.MsgType) != "8" || !decimal.TryParse(report.Get(FixTag.LAST_QUANTITY), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal filled))
                 return;
 
@@ -93,6 +99,48 @@ namespace CALRIRIX.StandIns
                 Push(account, record.ToString(SaveOptions.DisableFormatting));
             else
                 Delete(account, (string)record.Attribute("A10"));
+        }
+
+        /// <summary>
+        /// A position's amend or split done by the trade server (35=8 ExecType=5 with the deal in
+        /// Dealid): an amend takes the new stop (StopLevel) and limit (LimitLevel), or empties them
+        /// when their deleted flags (20052, 20051) are Y; a split replaces the position with one
+        /// per entry of its BetSplits group, under the entry's order id, with its size, stop and
+        /// limit.
+        /// </summary>
+        private void ChangePosition(FixMessage report)
+        {
+            string dealId = report.Get(FixTag.Dealid);
+            string account;
+            XElement record;
+            lock (_sync)
+            {
+                var held = _records.FirstOrDefault(a => a.Value.Any(r => r.Name == "Op" && (string)r.Attribute("A10") == dealId));
+                account = held.Key;
+                record = held.Value?.First(r => r.Name == "Op" && (string)r.Attribute("A10") == dealId);
+            }
+            if (record == null)
+                return;
+
+            if (!report.TryGetComplexEntry(FixTag.BetSplits, out FixComplexEntry splits))
+            {
+                var amended = new XElement(record);
+                amended.SetAttributeValue("A42", report.Get((FixTag)20052) == "Y" ? string.Empty : report.Get(FixTag.StopLevel));
+                amended.SetAttributeValue("A45", report.Get((FixTag)20051) == "Y" ? string.Empty : report.Get(FixTag.LimitLevel));
+                Push(account, amended.ToString(SaveOptions.DisableFormatting));
+                return;
+            }
+
+            Delete(account, dealId);
+            foreach (FixSimpleEntrySortedDictionary entry in splits.Entries)
+            {
+                var split = new XElement(record);
+                split.SetAttributeValue("A10", entry.Get(FixTag.BetSplitClientOrderId));
+                split.SetAttributeValue("A28", entry.Get(FixTag.BetSplitSize));
+                split.SetAttributeValue("A42", entry.Get(FixTag.BetSplitStopLevel));
+                split.SetAttributeValue("A45", string.IsNullOrEmpty(entry.Get(FixTag.BetSplitLimitLevel)) ? null : entry.Get(FixTag.BetSplitLimitLevel));
+                Push(account, split.ToString(SaveOptions.DisableFormatting));
+            }
         }
 
         /// <summary>

@@ -29,6 +29,7 @@ namespace CALRIRIX.StandIns
     ///   and keeps its ClOrdID: 35=8 ExecType=5, then fills as a new order would; otherwise 35=9
     ///   with the amend's ClOrdID and the reason in Text. An OTC order is amended by a new order
     ///   (35=D) naming the order's OrderID, and cancelled so when it also carries EF_RfqReqID=1.
+    /// - A position's amend or split (35=D naming the deal in OrderID): see AnswerPositionChange.
     /// - Order list (35=E, ListID, a NoOrders group): each entry (ClOrdID, Account, AllocQty,
     ///   Symbol, Side, OrdType, Price, Currency, TimeInForce) is a new order as above, carrying
     ///   the ListID.
@@ -78,6 +79,9 @@ namespace CALRIRIX.StandIns
                         AnswerCancel(request, replyGroup);
                     else
                         AnswerAmend(request, replyGroup);
+                    break;
+                case "D" when request.Exists(FixTag.OrderID) && (request.Get(FixTag.OrdType) == "SL" || request.Exists(FixTag.BetSplits)):
+                    AnswerPositionChange(request, replyGroup);
                     break;
                 case "D":
                     var fields = OrderFields.Where(request.Exists).ToDictionary(t => t, request.Get);
@@ -252,6 +256,24 @@ namespace CALRIRIX.StandIns
             }
             Send(replyGroup, report);
             FillIfMarketable(order, replyGroup);
+        }
+
+        /// <summary>
+        /// A position's amend (OrdType SL) or split (a BetSplits group), both naming the deal in
+        /// OrderID, is done at once: the request comes back as 35=8 OrdStatus=2 with the deal in
+        /// Dealid, for the position keeper to follow.
+        /// </summary>
+        private void AnswerPositionChange(FixMessage request, string replyGroup)
+        {
+            var report = new FixMessage(request.ToString());
+            report.Set(FixTag.MsgType, "8");
+            report.Set(FixTag.Dealid, request.Get(FixTag.OrderID));
+            lock (_sync)
+                report.Set(FixTag.OrderID, "TN" + (++_orderIds).ToString(CultureInfo.InvariantCulture));
+            report.Set(FixTag.ExecType, "5");
+            report.Set(FixTag.OrdStatus, "2");
+            report.Set(FixTag.LeavesQty, "0");
+            Send(replyGroup, report);
         }
 
         private void AnswerList(FixMessage request, string replyGroup)

@@ -1,5 +1,6 @@
 namespace CALRIRIX.Business.Positions.Decorators
 {
+    using CALRIRIX.Business.Positions.Injectors;
     using CALRIRIX.Business.Positions.Repository;
     using CALRIRIX.Business.Positions.XMLBinding;
     using CALRIRIX.Business.ScaleFactor;
@@ -39,11 +40,13 @@ namespace CALRIRIX.Business.Positions.Decorators
         public override void Initialise()
         {
             base.Initialise();
+            PositionDepositInjector.Instance.AddSubscriber(this);
         }
 
         public override void Close()
         {
             base.Close();
+            PositionDepositInjector.Instance.RemoveSubscriber(this);
         }
 
         /// <summary>

@@ -19,10 +19,11 @@ namespace CALRIRIX.Business.Positions.Injectors
         {
             _depositLogger = new Logger(this.GetType());
             _dataSource = new AccountTieredMarginsRequesterBulk();
-            // The thread starts as soon as the instance is built. Threads are foreground by
-            // default, so it keeps the process alive until Dispose is called.
+            // The thread starts as soon as the instance is built, in the background so that it
+            // does not keep the process alive.
             _marginDataRequestThread = new Thread(new ThreadStart(this.RequestLoop));
             _marginDataRequestThread.Name = "Bulk Margin Data Requester";
+            _marginDataRequestThread.IsBackground = true;
             _marginDataRequestThread.Start();
         }
 
