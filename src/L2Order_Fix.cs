@@ -489,14 +489,6 @@ namespace CALRIRIX.Business
 
         public string CommissionComment { get; set; }
 
-        /// <summary>
-        /// The exposure-hedge message layer the order was given, or null.
-        /// </summary>
-        protected IExposureHedgeMsgLayer ExposureHedgeMessageLayer
-        {
-            get { return _exposureHedgeMessageLayer; }
-        }
-
         #endregion
 
         #region Account and power of attorney

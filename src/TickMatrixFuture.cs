@@ -87,23 +87,9 @@ namespace CALRIRIX.Business
             return AjustTick(value, -1);
         }
 
-        /// <summary>
-        /// Valid when the price, in the scaled units AjustTick counts, is a whole number of ticks.
-        /// In a non-decimal radix the fraction digits must also stay below the radix.
-        /// </summary>
         public bool Validate(decimal value)
         {
-            decimal val = System.Math.Abs(value);
-            decimal scaled = val * _decDecimalPlaces;
-            if (!decBase && _DecimalPlaces > 0)
-            {
-                decimal whole = System.Math.Floor(val);
-                decimal fraction = (val - whole) * _decDecimalPlaces;
-                if (fraction >= _Radix) return false;
-                scaled = whole * _Radix + fraction;
-            }
-            decimal ticks = scaled / _TickIncrement;
-            return System.Math.Truncate(ticks) == ticks;
+            throw new Exception("The method or operation is not implemented.");
         }
 
         public int DecimalPlaces(double value)

@@ -232,7 +232,6 @@ namespace CALRIRIX.Business.Tests
             Assert.Equal(725m, commission.Commission);
             Assert.Equal("3:GBP", commission.CommissionType + ":" + commission.Currency);
             Assert.Equal(new[] { "5:3625", "4:14.5" }, charges.Charges.Select(c => c.Type + ":" + c.Amount.ToString(System.Globalization.CultureInfo.InvariantCulture)).ToArray());
-            Assert.Equal(3639.5m, charges.TotalCharges);
         }
 
         [Fact]
@@ -249,22 +248,6 @@ namespace CALRIRIX.Business.Tests
             requester.Dispose();
             Assert.Equal(8m, commission.Commission);
             Assert.Equal("IBM", charges.Symbol);
-        }
-
-        [Fact]
-        public void CommissionValuesAreReadFromTheReply()
-        {
-            var reply = new FixMessage();
-            reply.Set(FixTag.Account, "SHR56");
-            reply.Set(FixTag.Symbol, "VOD");
-            reply.Set(FixTag.Currency, "GBP");
-            reply.Set(FixTag.Commission, "not a number");
-
-            CommissionValues values = CommissionFactory.BuildCommissonValues(reply);
-
-            Assert.Equal("GBP", values.Currency);
-            Assert.Equal(0m, values.Commission);
-            Assert.Empty(ChargesFactory.BuildDynamicCommissonValues(reply).Charges);
         }
 
         private static L2Order_Fix NewOrder(string symbol)

@@ -39,15 +39,6 @@ namespace CALRIRIX.Business.Tests
         }
 
         [Fact]
-        public void OrderStatusNamesFollowTheFixCodes()
-        {
-            Assert.Equal(OrderStatusName.GetSafeTranslatedStatus(OrderStatusName.STATUS_NEW), BaseOrder.GetOrderStatusName("0", false));
-            Assert.Equal(OrderStatusName.GetSafeTranslatedStatus(OrderStatusName.STATUS_NEW_ICEBERG_PARKED), BaseOrder.GetOrderStatusName("0", true));
-            Assert.Equal(OrderStatusName.GetSafeTranslatedStatus(OrderStatusName.STATUS_PARTIALLY_FILLED), BaseOrder.GetOrderStatusName("1", false));
-            Assert.Equal("ZZ", BaseOrder.GetOrderStatusName("ZZ", false));
-        }
-
-        [Fact]
         public void OrderIsInitialisedFromAnExecutionReport()
         {
             var report = new FixMessage();

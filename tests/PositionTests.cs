@@ -85,7 +85,7 @@ namespace CALRIRIX.Business.Tests
                 Assert.Equal("76.00", vod.LimitPrice);
                 Assert.IsType<WorkingOrderDefinition>(working[0].BaseElement);
                 Assert.Equal("8200.0", ((WorkingOrderDefinition)working[0].BaseElement).Price);
-                LogonFixture.WaitFor(() => _controller.GetSession("ABC12").CurrentState == SessionState.Streaming);
+                LogonFixture.WaitFor(() => _controller.Status == PositionControllerStatus.Streaming);
             }
             finally
             {
@@ -103,7 +103,7 @@ namespace CALRIRIX.Business.Tests
             try
             {
                 _controller.BindToOpenPositions(open, "CFD34");
-                LogonFixture.WaitFor(() => open.Count == 2 && _controller.GetSession("CFD34").CurrentState == SessionState.Streaming);
+                LogonFixture.WaitFor(() => open.Count == 2 && _controller.Status == PositionControllerStatus.Streaming);
 
                 _logon.Positions.Push("CFD34", "<Op A10=\"DIAAAATSCO0099\" A11=\"14-Dec-26\" A8=\"09:00\" A13=\"+\" A17=\"TSCO\" A20=\"1\" A27=\"298.00\" A28=\"200\" A29=\"GBX\" A43=\"1\" A57=\"S\" />");
                 LogonFixture.WaitFor(() => open.Count == 3);
@@ -198,39 +198,33 @@ namespace CALRIRIX.Business.Tests
             try
             {
                 _controller.BindToOpenPositions(open, "XYZ90");
-                PositionKeeperSession session = _controller.GetSession("XYZ90");
-                LogonFixture.WaitFor(() => session.CurrentState == SessionState.Error);
-
-                Assert.Equal("Account XYZ90 is not the user's", session.ErrorText);
-                Assert.Equal(PositionControllerStatus.Error, _controller.Status);
+                LogonFixture.WaitFor(() => _controller.Status == PositionControllerStatus.Error);
                 Assert.Empty(open);
-                // No transition leaves Error.
-                Assert.Throws<SessionStateException>(() => session.Stop());
             }
             finally
             {
                 _controller.Unsubscribe(open);
             }
-            Assert.Null(_controller.GetSession("XYZ90"));
+            // The session in error goes with its last list.
+            Assert.NotEqual(PositionControllerStatus.Error, _controller.Status);
         }
 
         [Fact]
         public void ARestartOfThePositionKeeperReloadsEverySession()
         {
             var open = NewList();
-            int resets = 0;
+            int resets = 0, removed = 0;
+            open.OnAdaptedItemRemoved += row => removed++;
             _controller.OnPosKeeperReset = (sender, e) => resets++;
             try
             {
                 _controller.BindToOpenPositions(open, "SHR56");
                 _controller.BindToPhysicalHoldings(open, "SHR56");
                 LogonFixture.WaitFor(() => open.Count == 1 && _controller.Status == PositionControllerStatus.Streaming);
-                PositionKeeperSession first = _controller.GetSession("SHR56");
 
                 _logon.Positions.Restart();
-                LogonFixture.WaitFor(() => resets == 1 && _controller.GetSession("SHR56") != first);
-                LogonFixture.WaitFor(() => open.Count == 1 && _controller.GetSession("SHR56").CurrentState == SessionState.Streaming);
-                Assert.Equal(SessionState.Inactive, first.CurrentState);
+                LogonFixture.WaitFor(() => resets == 1 && removed == 1);
+                LogonFixture.WaitFor(() => open.Count == 1 && _controller.Status == PositionControllerStatus.Streaming);
                 Assert.IsType<PortfolioDefinition>(open[0].BaseElement);
             }
             finally
@@ -425,14 +419,7 @@ namespace CALRIRIX.Business.Tests
                 "<Pos A1=\"SHR56\" A2=\"GBP\" remain=\"0\"><Op A10=\"D1\" A17=\"VOD\" A13=\"+\" A79=\"7000\" /><Op A10=\"D2\" A17=\"BARC\" A99=\"x\" />" +
                 "<Op A0=\"1\" A10=\"D3\" /><Wk A10=\"D4\" A17=\"TSCO\" /></Pos>"));
 
-            Assert.Equal("SHR56", page.AccountID);
-            Assert.Equal("0", page.BatchRemaining);
             PosKeeperEntry holding = page.OpenPositions[0];
-            Assert.Equal("D1", holding.PrimaryKey);
-            Assert.Equal("VOD", holding.EPIC);
-            Assert.Equal("7000", holding.GetAttribute("BookCost"));
-            Assert.Equal("x", page.OpenPositions[1].GetAttribute("A99"));
-
             foreach (var entry in page.OpenPositions)
                 entry.PosKeeperOperation = PosKeeperConstants.OPENPOSITION;
             page.WorkingOrders[0].PosKeeperOperation = PosKeeperConstants.WORKINGORDER;

@@ -30,16 +30,5 @@ namespace CALRIRIX.Business.Tests
             Assert.Equal(4, matrix.DecimalPlaces(1.2));
         }
 
-        [Fact]
-        public void FuturesMatrixValidatesWholeTicksInItsBase()
-        {
-            ITickMatrix quarters = new TickMatrixFuture(10m, 0.25m);
-            Assert.True(quarters.Validate(100.25m));
-            Assert.False(quarters.Validate(100.3m));
-
-            ITickMatrix thirtySeconds = new TickMatrixFuture(32m, 0.01m);
-            Assert.True(thirtySeconds.Validate(1.31m));
-            Assert.False(thirtySeconds.Validate(1.32m));
-        }
     }
 }

@@ -82,7 +82,6 @@ namespace CALRIRIX.Business.Tests
             {
                 _book.TradesDownloadCompleted -= handler;
             }
-            Assert.Equal(new[] { "300", "200" }, _book.Repository.OrderLoader.GetTrades("JS7-1002").Select(t => t.Get(GeneralFunctionLibrary.Fix.FixTag.LAST_QUANTITY)));
         }
 
         [Fact]

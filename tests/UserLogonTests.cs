@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using Autofac;
+using CALRIRIX.Business.Alerts;
+using CALRIRIX.Business.BusinessServiceManager;
 using CALRIRIX.Business.InformationMessages;
+using CALRIRIX.Business.Pricing;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.GeneralFunctionLibrary.InstrumentDatabase;
@@ -207,6 +211,54 @@ namespace CALRIRIX.Business.Tests
             SecomConnection.Instance.Flush(5000);
 
             Assert.Equal(new[] { "Markets open at 08:00" }, received.ToArray());
+        }
+
+        [Fact]
+        public void CleanUpDisposesTheServicesOfASession()
+        {
+            // In a domain of its own, so that the services of the other tests stay up.
+            AppDomain domain = AppDomain.CreateDomain("ShutDown", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                var session = (ShutDownSession)domain.CreateInstanceAndUnwrap(typeof(ShutDownSession).Assembly.FullName, typeof(ShutDownSession).FullName);
+                Assert.Equal(new[] { false, false, false, false, false }, session.LogOnAndCleanUp());
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        /// <summary>
+        /// Logs on, takes the services as the host does, shuts them down and tells for each whether
+        /// it is still the one the session used.
+        /// </summary>
+        public sealed class ShutDownSession : MarshalByRefObject
+        {
+            public bool[] LogOnAndCleanUp()
+            {
+                using (var users = new UserManagerServer())
+                {
+                    Assert.True(users.TrySignIn("jsmith", out string web, out string secom));
+                    LogonInfo.Instance.WebServiceInfo = web;
+                    LogonInfo.Instance.SecomInfo = secom;
+                    DependencyLoader.Configure().Resolve<IUserDefinitionService>();
+                    using (new UserManager(update => { }))
+                    {
+                        LogonFixture.WaitFor(() => UserManager.Instance.UserName == "jsmith");
+                        object[] before = Services();
+                        BusinessServiceInstanceManager.CleanUpBusinessServices();
+                        object[] after = Services();
+                        return before.Select((service, i) => ReferenceEquals(service, after[i])).ToArray();
+                    }
+                }
+            }
+
+            private static object[] Services() => new object[]
+            {
+                UserDefinitionService.Instance, ExchangeDefinitionService.Instance(), AlertsManager.Instance,
+                L2OrderManager.Instance, PriceProvider.Instance
+            };
         }
 
         private sealed class SingleParamHandler

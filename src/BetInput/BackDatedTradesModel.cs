@@ -16,14 +16,5 @@ namespace CALRIRIX.Business.BetInput
         public bool IsBackDated { get; set; }
 
         public DateTime BackdatedDateAndTime { get; set; }
-
-        /// <summary>
-        /// The value for an order's BackdatedDateAndTime: the chosen time when back dated,
-        /// DateTime.MaxValue (not back dated) otherwise.
-        /// </summary>
-        public DateTime OrderDateAndTime
-        {
-            get { return IsBackDated ? BackdatedDateAndTime : DateTime.MaxValue; }
-        }
     }
 }

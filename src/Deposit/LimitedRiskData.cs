@@ -15,16 +15,6 @@ namespace CALRIRIX.Business.Deposit
             _premiumFactorUnit = premiumFactorUnit;
         }
 
-        public double? PremiumFactor
-        {
-            get { return _premiumFactor; }
-        }
-
-        public LimitedRiskPremiumFactorUnit PremiumFactorUnit
-        {
-            get { return _premiumFactorUnit; }
-        }
-
         /// <summary>
         /// The premium for a size at a price: factor * size in points, factor% of price * size as a
         /// percentage; zero with no factor or no unit.

@@ -73,19 +73,6 @@ namespace CALRIRIX.Business.Positions
             }
         }
 
-        /// <summary>
-        /// The account's session, or null while nothing is bound to the account.
-        /// </summary>
-        public PositionKeeperSession GetSession(string account)
-        {
-            lock (_sessions)
-            {
-                PositionKeeperSession session;
-                _sessions.TryGetValue(account, out session);
-                return session;
-            }
-        }
-
         public void BindToOpenPositions<T>(AdaptedPositionList<T> adaptedList, string account) where T : IPositionAdapter
         {
             Bind(adaptedList, account, () => _store.BindToOpenPositions(adaptedList, account));

@@ -24,19 +24,5 @@ namespace CALRIRIX.Business.SharesCharges
         {
             get { return _charges; }
         }
-
-        /// <summary>
-        /// The charges added up as sent, whatever their currency.
-        /// </summary>
-        public decimal TotalCharges
-        {
-            get
-            {
-                decimal total = decimal.Zero;
-                foreach (CommissionCharge charge in _charges)
-                    total += charge.Amount;
-                return total;
-            }
-        }
     }
 }

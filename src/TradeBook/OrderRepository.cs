@@ -18,7 +18,6 @@ namespace CALRIRIX.Business.TradeBook
         public delegate void NewOrderCallbackDel(BaseOrder order);
 
         private readonly Dictionary<string, BaseOrder> _orders = new Dictionary<string, BaseOrder>();
-        private readonly Dictionary<string, OrderPredicateSubscription> _subscriptions = new Dictionary<string, OrderPredicateSubscription>();
         private readonly object _sync = new object();
         private readonly OrderLoader _orderLoader;
 
@@ -117,9 +116,6 @@ namespace CALRIRIX.Business.TradeBook
                 old.FireOrderUpdateEvent(order);
 
             FireOrderUpdate(new OrderUpdate(order, old == null ? Operation.Create : Operation.Update));
-
-            if (old == null)
-                NotifySubscriptions(order);
         }
 
         /// <summary>
@@ -207,32 +203,6 @@ namespace CALRIRIX.Business.TradeBook
                     size += child.SizeTotal;
 
             return (int)size;
-        }
-
-        /// <summary>
-        /// The callback is called for every order added from now on that matches the predicate.
-        /// </summary>
-        public void AddOrderPredicateSubscription(string id, Predicate<BaseOrder> predicate, NewOrderCallbackDel callback)
-        {
-            lock (_subscriptions)
-                _subscriptions[id] = new OrderPredicateSubscription(id, predicate, callback);
-        }
-
-        public void RemoveOrderPredicateSubscription(string id)
-        {
-            lock (_subscriptions)
-                _subscriptions.Remove(id);
-        }
-
-        private void NotifySubscriptions(BaseOrder order)
-        {
-            List<OrderPredicateSubscription> subscriptions;
-            lock (_subscriptions)
-                subscriptions = new List<OrderPredicateSubscription>(_subscriptions.Values);
-
-            foreach (var subscription in subscriptions)
-                if (subscription.Predicate != null && subscription.Callback != null && subscription.Predicate(order))
-                    subscription.Callback(order);
         }
 
         private void FireOrderUpdate(OrderUpdate update)

@@ -683,11 +683,11 @@ namespace CALRIRIX.Business.TradebookHistory
                             if (AlgorithmicStrategyService.IsNeutralUrgencyOrder(strategyType))
                             {
                                 trade = NeutralUrgencyOrder.GetAlgorithmicTrade(valueStr, strategyType);
-                                if (trade != null && !String.IsNullOrEmpty(trade.BreachPercent))
+                                if (!String.IsNullOrEmpty(trade.BreachPercent))
                                 {
                                     model.AlgoPctBreach = trade.BreachPercent;
                                 }
-                                if (trade != null) model.AlgoUrgency = NeutralUrgencyOrder.ConvertUrgencyToString(trade.BreachUrgencyLevel);
+                                model.AlgoUrgency = NeutralUrgencyOrder.ConvertUrgencyToString(trade.BreachUrgencyLevel);
                             }
                         }
                     }
