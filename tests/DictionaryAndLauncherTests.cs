@@ -54,12 +54,15 @@ namespace CALRIRIX.Business.Tests
             var controller = new SearchController();
             SearchService.Instance.UpdateExpressionForClient("Dictionary", "EUR", 10);
 
+            // No kind on: every kind, the share IBM.PA (in EUR) too.
+            controller.UpdateActiveFilters("FX", false);
+            LogonFixture.WaitFor(() => controller.Model.SearchResults.Any(r => r.Symbol == "IBM.PA"));
+
             controller.UpdateActiveFilters("FX", true);
-            LogonFixture.WaitFor(() => controller.Model.SearchResults.Count > 0);
+            LogonFixture.WaitFor(() => controller.Model.SearchResults.All(r => r.Symbol != "IBM.PA"));
 
             Assert.Equal(new[] { "FX" }, controller.Model.ActiveFilters.ToArray());
             Assert.True(controller.Model.SearchResults.Single(r => r.Symbol == "EURUSD").IsForex);
-            Assert.DoesNotContain(controller.Model.SearchResults, r => r.Symbol == "VOD");
         }
 
         [Fact]

@@ -43,6 +43,9 @@ namespace CALRIRIX.Business.Tests
             Assert.Equal("0", nyse.DefaultTimeInForceID("2"));
             Assert.Equal(new[] { "0", "1", "X", "3" }, nyse.TimeInForce("2").Data.Select(i => i.Data).ToArray());
             Assert.Equal(new[] { "0", "X", "3" }, nyse.TimeInForceExpireSameDay("2").Data.Select(i => i.Data).ToArray());
+            Assert.NotEmpty(nyse.GetTimeInForceDisplayName("2", "0"));
+            // A time in force the order type does not offer has no name.
+            Assert.Equal("", nyse.GetTimeInForceDisplayName("2", "6"));
             Assert.True(nyse.SupportsAlgorithmicTrading);
             Assert.Equal(new[] { "NEUTRAL", "NEUTRAL" }, nyse.GetAlgorithmicGroupNames());
         }

@@ -1,13 +1,23 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using CALRIRIX.Business.InstrumentProviderService;
 using CALRIRIX.Business.Instruments;
+using CALRIRIX.Business.Positions;
+using CALRIRIX.Business.Positions.Binding;
+using CALRIRIX.Business.Positions.Core;
+using CALRIRIX.Business.Positions.Repository;
+using CALRIRIX.Business.Positions.XMLBinding;
+using CALRIRIX.Business.QuoteView;
 using CALRIRIX.Business.ScaleFactor;
 using CALRIRIX.Business.SORLookupService;
+using CALRIRIX.Business.TradebookHistory;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.Protobuf.Models;
+using CALRIRIX.StandIns;
 using Xunit;
 
 namespace CALRIRIX.Business.Tests
@@ -176,6 +186,97 @@ namespace CALRIRIX.Business.Tests
             Assert.Equal("VOD", readBack.Symbol);
             Assert.Equal("L", readBack.SymbolSFX);
             Assert.Equal("Vodafone Group", readBack.Message.Get(FixTag.SecurityDesc));
+        }
+
+        [Fact]
+        public void SearchResultsOfTheStoreAndRestListEachInstrumentOnce()
+        {
+            SymbolSearchResultElement Found(string symbol, string suffix) => new SymbolSearchResultElement { Symbol = symbol, SymSfx = suffix };
+            var store = new[] { Found("IBM", "N"), Found("IBM.PA", "PA") };
+            var rest = new[] { Found("IBM", "N"), Found("IBM.SOR", "SOR"), Found("IBM.PA", "PA") };
+
+            Assert.Equal(new[] { "IBM N", "IBM.PA PA", "IBM.SOR SOR" }, ProviderHelper.CombineTwoResultList(store, rest).Select(f => f.Symbol + " " + f.SymSfx));
+            // Within a limit, an instrument the store has takes no room of REST's.
+            Assert.Equal(new[] { "IBM N", "IBM.PA PA", "IBM.SOR SOR" }, ProviderHelper.CombineTwoResultList(store, rest, 3).Select(f => f.Symbol + " " + f.SymSfx));
+        }
+
+        [Fact]
+        public void ALiveDeleteRemovesTheInstrumentWhateverItsExchange()
+        {
+            // IBM.PA is listed on N under the suffix PA; looked up, it is in the cache.
+            Get("IBM.PA");
+            try
+            {
+                _logon.Instruments.PublishInstrumentChange("N", "IBM.PA", new Dictionary<FixTag, string> { { FixTag.Delete, "Y" } });
+                LogonFixture.WaitFor(() => !_instruments.GetInstrument("IBM.PA", out InstrumentDefinitionClass _));
+            }
+            finally
+            {
+                _logon.Instruments.PublishInstrumentChange("N", "IBM.PA", new Dictionary<FixTag, string>());
+                LogonFixture.WaitFor(() => _instruments.GetInstrument("IBM.PA", out InstrumentDefinitionClass _));
+            }
+        }
+
+        [Fact]
+        public void ColdJobsPreloadInstrumentsThatRestAnswersWithoutAnAlternate()
+        {
+            // REST answers BARC and IBM with no alternate listing; nothing is looked up before.
+            string[] results = LogonFixture.InNewDomain((ColdSession session) => session.RunJobs(),
+                "<add key=\"" + Rest.RestConfigBase.ServerUrlSetting + "\" value=\"" + _logon.Rest.BaseUrl + "\" />");
+
+            Assert.Equal(new[] { "DIAAAABARC0004,DIAAAAIBM00005", "answered", "X#1#Y#1#Ep#BARC#Fi#2" }, results);
+        }
+
+        /// <summary>
+        /// The three jobs that preload the instruments they show, in a logon of their own: CFD34's
+        /// open positions, its order history, a quote-view commit.
+        /// </summary>
+        public sealed class ColdSession : MarshalByRefObject
+        {
+            private sealed class Row : IPositionAdapter
+            {
+                public Row(PosKeeperEntry entry) { BaseElement = entry; }
+                public PosKeeperEntry BaseElement { get; }
+                public string PrimaryKey => BaseElement.PrimaryKey;
+                public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+            }
+
+            private sealed class Rows : IPositionAdapterFactory<Row>
+            {
+                public Row GetAdapter(PosKeeperEntry entry) => new Row(entry);
+            }
+
+            public string[] RunJobs()
+            {
+                using (var users = new UserManagerServer())
+                using (new PositionKeeperServer())
+                using (new TradeServer())
+                using (LogonFixture.SignOn(users))
+                {
+                    var open = new AdaptedPositionList<Row>(new Rows(), ListChangedTypeMask.All, null);
+                    PositionsController.Instance.BindToOpenPositions(open, "CFD34");
+                    LogonFixture.WaitFor(() => open.Count == 2);
+
+                    TradeBook.TradeBook.Instance.Start(null);
+                    var history = new TradebookHistoryModel();
+                    var pages = new BlockingCollection<HistoryResultsArgs>();
+                    history.NewResultsEvent += (s, e) => pages.Add(e);
+                    history.RequestHistory(DateTime.Today.AddDays(-5), DateTime.Today.AddTicks(-1), new List<string> { "CFD34" }, null, null, null, null, null, null);
+
+                    var quotes = new QuoteViewService<QuoteViewCommsMockStrategy>();
+                    var cells = new List<string>();
+                    quotes.OnResponseReceived += (sender, e) => cells.AddRange(e.Value.Select(q => q.QuoteValue));
+                    quotes.SendCommit("Ty^P^X#1#Y#1#Ep#BARC#Fi#2");
+                    quotes.StopComms();
+
+                    return new[]
+                    {
+                        string.Join(",", open.ToList().Select(r => r.PrimaryKey).OrderBy(k => k)),
+                        pages.TryTake(out _, 10000) ? "answered" : "no answer",
+                        string.Join(",", cells)
+                    };
+                }
+            }
         }
     }
 }

@@ -98,8 +98,11 @@ namespace CALRIRIX.Business.Tests
             try
             {
                 Assert.Equal(300, _book.Repository.GetCumulativeChildOrderSize("JS7-1005", working));
+                // Every user's fills are broadcast: another user's does not come into the book.
+                Assert.True(_logon.Trades.Fill("AK2-2001", 10));
                 Assert.True(_logon.Trades.Fill("JS7-1007", 100));
                 LogonFixture.WaitFor(() => updates.Count == 1);
+                Assert.Null(Row("AK2-2001"));
                 Assert.Equal(1, Filter(new ANDCondition { Conditions = { new SymbolCondition(SelectionType.Custom, "IBM"), new StatusCondition(SelectionType.Custom, OrderStatusName.STATUS_PARTIALLY_FILLED) } }).Count(id => id == "JS7-1007"));
 
                 Assert.True(_logon.Trades.Fill("JS7-1007", 500));
@@ -136,6 +139,14 @@ namespace CALRIRIX.Business.Tests
             Assert.Equal(new[] { "JS7-1003" }, Filter(new SizeCondition(">1000")));
             Assert.Equal(new[] { "JS7-1002" }, Filter(new ANDCondition { Conditions = { new PriceCondition(">150"), new CurrencyCondition(SelectionType.Custom, "GBP"), new DirectionCondition(SelectionType.Custom, "SELL") } }));
             Assert.Empty(Filter(new SymbolCondition(SelectionType.None, "VOD")));
+
+            // An order with no touch price or no price of its own is N/A: double.MaxValue from the touch.
+            string[] unpriced;
+            lock (_book.DataSet.Orders)
+                unpriced = _book.DataSet.Orders.Rows.Cast<DataRow>().Where(r => (double)r["inv_Ticks_Delta"] == double.MaxValue)
+                    .Select(r => (string)r["ClientOrderId"]).OrderBy(id => id).ToArray();
+            Assert.NotEmpty(unpriced);
+            Assert.Equal(unpriced, Filter(new TickDeltaCondition(SelectionType.Custom, TickDeltaCondition.TICKS_NA)));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Autofac;
@@ -73,6 +74,44 @@ namespace CALRIRIX.Business.Tests
             while (!condition() && clock.ElapsedMilliseconds < 10000)
                 Thread.Sleep(10);
             Assert.True(condition());
+        }
+
+        /// <summary>
+        /// Runs a session in an application domain of its own, so that its services start cold and
+        /// the other tests' stay up; appSettings are what the domain's host config sets.
+        /// </summary>
+        public static TResult InNewDomain<TSession, TResult>(Func<TSession, TResult> run, string appSettings = "")
+            where TSession : MarshalByRefObject
+        {
+            string config = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".config");
+            File.WriteAllText(config, "<configuration><appSettings>" + appSettings + "</appSettings></configuration>");
+            AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
+            setup.ConfigurationFile = config;
+            AppDomain domain = AppDomain.CreateDomain(typeof(TSession).Name, null, setup);
+            try
+            {
+                return run((TSession)domain.CreateInstanceAndUnwrap(typeof(TSession).Assembly.FullName, typeof(TSession).FullName));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                File.Delete(config);
+            }
+        }
+
+        /// <summary>
+        /// Signs jsmith on through the user-manager stand-in as the host does; the logon is in when
+        /// this returns.
+        /// </summary>
+        public static UserManager SignOn(UserManagerServer users)
+        {
+            Assert.True(users.TrySignIn("jsmith", out string web, out string secom));
+            LogonInfo.Instance.WebServiceInfo = web;
+            LogonInfo.Instance.SecomInfo = secom;
+            DependencyLoader.Configure().Resolve<IUserDefinitionService>();
+            var logon = new UserManager(update => { });
+            WaitFor(() => UserManager.Instance.UserName == "jsmith");
+            return logon;
         }
 
         public void Dispose()
@@ -216,17 +255,8 @@ namespace CALRIRIX.Business.Tests
         [Fact]
         public void CleanUpDisposesTheServicesOfASession()
         {
-            // In a domain of its own, so that the services of the other tests stay up.
-            AppDomain domain = AppDomain.CreateDomain("ShutDown", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                var session = (ShutDownSession)domain.CreateInstanceAndUnwrap(typeof(ShutDownSession).Assembly.FullName, typeof(ShutDownSession).FullName);
-                Assert.Equal(new[] { false, false, false, false, false }, session.LogOnAndCleanUp());
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            Assert.Equal(new[] { false, false, false, false, false },
+                LogonFixture.InNewDomain((ShutDownSession session) => session.LogOnAndCleanUp()));
         }
 
         /// <summary>
@@ -238,19 +268,12 @@ namespace CALRIRIX.Business.Tests
             public bool[] LogOnAndCleanUp()
             {
                 using (var users = new UserManagerServer())
+                using (LogonFixture.SignOn(users))
                 {
-                    Assert.True(users.TrySignIn("jsmith", out string web, out string secom));
-                    LogonInfo.Instance.WebServiceInfo = web;
-                    LogonInfo.Instance.SecomInfo = secom;
-                    DependencyLoader.Configure().Resolve<IUserDefinitionService>();
-                    using (new UserManager(update => { }))
-                    {
-                        LogonFixture.WaitFor(() => UserManager.Instance.UserName == "jsmith");
-                        object[] before = Services();
-                        BusinessServiceInstanceManager.CleanUpBusinessServices();
-                        object[] after = Services();
-                        return before.Select((service, i) => ReferenceEquals(service, after[i])).ToArray();
-                    }
+                    object[] before = Services();
+                    BusinessServiceInstanceManager.CleanUpBusinessServices();
+                    object[] after = Services();
+                    return before.Select((service, i) => ReferenceEquals(service, after[i])).ToArray();
                 }
             }
 

@@ -16,10 +16,13 @@ namespace CALRIRIX.Business.InstrumentProviderService
             IList<SymbolSearchResultElement> restList, int? maxResult = null)
         {
             var combinedResult = dbList.ToList();
+            // An instrument that both lists hold is kept once, as the database has it.
+            var comparer = new SymbolSearchResultElement.SymbolSearchResultElementComparer();
+            restList = restList.Where(s => s == null || !dbList.Any(d => comparer.Compare(d, s) == 0)).ToList();
             if (!maxResult.HasValue)
             {
                 combinedResult.InsertRange(dbList.Count, restList.Where(s=>s != null));
-                return combinedResult.OrderBy(p => p, new SymbolSearchResultElement.SymbolSearchResultElementComparer()).ToList();
+                return combinedResult.OrderBy(p => p, comparer).ToList();
             }
 
             var remainingRecords = maxResult.Value - combinedResult.Count;
@@ -29,7 +32,7 @@ namespace CALRIRIX.Business.InstrumentProviderService
             // nothing.
             combinedResult.InsertRange(dbList.Count, restList.Take(remainingRecords).Where(s=>s != null));
             return combinedResult
-                .OrderBy(p => p, new SymbolSearchResultElement.SymbolSearchResultElementComparer()).ToList();
+                .OrderBy(p => p, comparer).ToList();
         }
     }
 }

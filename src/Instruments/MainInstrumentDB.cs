@@ -165,6 +165,7 @@ namespace CALRIRIX.Business.Instruments
             if (si != null)
             {
                 _diskBasedInstruments.DeleteID(si);
+                _instCacheDb.Remove(si.Key);
                 UnregisterSOR(si.Symbol, si.SOR);
                 TriggerExchangeUpdate(si, SearchOp.Removed);
                 HandleAltInstrumentMappings(si.Symbol);

@@ -337,11 +337,13 @@ namespace CALRIRIX.Business.OrderManager
         }
 
         /// <summary>
-        /// Throws KeyNotFoundException for an unknown ID, and reads without taking the lock.
+        /// Null for an unknown ID; reads without taking the lock.
         /// </summary>
         public TimeInForce_Descriptor GetTimeInForce(string id)
         {
-            return _timeInForceDescriptors[id];
+            TimeInForce_Descriptor descriptor;
+            _timeInForceDescriptors.TryGetValue(id, out descriptor);
+            return descriptor;
         }
     }
 }

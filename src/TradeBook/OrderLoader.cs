@@ -24,7 +24,7 @@ namespace CALRIRIX.Business.TradeBook
     ///   trades marked LastFragment=Y. The last message of a reply carries LastMsgSeqNumProcessed=Y;
     ///   for a history page also LastRptRequested=N when more pages follow, and LastUpdateTime to
     ///   continue from.
-    /// - live execution reports of the user's orders are broadcast on AllBlotterOrders; those of
+    /// - live execution reports of every user's orders are broadcast on AllBlotterOrders; those of
     ///   orders the book already holds are also taken from Transactional (replies to this client).
     /// - cancel: OrderCancelRequest (35=F) on Transactional; the answer (35=8 or 35=9) carries the
     ///   cancel's ClOrdID.
@@ -44,7 +44,6 @@ namespace CALRIRIX.Business.TradeBook
         private readonly Dictionary<string, List<FixSimpleEntrySortedDictionary>> _historyResults = new Dictionary<string, List<FixSimpleEntrySortedDictionary>>();
         private readonly HashSet<string> _dayRequests = new HashSet<string>();
         private readonly Dictionary<string, string> _tradeRequests = new Dictionary<string, string>();
-        private readonly Dictionary<string, List<FixMessage>> _trades = new Dictionary<string, List<FixMessage>>();
         private readonly Dictionary<string, TwoParamsDelegate<string, CancelResponseArgs>> _cancelRequests = new Dictionary<string, TwoParamsDelegate<string, CancelResponseArgs>>();
         private bool _started;
         private volatile bool _isTodayDataDownloaded;
@@ -124,21 +123,9 @@ namespace CALRIRIX.Business.TradeBook
             msg.Set(FixTag.ClOrdID, clientOrderId);
 
             lock (_sync)
-            {
                 _tradeRequests[token] = clientOrderId;
-                _trades[clientOrderId] = new List<FixMessage>();
-            }
 
             Send(msg, InterestGroupName.BlotterOrders);
-        }
-
-        /// <summary>
-        /// The trades last downloaded for the order (empty when none were requested).
-        /// </summary>
-        public List<FixMessage> GetTrades(string clientOrderId)
-        {
-            lock (_sync)
-                return _trades.TryGetValue(clientOrderId, out var trades) ? new List<FixMessage>(trades) : new List<FixMessage>();
         }
 
         /// <summary>
@@ -333,18 +320,11 @@ namespace CALRIRIX.Business.TradeBook
                     });
                 }
             }
-            else if (tradesOf != null)
+            else if (tradesOf != null && DataModel.Utils.IsTradeMessageEnd(msg))
             {
-                if (DataModel.Utils.IsTradeMessage(msg))
-                    lock (_sync)
-                        _trades[tradesOf].Add(msg);
-
-                if (DataModel.Utils.IsTradeMessageEnd(msg))
-                {
-                    lock (_sync)
-                        _tradeRequests.Remove(token);
-                    TradesDownloadCompleted?.Invoke(this, new TradesDownloadCompletedEventArgs(tradesOf));
-                }
+                lock (_sync)
+                    _tradeRequests.Remove(token);
+                TradesDownloadCompleted?.Invoke(this, new TradesDownloadCompletedEventArgs(tradesOf));
             }
         }
 
@@ -365,7 +345,8 @@ namespace CALRIRIX.Business.TradeBook
             try
             {
                 var msg = new FixMessage(text);
-                if (msg.Get(FixTag.MsgType) == ExecutionReport)
+                // Every user's orders are broadcast; the book takes those of the user's accounts.
+                if (msg.Get(FixTag.MsgType) == ExecutionReport && AccountManager.Instance.HasAccount(msg.Get(FixTag.Account)))
                     _repository.AddOrder(msg);
             }
             catch (Exception ex)

@@ -39,7 +39,7 @@ namespace CALRIRIX.Business.TradeBook
 				case	TICKS_5PLUS:newValue = $">4 AND [{ColumnName}]<=100"; 			break;
 				// N/A rows carry double.MaxValue in the column, so equality with that value
 				// selects them.
-				case	TICKS_NA: 	newValue = "="+double.MaxValue; 				    break;
+				case	TICKS_NA: 	newValue = "="+double.MaxValue.ToString("R", System.Globalization.CultureInfo.InvariantCulture); break;
 			}
 			
 			if	(newValue == null)

@@ -44,6 +44,9 @@ namespace CALRIRIX.Business.Dictionary.Controllers
             // Add an event for when we do our searching.
             this._searchService.UpdateSearchEventForClient("Dictionary",
                 OnSearchServiceSearchDone);
+
+            // The search keeps only results of the kinds switched on in the model.
+            this._searchService.UpdateFilterForClient("Dictionary", this._model.IsOfActiveKind);
         }
 
         /// <summary>

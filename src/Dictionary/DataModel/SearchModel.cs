@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using CALRIRIX.Business.Dictionary.Interfaces;
 using CALRIRIX.Business.Instruments;
 
@@ -94,6 +95,16 @@ namespace CALRIRIX.Business.Dictionary.DataModel {
             }
 
             if (changed && raiseEvent) RaiseModelChangedEvent();
+        }
+
+        /// <summary>
+        /// Whether a result is of a kind switched on (Equities, Futures, FX, OTC, RENVOLIO: the kinds
+        /// the search service tells it holds); every result while none is on.
+        /// </summary>
+        public bool IsOfActiveKind(SymbolSearchResultElement element) {
+            return _activeFilters.Count == 0 || _activeFilters.Any(kind =>
+                kind == "Equities" && element.IsEquity || kind == "Futures" && element.IsFuture || kind == "FX" && element.IsForex ||
+                kind == "OTC" && element.IsOTC || kind == "RENVOLIO" && element.IsRENVOLIO);
         }
 
         public void RaiseModelChangedEvent() {

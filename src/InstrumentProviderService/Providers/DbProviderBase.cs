@@ -86,12 +86,11 @@ namespace CALRIRIX.Business.InstrumentProviderService.Providers
             _legacyService.Add(instrumentUpdateMessage);
         }
         /// <summary>
-        /// The instrument is identified only by the Symbol and SecurityExchange tags of the
-        /// message.
+        /// The instrument is identified only by the Symbol and SymbolSfx tags of the message.
         /// </summary>
         public void RemoveInstrument(CALRIRIX.GeneralFunctionLibrary.Fix.FixMessage instrumentUpdate)
         {
-            _legacyService.Remove(instrumentUpdate.Get(FixTag.Symbol), instrumentUpdate.Get(FixTag.SecurityExchange));
+            _legacyService.Remove(instrumentUpdate.Get(FixTag.Symbol), instrumentUpdate.Get(FixTag.SymbolSfx));
         }
 
         public InstrumentDefinitionClass GetAltInstrument(string symbol)

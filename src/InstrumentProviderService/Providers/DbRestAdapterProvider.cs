@@ -239,10 +239,10 @@ namespace CALRIRIX.Business.InstrumentProviderService.Providers
                     foreach (var protoIns in restAnswer)
                     {
                         //filter out the one comes from REST
-                        CreateInternalInstrument(out InstrumentDefinitionClass cacheOutput, protoIns);
-                        // Each symbol REST answered is removed, so the legacy service preloads
-                        // only the symbols still missing.
-                        symPreGetFilteredList.Remove(cacheOutput.Identifier.Value);
+                        // Each symbol REST answered with an instrument is removed, so the legacy
+                        // service preloads only the symbols still missing.
+                        if (CreateInternalInstrument(out InstrumentDefinitionClass cacheOutput, protoIns))
+                            symPreGetFilteredList.Remove(cacheOutput.Identifier.Value);
                     }
                 }
 
