@@ -157,6 +157,20 @@ namespace CALRIRIX.Business.Tests
         }
 
         [Fact]
+        public void AGoodTillDateOrderKeepsTheExpiryItsTicketSent()
+        {
+            var order = Buy("TSCO", 10, 280);
+            DateTime expiry = DateTime.Today.AddDays(3).AddHours(17);
+            order.Type.TimeInForce = new TimeInForce_GTD { Date = expiry };
+            order.PlaceOrderWithOptionalOrderId();
+            LogonFixture.WaitFor(() => order.GetStatusFromOrder() == EOrderState.ORDER_CONFIRMED && Held(order).OrderId != null);
+
+            Assert.Equal(expiry, Held(order).ExpirationTime);
+            order.DeleteOrder();
+            LogonFixture.WaitFor(() => Held(order).StatusCode == "4");
+        }
+
+        [Fact]
         public void AnOrderLargerThanTheTouchFillsInTwo()
         {
             var sizes = new ConcurrentQueue<decimal>();

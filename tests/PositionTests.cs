@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
@@ -269,16 +270,17 @@ namespace CALRIRIX.Business.Tests
         }
 
         [Fact]
-        public void CloseAndDeleteOrdersTakeTheOppositeSideOfThePosition()
+        public void CloseAndDeleteOrdersTakeTheOppositeSideOfThePositionAndADeleteTakesItAway()
         {
             var open = NewList();
             try
             {
                 _controller.BindToOpenPositions(open, "ABC12");
-                LogonFixture.WaitFor(() => open.Count == 2);
+                _logon.Positions.Push("ABC12", "<Op A10=\"DIAAAAFTSDFB33\" A11=\"14-Dec-26\" A8=\"09:00\" A13=\"-\" A17=\"FTSE.DFB\" A20=\"1\" A27=\"8300.0\" A28=\"2\" A29=\"GBP\" A43=\"1\" A57=\"A\" />");
+                LogonFixture.WaitFor(() => open.Count == 3);
                 var positions = open.ToList().Select(r => (OpenPositionDefinition)r.BaseElement).ToList();
                 var longVod = positions.Single(p => p.EPIC == "VOD.DFB");
-                var shortFtse = positions.Single(p => p.EPIC == "FTSE.DFB");
+                var shortFtse = positions.Single(p => p.PrimaryKey == "DIAAAAFTSDFB33");
 
                 string close = L2OrderManager.Instance.CloseOrder(longVod).Order;
                 Assert.Contains("\x000154=2\x0001", close);
@@ -292,17 +294,22 @@ namespace CALRIRIX.Business.Tests
                 string deleteText = delete.Order;
                 Assert.Contains("\x000158=Booked in error\x0001", deleteText);
                 Assert.Contains("\x000154=1\x0001", deleteText);
-                Assert.Contains("\x000137=DIAAAAFTSDFB02\x0001", deleteText);
+                Assert.Contains("\x000137=DIAAAAFTSDFB33\x0001", deleteText);
 
                 FixMessage capCheck = new DeletePositionCapCheckMessageBuilder(new List<IL2Position> { delete }).GetMessage();
                 Assert.Equal(CapCheckConstants.MESSAGETYPE_CAPCHECK, capCheck.Get(FixTag.MsgType));
                 Assert.True(capCheck.TryGetComplexEntry(FixTag.NoOrders, out FixComplexEntry orders));
-                Assert.Equal("DIAAAAFTSDFB02", orders.Entries.Single().Get(FixTag.OrderID));
+                Assert.Equal("DIAAAAFTSDFB33", orders.Entries.Single().Get(FixTag.OrderID));
                 Assert.Equal("1", orders.Entries.Single().Get(FixTag.Side));
+
+                delete.PlaceOrderWithOptionalOrderId();
+                LogonFixture.WaitFor(() => open.Count == 2);
+                Assert.Equal(new[] { "DIAAAAFTSDFB02", "DIAAAAVODDFB01" }, Deals(open));
             }
             finally
             {
                 _controller.Unsubscribe(open);
+                _logon.Positions.Delete("ABC12", "DIAAAAFTSDFB33");
             }
         }
 
@@ -349,6 +356,47 @@ namespace CALRIRIX.Business.Tests
             finally
             {
                 foreach (string dealId in Deals(open).Concat(new[] { "DIAAAAVODDFB31" }).Where(d => d != "DIAAAAVODDFB01" && d != "DIAAAAFTSDFB02"))
+                    _logon.Positions.Delete("ABC12", dealId);
+                _controller.Unsubscribe(open);
+            }
+        }
+
+        [Fact]
+        public void ASplitNotAddingUpToThePositionOrAChangeToADealNotHeldIsRejected()
+        {
+            var open = NewList();
+            var replies = new ConcurrentQueue<FixMessage>();
+            GeneralFunctionLibrary.Delegates.SingleParamDelegate<FixMessage> handler = replies.Enqueue;
+            L2OrderManager.Instance.OnBusinessEvent += handler;
+            string Refusal(string id)
+            {
+                LogonFixture.WaitFor(() => replies.Any(r => r.Get(FixTag.ClOrdID) == id));
+                FixMessage reply = replies.First(r => r.Get(FixTag.ClOrdID) == id);
+                return reply.Get(FixTag.OrdStatus) + " " + reply.Get(FixTag.Text);
+            }
+            try
+            {
+                _controller.BindToOpenPositions(open, "ABC12");
+                _logon.Positions.Push("ABC12", VodRecord("DIAAAAVODDFB34"));
+                LogonFixture.WaitFor(() => open.Count == 3);
+                var longVod = (OpenPositionDefinition)open.ToList().Single(r => r.PrimaryKey == "DIAAAAVODDFB34").BaseElement;
+
+                var split = (L2Order_Split)SplitOrderManager.GetInstance(false).SplitOrder(longVod);
+                split.BetSplits = new List<BetSplit> { new BetSplit("76.00", null, "N", "0", null, "4", null), new BetSplit("78.00", null, "N", "0", null, "4", null) };
+                Assert.Equal("8 Split sizes do not add up to the position's size of 10", Refusal(split.PlaceOrderWithOptionalOrderId()));
+                Assert.Equal("10", longVod.Quantity);
+
+                // Once the deal is gone, an amend of it names a deal the trade server does not hold.
+                Assert.True(_logon.Positions.Delete("ABC12", "DIAAAAVODDFB34"));
+                LogonFixture.WaitFor(() => open.Count == 2);
+                var amend = (L2AmendOpenPosition)L2OrderManager.Instance.AmendOrder(longVod);
+                amend.StopLevel = "69.00";
+                Assert.Equal("8 Unknown deal DIAAAAVODDFB34", Refusal(amend.PlaceOrderWithOptionalOrderId()));
+            }
+            finally
+            {
+                L2OrderManager.Instance.OnBusinessEvent -= handler;
+                foreach (string dealId in Deals(open).Concat(new[] { "DIAAAAVODDFB34" }).Where(d => d != "DIAAAAVODDFB01" && d != "DIAAAAFTSDFB02"))
                     _logon.Positions.Delete("ABC12", dealId);
                 _controller.Unsubscribe(open);
             }

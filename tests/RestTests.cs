@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using CALRIRIX.Business.OrderManager;
+using CALRIRIX.Business.OrderManager.Orders;
 using CALRIRIX.Business.PartyDetailsManagement;
 using CALRIRIX.Business.Rest.Comms;
 using CALRIRIX.Business.Rest.Session;
@@ -166,6 +167,31 @@ namespace CALRIRIX.Business.Tests
             Assert.Equal("jsmith", _logon.Rest.Reports["T1004"].L2Username);
             Assert.DoesNotContain("T1008", _logon.Rest.Reports.Keys);
             Assert.DoesNotContain("T1008", _logon.Rest.ClientReports.Keys);
+        }
+
+        [Fact]
+        public void AClientTradeBookedOverFixIsBookedInTheTradeBook()
+        {
+            Assert.True(InstrumentDefinitionService.Instance.GetInstrument("TSCO", out InstrumentDefinitionClass tsco));
+            var book = TradeBook.TradeBook.Instance.Repository;
+            foreach (var (bookingType, status) in new[] { ('M', "U4"), ('A', "U2") })
+            {
+                var report = (L2Order_Fix)L2OrderManager.Instance.NewOrder(tsco);
+                report.Side = new OrderSide(TradeDirection.Buy);
+                report.Quantity = 10;
+                report.Type = new OrderType_ClientTradeReport(tsco) { Price = 298, Size = 10, Side = TradeDirection.Buy };
+                string id = report.PlaceOrderWithOptionalOrderId();
+                LogonFixture.WaitFor(() => book.GetOrder(id)?.OrderId != null);
+                Assert.True(book.GetOrder(id).IsClientTradeReport);
+
+                // Without the trade capture feature flag the booking goes to the trade server.
+                var booking = (L2ClientTradeBooking)L2OrderManager.Instance.ClientTradeBooking(book.GetOrder(id));
+                booking.TradeBookingType = bookingType;
+                booking.PlaceOrderWithOptionalOrderId();
+                LogonFixture.WaitFor(() => book.GetOrder(id).StatusCode == status);
+                Assert.Equal(10m, book.GetOrder(id).SizeFilled);
+                Assert.Equal(EOrderState.ORDER_FILL, report.GetStatusFromOrder());
+            }
         }
 
         [Fact]

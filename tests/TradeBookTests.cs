@@ -190,6 +190,31 @@ namespace CALRIRIX.Business.Tests
             Assert.Equal("Order not working", refused.Reason);
         }
 
+        private static List<HistoryLine> History(params string[] accounts)
+        {
+            var model = new TradebookHistoryModel();
+            var pages = new BlockingCollection<HistoryResultsArgs>();
+            model.NewResultsEvent += (s, e) => pages.Add(e);
+            model.RequestHistory(DateTime.Today.AddDays(-5), DateTime.Today.AddTicks(-1), accounts.ToList(), null, null, null, null, null, null);
+            Assert.True(pages.TryTake(out var page, 10000));
+            return page.Results.Orders.ToList();
+        }
+
+        [Fact]
+        public void HistoryRowsCarryTheirOrdersDates()
+        {
+            Assert.Equal(new[] { "JS7-0904 " + DateTime.Today.AddDays(-3).AddHours(15).AddMinutes(20), "JS7-0902 " + DateTime.Today.AddDays(-1).AddHours(11).AddMinutes(30) },
+                History("SHR56", "CFD34").Select(o => o.ClientOrderId + " " + o.OrderDateTime));
+        }
+
+        [Fact]
+        public void HistoryAnswersOnlyTheUsersOwnAccounts()
+        {
+            // XYZ90 is akhan's (stubs/data/users.xml).
+            Assert.Empty(History("XYZ90"));
+            Assert.Equal(new[] { "JS7-0902" }, History("CFD34", "XYZ90").Select(o => o.ClientOrderId));
+        }
+
         [Fact]
         public void PriceRepositoryPassesOnTouchPricesOnlyWhileEnabled()
         {

@@ -24,8 +24,8 @@ namespace CALRIRIX.StandIns
     ///   acknowledged on the request's group with their count in NoPositions.
     /// - Live changes: Push (a record added or changed), Delete (sent with A0="1") and Restart
     ///   (a message on PositionKeeperAnnounce).
-    /// - Closes, amends and splits: it follows the trade server's reports on AllBlotterOrders
-    ///   (OnOrderReport, ChangePosition).
+    /// - Closes, amends, splits and deletes: it follows the trade server's reports on
+    ///   AllBlotterOrders (OnOrderReport, ChangePosition).
     /// </summary>
     public class PositionKeeperServer : StandInServer
     {
@@ -102,11 +102,11 @@ namespace CALRIRIX.StandIns
         }
 
         /// <summary>
-        /// A position's amend or split done by the trade server (35=8 ExecType=5 with the deal in
-        /// Dealid): an amend takes the new stop (StopLevel) and limit (LimitLevel), or empties them
-        /// when their deleted flags (20052, 20051) are Y; a split replaces the position with one
-        /// per entry of its BetSplits group, under the entry's order id, with its size, stop and
-        /// limit.
+        /// A position's amend, split or delete done by the trade server (35=8 ExecType=5 with the
+        /// deal in Dealid): an amend takes the new stop (StopLevel) and limit (LimitLevel), or
+        /// empties them when their deleted flags (20052, 20051) are Y; a split replaces the position
+        /// with one per entry of its BetSplits group, under the entry's order id, with its size,
+        /// stop and limit; a delete (OrdType UX) removes it.
         /// </summary>
         private void ChangePosition(FixMessage report)
         {
@@ -121,6 +121,11 @@ namespace CALRIRIX.StandIns
             }
             if (record == null)
                 return;
+            if (report.Get(FixTag.OrdType) == "UX")
+            {
+                Delete(account, dealId);
+                return;
+            }
 
             if (!report.TryGetComplexEntry(FixTag.BetSplits, out FixComplexEntry splits))
             {

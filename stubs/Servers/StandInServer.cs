@@ -16,10 +16,19 @@ namespace CALRIRIX.StandIns
         protected StandInServer(string targetName)
         {
             TargetName = targetName;
-            SecomConnection.Instance.RegisterTarget(targetName, OnMessage);
+            SecomConnection.Instance.RegisterTarget(targetName, (text, replyGroup, user) =>
+            {
+                Sender = user;
+                OnMessage(text, replyGroup);
+            });
         }
 
         public string TargetName { get; }
+
+        /// <summary>
+        /// The user whose connection sent the message being answered (one message at a time).
+        /// </summary>
+        protected string Sender { get; private set; }
 
         /// <summary>
         /// One message sent to this server, with the group its replies go to.

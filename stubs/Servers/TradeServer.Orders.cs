@@ -1,5 +1,6 @@
 // Stand-in for the trade server (not available here), its order entry: new orders, amends, order
-// lists and cap checks, against the prices of stubs/data/prices.xml and the cap limits of
+// lists, client trade bookings, position changes and cap checks, against the prices of
+// stubs/data/prices.xml, the positions of stubs/data/positions.xml and the cap limits of
 // stubs/data/caplimits.xml.
 using System;
 using System.Collections.Generic;
@@ -29,7 +30,8 @@ namespace CALRIRIX.StandIns
     ///   and keeps its ClOrdID: 35=8 ExecType=5, then fills as a new order would; otherwise 35=9
     ///   with the amend's ClOrdID and the reason in Text. An OTC order is amended by a new order
     ///   (35=D) naming the order's OrderID, and cancelled so when it also carries EF_RfqReqID=1.
-    /// - A position's amend or split (35=D naming the deal in OrderID): see AnswerPositionChange.
+    /// - A position's amend, split or delete (35=D naming the deal in OrderID): see AnswerPositionChange.
+    /// - Client trade booking (35=8 with ExecType U4 or U2): see AnswerBooking.
     /// - Order list (35=E, ListID, a NoOrders group): each entry (ClOrdID, Account, AllocQty,
     ///   Symbol, Side, OrdType, Price, Currency, TimeInForce) is a new order as above, carrying
     ///   the ListID.
@@ -52,6 +54,13 @@ namespace CALRIRIX.StandIns
         private int _orderIds;
 
         /// <summary>
+        /// The open positions (account and size) by deal id: positions.xml's, then as the position
+        /// keeper sends them (OnPositions).
+        /// </summary>
+        private readonly Dictionary<string, (string Account, decimal Size)> _deals = XElement.Load(DataFile("positions.xml")).Descendants("Op")
+            .ToDictionary(o => (string)o.Attribute("A10"), o => ((string)o.Parent.Attribute("ID"), (decimal)o.Attribute("A28")));
+
+        /// <summary>
         /// The house's OTC markets, which every account deals in.
         /// </summary>
         private const string OtcExchange = "OTC";
@@ -62,7 +71,7 @@ namespace CALRIRIX.StandIns
         private static readonly FixTag[] OrderFields =
         {
             FixTag.Account, FixTag.Symbol, FixTag.SymbolSfx, FixTag.SecurityID, FixTag.Side, FixTag.OrdType, FixTag.Price,
-            FixTag.StopPx, FixTag.OrderQty, FixTag.Currency, FixTag.SenderCompID, FixTag.TimeInForce, FixTag.ExpireDate, FixTag.ListID,
+            FixTag.StopPx, FixTag.OrderQty, FixTag.Currency, FixTag.SenderCompID, FixTag.TimeInForce, FixTag.ExpireDate, FixTag.ExpireTime, FixTag.ListID,
             FixTag.Commission, FixTag.CommType,
         };
 
@@ -80,7 +89,7 @@ namespace CALRIRIX.StandIns
                     else
                         AnswerAmend(request, replyGroup);
                     break;
-                case "D" when request.Exists(FixTag.OrderID) && (request.Get(FixTag.OrdType) == "SL" || request.Exists(FixTag.BetSplits)):
+                case "D" when request.Exists(FixTag.OrderID) && (request.Get(FixTag.OrdType) == "SL" || request.Get(FixTag.OrdType) == "UX" || request.Exists(FixTag.BetSplits)):
                     AnswerPositionChange(request, replyGroup);
                     break;
                 case "D":
@@ -92,6 +101,9 @@ namespace CALRIRIX.StandIns
                     break;
                 case "G":
                     AnswerAmend(request, replyGroup);
+                    break;
+                case "8" when request.Get(FixTag.ExecType) == "U4" || request.Get(FixTag.ExecType) == "U2":
+                    AnswerBooking(request, replyGroup);
                     break;
                 case "E":
                     AnswerList(request, replyGroup);
@@ -259,21 +271,89 @@ namespace CALRIRIX.StandIns
         }
 
         /// <summary>
-        /// A position's amend (OrdType SL) or split (a BetSplits group), both naming the deal in
-        /// OrderID, is done at once: the request comes back as 35=8 OrdStatus=2 with the deal in
-        /// Dealid, for the position keeper to follow.
+        /// A position's amend (OrdType SL), split (a BetSplits group) or delete (OrdType UX), each
+        /// naming the deal in OrderID, is done at once: the request comes back as 35=8 ExecType=5
+        /// OrdStatus=2 with the deal in Dealid, for the position keeper to follow. A deal not held
+        /// for the request's accounts, or a split whose sizes do not add up to the position's, is
+        /// rejected as an order is (ExecType=8 OrdStatus=8, the reason in Text).
         /// </summary>
         private void AnswerPositionChange(FixMessage request, string replyGroup)
         {
+            string dealId = request.Get(FixTag.OrderID);
+            var accounts = Accounts(request);
+            string reason;
+            lock (_sync)
+                reason = !_deals.TryGetValue(dealId, out var deal) || !accounts.Contains(deal.Account) ? "Unknown deal " + dealId
+                    : request.TryGetComplexEntry(FixTag.BetSplits, out FixComplexEntry splits) && splits.Entries.Sum(e => Number(e.Get(FixTag.BetSplitSize))) != deal.Size
+                        ? "Split sizes do not add up to the position's size of " + deal.Size.ToString(CultureInfo.InvariantCulture)
+                    : null;
             var report = new FixMessage(request.ToString());
             report.Set(FixTag.MsgType, "8");
-            report.Set(FixTag.Dealid, request.Get(FixTag.OrderID));
+            report.Set(FixTag.Dealid, dealId);
             lock (_sync)
                 report.Set(FixTag.OrderID, "TN" + (++_orderIds).ToString(CultureInfo.InvariantCulture));
-            report.Set(FixTag.ExecType, "5");
-            report.Set(FixTag.OrdStatus, "2");
+            report.Set(FixTag.ExecType, reason == null ? "5" : "8");
+            report.Set(FixTag.OrdStatus, reason == null ? "2" : "8");
             report.Set(FixTag.LeavesQty, "0");
+            if (reason != null)
+                report.Set(FixTag.Text, reason);
             Send(replyGroup, report);
+        }
+
+        /// <summary>
+        /// The position keeper's records (35=UP on POS_&lt;account&gt;): an open position is held
+        /// with its size, a deleted one (A0=1) dropped.
+        /// </summary>
+        private void OnPositions(string text, string group, int number, string fromUser)
+        {
+            var update = new FixMessage(text);
+            if (update.Get(FixTag.MsgType) != "UP")
+                return;
+            XElement pos = XElement.Parse(update.Get(FixTag.XMLData));
+            lock (_sync)
+                foreach (XElement record in pos.Elements("Op"))
+                {
+                    if ((string)record.Attribute("A0") == "1")
+                        _deals.Remove((string)record.Attribute("A10"));
+                    else
+                        _deals[(string)record.Attribute("A10")] = ((string)pos.Attribute("A1"), (decimal)record.Attribute("A28"));
+                }
+        }
+
+        /// <summary>
+        /// A client trade booking (35=8, ExecType and OrdStatus U4 booked by hand or U2 booked,
+        /// naming the order's deal, or else its OrderID, in OrderID): an order of the request's
+        /// accounts takes the booking's status, sizes and average price, and its execution report
+        /// goes out with the booking's ExecType; otherwise 35=9 with the reason in Text.
+        /// </summary>
+        private void AnswerBooking(FixMessage request, string replyGroup)
+        {
+            var accounts = Accounts(request);
+            string id = request.Get(FixTag.OrderID);
+            FixMessage report = null;
+            lock (_sync)
+            {
+                var order = _orders.FirstOrDefault(o => (o.TryGetValue(FixTag.Dealid, out string deal) ? deal : o[FixTag.OrderID]) == id);
+                if (order != null && accounts.Contains(order[FixTag.Account]))
+                {
+                    foreach (FixTag tag in new[] { FixTag.OrdStatus, FixTag.CumQty, FixTag.LeavesQty, FixTag.AvgPx })
+                        order[tag] = request.Get(tag);
+                    _times[order[FixTag.ClOrdID]] = DateTime.Now;
+                    report = ExecutionReport(order);
+                    report.Set(FixTag.ExecType, request.Get(FixTag.ExecType));
+                }
+            }
+            if (report != null)
+            {
+                Send(replyGroup, report);
+                return;
+            }
+            var reject = new FixMessage();
+            reject.Set(FixTag.MsgType, "9");
+            reject.Set(FixTag.ClOrdID, request.Get(FixTag.ClOrdID));
+            reject.Set(FixTag.OrdStatus, "8");
+            reject.Set(FixTag.Text, "Unknown order");
+            Reply(replyGroup, reject);
         }
 
         private void AnswerList(FixMessage request, string replyGroup)

@@ -7,20 +7,22 @@ using System.Linq;
 using System.Text;
 using System.Xml.Linq;
 using CALRIRIX.GeneralFunctionLibrary.Fix;
+using CALRIRIX.Messaging;
 
 namespace CALRIRIX.StandIns
 {
     /// <summary>
-    /// The trade server (TradeSvr), for the trade book. Requests name the user by Account: the
+    /// The trade server (TradeSvr), for the trade book. Requests name accounts by Account: the
     /// user's main account stands for all its accounts, other accounts (comma separated) for
-    /// themselves.
+    /// themselves; only the accounts of the user who sent the request (users.xml) are answered.
     /// - Orders of a day (35=AF with TradeDate) and history pages (35=AF with StartDate/EndDate,
     ///   list filters Account, OrdType, SecurityID, Symbol, SenderCompID, Side, OrdStatus,
     ///   ExcludeOrdStatus, and LastUpdateTime to continue after) are answered on the request's
     ///   group in one bulk message (char 5 separated, led by two): an execution report (35=8) per
     ///   order, each with the request's MassStatusReqID, the last with LastMsgSeqNumProcessed=Y; an
     ///   empty answer is one 35=AF with only the marker. A history page holds PageSize orders by
-    ///   time; when more follow, its last message has LastRptRequested=N and LastUpdateTime.
+    ///   time, each report with the order's UTC date (TransactDate) and time of day (TransactTime);
+    ///   when more follow, its last message has LastRptRequested=N and LastUpdateTime.
     /// - Trades of an order (35=AD with ClOrdID): a bulk message of trade reports (35=AE,
     ///   LastFragment=Y), then the end (LastMsgSeqNumProcessed=Y).
     /// - Cancel (35=F, OrigClientOrderID): a working order of the user is cancelled: 35=8
@@ -62,6 +64,9 @@ namespace CALRIRIX.StandIns
                     return trade;
                 }).ToList();
             }
+            // The positions a position change names, as the position keeper sends them.
+            foreach (XElement account in _users.Elements("User").Elements("Account"))
+                SecomConnection.Instance.AddInterest(PositionKeeperServer.PositionGroup((string)account.Attribute("ID")), "broadcast", OnPositions);
         }
 
         private static Dictionary<FixTag, string> Fields(XElement element)
@@ -113,16 +118,15 @@ namespace CALRIRIX.StandIns
         partial void OnAlgoOrHedgeMessage(FixMessage request, string replyGroup);
 
         /// <summary>
-        /// The accounts a request's Account names: all of a user's for its main account.
+        /// The accounts a request's Account names, of the sender's own: all of them for its main
+        /// account.
         /// </summary>
         private HashSet<string> Accounts(FixMessage request)
         {
             string account = request.Get(FixTag.Account) ?? string.Empty;
-            XElement user = _users.Elements("User").FirstOrDefault(u => (string)u.Attribute("Account") == account);
-            IEnumerable<string> accounts = user != null
-                ? user.Elements("Account").Select(a => (string)a.Attribute("ID"))
-                : account.Split(',').Where(a => _users.Elements("User").Elements("Account").Any(e => (string)e.Attribute("ID") == a));
-            return new HashSet<string>(accounts);
+            XElement user = _users.Elements("User").FirstOrDefault(u => (string)u.Attribute("Name") == Sender);
+            IEnumerable<string> own = user?.Elements("Account").Select(a => (string)a.Attribute("ID")) ?? Enumerable.Empty<string>();
+            return new HashSet<string>(account == (string)user?.Attribute("Account") ? own : account.Split(',').Intersect(own));
         }
 
         private void AnswerDay(FixMessage request, string replyGroup)
@@ -160,7 +164,14 @@ namespace CALRIRIX.StandIns
             string more = found.Count > PageSize ? FixValueConvert.From(_times[page.Last()[FixTag.ClOrdID]].ToUniversalTime()) : null;
             List<FixMessage> reports;
             lock (_sync)
-                reports = page.Select(ExecutionReport).ToList();
+                reports = page.Select(o =>
+                {
+                    var report = ExecutionReport(o);
+                    DateTime time = _times[o[FixTag.ClOrdID]].ToUniversalTime();
+                    report.Set(FixTag.TransactDate, time.ToString("yyyyMMdd", CultureInfo.InvariantCulture));
+                    report.Set(FixTag.TransactTime, time.ToString("HH:mm:ss.fff", CultureInfo.InvariantCulture));
+                    return report;
+                }).ToList();
             SendBulk(replyGroup, request.Get(FixTag.MassStatusReqID), reports, more);
         }
 

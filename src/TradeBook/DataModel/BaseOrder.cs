@@ -228,12 +228,9 @@ namespace CALRIRIX.Business.TradeBook.DataModel
                 _serverSideExpiryTime = value;
                 _expirationTime = Utils.ParseDateTime(value);
             }
-            else
-            {
-                var expiryDate = message.ParseExpiryDate();
-                if (expiryDate.HasValue)
-                    _expirationTime = expiryDate.Value;
-            }
+            // Else the date alone, as the GTD ticket writes it (TimeInForce_GTD).
+            else if (DateTime.TryParseExact(message.Get(FixTag.ExpireDate), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime expiryDate))
+                _expirationTime = expiryDate;
             if (message.TryGet(FixTag.TradeReportSubType, out value))
                 _tradeReport = value;
 

@@ -3,6 +3,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
+using CALRIRIX.GeneralFunctionLibrary;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 using Log = CALRIRIX.GeneralFunctionLibrary.Logger.Logger;
 
 namespace CALRIRIX.Messaging
@@ -10,9 +12,9 @@ namespace CALRIRIX.Messaging
     /// <summary>
     /// The connection to the message servers, here an in-process message bus. Subscribers keep
     /// callbacks per interest group (several per group); SendMessage hands the text to the
-    /// stand-in server registered for the target name, and Publish delivers text to a group's
-    /// subscribers. Everything is delivered asynchronously, in the order it was sent, on one
-    /// worker thread.
+    /// stand-in server registered for the target name, naming the user the connection is logged on
+    /// as (the host's Secom logon), and Publish delivers text to a group's subscribers. Everything
+    /// is delivered asynchronously, in the order it was sent, on one worker thread.
     /// </summary>
     public sealed class SecomConnection
     {
@@ -21,8 +23,8 @@ namespace CALRIRIX.Messaging
         private readonly object _sync = new object();
         private readonly Dictionary<string, List<DataMessageDelegate>> _interests =
             new Dictionary<string, List<DataMessageDelegate>>(StringComparer.Ordinal);
-        private readonly Dictionary<string, Action<string, string>> _targets =
-            new Dictionary<string, Action<string, string>>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, Action<string, string, string>> _targets =
+            new Dictionary<string, Action<string, string, string>>(StringComparer.OrdinalIgnoreCase);
         private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
         private readonly Thread _worker;
         private int _messageNumber;
@@ -96,9 +98,10 @@ namespace CALRIRIX.Messaging
         /// </summary>
         public void SendMessage(string text, string group, string target)
         {
+            string user = new FixMessage(LogonInfo.Instance.SecomInfo).Get(FixTag.UserName);
             _queue.Add(() =>
             {
-                Action<string, string> handler;
+                Action<string, string, string> handler;
                 lock (_sync)
                 {
                     _targets.TryGetValue(target ?? string.Empty, out handler);
@@ -110,15 +113,16 @@ namespace CALRIRIX.Messaging
                     return;
                 }
 
-                handler(text, group);
+                handler(text, group, user);
             });
         }
 
         /// <summary>
         /// Registers a stand-in server under a target name. The handler gets each message sent to
-        /// that name and the group its replies are to go to. A second registration replaces the first.
+        /// that name, the group its replies are to go to and the user who sent it. A second
+        /// registration replaces the first.
         /// </summary>
-        public void RegisterTarget(string target, Action<string, string> handler)
+        public void RegisterTarget(string target, Action<string, string, string> handler)
         {
             if (target == null)
                 throw new ArgumentNullException(nameof(target));
