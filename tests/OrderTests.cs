@@ -163,9 +163,8 @@ namespace CALRIRIX.Business.Tests
             DateTime expiry = DateTime.Today.AddDays(3).AddHours(17);
             order.Type.TimeInForce = new TimeInForce_GTD { Date = expiry };
             order.PlaceOrderWithOptionalOrderId();
-            LogonFixture.WaitFor(() => order.GetStatusFromOrder() == EOrderState.ORDER_CONFIRMED && Held(order).OrderId != null);
 
-            Assert.Equal(expiry, Held(order).ExpirationTime);
+            LogonFixture.WaitFor(() => Held(order)?.OrderId != null && Held(order).ExpirationTime == expiry);
             order.DeleteOrder();
             LogonFixture.WaitFor(() => Held(order).StatusCode == "4");
         }

@@ -426,9 +426,8 @@ namespace CALRIRIX.Business.Tests
                 Assert.Contains("20051=Y\x0001", text);
 
                 amend.PlaceOrderWithOptionalOrderId();
-                LogonFixture.WaitFor(() => longVod.StopPrice == "69.00");
-                Assert.Equal("69.00", longVod.StopPrice);
-                Assert.True(string.IsNullOrEmpty(longVod.LimitPrice));
+                // The record's fields change one by one: the stop, then the limit.
+                LogonFixture.WaitFor(() => longVod.StopPrice == "69.00" && string.IsNullOrEmpty(longVod.LimitPrice));
             }
             finally
             {

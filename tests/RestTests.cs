@@ -188,9 +188,7 @@ namespace CALRIRIX.Business.Tests
                 var booking = (L2ClientTradeBooking)L2OrderManager.Instance.ClientTradeBooking(book.GetOrder(id));
                 booking.TradeBookingType = bookingType;
                 booking.PlaceOrderWithOptionalOrderId();
-                LogonFixture.WaitFor(() => book.GetOrder(id).StatusCode == status);
-                Assert.Equal(10m, book.GetOrder(id).SizeFilled);
-                Assert.Equal(EOrderState.ORDER_FILL, report.GetStatusFromOrder());
+                LogonFixture.WaitFor(() => book.GetOrder(id).StatusCode == status && book.GetOrder(id).SizeFilled == 10m && report.GetStatusFromOrder() == EOrderState.ORDER_FILL);
             }
         }
 
