@@ -76,12 +76,22 @@ namespace CALRIRIX.Business.Tests
             try
             {
                 _book.RequestTrades("JS7-1002");
-                LogonFixture.WaitFor(() => done.Contains("JS7-1002"));
+                _book.RequestTrades("JS7-1004");
+                LogonFixture.WaitFor(() => done.Contains("JS7-1002") && done.Contains("JS7-1004"));
             }
             finally
             {
                 _book.TradesDownloadCompleted -= handler;
             }
+
+            var trades = _book.Repository.GetExecutions("JS7-1002").OrderBy(e => e.ExecutionId).ToList();
+            Assert.Equal(new[] { "E1002-1", "E1002-2" }, trades.Select(e => e.ExecutionId));
+            Assert.Equal(new[] { 300d, 200d }, trades.Select(e => e.Size));
+            Assert.All(trades, e => Assert.Equal(180.25m, e.Price));
+            Assert.Equal(new[] { DateTime.Today.Add(new TimeSpan(8, 5, 41)), DateTime.Today.Add(new TimeSpan(8, 5, 43)) }, trades.Select(e => e.ExecutionDateTime));
+            Assert.All(trades, e => Assert.Equal("CFD34", e.Account));
+            // An order of the book without trades has none.
+            Assert.Empty(_book.Repository.GetExecutions("JS7-1004"));
         }
 
         [Fact]

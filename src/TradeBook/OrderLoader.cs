@@ -44,6 +44,7 @@ namespace CALRIRIX.Business.TradeBook
         private readonly Dictionary<string, List<FixSimpleEntrySortedDictionary>> _historyResults = new Dictionary<string, List<FixSimpleEntrySortedDictionary>>();
         private readonly HashSet<string> _dayRequests = new HashSet<string>();
         private readonly Dictionary<string, string> _tradeRequests = new Dictionary<string, string>();
+        private readonly Dictionary<string, List<Execution>> _tradeResults = new Dictionary<string, List<Execution>>();
         private readonly Dictionary<string, TwoParamsDelegate<string, CancelResponseArgs>> _cancelRequests = new Dictionary<string, TwoParamsDelegate<string, CancelResponseArgs>>();
         private bool _started;
         private volatile bool _isTodayDataDownloaded;
@@ -114,7 +115,8 @@ namespace CALRIRIX.Business.TradeBook
         }
 
         /// <summary>
-        /// Requests the trades of an order; TradesDownloadCompleted follows when they are in.
+        /// Requests the trades of an order; TradesDownloadCompleted follows when they are in, and
+        /// OrderRepository.GetExecutions then holds them.
         /// </summary>
         public void RequestTrades(string clientOrderId)
         {
@@ -123,7 +125,10 @@ namespace CALRIRIX.Business.TradeBook
             msg.Set(FixTag.ClOrdID, clientOrderId);
 
             lock (_sync)
+            {
                 _tradeRequests[token] = clientOrderId;
+                _tradeResults[token] = new List<Execution>();
+            }
 
             Send(msg, InterestGroupName.BlotterOrders);
         }
@@ -320,11 +325,25 @@ namespace CALRIRIX.Business.TradeBook
                     });
                 }
             }
-            else if (tradesOf != null && DataModel.Utils.IsTradeMessageEnd(msg))
+            else if (tradesOf != null)
             {
-                lock (_sync)
-                    _tradeRequests.Remove(token);
-                TradesDownloadCompleted?.Invoke(this, new TradesDownloadCompletedEventArgs(tradesOf));
+                var order = _repository.GetOrder(tradesOf);
+                if (order != null && DataModel.Utils.IsTradeMessage(msg))
+                    lock (_sync)
+                        _tradeResults[token].Add(new Execution(order, msg));
+
+                if (DataModel.Utils.IsTradeMessageEnd(msg))
+                {
+                    List<Execution> executions;
+                    lock (_sync)
+                    {
+                        _tradeRequests.Remove(token);
+                        executions = _tradeResults[token];
+                        _tradeResults.Remove(token);
+                    }
+                    _repository.SetExecutions(tradesOf, executions);
+                    TradesDownloadCompleted?.Invoke(this, new TradesDownloadCompletedEventArgs(tradesOf));
+                }
             }
         }
 

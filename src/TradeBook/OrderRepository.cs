@@ -18,6 +18,7 @@ namespace CALRIRIX.Business.TradeBook
         public delegate void NewOrderCallbackDel(BaseOrder order);
 
         private readonly Dictionary<string, BaseOrder> _orders = new Dictionary<string, BaseOrder>();
+        private readonly Dictionary<string, List<Execution>> _executions = new Dictionary<string, List<Execution>>();
         private readonly object _sync = new object();
         private readonly OrderLoader _orderLoader;
 
@@ -68,6 +69,21 @@ namespace CALRIRIX.Business.TradeBook
         {
             lock (_sync)
                 return new List<BaseOrder>(FindAll(o => o.Symbol == symbol));
+        }
+
+        /// <summary>
+        /// The executions of an order, as its last trades request brought them; empty before one.
+        /// </summary>
+        public List<Execution> GetExecutions(string clientOrderId)
+        {
+            lock (_sync)
+                return _executions.TryGetValue(clientOrderId, out var executions) ? new List<Execution>(executions) : new List<Execution>();
+        }
+
+        internal void SetExecutions(string clientOrderId, List<Execution> executions)
+        {
+            lock (_sync)
+                _executions[clientOrderId] = executions;
         }
 
         private IEnumerable<BaseOrder> FindAll(Predicate<BaseOrder> predicate)
@@ -163,7 +179,7 @@ namespace CALRIRIX.Business.TradeBook
         }
 
         /// <summary>
-        /// Removes every order, reporting each as deleted.
+        /// Removes every order and execution, reporting each order as deleted.
         /// </summary>
         public void Clear()
         {
@@ -172,6 +188,7 @@ namespace CALRIRIX.Business.TradeBook
             {
                 orders = new List<BaseOrder>(_orders.Values);
                 _orders.Clear();
+                _executions.Clear();
             }
 
             foreach (var order in orders)

@@ -24,7 +24,8 @@ namespace CALRIRIX.StandIns
     ///   time, each report with the order's UTC date (TransactDate) and time of day (TransactTime);
     ///   when more follow, its last message has LastRptRequested=N and LastUpdateTime.
     /// - Trades of an order (35=AD with ClOrdID): a bulk message of trade reports (35=AE,
-    ///   LastFragment=Y), then the end (LastMsgSeqNumProcessed=Y).
+    ///   LastFragment=Y, with the order's ClOrdID, Account, Side and Currency, and the trade's ExecID,
+    ///   TransactTime, Price and ContraTradeQty), then the end (LastMsgSeqNumProcessed=Y).
     /// - Cancel (35=F, OrigClientOrderID): a working order of the user is cancelled: 35=8
     ///   ExecType=4 OrdStatus=4 with the cancel's ClOrdID on the request's group, and the order's new
     ///   execution report broadcast on AllBlotterOrders; otherwise 35=9 with the reason in Text.
@@ -191,8 +192,12 @@ namespace CALRIRIX.StandIns
                         report.Set(FixTag.ClOrdID, id);
                         report.Set(FixTag.Symbol, order[FixTag.Symbol]);
                         report.Set(FixTag.Side, order[FixTag.Side]);
+                        report.Set(FixTag.Account, order[FixTag.Account]);
+                        report.Set(FixTag.Currency, order[FixTag.Currency]);
                         foreach (var field in trade)
                             report.Set(field.Key, field.Value);
+                        report.Set(FixTag.Price, trade[FixTag.LAST_PRICE]);
+                        report.Set(FixTag.ContraTradeQty, trade[FixTag.LAST_QUANTITY]);
                         report.Set(FixTag.LastFragment, "Y");
                         reports.Add(report);
                     }
