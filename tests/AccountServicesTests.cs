@@ -252,13 +252,7 @@ namespace CALRIRIX.Business.Tests
 
         private static L2Order_Fix NewOrder(string symbol)
         {
-            InstrumentDefinitionService instruments = InstrumentDefinitionService.Instance;
-            if (instruments.User == null)
-            {
-                instruments.Environment = "Tests";
-                instruments.User = UserManager.Instance.UserName;
-            }
-            LogonFixture.WaitFor(() => instruments.DownloadComplete);
+            InstrumentDefinitionService instruments = LogonFixture.EnsureInstruments();
             Assert.True(instruments.GetInstrument(symbol, out InstrumentDefinitionClass instrument), symbol);
             return Assert.IsAssignableFrom<L2Order_Fix>(L2OrderManager.Instance.NewOrder(instrument));
         }

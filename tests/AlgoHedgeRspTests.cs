@@ -32,13 +32,7 @@ namespace CALRIRIX.Business.Tests
         {
             _logon = logon;
             logon.EnsureLoggedOn();
-            _instruments = InstrumentDefinitionService.Instance;
-            if (_instruments.User == null)
-            {
-                _instruments.Environment = "Tests";
-                _instruments.User = UserManager.Instance.UserName;
-            }
-            LogonFixture.WaitFor(() => _instruments.DownloadComplete);
+            _instruments = LogonFixture.EnsureInstruments();
             // A fresh gateway a test, so one test's locks and deletes do not reach the next.
             _gateway = new ExposureGatewayServer();
         }

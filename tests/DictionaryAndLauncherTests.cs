@@ -23,13 +23,7 @@ namespace CALRIRIX.Business.Tests
         public DictionaryAndLauncherTests(LogonFixture logon)
         {
             logon.EnsureLoggedOn();
-            _instruments = InstrumentDefinitionService.Instance;
-            if (_instruments.User == null)
-            {
-                _instruments.Environment = "Tests";
-                _instruments.User = UserManager.Instance.UserName;
-            }
-            LogonFixture.WaitFor(() => _instruments.DownloadComplete);
+            _instruments = LogonFixture.EnsureInstruments();
         }
 
         private InstrumentDefinitionClass Get(string symbol)

@@ -98,13 +98,7 @@ namespace CALRIRIX.Business.Tests
         [Fact]
         public void ExpirySweepRemovesExpiredInstrumentsAndReportsThem()
         {
-            InstrumentDefinitionService instruments = InstrumentDefinitionService.Instance;
-            if (instruments.User == null)
-            {
-                instruments.Environment = "Tests";
-                instruments.User = UserManager.Instance.UserName;
-            }
-            LogonFixture.WaitFor(() => instruments.DownloadComplete);
+            InstrumentDefinitionService instruments = LogonFixture.EnsureInstruments();
             Load();
 
             SymbolEntryMassUpdateEventArgs expired = null;

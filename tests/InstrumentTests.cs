@@ -32,14 +32,7 @@ namespace CALRIRIX.Business.Tests
         {
             _logon = logon;
             logon.EnsureLoggedOn();
-            _instruments = InstrumentDefinitionService.Instance;
-            if (_instruments.User == null)
-            {
-                // As the host: the environment, then the user.
-                _instruments.Environment = "Tests";
-                _instruments.User = UserManager.Instance.UserName;
-            }
-            LogonFixture.WaitFor(() => _instruments.DownloadComplete);
+            _instruments = LogonFixture.EnsureInstruments();
         }
 
         private InstrumentDefinitionClass Get(string symbol)

@@ -27,13 +27,7 @@ namespace CALRIRIX.Business.Tests
         public OrderTests(LogonFixture logon)
         {
             logon.EnsureLoggedOn();
-            _instruments = InstrumentDefinitionService.Instance;
-            if (_instruments.User == null)
-            {
-                _instruments.Environment = "Tests";
-                _instruments.User = UserManager.Instance.UserName;
-            }
-            LogonFixture.WaitFor(() => _instruments.DownloadComplete);
+            _instruments = LogonFixture.EnsureInstruments();
             // As the host: the trade book follows the orders' execution reports.
             var book = TradeBook.TradeBook.Instance;
             if (!book.IsTodayDataReady)

@@ -33,13 +33,7 @@ namespace CALRIRIX.Business.Tests
         {
             _logon = logon;
             logon.EnsureLoggedOn();
-            var instruments = InstrumentDefinitionService.Instance;
-            if (instruments.User == null)
-            {
-                instruments.Environment = "Tests";
-                instruments.User = UserManager.Instance.UserName;
-            }
-            LogonFixture.WaitFor(() => instruments.DownloadComplete);
+            LogonFixture.EnsureInstruments();
         }
 
         /// <summary>

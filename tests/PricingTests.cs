@@ -121,13 +121,7 @@ namespace CALRIRIX.Business.Tests
 
         private void WaitForInstruments()
         {
-            InstrumentDefinitionService instruments = InstrumentDefinitionService.Instance;
-            if (instruments.User == null)
-            {
-                instruments.Environment = "Tests";
-                instruments.User = UserManager.Instance.UserName;
-            }
-            LogonFixture.WaitFor(() => instruments.DownloadComplete);
+            LogonFixture.EnsureInstruments();
         }
 
         private static CurrencyConverter Converter(string from, string to, int style)

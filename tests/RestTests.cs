@@ -38,13 +38,7 @@ namespace CALRIRIX.Business.Tests
         {
             _logon = logon;
             logon.EnsureLoggedOn();
-            var instruments = InstrumentDefinitionService.Instance;
-            if (instruments.User == null)
-            {
-                instruments.Environment = "Tests";
-                instruments.User = UserManager.Instance.UserName;
-            }
-            LogonFixture.WaitFor(() => instruments.DownloadComplete);
+            LogonFixture.EnsureInstruments();
             if (!TradeBook.TradeBook.Instance.IsTodayDataReady)
                 TradeBook.TradeBook.Instance.Start(null);
             LogonFixture.WaitFor(() => TradeBook.TradeBook.Instance.IsTodayDataReady);

@@ -23,13 +23,7 @@ namespace CALRIRIX.Business.Tests
             _logon = logon;
             logon.EnsureLoggedOn();
             // As the host: the instruments are in before the trade book starts.
-            var instruments = InstrumentDefinitionService.Instance;
-            if (instruments.User == null)
-            {
-                instruments.Environment = "Tests";
-                instruments.User = UserManager.Instance.UserName;
-            }
-            LogonFixture.WaitFor(() => instruments.DownloadComplete);
+            LogonFixture.EnsureInstruments();
             if (!_book.IsTodayDataReady)
             {
                 // As the host: listen, then start the book (no control: the data set changes on the caller's thread).

@@ -68,6 +68,21 @@ namespace CALRIRIX.Business.Tests
             WaitFor(() => UserManager.Instance.UserName != null && AccountManager.Instance.MasterAccount != null);
         }
 
+        /// <summary>
+        /// As the host: the instrument service's environment, then its user, once; waits for its download.
+        /// </summary>
+        public static InstrumentDefinitionService EnsureInstruments()
+        {
+            InstrumentDefinitionService instruments = InstrumentDefinitionService.Instance;
+            if (instruments.User == null)
+            {
+                instruments.Environment = "Tests";
+                instruments.User = UserManager.Instance.UserName;
+            }
+            WaitFor(() => instruments.DownloadComplete);
+            return instruments;
+        }
+
         public static void WaitFor(Func<bool> condition)
         {
             var clock = Stopwatch.StartNew();
