@@ -23,9 +23,10 @@ namespace CALRIRIX.StandIns
     ///   empty answer is one 35=AF with only the marker. A history page holds PageSize orders by
     ///   time, each report with the order's UTC date (TransactDate) and time of day (TransactTime);
     ///   when more follow, its last message has LastRptRequested=N and LastUpdateTime.
-    /// - Trades of an order (35=AD with ClOrdID): a bulk message of trade reports (35=AE,
-    ///   LastFragment=Y, with the order's ClOrdID, Account, Side and Currency, and the trade's ExecID,
-    ///   TransactTime, Price and ContraTradeQty), then the end (LastMsgSeqNumProcessed=Y).
+    /// - Trades of an order (35=AD with ClOrdID), those of orders.xml and the fills made since: a
+    ///   bulk message of trade reports (35=AE, LastFragment=Y, with the order's ClOrdID, Account,
+    ///   Side and Currency, and the trade's ExecID, TransactTime, Price and ContraTradeQty), then
+    ///   the end (LastMsgSeqNumProcessed=Y).
     /// - Cancel (35=F, OrigClientOrderID): a working order of the user is cancelled: 35=8
     ///   ExecType=4 OrdStatus=4 with the cancel's ClOrdID on the request's group, and the order's new
     ///   execution report broadcast on AllBlotterOrders; otherwise 35=9 with the reason in Text.
@@ -268,7 +269,8 @@ namespace CALRIRIX.StandIns
 
         /// <summary>
         /// Fills quantity (at most what is left) of a held order at price: its sizes, average price
-        /// and status (1 while size is left, else 2), and the fill's execution report. Call under _sync.
+        /// and status (1 while size is left, else 2), and the fill's execution report; the fill joins
+        /// the order's trades. Call under _sync.
         /// </summary>
         private FixMessage FillAt(Dictionary<FixTag, string> order, decimal quantity, decimal price)
         {
@@ -285,6 +287,13 @@ namespace CALRIRIX.StandIns
             FixMessage report = ExecutionReport(order);
             report.Set(FixTag.LAST_QUANTITY, (filled - before).ToString(CultureInfo.InvariantCulture));
             report.Set(FixTag.LAST_PRICE, price.ToString(CultureInfo.InvariantCulture));
+            _trades[clientOrderId].Add(new Dictionary<FixTag, string>
+            {
+                { FixTag.ExecID, report.Get(FixTag.ExecID) },
+                { FixTag.LAST_QUANTITY, report.Get(FixTag.LAST_QUANTITY) },
+                { FixTag.LAST_PRICE, report.Get(FixTag.LAST_PRICE) },
+                { FixTag.TransactTime, FixValueConvert.From(_times[clientOrderId].ToUniversalTime()) },
+            });
             return report;
         }
 
