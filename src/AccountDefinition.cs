@@ -64,9 +64,9 @@ namespace CALRIRIX.Business
         public override int GetHashCode()
         {
             // Hashes only Account and AccountID, which both take part in equality; with either
-            // missing it falls back to the reference hash.
+            // missing it falls back to a constant.
             return Account != null && AccountID != null ? StringComparer.CurrentCultureIgnoreCase.GetHashCode(Account) * 17 + StringComparer.CurrentCultureIgnoreCase.GetHashCode(AccountID)
-                                                        : base.GetHashCode();
+                                                        : 0;
         }
 
         public int CompareTo(object acc2)
@@ -75,7 +75,7 @@ namespace CALRIRIX.Business
             // by Account alone, ordinal to the current culture and case-sensitive.
             AccountDefinition a = acc2 as AccountDefinition;
             if (a != null)
-                return Account.CompareTo(a.Account);
+                return String.Compare(Account, a.Account);
             else
                 return -1;
         }
@@ -181,8 +181,8 @@ namespace CALRIRIX.Business
 
         public string SiteTypeFullText
         {
-            // Unlike the other properties this indexes slot 4 directly and has no length check.
-            get { return AccountSiteType.GetSiteTypeFullText(_accountDetails[SiteTypeIndex]); }
+            // Gives null when the array is too short to hold slot 4.
+            get { return _accountDetails.Length > SiteTypeIndex ? AccountSiteType.GetSiteTypeFullText(_accountDetails[SiteTypeIndex]) : null; }
         }
 
         public string AccountFundingRestrictions
