@@ -59,11 +59,8 @@ namespace CALRIRIX.Business.AccountManagement.Accounts
 			}
 			
 			string strXmlData;
-            if (fixMessage.TryGet(FixTag.XmlData, out strXmlData))
+            if (fixMessage.TryGet(FixTag.XmlData, out strXmlData) && !string.IsNullOrEmpty(strXmlData))
             {
-                if (string.IsNullOrEmpty(strXmlData))
-                    return;
-
                 Logger.LogDebug("FixTag.XmlData present.");
                 var accountDetails = new AccountDetails(strXmlData, null);
                 // Only the first reply for an account is cached. Later replies never replace it,
@@ -204,6 +201,23 @@ namespace CALRIRIX.Business.AccountManagement.Accounts
 						Logger.LogDebug($"Rejected. Account {strReqId} removed from request list");
 
 						var exception = new IdentifierNotFoundException(strReqId, rejectReason);
+
+						foreach (var request in requests)
+						{
+							request.SetOperationResult(exception, false);
+						}
+					}
+				}
+			}
+			else
+			{
+				lock (_requestsLock)
+				{
+					if (_requests.TryGetValue(strReqId, out var requests))
+					{
+						_requests.Remove(strReqId);
+
+						var exception = new IdentifierNotFoundException(strReqId, "No account data returned");
 
 						foreach (var request in requests)
 						{
