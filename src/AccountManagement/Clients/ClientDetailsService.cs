@@ -68,8 +68,20 @@ namespace CALRIRIX.Business.AccountManagement.Clients
 			string strXmlData;
 			if (fixMessage.TryGet(FixTag.XmlData, out strXmlData))
 			{
-				// An empty payload leaves the waiting callers uncompleted.
-				if (string.IsNullOrEmpty(strXmlData)) return;
+				// An empty payload completes every waiter with IdentifierNotFoundException.
+				if (string.IsNullOrEmpty(strXmlData))
+				{
+					lock (_requestsLock)
+					{
+						if (!_requests.TryGetValue(strReqId, out var emptyRequests)) return;
+						_requests.Remove(strReqId);
+						foreach (var emptyRequest in emptyRequests)
+						{
+							emptyRequest.SetOperationResult(new IdentifierNotFoundException(strReqId), false);
+						}
+					}
+					return;
+				}
 
 				var clientDetails = ClientDetails.Factory.Create(strXmlData);
 				lock (_requestsLock)
