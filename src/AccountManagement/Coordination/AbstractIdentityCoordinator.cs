@@ -35,6 +35,7 @@ namespace CALRIRIX.Business.AccountManagement.Coordination
         private readonly object _availableIdentifiersChangedLock = new object();
         private readonly object _availableAccountIdentifiersChangedLock = new object();
         private readonly object _queueLock = new object();
+        private readonly Queue<int> _timeoutQueue = new Queue<int>();
 
         protected AbstractIdentityCoordinator()
         {
@@ -162,7 +163,10 @@ namespace CALRIRIX.Business.AccountManagement.Coordination
             var asyncResult = new AsyncResult<IdentityCoordinationToken<AbstractIdentityCoordinator<TCoordinator>>>(asyncCallback, state);
 
             lock (_queueLock)
+            {
                 _queue.Enqueue(asyncResult);
+                _timeoutQueue.Enqueue(millisecondsTimeout);
+            }
 
             // Each call starts its own thread, and each thread dequeues whichever result is at the
             // head. Results are therefore handed out in call order, not in the order the threads
@@ -179,7 +183,10 @@ namespace CALRIRIX.Business.AccountManagement.Coordination
             AsyncResult<IdentityCoordinationToken<AbstractIdentityCoordinator<TCoordinator>>> asyncResult;
 
             lock (_queueLock)
+            {
                 asyncResult = _queue.Dequeue();
+                millisecondsTimeout = _timeoutQueue.Dequeue();
+            }
 
             // A timeout of -1 waits forever, and 0 only tests the mutex.
             bool mutexAcquired = _mutex.Wait(millisecondsTimeout);
