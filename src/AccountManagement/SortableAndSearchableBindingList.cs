@@ -155,7 +155,11 @@ namespace CALRIRIX.Business.AccountManagement
             private static int CompareAscending(object xValue, object yValue)
             {
                 // IComparable values compare directly; otherwise equal values give 0 and unequal
-                // ones are ordered by their string form.
+                // ones are ordered by their string form. Null values sort first.
+                if (xValue == null)
+                    return yValue == null ? 0 : -1;
+                if (yValue == null)
+                    return 1;
                 int result = xValue is IComparable ? ((IComparable)xValue).CompareTo(yValue) : xValue.Equals(yValue) ? 0 : String.CompareOrdinal(xValue.ToString(), yValue.ToString());
                 return result;
             }
