@@ -123,13 +123,19 @@ namespace CALRIRIX.Business.AccountStreamingFigures
 
         private void SubscribeInternal()
         {
-            // Without a user name or server no request is sent and the queued request stays
-            // queued, so the async result never completes.
+            // Without a user name or server no request is sent and the queued request is
+            // completed with no subscription.
             if (string.IsNullOrEmpty(_userManager.UserName))
+            {
+                CompleteNextWithoutReply();
                 return;
+            }
 
             if (string.IsNullOrEmpty(_streamingFiguresServer))
+            {
+                CompleteNextWithoutReply();
                 return;
+            }
 
             IStreamingFiguresRequest streamingFiguresRequest;
             lock (_queueLock)
@@ -174,6 +180,17 @@ namespace CALRIRIX.Business.AccountStreamingFigures
             string message = fixMessage.ToString();
             PerformanceTracker.Instance.AddStreamingFiguresRequest(streamingFiguresRequest.RequestId);
             SecomConnection.Instance.SendMessage(message, InterestGroupName.Transactional, _streamingFiguresServer);
+        }
+
+        private void CompleteNextWithoutReply()
+        {
+            IStreamingFiguresRequest streamingFiguresRequest;
+            lock (_queueLock)
+            {
+                streamingFiguresRequest = _queue.Dequeue();
+            }
+
+            streamingFiguresRequest.AsyncResult.SetOperationResult((IStreamingFiguresSubscription)null, false);
         }
 
         public IStreamingFiguresSubscription EndSubscribe(IAsyncResult asyncResult)
