@@ -162,14 +162,14 @@ namespace CALRIRIX.Business.Algos.AlgoOrders
             }
 
             // Item holds either the open flag or a start time, so at most one cast succeeds.
-            var startIncMarketOpen = model.OrderStartCriteria.Item as InclMarketOpenType;
+            var startIncMarketOpen = model.OrderStartCriteria != null ? model.OrderStartCriteria.Item as InclMarketOpenType : null;
 
             if (startIncMarketOpen != null)
             {
                 trade.IsIncludeOpen = startIncMarketOpen.Value;
             }
 
-            var startTime = model.OrderStartCriteria.Item as StartTimeType;
+            var startTime = model.OrderStartCriteria != null ? model.OrderStartCriteria.Item as StartTimeType : null;
 
             if (startTime != null && startTime.Text.Length != 0)
             {
@@ -197,14 +197,14 @@ namespace CALRIRIX.Business.Algos.AlgoOrders
                 }
             }
 
-            var endIncMarketClose = model.OrderEndCriteria.Item as InclMarketCloseType;
+            var endIncMarketClose = model.OrderEndCriteria != null ? model.OrderEndCriteria.Item as InclMarketCloseType : null;
 
             if (endIncMarketClose != null)
             {
                 trade.IsIncludeClose = endIncMarketClose.Value;
             }
 
-            var endTime = model.OrderEndCriteria.Item as EndTimeType;
+            var endTime = model.OrderEndCriteria != null ? model.OrderEndCriteria.Item as EndTimeType : null;
 
             if (endTime != null && endTime.Text.Length != 0)
             {
