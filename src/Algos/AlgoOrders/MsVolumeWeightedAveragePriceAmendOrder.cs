@@ -25,6 +25,11 @@ namespace CALRIRIX.Business.Algos.AlgoOrders
         {
             var message = base.GetFixMessage(clientOrderId);
 
+            if (message == null)
+            {
+                return null;
+            }
+
             //set to G amend
             message?.Set(FixTag.MsgType, "G");
 
