@@ -105,7 +105,7 @@ namespace CALRIRIX.Business.Algos.AlgoOrders
             // PercentageVolume null.
             if (null != model.TargetPctVolume && null != model.TargetPctVolume && model.TargetPctVolume.Length > 0)
             {
-                if (decimal.TryParse(model.TargetPctVolume, out var result))
+                if (decimal.TryParse(model.TargetPctVolume, NumberStyles.Number, CultureInfo.InvariantCulture, out var result))
                 {
                     strategy.PercentageVolume = result;
                 }
