@@ -108,7 +108,7 @@ namespace CALRIRIX.Business.Algos.AlgoOrders
             // PercentageVolume stays null either way.
             if (null != model.MaxPctVolume && null != model.MaxPctVolume && model.MaxPctVolume.Length > 0)
             {
-                if (decimal.TryParse(model.MaxPctVolume, out var result))
+                if (decimal.TryParse(model.MaxPctVolume, NumberStyles.Number, CultureInfo.InvariantCulture, out var result))
                 {
                     strategy.PercentageVolume = result;
                 }
