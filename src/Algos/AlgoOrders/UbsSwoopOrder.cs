@@ -207,7 +207,7 @@ namespace CALRIRIX.Business.Algos.AlgoOrders
             {
                 // Only exactly one Text element is mapped; with none or several, RiskAversion
                 // stays unset.
-                if (riskAversion.Text.Length == 1)
+                if (riskAversion.Text != null && riskAversion.Text.Length == 1)
                 {
                     // Enum.Parse takes the numeric string written by PopulateGeneratedModel or a
                     // member name; any other text throws here instead of being logged like the
