@@ -121,7 +121,7 @@ namespace CALRIRIX.Business.Algos.AlgoOrders
             // PercentageVolume null.
             if (null != model.MaxPctVolume && null != model.MaxPctVolume.Text && model.MaxPctVolume.Text.Length != 0) 
             {
-                if (decimal.TryParse(model.MaxPctVolume.Text[0], out var result))
+                if (decimal.TryParse(model.MaxPctVolume.Text[0], NumberStyles.Number, CultureInfo.InvariantCulture, out var result))
                 {
                     strategy.PercentageVolume = result;
                 }
