@@ -40,14 +40,15 @@ namespace CALRIRIX.Business.Algos.PricingService
 
         private void PriceHandlerL1OnPriceUpdate(List<PriceUpdateL1> prices)
         {
+            InstrumentDefinitionClass instrumentDefinition = _instrumentDefinition;
             if (prices != null &&
-                _instrumentDefinition != null)
+                instrumentDefinition != null)
             {
                 lock (_priceUpdateLock)
                 {
                     foreach (var price in prices)
                     {
-                        if (price.Symbol == _instrumentDefinition.Symbol &&
+                        if (price.Symbol == instrumentDefinition.Symbol &&
                             price.L1 != null)
                         {
                             if (_algorithmicEventAggregator != null)
