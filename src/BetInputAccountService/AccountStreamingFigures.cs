@@ -69,9 +69,14 @@ namespace CALRIRIX.Business.BetInputAccountService
 
         public Dictionary<string, string> Balances
         {
-            // Returns the live dictionary; reads through it are not covered by the lock that
-            // Update takes.
-            get { return _balances; }
+            // Returns a snapshot copy taken under the lock that Update takes.
+            get
+            {
+                lock (_balancesLock)
+                {
+                    return new Dictionary<string, string>(_balances);
+                }
+            }
         }
 
         public object Clone()
