@@ -144,26 +144,25 @@ namespace CALRIRIX.Business.BetInputAccountService
         /// </summary>
         private void NotifyInterestedPartiesForEpic(string epic, AccountTieredMarginsV2 margins)
         {
+            OnTieredMarginsUpdateDel callBack;
             lock (_interestedExternalPartiesLock)
             {
                 // Callbacks are one-shot. Once a callback has been invoked for an epic it is
                 // removed, and later updates for that epic reach no one until it is requested
                 // again.
-                if (!_interestedExternalParties.ContainsKey(epic)) return;
-                try
-                {
-                    // The callback runs while the lock is held, so a callback that calls
-                    // GetTieredMargins on another thread would block. It is safe on the same
-                    // thread because C# locks are re-entrant.
-                    _interestedExternalParties[epic](margins);
-                    // If the callback throws, the removal is skipped and the callback stays
-                    // registered for the next notification.
-                    _interestedExternalParties.Remove(epic);
-                }
-                catch (Exception exc)
-                {
-                    Logger.LogError(string.Format("Error in Tiered Margin Notification for epic={0}", epic), exc);
-                }
+                if (!_interestedExternalParties.TryGetValue(epic, out callBack)) return;
+                // The callback is removed before it runs, so it is not kept if it throws.
+                _interestedExternalParties.Remove(epic);
+            }
+            try
+            {
+                // The callback runs outside the lock, so it may call GetTieredMargins from
+                // any thread.
+                callBack(margins);
+            }
+            catch (Exception exc)
+            {
+                Logger.LogError(string.Format("Error in Tiered Margin Notification for epic={0}", epic), exc);
             }
         }
 
@@ -200,19 +199,24 @@ namespace CALRIRIX.Business.BetInputAccountService
                     string xmlData;
                     if (!message.TryGet(FixTag.XMLData, out xmlData)) return;
 
-                    // The parsed result replaces the shared _margins field before it is cached and
-                    // notified, so two messages processed at once on pool threads can race on it.
-                    ParseMessage(xmlData);
+                    // The parsed result replaces the shared _margins field under SyncLock and is
+                    // read back into a local, so concurrent messages do not mix their results.
+                    AccountTieredMarginsV2 margins;
+                    lock (SyncLock)
+                    {
+                        ParseMessage(xmlData);
+                        margins = _margins;
+                    }
                     string epic;
                     if (message.TryGet(FixTag.Symbol, out epic))
                     {
                         // The cache is only filled when the message carries a symbol. TryAdd
                         // suggests an existing entry for the pair is kept rather than refreshed.
-                        UpdateCache(account, epic, Margins);
+                        UpdateCache(account, epic, margins);
                     }
                     // If there is no symbol, epic is null here and the ContainsKey lookup in the
                     // notifier throws ArgumentNullException, which lands in the catch below.
-                    NotifyInterestedPartiesForEpic(epic, Margins);
+                    NotifyInterestedPartiesForEpic(epic, margins);
                 }
                 catch (Exception exception)
                 {
