@@ -566,7 +566,7 @@ namespace CALRIRIX.Business
 
         public bool HasFeature(string strFeature)
         {
-            if ((m_Service != null))
+            if ((m_Service != null) && (m_Service.UserDefinition != null))
             {
                 string strQuery = m_Service.UserDefinition.GetField((FixTag) UserManagerUpdateFields.L1ResourceNamesTag);
                 // A feature matches only as the exact, case-sensitive text
@@ -592,7 +592,7 @@ namespace CALRIRIX.Business
         public bool HasFeatureFlag(string strFeatureFlag)
         {
             bool retVal = false;
-            if ((m_Service != null))
+            if ((m_Service != null) && (m_Service.UserDefinition != null))
             {
                 string strQuery = m_Service.UserDefinition.GetField(UserManagerUpdateFields.L1FeatureFlagTag);
                 if (strQuery != null)
@@ -608,7 +608,7 @@ namespace CALRIRIX.Business
         
         public bool BalanceDisabled() 
         {
-            if (m_Service != null)
+            if ((m_Service != null) && (m_Service.UserDefinition != null))
             {
                 // The setting must be the exact text "<MyBalanceDisabled>Y</MyBalanceDisabled>",
                 // so a lowercase "y" leaves the balance enabled.
