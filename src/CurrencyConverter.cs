@@ -39,6 +39,7 @@ namespace CALRIRIX.Business
         private bool _instrumentDownloadComplete = false;
 
         private bool _disposed;
+        private bool _buildingFromRate;
 
         public event EventHandler ExchangeRateUpdate;
 
@@ -109,8 +110,12 @@ namespace CALRIRIX.Business
             {
                 // The chain is built lazily when the instruments were not yet known at
                 // construction; it stays null and the rate stays 0 while no path exists.
-                if (_currencyConversionChain == null)
-                    UpdateConverter();
+                if (_currencyConversionChain == null && !_buildingFromRate)
+                {
+                    _buildingFromRate = true;
+                    try { UpdateConverter(); }
+                    finally { _buildingFromRate = false; }
+                }
 
                 return _currencyConversionChain != null ? _currencyConversionChain.ExchangeRate : 0;
             }
@@ -223,7 +228,11 @@ namespace CALRIRIX.Business
             if (disposing)
             {
                 if (_currencyConversionChain != null)
+                {
+                    _currencyConversionChain.ExchangeRateEvent -= OnExchangeRateUpdate;
+                    _currencyConversionChain.BustEvent -= OnBust;
                     _currencyConversionChain.Unsubscribe(false);
+                }
 
                 _instrumentDefinitionService.OnDownloadComplete -= OnInstrumentDownloadComplete;
             }
