@@ -93,13 +93,16 @@ namespace CALRIRIX.Business
             {
             }
 
-            // Cleared while the handler is still live, before it is disposed. The same cleanup
-            // runs for both values of disposing.
-            instrumentHandler.ClearInstruments();
+            // Cleared while the handler is still live, before it is disposed. This cleanup
+            // runs only when disposing, as the managed handler may be gone during finalization.
+            if (disposing && instrumentHandler != null)
+            {
+                instrumentHandler.ClearInstruments();
 
-            if (Logger.IsDebugEnabled()) Logger.Log(LogLevel.Debug, ComponentNameDebugPrefix + "InstrumentDefinition_Handler ClearInstruments.");
-            instrumentHandler.Dispose();
-            if (Logger.IsDebugEnabled()) Logger.Log(LogLevel.Debug, ComponentNameDebugPrefix + "InstrumentDefinition_Handler Dispose.");
+                if (Logger.IsDebugEnabled()) Logger.Log(LogLevel.Debug, ComponentNameDebugPrefix + "InstrumentDefinition_Handler ClearInstruments.");
+                instrumentHandler.Dispose();
+                if (Logger.IsDebugEnabled()) Logger.Log(LogLevel.Debug, ComponentNameDebugPrefix + "InstrumentDefinition_Handler Dispose.");
+            }
 
             // After disposal InstrumentDef reads null.
             instrumentDef = null;
