@@ -72,11 +72,11 @@ namespace CALRIRIX.Business
                 return false;
             else if(_data == null && o.Data != null)
                 return false;
-            else if(_display == null && o.Display != null)
+            else if(Display == null && o.Display != null)
                 return false;
             else
             {
-                return Equals(_data, o.Data) && Equals(_display, o.Display);
+                return Equals(_data, o.Data) && Equals(Display, o.Display);
             }
         }
 
