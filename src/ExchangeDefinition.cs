@@ -382,9 +382,10 @@ namespace CALRIRIX.Business
                 switch (entry.Key)
                 {
                     case FixTag.SHORTNAME: /* 20037 */
-                        // Only the value "Y" marks the exchange deleted, but every segment is
-                        // dropped from the global lookups whenever this tag is present.
+                        // Only the value "Y" marks the exchange deleted, and only then is every
+                        // segment dropped from the global lookups.
                         Deleted = (entry.Value.Value == "Y");
+                        if (!Deleted) break;
 
                         /*cleanup exchange segment's timer and lookup */
                         string[] segNames;
