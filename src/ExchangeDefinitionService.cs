@@ -378,9 +378,9 @@ namespace CALRIRIX.Business
         {
             lock (_deletedExchangesLock)
             {
-                // The internal list itself is returned, not a copy. Later deletions show up in it,
-                // and callers read it outside the lock.
-                return _deletedExchanges;
+                // A copy is returned, so callers can read it outside the lock. Later deletions do
+                // not show up in it.
+                return new List<string>(_deletedExchanges);
             }
         }
 
