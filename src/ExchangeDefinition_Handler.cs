@@ -91,9 +91,10 @@ namespace CALRIRIX.Business
                 disposed = true;
                 if (m_Service != null)
                 {
-                    // The download-complete subscription is not removed here, so that handler
-                    // stays attached after disposal.
+                    // Both subscriptions are removed here, so the service no longer holds this
+                    // handler after disposal.
                     m_Service.UpdateEvent -= OnExchangeUpdate;
+                    m_Service.OnDownloadComplete -= m_Service_OnDownloadComplete;
                     m_Service = null;
                 }
             }            
