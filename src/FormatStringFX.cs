@@ -36,7 +36,7 @@ namespace CALRIRIX.Business
 						// Counts decimals by scaling by ten until whole, e.g. 1.25 needs 2.
 						while (dRounded !=  Math.Floor(dRounded))
 						{
-							dRounded *= 10;
+							dRounded = Math.Round(dRounded * 10, MaxDecimals - nLocalDecimalPlaces - 1);
 							++nLocalDecimalPlaces;
 						}
 						nDecimalPlaces = nLocalDecimalPlaces;
