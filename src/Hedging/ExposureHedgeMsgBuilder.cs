@@ -206,9 +206,9 @@ namespace CALRIRIX.Business.Hedging
 			if (val == null)
 				return null;
 
-			// Uses the current culture, so a decimal separator that differs from the thread
-			// culture can fail or misread the value.
-			return Decimal.Parse(val);
+			// Uses the invariant culture, so the decimal separator does not depend on the thread
+			// culture.
+			return Decimal.Parse(val, CultureInfo.InvariantCulture);
 		}
 
 		private static DateTime? FixToDateTime(FixMessage fixMessage, FixTag fixTag)
