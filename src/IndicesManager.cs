@@ -484,7 +484,7 @@ namespace CALRIRIX.Business
 		}
 		
 		/// <summary>
-		/// Ids that are not yet in the list are ignored silently here; the callback is not queued.
+		/// Ids that are not yet in the list have their callback queued until the list arrives.
 		/// </summary>
 		public static void RequestIndex(string sIndex, Delegates.StringDelegate callback)
 		{
@@ -495,6 +495,13 @@ namespace CALRIRIX.Business
 					if (s_Instance.m_Indices.ContainsKey(sIndex))
 					{
 						DoRequest(sIndex, callback);
+					}
+					else
+					{
+						lock (pendingListLock)
+						{
+							pendingList[sIndex] = callback;
+						}
 					}
 				}
 				catch(Exception ex)
