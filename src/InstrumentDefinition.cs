@@ -9,6 +9,7 @@ using CALRIRIX.Business.TickMatricies.Core;
 using CALRIRIX.Business.TradeBook.DataModel;
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace CALRIRIX.Business
 {
@@ -44,6 +45,11 @@ namespace CALRIRIX.Business
 		/// unsubscribing; dead entries are pruned when a new handler is added.
 		/// </summary>
 		private readonly LinkedList<WeakReference> _scalingFactorChangedInvocationList = new LinkedList<WeakReference>();
+		/// <summary>
+		/// Keeps each handler delegate alive for as long as its target object lives; static
+		/// handlers are kept for the lifetime of this instrument.
+		/// </summary>
+		private readonly ConditionalWeakTable<object, List<Delegate>> _scalingFactorHandlerOwners = new ConditionalWeakTable<object, List<Delegate>>();
 
 		#region Constructor
 		/// <summary>
@@ -598,8 +604,8 @@ namespace CALRIRIX.Business
 		/// </summary>
 		public bool Hybrid
 		{
-			// Throws when no suffix has been received, because SymbolSfx is then null.
-			get { return SymbolSfx.ToUpper().EndsWith(ExchangeDefinition.HybridExchangeSuffix); }
+			// False when no suffix has been received.
+			get { var sfx = SymbolSfx; return sfx != null && sfx.ToUpper().EndsWith(ExchangeDefinition.HybridExchangeSuffix); }
 		}
 
 		#endregion //Hybrid
@@ -798,6 +804,7 @@ namespace CALRIRIX.Business
 						node = node.Next;
 					}
 
+					_scalingFactorHandlerOwners.GetOrCreateValue(value.Target ?? _scalingFactorChangedInvocationList).Add(value);
 					_scalingFactorChangedInvocationList.AddLast(new WeakReference(value));
 				}
 			}
@@ -815,6 +822,9 @@ namespace CALRIRIX.Business
 						if (target == value)
 						{
 							_scalingFactorChangedInvocationList.Remove(node);
+							List<Delegate> kept;
+							if (_scalingFactorHandlerOwners.TryGetValue(value.Target ?? _scalingFactorChangedInvocationList, out kept))
+								kept.Remove(value);
 							return;
 						}
 
@@ -1213,7 +1223,7 @@ namespace CALRIRIX.Business
 		protected virtual void GenerateHybridSymbolSfx()
 		{
 			//For efficiency..
-			if (Hybrid || String.IsNullOrEmpty(SOR_Value))
+			if (Hybrid || String.IsNullOrEmpty(SOR_Value) || SymbolSfx == null)
 			{
 				_HybridSymbolSfx = SymbolSfx;
 			}
@@ -1444,7 +1454,7 @@ namespace CALRIRIX.Business
 				return max; //not a "nice looking number pass it back"
 
 			int redPlacesMet = 0; //out and up the loop		    
-			while (rounded != Math.Floor(rounded))//full
+			while (redPlacesMet < max && rounded != Math.Floor(rounded))//full
 			{
 				rounded = rounded * 10; //shif the decimal up
 				redPlacesMet++;
@@ -1473,21 +1483,24 @@ namespace CALRIRIX.Business
 		/// <returns></returns>
 		public string GetTags()
 		{
-			// The map is read here without taking its lock, unlike every other access.
+			// The map is read here under its lock, like every other access.
 			System.Text.StringBuilder _strTags = new System.Text.StringBuilder();
 			//struct the tags and print them...
-			foreach (KeyValuePair<FixTag, string> entry in _values)
+			lock (_values)
 			{
-				bool bNotEmpty = !String.IsNullOrEmpty(entry.Value);
-				if (bNotEmpty)
+				foreach (KeyValuePair<FixTag, string> entry in _values)
 				{
-					uint iKey = (uint)entry.Key;
+					bool bNotEmpty = !String.IsNullOrEmpty(entry.Value);
+					if (bNotEmpty)
+					{
+						uint iKey = (uint)entry.Key;
 
-					_strTags.Append(iKey);
-					_strTags.Append(_tagDivider);
+						_strTags.Append(iKey);
+						_strTags.Append(_tagDivider);
 
-					_strTags.Append(entry.Value);
-					_strTags.Append(_tagDivider);
+						_strTags.Append(entry.Value);
+						_strTags.Append(_tagDivider);
+					}
 				}
 			}
 			//we need to send the nVersion as well...
