@@ -80,7 +80,7 @@ namespace CALRIRIX.Business.InstrumentDefinition.Core
         }
 
         /// <summary>
-        /// Also disposes the shared hierarchy singleton, so other users of it are affected.
+        /// Releases the reference to the shared hierarchy singleton without disposing it, as other users rely on it.
         /// </summary>
         private void Dispose(bool disposing)
         {
@@ -89,7 +89,7 @@ namespace CALRIRIX.Business.InstrumentDefinition.Core
             {
                 _timer.Dispose();
                 _instrumentDefinitionService = null;
-                _hierarchyManager.Dispose();
+                _hierarchyManager = null;
             }
             _disposed = true;
         }
