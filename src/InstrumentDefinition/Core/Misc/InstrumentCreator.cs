@@ -41,8 +41,9 @@ namespace CALRIRIX.Business.InstrumentDefinition.Core.Misc
             if (message.MainInstrument == null || message.AlternateInstrument == null) return null;
             var main = CreateInstrument(message.MainInstrument, protoInsFactory, false);
             var alt = CreateInstrument(message.AlternateInstrument, protoInsFactory, true);
-            // Each listing points at the other. The main and alt instruments are assumed to be
-            // non-null; a factory returning no handler would throw here.
+            if (main == null || alt == null) return null;
+            // Each listing points at the other. If either could not be built, nothing is linked
+            // or cached.
             main.AltIdentifier = alt.Identifier;
             alt.AltIdentifier = main.Identifier;
             if (cache != null)
