@@ -139,8 +139,8 @@ namespace CALRIRIX.Business.InstrumentDefinition.Core.Misc
         private bool GetBoolFromMsg(FixTag tag, FixMessage msg)
         {
             string valueTxt = GetFromMsg(tag, msg);
-            // GetFromMsg returning null would throw here; only a case-insensitive "Y" yields true.
-            return valueTxt.Equals("Y", System.StringComparison.CurrentCultureIgnoreCase);
+            // A null from GetFromMsg yields false; only a case-insensitive "Y" yields true.
+            return string.Equals(valueTxt, "Y", System.StringComparison.CurrentCultureIgnoreCase);
         }
     }
 }
