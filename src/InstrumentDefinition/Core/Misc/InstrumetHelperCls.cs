@@ -22,11 +22,9 @@ namespace CALRIRIX.Business.InstrumentDefinition.Core.Misc
             }
 
             int digits = 0;
-            // Multiplying by ten can introduce binary rounding noise, so the loop count is only
-            // reliable for values that round cleanly at max places.
-            while (r != Math.Floor(r))
+            // Counts the fewest places at which r rounds to itself, never more than max.
+            while (digits < max && Math.Round(r, digits) != r)
             {
-                r *= 10;
                 digits++;
             }
 
