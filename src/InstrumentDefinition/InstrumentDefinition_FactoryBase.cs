@@ -78,9 +78,14 @@ namespace CALRIRIX.Business.InstrumentDefinition
                     // wenn der ExchangeMappping die Exchange aufgfurt und der Key des instrumenttypes....
                     if (Exchange.HasAlias(k))
                     {
-                        // Creators in the loop must be two-string delegates; any other type makes
-                        // the `as` cast yield null.
+                        // Creators in the loop are two-string delegates, except the four-argument
+                        // TEST creator, for which the `as` cast yields null.
                         Func<string, string, IInstrumentHandler> f = _dicOfInstrumentCreator[k] as Func<string, string, IInstrumentHandler>;
+                        if (f == null)
+                        {
+                            Func<string, ISegmentLookup, ISorLookup, IExchangeDefinitionService, IInstrumentHandler> tf = _dicOfInstrumentCreator[k] as Func<string, ISegmentLookup, ISorLookup, IExchangeDefinitionService, IInstrumentHandler>;
+                            return tf.Invoke(GetPrimaryKey(message), _segmentLookup, _sorLookup, m_svc);
+                        }
                         return f.Invoke(GetPrimaryKey(message), GetInstrumentType(message));
                     }
                 }
