@@ -14,6 +14,7 @@ using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.GeneralFunctionLibrary.Logger;
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Text;
 
 namespace CALRIRIX.Business
@@ -893,6 +894,8 @@ namespace CALRIRIX.Business
         /// </summary>
         private readonly LinkedList<WeakReference> _scalingFactorChangedInvocationList = new LinkedList<WeakReference>(); 
 
+        private readonly ConditionalWeakTable<object, List<Delegate>> _scalingFactorHandlerKeepAlive = new ConditionalWeakTable<object, List<Delegate>>();
+
         public event EventHandler<ScalingFactorUpdatedEventArgs> ScalingFactorChanged
         {
             add
@@ -925,6 +928,7 @@ namespace CALRIRIX.Business
                     }
 
                     _scalingFactorChangedInvocationList.AddLast(new WeakReference(value));
+                    _scalingFactorHandlerKeepAlive.GetOrCreateValue(value.Target ?? _scalingFactorChangedInvocationList).Add(value);
                 }
             }
 
@@ -942,6 +946,8 @@ namespace CALRIRIX.Business
                         if (currentHandler == value)
                         {
                             _scalingFactorChangedInvocationList.Remove(currentNode);
+                            if (_scalingFactorHandlerKeepAlive.TryGetValue(currentHandler.Target ?? _scalingFactorChangedInvocationList, out var kept))
+                                kept.Remove(currentHandler);
                             return;
                         }
                         currentNode = currentNode.Next;
