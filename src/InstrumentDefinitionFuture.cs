@@ -308,7 +308,7 @@ namespace CALRIRIX.Business
                             int intPos = TempNum.IndexOf(".");
                             double leftNum = Convert.ToInt64(TempNum.Substring(0, intPos));
                             decimal rightNum = Convert.ToDecimal(TempNum.Substring(intPos, TempNum.Length - intPos));
-                            string sr = Convert.ToString(rightNum * GetFuturesTickMax());
+                            string sr = Convert.ToString(Convert.ToInt64(rightNum * GetFuturesTickMax()));
                             while (sr.Length < GetNumDPs()) { sr = sr.Insert(0, "0"); }
                             return Convert.ToDouble(leftNum.ToString() + "." + sr.ToString());
                         }
