@@ -352,12 +352,12 @@ namespace CALRIRIX.Business
                                 string strMarket = Convert.ToString(iCounter);
                                 try
                                 {
-                                    // If the lookup throws, oTemp keeps the previous pair's
-                                    // currency, or null on the first pair.
+                                    // If the lookup throws, oTemp is null for this pair.
                                     oTemp = CurrencyMappingFactory.Instance.GetCurrency(strCurrency);
                                 }
                                 catch (Exception ex)
                                 {
+                                    oTemp = null;
                                     Logger.Log(LogLevel.ERROR, "Problem Assigning Currency", ex);
                                 }
 
