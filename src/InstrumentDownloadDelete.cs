@@ -4,7 +4,7 @@ namespace CALRIRIX.Business
 {
     /// <summary>
     /// Inherits suffix-based Merge, so a delete can merge with a plain download update for the same
-    /// suffix, and Clone returns only the base type, dropping Instrument.
+    /// suffix; the inherited Clone copies the delete with its Instrument.
     /// </summary>
     public class InstrumentDownloadDelete : InstrumentDownloadUpdate, IUpdate
     {

@@ -37,7 +37,7 @@ namespace CALRIRIX.Business
 
         public IUpdate Clone()
         {
-            return new InstrumentDownloadUpdate(SymbolSfx);
+            return (IUpdate)MemberwiseClone();
         }
 
         public UpdateType TypeID()
