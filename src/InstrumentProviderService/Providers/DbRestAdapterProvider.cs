@@ -52,9 +52,8 @@ namespace CALRIRIX.Business.InstrumentProviderService.Providers
         private readonly IRestInstrumentGet _restInstrumentService;
 
         /// <summary>
-        /// The callback and filter from the latest listener search are held in fields until the
-        /// database search calls back, so overlapping searches on one instance share and overwrite
-        /// them.
+        /// The callback and filter from the latest listener search are also held in fields; each
+        /// database callback uses the values captured for its own search.
         /// </summary>
         private MainInstrumentBase.InstrumentSearchResultsDel _orgReturnMethod = null;
         private Func<SymbolSearchResultElement, bool> _filter;
@@ -81,14 +80,16 @@ namespace CALRIRIX.Business.InstrumentProviderService.Providers
             MainInstrumentBase.InstrumentFilterDel filter,
             MainInstrumentBase.InstrumentSearchResultsDel returnMethod, int maxResults, out int numHistoryEntries)
         {
-            // These fields must be set before the legacy search starts, because it may call
-            // CheckRestService, which reads them.
+            // These fields record the latest search; the callback below receives its own copies of
+            // the callback, filter and maximum result count.
             _orgReturnMethod = returnMethod;
             _filter = filter == null ? null : new Func<SymbolSearchResultElement, bool>(filter);
-            // The maximum result count is kept in ho so CheckRestService can decide whether the
-            // database alone filled the request; ClearFields resets it to 0 afterwards.
+            var searchFilter = _filter;
+            // The maximum result count is also kept in ho; ClearFields resets it to 0 afterwards.
             ho = maxResults;
-            return _legacyService.SearchForAllBegining(searchString, filter, CheckRestService, maxResults, out numHistoryEntries);
+            return _legacyService.SearchForAllBegining(searchString, filter,
+                (cbSearch, cbResults, cbHistory) => CheckRestService(cbSearch, cbResults, cbHistory, returnMethod, searchFilter, maxResults),
+                maxResults, out numHistoryEntries);
         }
 
         public IList<SymbolSearchResultElement> SearchForAllBegining(String searchString,
@@ -416,20 +417,21 @@ namespace CALRIRIX.Business.InstrumentProviderService.Providers
 
         //used to implement the user listener for search, called when DB search is done
         private void CheckRestService(String searchString, IList<SymbolSearchResultElement> dbResults,
-            int numHistoryItems)
+            int numHistoryItems, MainInstrumentBase.InstrumentSearchResultsDel returnMethod,
+            Func<SymbolSearchResultElement, bool> filter, int maxResults)
         {
             // The REST search always starts, even when the database results turn out to be enough;
             // it is cancelled afterwards.
             var cancelToken = new CancellationTokenSource();
-            var task = Task.Run(() => PrepRun(cancelToken, searchString, ho, _filter));
+            var task = Task.Run(() => PrepRun(cancelToken, searchString, maxResults, filter));
 
 
             // When the database alone returned at least the requested maximum, the callback fires
             // at once without waiting for REST.
-            if (ho <= dbResults.Count)
+            if (maxResults <= dbResults.Count)
             {
                 // The callback runs asynchronously through the delegate's BeginInvoke.
-                _orgReturnMethod.BeginInvoke(searchString, dbResults, numHistoryItems, null, null);
+                returnMethod.BeginInvoke(searchString, dbResults, numHistoryItems, null, null);
             }
             else
             {
@@ -438,9 +440,9 @@ namespace CALRIRIX.Business.InstrumentProviderService.Providers
                 Task.WaitAll(task);
 
                 if (task.Result.Count > 0)
-                    dbResults = ProviderHelper.CombineTwoResultList(dbResults, task.Result, ho);
+                    dbResults = ProviderHelper.CombineTwoResultList(dbResults, task.Result, maxResults);
 
-                _orgReturnMethod?.BeginInvoke(searchString, dbResults, numHistoryItems, null, null);
+                returnMethod?.BeginInvoke(searchString, dbResults, numHistoryItems, null, null);
             }
 
             //cancel REST call task after getting the callBack to prevent error or thread leakage
