@@ -309,9 +309,9 @@ namespace CALRIRIX.Business.InstrumentProviderService.Providers
 
             if (listToProcess.Count > 0)
             {
-                // Half the processor count, rounded to even at the midpoint: 8 cores give 4, 6
-                // give 3 and 3 give 2.
-                var maxDegree = (int)Math.Round((double) System.Environment.ProcessorCount / 2);
+                // Half the processor count, rounded to even at the midpoint and at least 1: 8 cores
+                // give 4, 6 give 3, 3 give 2 and 1 gives 1.
+                var maxDegree = Math.Max(1, (int)Math.Round((double) System.Environment.ProcessorCount / 2));
 
                 // Only symbols missing from the cache go into the single bulk REST request.
                 var newIdentifierList = InstIdentifierParser.CreateListOfIdentifiers(listToProcess);
