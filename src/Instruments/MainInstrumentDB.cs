@@ -596,19 +596,22 @@ namespace CALRIRIX.Business.Instruments
         {
             string segid = storedInstrument.SymbolSFX;
             bool val;
-            if (!_canViewExchange.TryGetValue(segid, out val))
+            lock (_canViewExchange)
             {
-                ExchangeDefinition exDef = null;
+                if (!_canViewExchange.TryGetValue(segid, out val))
+                {
+                    ExchangeDefinition exDef = null;
 
-                if (SegmentToExchangeLookup.Instance.TryGetValueSafe(storedInstrument.SymbolSFX, out exDef))
-                {
-                    val = exDef.CanViewInstruments;
+                    if (SegmentToExchangeLookup.Instance.TryGetValueSafe(storedInstrument.SymbolSFX, out exDef))
+                    {
+                        val = exDef.CanViewInstruments;
+                    }
+                    else
+                    {
+                        val = false;
+                    }
+                    _canViewExchange.Add(segid, val);
                 }
-                else
-                {
-                    val = false;
-                }
-                _canViewExchange.Add(segid, val);
             }
 
             return val;
