@@ -228,7 +228,7 @@ namespace CALRIRIX.Business {
         fixMessage = fixMessage.Replace("<L2_CONTROLLED_RISK>", this._Position.StopType == "G" ? "1" : "0");
         fixMessage = fixMessage.Replace("<ORDER_CURRENCY>", this._Position.OrderCurrencyName);
         fixMessage = fixMessage.Replace("<MARKET_COMMODITY>", this._Position.MarketCommodity);
-        fixMessage = fixMessage.Replace("<ORDER_QUANTITY>", Convert.ToString(VolToUse));
+        fixMessage = fixMessage.Replace("<ORDER_QUANTITY>", Convert.ToString(VolToUse, System.Globalization.CultureInfo.InvariantCulture));
         fixMessage = fixMessage.Replace("<SUB_ACCOUNT>", this._Position.Account);
         // The spread comes from the controlled-risk value when the stop is guaranteed, and from
         // the published value otherwise. Either may still be null here if no caller has set it.
@@ -670,9 +670,9 @@ namespace CALRIRIX.Business {
       {
         var restService = Rest.Comms.TradeReportServiceFactory.CreateTradeCaptureRestService();
 
-        // Approval runs without being awaited. PlaceOrder returns before the call completes, and
-        // any failure stays on the discarded task.
-        System.Threading.Tasks.Task.Run(async () => await restService.ApproveClientOrderTradeReportAsync(strOrderID, TradeBookingType));
+        // Approval runs on a worker thread and PlaceOrder waits for it to complete, so any failure
+        // reaches the caller.
+        System.Threading.Tasks.Task.Run(async () => await restService.ApproveClientOrderTradeReportAsync(strOrderID, TradeBookingType)).GetAwaiter().GetResult();
       }
       else
       {
