@@ -233,7 +233,7 @@ namespace CALRIRIX.Business
                 messageText = messageText.Replace("<L2_CONTROLLED_RISK>", _Position.StopType == "G" ? "1" : "0");
                 messageText = messageText.Replace("<ORDER_CURRENCY>", _Position.OrderCurrencyName);
                 messageText = messageText.Replace("<MARKET_COMMODITY>", _Position.MarketCommodity);
-                messageText = messageText.Replace("<ORDER_QUANTITY>", Convert.ToString(VolToUse));
+                messageText = messageText.Replace("<ORDER_QUANTITY>", Convert.ToString(VolToUse, CultureInfo.InvariantCulture));
                 messageText = messageText.Replace("<SUB_ACCOUNT>", _Position.Account);
                 // A guaranteed stop uses the controlled-risk spread, and otherwise the published
                 // spread is used.
