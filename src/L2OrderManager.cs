@@ -131,9 +131,13 @@ namespace CALRIRIX.Business
 
         public static L2OrderManager GetInstance()
         {
-            // A new InterestHandler is created on every call even when the instance already
-            // exists; only the first one is kept.
-            return GetInstance(AccountManager.Instance, new InterestHandler(InterestGroup.Transactional), UserManager.Instance, InstrumentDefinitionService.Instance);
+            // A new InterestHandler is created only when no instance exists yet.
+            lock (m_padlock)
+            {
+                if (m_instance != null)
+                    return m_instance;
+                return GetInstance(AccountManager.Instance, new InterestHandler(InterestGroup.Transactional), UserManager.Instance, InstrumentDefinitionService.Instance);
+            }
         }
 
         /// <summary>
