@@ -113,7 +113,7 @@ namespace CALRIRIX.Business
             if (atQuoteOrder != null && !double.IsNaN(atQuoteOrder.OptionalPrice))
             {
                 double diff = Math.Abs(atQuoteOrder.OptionalPrice - order.KnockoutLevel);
-                return diff.ToString();
+                return diff.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
 
             return string.Empty;
@@ -609,6 +609,7 @@ namespace CALRIRIX.Business
         public void SetPOAWithEvents(IAllocationIdentifier subAccountProfile)
         {
             SetPOAWithoutTriggeringEvents(subAccountProfile);
+            RaisePOAChangedEvents();
         }
 
         public void SetAccountProfileAndSubAccountWithEvents(IAllocationIdentifier accountP, string subAcc)
