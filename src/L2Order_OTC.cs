@@ -292,6 +292,10 @@ namespace CALRIRIX.Business
                         {
                             _pendingAccountRequests.Remove(account.Account);
                         }
+                        else
+                        {
+                            return;
+                        }
                     }
 
                     // These must be set before sendOrder, because the message builders read
