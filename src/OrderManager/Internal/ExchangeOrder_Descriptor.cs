@@ -101,6 +101,12 @@ namespace CALRIRIX.Business.OrderManager.Internal
 			bool bReturn = false;
 			if (other is ExchangeOrder_Descriptor OtherExOrder)
 			{
+				// The merged descriptor is discarded, so its own subscription is dropped.
+				if (OtherExOrder != this && OtherExOrder._order != null)
+				{
+					OtherExOrder._order.UpdateEvent -= OtherExOrder.OnOrderUpdateEvent;
+				}
+
 				// The handler is moved from the old global order to the new one so only the
 				// current link can delete this entry.
 				if (OtherExOrder.GlobalOrder != GlobalOrder)
