@@ -154,7 +154,10 @@ namespace CALRIRIX.Business.OrderManager.Internal
 								bChanged = true;
 							}
 
+							exiting.UpdateEvent -= desc_UpdateEvent;
 							bChanged |= exiting.Update(desc);
+							if (!desc.Deleted)
+								exiting.UpdateEvent += desc_UpdateEvent;
 						}
 						else //new order
 						{
