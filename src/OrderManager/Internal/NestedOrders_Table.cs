@@ -247,6 +247,7 @@ namespace CALRIRIX.Business.OrderManager.Internal
 
         public bool GetSupportsAlgorithmicTrading()
         {
+            lock (_orders)
             foreach(NestedOrder_Descriptor order in _orders.Values)
             {
                 if (order.IsAlgorithmicOrder)
@@ -263,6 +264,7 @@ namespace CALRIRIX.Business.OrderManager.Internal
         {
             List<string> groupNames = new List<string>();
 
+            lock (_orders)
             foreach(NestedOrder_Descriptor order in _orders.Values)
             { 
                 if (!order.IsAlgorithmicOrder)
