@@ -58,7 +58,7 @@ namespace CALRIRIX.Business.OrderManager
                 var sizeOfChildOrders = TradeBook.DataModel.Utils.GetCumulativeChildOrderSize(_order.ParentOrder.ClientOrderId);
                 var modifier = _order.ActionMode == EActionModes.AmendWave ? bo.SizeTotal : decimal.Zero;
 
-                decimal maxSizeAllowed = parentQuantity - sizeOfChildOrders - modifier;
+                decimal maxSizeAllowed = parentQuantity - sizeOfChildOrders + modifier;
                 if (maxSizeAllowed < _order.Quantity || MathsHelper.DecimalsEqual(sizeFilled,-1))
                 {
                     Logger.LogInfo("*** CreateCapCheckRequestMessage maxSizeAllowed: " + maxSizeAllowed + " _order.Quantity " + _order.Quantity + " parentQuantity " + parentQuantity + " sizeOfChildOrders " + sizeOfChildOrders + " modifier " + modifier);
