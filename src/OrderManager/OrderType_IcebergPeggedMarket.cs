@@ -42,7 +42,7 @@ namespace CALRIRIX.Business.OrderManager
             if (TranchSize.IsMinValue())
                 throw new InvalidOperationException("Tranch Size not set");
 
-            Msg.Set(GeneralFunctionLibrary.Fix.FixTag.MaxFloor, TranchSize.ToString());
+            Msg.Set(GeneralFunctionLibrary.Fix.FixTag.MaxFloor, TranchSize.ToString(System.Globalization.CultureInfo.InvariantCulture));
             base.ProcessFixMessage(ref Msg, Def);
         }
 
