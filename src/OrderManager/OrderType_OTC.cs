@@ -69,9 +69,9 @@ namespace CALRIRIX.Business.OrderManager
                 try
                 {
                     PositionDefinition o = orgOrder as PositionDefinition;
-                    // Parses with the current culture, unlike the invariant formatting used when
+                    // Parses with the invariant culture, matching the invariant formatting used when
                     // sending. A failure is logged and leaves the price unchanged.
-                    Price = double.Parse(o.Price);
+                    Price = double.Parse(o.Price, CultureInfo.InvariantCulture);
                 }
                 catch (Exception ex)
                 {
