@@ -57,9 +57,7 @@ namespace CALRIRIX.Business.OrderManager
             var order = originalOrder as BaseOrder;
             if (order != null)
             {
-                // Requires !IsIceberg even for this iceberg type, so only orders not flagged as
-                // iceberg match.
-                if (order.OrderTypeAsString == Type && order.ExecInst == Type && order.PegScope == string.Empty && !order.IsIceberg)
+                if (order.OrderTypeAsString == Type && order.ExecInst == Type && order.PegScope == string.Empty && order.IsIceberg)
                 {
                     var pm = new OrderType_SyntheticPeggedHybridIceberg(null);
                     pm.ProcessOrder(originalOrder);

@@ -52,7 +52,7 @@ namespace CALRIRIX.Business.OrderManager
         {
             BaseOrder newOrder = originalOrder as BaseOrder;
 
-            if ((newOrder != null) && (newOrder.OrderTypeAsString == Type) && (newOrder.ExecInst == Type) && (newOrder.PegScope == string.Empty) && (!newOrder.IsIceberg))
+            if ((newOrder != null) && (newOrder.OrderTypeAsString == Type) && (newOrder.ExecInst == Type) && (newOrder.PegScope == string.Empty) && (newOrder.IsIceberg))
             {
                 // A null instrument definition is passed, so the instance depends only on what
                 // ProcessOrder copies from the order.
