@@ -93,10 +93,10 @@ namespace CALRIRIX.Business.OrderManager
 
 		protected override bool Validate()
 		{
-			base.Validate();
+			bool baseValid = base.Validate();
             // The order is valid only while its expiry time has not yet passed, with both sides
             // compared in UTC.
-            return _dtDate >= DateTime.Now.ToUniversalTime();
+            return baseValid && _dtDate >= DateTime.Now.ToUniversalTime();
 		}
 	}
 }
