@@ -171,9 +171,11 @@ namespace CALRIRIX.Business.Positions.Binding
 
         public void Dispose()
         {
-            // The flag is set at once so that handlers arriving later are ignored; the detaching
-            // itself is queued on the positions controller.
+            // The flag is set at once so that handlers arriving later are ignored; detaching from
+            // the bound collections is queued on the positions controller.
             _disposed = true;
+            if (_posKeeperFilter != null)
+                _posKeeperFilter.FilterUpdated -= FilterUpdated;
             PositionsController.DispatchCommand(DiposeBindings);
         }
 
