@@ -47,12 +47,11 @@ namespace CALRIRIX.Business.Positions.Core
 
         private static DateTime LondonTimeToUtc(DateTime londonTime)
         {
-            // The offset is chosen from the current date, not from the value being converted, so a
-            // winter timestamp converted in summer is shifted by an hour as well.
-            var dst = BSTDaylightTimes(DateTime.Now.Year);
+            // The offset is chosen from the value being converted, read as standard time.
+            var dst = BSTDaylightTimes(londonTime.Year);
 
             DateTime utcTime;
-            if (TimeZone.IsDaylightSavingTime(DateTime.Now, dst))
+            if (TimeZone.IsDaylightSavingTime(DateTime.SpecifyKind(londonTime, DateTimeKind.Utc).ToLocalTime(), dst))
             {
                 utcTime = londonTime.AddHours(-1);
             }
@@ -67,10 +66,10 @@ namespace CALRIRIX.Business.Positions.Core
 
         private static DateTime UtcToLondonTime(DateTime utcTime)
         {
-            var dst = BSTDaylightTimes(DateTime.Now.Year);
+            var dst = BSTDaylightTimes(utcTime.Year);
 
             DateTime londonTime;
-            if (TimeZone.IsDaylightSavingTime(DateTime.Now, dst))
+            if (TimeZone.IsDaylightSavingTime(DateTime.SpecifyKind(utcTime, DateTimeKind.Utc).ToLocalTime(), dst))
             {
                 londonTime = utcTime.AddHours(1);
             }
