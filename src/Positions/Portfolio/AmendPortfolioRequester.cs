@@ -1,6 +1,7 @@
 namespace CALRIRIX.Business.Positions.Portfolio
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Threading;
     using System.Windows.Forms;
@@ -54,6 +55,10 @@ namespace CALRIRIX.Business.Positions.Portfolio
 
         private readonly object _posLock;
 
+        private readonly Dictionary<string, IInterestHandler> _statusHandlers = new Dictionary<string, IInterestHandler>();
+
+        private readonly Dictionary<string, IInterestHandler> _broadcastHandlers = new Dictionary<string, IInterestHandler>();
+
         private bool _disposed;
 
         /// <summary>
@@ -96,8 +101,8 @@ namespace CALRIRIX.Business.Positions.Portfolio
         }
 
         /// <summary>
-        /// Sends an unsubscribe request (type 2) and then disposes the singleton's transactional
-        /// handler, so this shared instance cannot send again afterwards.
+        /// Sends an unsubscribe request (type 2) and then releases the update handlers held for the
+        /// account.
         /// </summary>
         public bool CancelSubscription(string accountId)
         {
@@ -112,7 +117,7 @@ namespace CALRIRIX.Business.Positions.Portfolio
 
                 this._transactional.SendMessage(request, TARGET_COMP_ID, ++this._nMsgId);
 
-                Dispose();
+                this.ReleaseAccountHandlers(accountId);
                 
                 return true;
             }
@@ -188,23 +193,66 @@ namespace CALRIRIX.Business.Positions.Portfolio
         }
 
         /// <summary>
-        /// A new handler is created on every request; its reference is not kept, so it is never
-        /// removed in Dispose.
+        /// One handler is kept per account and reused by later requests until the subscription is
+        /// cancelled.
         /// </summary>
         private void SubscribeToBookCostUpdateStatus(string accountId)
         {
-            InterestGroup interestGroup = new InterestGroup("BOOK_COST_UPDATE_" + accountId, InterestGroupType.Default, typeof(FixMessage));
+            lock (this._statusHandlers)
+            {
+                if (this._statusHandlers.ContainsKey(accountId))
+                {
+                    return;
+                }
 
-            InterestHandler tempInterestHandler = new InterestHandler(interestGroup, false);
-            tempInterestHandler.UpdateEvent += this.BookCostUpdateStatusEvent;
+                InterestGroup interestGroup = new InterestGroup("BOOK_COST_UPDATE_" + accountId, InterestGroupType.Default, typeof(FixMessage));
+
+                IInterestHandler tempInterestHandler = new InterestHandler(interestGroup, false);
+                tempInterestHandler.UpdateEvent += this.BookCostUpdateStatusEvent;
+                this._statusHandlers[accountId] = tempInterestHandler;
+            }
         }
 
         private void SubscribeToBroadcastUpdates(string accountId)
         {
-            InterestGroup interestGroup = new InterestGroup("POS_" + accountId, InterestGroupType.Default, typeof(FixMessage));
+            lock (this._broadcastHandlers)
+            {
+                if (this._broadcastHandlers.ContainsKey(accountId))
+                {
+                    return;
+                }
 
-            InterestHandler tempInterestHandler = new InterestHandler(interestGroup, false);
-            tempInterestHandler.UpdateEvent += this.SnapshotUpdateEvent;
+                InterestGroup interestGroup = new InterestGroup("POS_" + accountId, InterestGroupType.Default, typeof(FixMessage));
+
+                IInterestHandler tempInterestHandler = new InterestHandler(interestGroup, false);
+                tempInterestHandler.UpdateEvent += this.SnapshotUpdateEvent;
+                this._broadcastHandlers[accountId] = tempInterestHandler;
+            }
+        }
+
+        private void ReleaseAccountHandlers(string accountId)
+        {
+            IInterestHandler handler;
+
+            lock (this._statusHandlers)
+            {
+                if (this._statusHandlers.TryGetValue(accountId, out handler))
+                {
+                    this._statusHandlers.Remove(accountId);
+                    handler.UpdateEvent -= this.BookCostUpdateStatusEvent;
+                    handler.Dispose();
+                }
+            }
+
+            lock (this._broadcastHandlers)
+            {
+                if (this._broadcastHandlers.TryGetValue(accountId, out handler))
+                {
+                    this._broadcastHandlers.Remove(accountId);
+                    handler.UpdateEvent -= this.SnapshotUpdateEvent;
+                    handler.Dispose();
+                }
+            }
         }
 
         /// <summary>
