@@ -56,10 +56,7 @@ namespace CALRIRIX.Business.Positions.Repository
                             // entry replaces it; Add would throw on a duplicate key.
                             if (cachedPositions.TryGetValue(entry.Value.DealID, out postionDef))
                             {
-                                if (postionDef != null)
-                                {
-                                    cachedPositions.Remove(entry.Value.DealID);
-                                }
+                                cachedPositions.Remove(entry.Value.DealID);
                             }
 
                             cachedPositions.Add(entry.Value.DealID, entry.Value);
