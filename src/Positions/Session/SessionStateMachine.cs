@@ -69,11 +69,13 @@ namespace CALRIRIX.Business.Positions.Session
 		}
 
 		/// <summary>
-		/// The same-state check and the transition lookup run outside the lock, so two callers can
-		/// both pass them before either takes the lock.
+		/// The same-state check and the transition lookup run under the lock, so only one caller
+		/// moves the state at a time.
 		/// </summary>
 		protected void MoveState(SessionState newState)
 		{
+			lock (StateLock)
+			{
 			// check if same state
 			if (CurrentState == newState)
 				return;
@@ -118,6 +120,7 @@ namespace CALRIRIX.Business.Positions.Session
 				// Wraps any listener or payload failure; the state is still the start state at
 				// this point.
 				throw new SessionStateException("Error transitioning from " + CurrentState.ToString() + " to " + newState.ToString() + ". Potential connection issue.", ex);
+			}
 			}
 		}
 
