@@ -27,6 +27,8 @@ namespace CALRIRIX.Business.Pricing.L1
 
         private string _interestId = null; 
 
+        private ISnapshotInvoker _snapshotInvoker;
+
         #endregion
 
         public event SingleParamDelegate<ISubscriptionDetails> UpdateEvent;
@@ -45,9 +47,15 @@ namespace CALRIRIX.Business.Pricing.L1
         {
             // Each signal from the invoker runs SnapshotResponse without applying any snapshot
             // fields.
-            snapshotInvoker.InvokeSnapshotResponse += (s, e) => { SnapshotResponse(); };
+            _snapshotInvoker = snapshotInvoker;
+            _snapshotInvoker.InvokeSnapshotResponse += SnapshotInvoker_InvokeSnapshotResponse;
             _snapshotHandler = snapshotInterestHandler;
             _pricingL1 = new PriceDataL1(priceInSizeService);
+        }
+
+        private void SnapshotInvoker_InvokeSnapshotResponse(object sender, object e)
+        {
+            SnapshotResponse();
         }
 
         protected override void RequestSnapshot()
@@ -131,6 +139,10 @@ namespace CALRIRIX.Business.Pricing.L1
                 if (!string.IsNullOrEmpty(_interestId))
                 {
                     _snapshotHandler.RemoveInterestSnapshotResponse(_interestId, SnapshotResponse_UpdateEvent);
+                }
+                if (_snapshotInvoker != null)
+                {
+                    _snapshotInvoker.InvokeSnapshotResponse -= SnapshotInvoker_InvokeSnapshotResponse;
                 }
             }
 
