@@ -13,16 +13,19 @@ namespace CALRIRIX.Business.Pricing.Level2.DepthParsing
     {
 
         /// <summary>
-        /// This is static, so it is shared by every instance and set by the most recent snapshot of
-        /// any instrument. UpdateDepth reads it to decide whether time and sequence fields apply.
+        /// This is static, so it is shared by every instance. Each snapshot sets it, and each instance
+        /// restores the value from its own snapshot before an update. UpdateDepth reads it to decide
+        /// whether time and sequence fields apply.
         /// </summary>
         private static bool _isNewSnapshotVersion;
+        private bool _isNewVersionForInstrument;
         public void ProcessSnapshot(FidMessage msg, FieldsL2 fields, IDictionary<string, PriceDepthItem> asks, IDictionary<string, PriceDepthItem> bids, IDictionary<string, PriceDepthItem> asksalt, IDictionary<string, PriceDepthItem> bidsalt, ref decimal askVolTotal, ref decimal bidVolTotal)
         {
             UpdateLevel1Plus(msg, fields);
             // Level 1 fields are applied before the depth lists are built. Both calls read the
             // same message.
             CheckVersionAndGetDepthSnapshot(msg, asks, bids, asksalt, bidsalt, ref askVolTotal, ref bidVolTotal);       
+            _isNewVersionForInstrument = _isNewSnapshotVersion;
         }
 
         internal static void CheckVersionAndGetDepthSnapshot(FidMessage msg, IDictionary<string, PriceDepthItem> asks, IDictionary<string, PriceDepthItem> bids, IDictionary<string, PriceDepthItem> asksalt, IDictionary<string, PriceDepthItem> bidsalt, ref decimal askVolTotal, ref decimal bidVolTotal)
@@ -296,6 +299,7 @@ namespace CALRIRIX.Business.Pricing.Level2.DepthParsing
             // message updates at most one side.
             if ("B" == bidoffer)
                 return null;
+            _isNewSnapshotVersion = _isNewVersionForInstrument;
             return UpdateDepth(msg, asks, ref askVolTotal);
         }
         public IDictionary<string, PriceDepthItemUpdate> UpdateBids(FidMessage msg, IDictionary<string, PriceDepthItem> bids, ref decimal bidVolTotal)
@@ -306,6 +310,7 @@ namespace CALRIRIX.Business.Pricing.Level2.DepthParsing
 
             if ("B" != bidoffer)
                 return null;
+            _isNewSnapshotVersion = _isNewVersionForInstrument;
             return UpdateDepth(msg, bids, ref bidVolTotal);
         }
         /// <summary>
