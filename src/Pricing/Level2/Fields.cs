@@ -449,6 +449,8 @@ namespace CALRIRIX.Business.Pricing.Level2
                 foreach (var item in _pricesBid) priceData.Bids.Add(item.Key, (PriceDepthItem)item.Value.Clone());
                 foreach (var item in _pricesAskAlt) priceData.AsksAlt.Add(item.Key, (PriceDepthItem)item.Value.Clone());
                 foreach (var item in _pricesBidAlt) priceData.BidsAlt.Add(item.Key, (PriceDepthItem)item.Value.Clone());
+                priceData.askVolTotal = askVolTotal;
+                priceData.bidVolTotal = bidVolTotal;
             }
             return priceData;
         }
