@@ -147,8 +147,14 @@ namespace CALRIRIX.Business.Pricing.Level2
             foreach (KeyValuePair<string, PriceDepthItem> item in depth)
             {
                 // The item is cloned, so later edits to the live book do not alter the queued
-                // Create. The indexer replaces any pending entry for the same order id.
-                updates[item.Key] = new PriceDepthItemUpdate(item.Value.Clone() as PriceDepthItem, PriceDepthItemUpdateAction.Create);
+                // Create. A pending entry for the same order id is merged with it, so a queued
+                // Delete becomes an Update.
+                PriceDepthItemUpdate create = new PriceDepthItemUpdate(item.Value.Clone() as PriceDepthItem, PriceDepthItemUpdateAction.Create);
+                PriceDepthItemUpdate pending;
+                if (!updates.TryGetValue(item.Key, out pending) || !pending.MergeItems(create))
+                {
+                    updates[item.Key] = create;
+                }
             }
         }
 
