@@ -66,7 +66,10 @@ namespace CALRIRIX.Business.Pricing.Level2
             if (update != null)
             {
                 //store it
-                _snapshots[symbol] = update;
+                lock (_snapshots)
+                {
+                    _snapshots[symbol] = update;
+                }
 
                 //wake up to send one
                 PriceProvider.Instance.ForceWakeUp();
@@ -182,10 +185,13 @@ namespace CALRIRIX.Business.Pricing.Level2
 
             if (_snapshots.Count > 0)
             {
-                // Swapping in a new map avoids clearing one that could still be written to, but
-                // unlike FlushSnapshots this does not take the _snapshots lock.
-                Dictionary<string, PriceUpdateL2> tmp = _snapshots;
-                _snapshots = new Dictionary<string, PriceUpdateL2>();
+                // As in FlushSnapshots, the map is copied and cleared under the _snapshots lock.
+                Dictionary<string, PriceUpdateL2> tmp;
+                lock (_snapshots)
+                {
+                    tmp = new Dictionary<string, PriceUpdateL2>(_snapshots);
+                    _snapshots.Clear();
+                }
                 if (updates == null)
                     updates = new List<PriceUpdateL2>(tmp.Values);
                 else
