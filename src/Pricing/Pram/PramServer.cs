@@ -58,18 +58,21 @@ namespace CALRIRIX.Business.Pricing.Pram
         {
             ConcurrentQueue<QueuedPramRequest> currentValue = new ConcurrentQueue<QueuedPramRequest>();
 
-            // TryGetValue sets the out value to null when the key is missing, so a new queue is
-            // made for a price pusher seen for the first time.
-            if (!_queuedPricingGatwayRequests.TryGetValue(pricePusher, out currentValue))
+            lock (_queuedPricingGatwayRequests)
             {
-                currentValue = new ConcurrentQueue<QueuedPramRequest>();
+                // TryGetValue sets the out value to null when the key is missing, so a new queue is
+                // made for a price pusher seen for the first time.
+                if (!_queuedPricingGatwayRequests.TryGetValue(pricePusher, out currentValue))
+                {
+                    currentValue = new ConcurrentQueue<QueuedPramRequest>();
+                }
+
+                currentValue.Enqueue(new QueuedPramRequest(pramRequst.MarketDataRequestID,subscriptionRequestType, pramRequst));
+
+                // Stored back even when found. This re-adds the entry if CheckStatus removed it as
+                // empty in the meantime.
+                _queuedPricingGatwayRequests[pricePusher] = currentValue;
             }
-
-            currentValue.Enqueue(new QueuedPramRequest(pramRequst.MarketDataRequestID,subscriptionRequestType, pramRequst));
-
-            // Stored back even when found. This re-adds the entry if CheckStatus removed it as
-            // empty in the meantime.
-            _queuedPricingGatwayRequests[pricePusher] = currentValue;
         }
 
         private PramServer(IUserManager userManager)
@@ -157,7 +160,13 @@ namespace CALRIRIX.Business.Pricing.Pram
                 {
                     ConcurrentQueue<QueuedPramRequest> removed = null;
 
-                     _queuedPricingGatwayRequests.TryRemove(entry.Key, out removed);
+                    lock (_queuedPricingGatwayRequests)
+                    {
+                        if (_queuedPricingGatwayRequests.TryGetValue(entry.Key, out removed) && removed.IsEmpty)
+                        {
+                            _queuedPricingGatwayRequests.TryRemove(entry.Key, out removed);
+                        }
+                    }
                 }
                 else
                 {
@@ -228,13 +237,16 @@ namespace CALRIRIX.Business.Pricing.Pram
         /// </summary>
         private void OnConnectionOpen()
         {
-            lock (_pendingRequests)
+            lock (_activeRequests)
             {
-                foreach (PramRequest requester in _pendingRequests)
+                lock (_pendingRequests)
                 {
-                    privateSubscribeMarketData(requester);
+                    foreach (PramRequest requester in _pendingRequests)
+                    {
+                        privateSubscribeMarketData(requester);
+                    }
+                    _pendingRequests.Clear();
                 }
-                _pendingRequests.Clear();
             }
         }
 
@@ -266,13 +278,14 @@ namespace CALRIRIX.Business.Pricing.Pram
             {
                 if (!_logonState && _userManager.LogonStatus)
                 {
+                    _logonState = _userManager.LogonStatus;
                     OnConnectionOpen();
                 }
                 else if (_logonState && !_userManager.LogonStatus)
                 {
                     OnConnectionClosed();
                 }
-                // This is updated after the handlers run, so OnConnectionClosed still sees the
+                // This is updated after OnConnectionClosed runs, so it still sees the
                 // logged-on state and its cancels get queued.
                 _logonState = _userManager.LogonStatus;
             }
@@ -297,7 +310,7 @@ namespace CALRIRIX.Business.Pricing.Pram
 
                 // Replies whose MDReqID is no longer active, such as for cancelled or replaced
                 // requests, are dropped.
-                if (fixMsg.TryGet(FixTag.MDReqID, out reqId) && _activeRequests.TryGetValue(reqId, out requester))
+                if (fixMsg.TryGet(FixTag.MDReqID, out reqId) && TryGetActiveRequest(reqId, out requester))
                 {
                     string msgType = "";
                     fixMsg.TryGet(FixTag.MsgType, out msgType);
@@ -318,7 +331,7 @@ namespace CALRIRIX.Business.Pricing.Pram
                 {
                     // Takes a snapshot so requesters may subscribe or unsubscribe from inside
                     // PramUpdate without breaking the enumeration.
-                    List<PramRequest> requesters = new List<PramRequest>(_activeRequests.Values);
+                    List<PramRequest> requesters = GetActiveRequestsSnapshot();
                     foreach (var activeRequester in requesters)
                     {
                         activeRequester.PramUpdate(fixMsg);
@@ -372,7 +385,8 @@ namespace CALRIRIX.Business.Pricing.Pram
                     if (subGroup.Exists(FixTag.MDReqRejReason))
                     {
                         individualMsg.Set(subGroup.Dictionary[FixTag.MDReqRejReason]);
-                        individualMsg.Set(subGroup.Dictionary[FixTag.Text]);
+                        if (subGroup.Exists(FixTag.Text))
+                            individualMsg.Set(subGroup.Dictionary[FixTag.Text]);
                     }
 
                     // Optional tags are copied only when the subgroup has them.
@@ -428,11 +442,27 @@ namespace CALRIRIX.Business.Pricing.Pram
             var fixMsg = Args as FixMessage;
             if (fixMsg != null)
             {
-                List<PramRequest> requesters = new List<PramRequest>(_activeRequests.Values);
+                List<PramRequest> requesters = GetActiveRequestsSnapshot();
                 foreach (var requester in requesters)
                 {
                     requester.PramUpdate(fixMsg);
                 }
+            }
+        }
+
+        private bool TryGetActiveRequest(string reqId, out PramRequest requester)
+        {
+            lock (_activeRequests)
+            {
+                return _activeRequests.TryGetValue(reqId, out requester);
+            }
+        }
+
+        private List<PramRequest> GetActiveRequestsSnapshot()
+        {
+            lock (_activeRequests)
+            {
+                return new List<PramRequest>(_activeRequests.Values);
             }
         }
 
@@ -550,8 +580,9 @@ namespace CALRIRIX.Business.Pricing.Pram
             lock (_activeRequests)
             {
                 privateSubscribeMarketData(requester);
-                // An empty ID means nothing was sent, so the request waits for the next logon.
-                if (string.IsNullOrEmpty(requester.MarketDataRequestID))
+                // An empty or inactive ID means nothing was sent, so the request waits for the next logon.
+                if (string.IsNullOrEmpty(requester.MarketDataRequestID)
+                    || !_activeRequests.ContainsKey(requester.MarketDataRequestID))
                 {
                     lock (_pendingRequests)
                     {
