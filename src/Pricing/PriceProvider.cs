@@ -49,6 +49,7 @@ namespace CALRIRIX.Business.Pricing
 
         private readonly object _sync = new object();
         private readonly object _syncRoot = new object();
+        private readonly object _handlersLock = new object();
 
         private readonly List<PriceInfo> _tradeUpdates = new List<PriceInfo>();
 
@@ -115,18 +116,21 @@ namespace CALRIRIX.Business.Pricing
         internal void RegisterHandlerL1(PriceHandlerL1 handler)
         {
             // Copy-on-write: readers such as RerequestAllSlotExpired copy the list without a lock,
-            // so the field is only ever replaced by a new list, never changed in place. Two
-            // concurrent registrations can still race and one of the additions can be lost.
-            var list = new List<PriceHandlerL1>(_handlersL1);
+            // so the field is only ever replaced by a new list, never changed in place. Writers
+            // serialise on _handlersLock so concurrent changes are not lost.
+            lock (_handlersLock)
+            {
+                var list = new List<PriceHandlerL1>(_handlersL1);
 
-            if (!list.Contains(handler))
-            {
-                list.Add(handler);
-                _handlersL1 = list;
-            }
-            else
-            {
-                Logger.LogError("Handler already registered");
+                if (!list.Contains(handler))
+                {
+                    list.Add(handler);
+                    _handlersL1 = list;
+                }
+                else
+                {
+                    Logger.LogError("Handler already registered");
+                }
             }
         }
 
@@ -136,16 +140,19 @@ namespace CALRIRIX.Business.Pricing
         /// <param name="handler"></param>
         internal void UnregisterHandlerL1(PriceHandlerL1 handler)
         {
-            var list = new List<PriceHandlerL1>(_handlersL1);
+            lock (_handlersLock)
+            {
+                var list = new List<PriceHandlerL1>(_handlersL1);
 
-            if (list.Remove(handler))
-            {
-                _handlersL1 = list;
-            }
-            else
-            {
-                // Ignore stop request for a handler that is not known
-                Logger.LogDebug("Handler is not registered");
+                if (list.Remove(handler))
+                {
+                    _handlersL1 = list;
+                }
+                else
+                {
+                    // Ignore stop request for a handler that is not known
+                    Logger.LogDebug("Handler is not registered");
+                }
             }
         }
 
@@ -195,16 +202,19 @@ namespace CALRIRIX.Business.Pricing
         {
             // Same copy-on-write pattern as the L1 handlers: the shared list is never mutated,
             // only replaced, so a snapshot taken by another thread stays stable.
-            var list = new List<TradeHandler>(_tradeHandlers);
+            lock (_handlersLock)
+            {
+                var list = new List<TradeHandler>(_tradeHandlers);
 
-            if (!list.Contains(handler))
-            {
-                list.Add(handler);
-                _tradeHandlers = list;
-            }
-            else
-            {
-                Logger.LogDebug("Handler already registered");
+                if (!list.Contains(handler))
+                {
+                    list.Add(handler);
+                    _tradeHandlers = list;
+                }
+                else
+                {
+                    Logger.LogDebug("Handler already registered");
+                }
             }
         }
 
@@ -214,15 +224,18 @@ namespace CALRIRIX.Business.Pricing
         /// <param name="handler"></param>
         internal void UnregisterTradeHandler(TradeHandler handler)
         {
-            var list = new List<TradeHandler>(_tradeHandlers);
+            lock (_handlersLock)
+            {
+                var list = new List<TradeHandler>(_tradeHandlers);
 
-            if (list.Remove(handler))
-            {
-                _tradeHandlers = list;
-            }
-            else
-            {
-                Logger.LogDebug("Handler is not registered");
+                if (list.Remove(handler))
+                {
+                    _tradeHandlers = list;
+                }
+                else
+                {
+                    Logger.LogDebug("Handler is not registered");
+                }
             }
         }
 
