@@ -189,8 +189,10 @@ namespace CALRIRIX.Business.Rest.Comms
             // The config built from a single ID serves as a lookup by that report ID.
             var config = new TradeCaptureReportConfig(tradeReportOrderId);
             var response = _restTradeCapture.GetResponseFromTradeCaptureService<TradeCaptureReport>(config, Method.GET);
-            // The raw reply bytes are deserialized without calling CheckResponse first, so an
-            // error body or null RawBytes reaches the deserializer and is never logged here.
+            // The reply is checked with CheckResponse first, so a failed request is logged and
+            // gives null instead of reaching the deserializer.
+            if (!CheckResponse(response) || response.RawBytes == null)
+                return null;
             var tradeCaptureReport = config.GetDefSearchSerializer.DeserializeItem(new MemoryStream(response.RawBytes));
             return tradeCaptureReport;
         }
