@@ -166,13 +166,24 @@ namespace CALRIRIX.Business.Rest.Utils
 
             rsaKeyInfo.Modulus = keyModulus;
             rsaKeyInfo.Exponent = keyExponent;
-            rsaKeyInfo.D = keyD;
-            rsaKeyInfo.P = keyP;
-            rsaKeyInfo.Q = keyQ;
-            rsaKeyInfo.DP = keyDP;
-            rsaKeyInfo.DQ = keyDQ;
-            rsaKeyInfo.InverseQ = keyIQ;
+            int modulusLength = rsaKeyInfo.Modulus.Length;
+            int halfLength = (modulusLength + 1) / 2;
+            rsaKeyInfo.D = PadLeft(keyD, modulusLength);
+            rsaKeyInfo.P = PadLeft(keyP, halfLength);
+            rsaKeyInfo.Q = PadLeft(keyQ, halfLength);
+            rsaKeyInfo.DP = PadLeft(keyDP, halfLength);
+            rsaKeyInfo.DQ = PadLeft(keyDQ, halfLength);
+            rsaKeyInfo.InverseQ = PadLeft(keyIQ, halfLength);
             return rsaKeyInfo;
+        }
+
+        private static Byte[] PadLeft(Byte[] value, int length)
+        {
+            if (value.Length >= length)
+                return value;
+            var padded = new Byte[length];
+            Buffer.BlockCopy(value, 0, padded, length - value.Length, value.Length);
+            return padded;
         }
 
         /// <summary>
