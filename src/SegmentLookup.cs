@@ -67,7 +67,7 @@ namespace CALRIRIX.Business
                     else
                     {
                         Remove(name);
-                        Add(name, null);
+                        Add(name, exchSeg);
                     }
                 }
             }

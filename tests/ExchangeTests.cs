@@ -65,7 +65,7 @@ namespace CALRIRIX.Business.Tests
         }
 
         [Fact]
-        public void SegmentLookupsMarkAmbiguousSegmentsAndDenyUnknownOnes()
+        public void SegmentLookupsKeepTheLatestSegmentAndDenyUnknownOnes()
         {
             var lse = (ExchangeDefinition)_exchanges.GetExchange("L");
             ExchangeSegment first = new ExchangeSegment("TSEG", lse);
@@ -73,9 +73,10 @@ namespace CALRIRIX.Business.Tests
             Assert.True(SegmentLookup.Instance.TryGetValueSafe("TSEG", out ExchangeSegment found));
             Assert.Same(first, found);
 
-            SegmentLookup.Instance.AddSafe("TSEG", new ExchangeSegment("TSEG", lse));
+            ExchangeSegment second = new ExchangeSegment("TSEG", lse);
+            SegmentLookup.Instance.AddSafe("TSEG", second);
             Assert.True(SegmentLookup.Instance.TryGetValueSafe("TSEG", out found));
-            Assert.Null(found);
+            Assert.Same(second, found);
             SegmentLookup.Instance.RemoveSafe("TSEG");
 
             Assert.True(SegmentToExchangeLookup.Instance.CanUserViewExchangeIns("LIOB"));
