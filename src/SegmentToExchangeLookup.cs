@@ -118,11 +118,18 @@ namespace CALRIRIX.Business
 
         public IEnumerable<string> GetUserExchangeList()
         {
-            // Deferred query with no lock: it enumerates the live dictionary when the caller
-            // iterates, so a concurrent add or remove can break that enumeration.
-            var gen = from e in this
-                      where e.Value.CanViewInstruments
-                      select e.Key;
+            // Snapshot taken under the data lock, so callers iterate a copy. A lock timeout
+            // returns an empty list.
+            List<string> gen = new List<string>();
+            using (var accessData = new TimedAccessLock<object>(_dataPadlock, 10000))
+            {
+                if (accessData.LockSuccessful)
+                {
+                    gen = (from e in this
+                           where e.Value.CanViewInstruments
+                           select e.Key).ToList();
+                }
+            }
 
             return gen;
         }
