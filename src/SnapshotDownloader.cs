@@ -89,7 +89,7 @@ namespace CALRIRIX.Business
                 // Unsubscribing here keeps callbacks from reaching a downloader whose inserter and
                 // wait handles are gone.
                 InstrumentDefinitionService.Instance.SnapshotUpdate -= Instance_SnapshotUpdate;
-                _exchangeHandler.Dispose();
+                _exchangeHandler?.Dispose();
             }
         }
 
