@@ -121,7 +121,7 @@ namespace CALRIRIX.Business
         /// The key length picks the depth. One or two characters return every live row under that
         /// prefix. Three or more characters walk to the leaf, then keep only rows whose column
         /// value starts with the whole key, ignoring case. Example: "IBMX" looks under
-        /// ['I']['B']['M'] and keeps only values starting with "IBMX". This read is not taken under
+        /// ['I']['B']['M'] and keeps only values starting with "IBMX". This read is also taken under
         /// the lock.
         /// </summary>
         public List<DataRow> GetMatchingRows(string key, string columnNameToUse)
@@ -133,6 +133,8 @@ namespace CALRIRIX.Business
 
             // Short keys are not padded here. "F" therefore also returns rows stored under padded
             // keys like "F  ".
+            lock (m_mainList)
+            {
             if (key.Length == 1)
             {
                 if (m_mainList.ContainsKey(key[0]))
@@ -203,6 +205,7 @@ namespace CALRIRIX.Business
                 }
             }
 
+            }
             return rowsToReturn;
         }
 
