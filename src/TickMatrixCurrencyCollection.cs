@@ -68,16 +68,19 @@ namespace CALRIRIX.Business
 
             if (cur == null) return;
 
-            if(_TickMatrices == null)
-            {
-                _TickMatrices = new Dictionary<Currency, TickMatrixBoundsCollection>();
-            }
-
             TickMatrixBoundsCollection boundsCollection;
-            if (!_TickMatrices.TryGetValue(cur, out boundsCollection))
+            lock (_padlock)
             {
-                boundsCollection = new TickMatrixBoundsCollection(cur);
-                _TickMatrices.Add(cur, boundsCollection);
+                if(_TickMatrices == null)
+                {
+                    _TickMatrices = new Dictionary<Currency, TickMatrixBoundsCollection>();
+                }
+
+                if (!_TickMatrices.TryGetValue(cur, out boundsCollection))
+                {
+                    boundsCollection = new TickMatrixBoundsCollection(cur);
+                    _TickMatrices.Add(cur, boundsCollection);
+                }
             }
 
             if (boundsCollection != null)
