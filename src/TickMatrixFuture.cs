@@ -129,7 +129,7 @@ namespace CALRIRIX.Business
                 //Add them both together, this will also convert the value to a single number
 		        dblPreDec = dblPreDec + value;
                 //Now add that number to the ticksize
-                dblPreDec = (System.Math.Ceiling(dblPreDec / _TickIncrement) + sign) * _TickIncrement;
+                dblPreDec = ((sign > 0 ? System.Math.Floor(dblPreDec / _TickIncrement) : System.Math.Ceiling(dblPreDec / _TickIncrement)) + sign) * _TickIncrement;
                 //Now Transform it back into a value with N decimal places
                 value = System.Math.Floor(dblPreDec / _Radix);          //Get the integer part so that we get the non decimal bit
                 //Now take that value away from the remainder
