@@ -102,12 +102,13 @@ namespace CALRIRIX.Business
 
         /// <summary>
         /// The first request per key goes out; later ones are dropped by the reqsBy maps, whatever
-        /// version they ask for. The maps themselves are used without a lock.
+        /// version they ask for. Each map is checked and updated under its own lock.
         /// </summary>
         private void SendFixMessage(string key, bool useName, string strVersion)
         {
             if (useName)
             {
+                lock (reqsByName)
                 if (!reqsByName.ContainsKey(key))
                 {
                     reqsByName.Add(key, 0);
@@ -118,6 +119,7 @@ namespace CALRIRIX.Business
             }
             else
             {
+                lock (reqsByCurr)
                 if (!reqsByCurr.ContainsKey(key))
                 {
                     reqsByCurr.Add(key, 0);
