@@ -121,9 +121,9 @@ namespace CALRIRIX.Business.TradeBook
                     // the locking method chosen at this time is to lock the collection.
                     foreach (BaseOrder bo in bos)
                     {
-                        // Add throws if the repository returns two orders with the same
-                        // ClientOrderId.
-                        _orders.Add(bo.ClientOrderId, bo);
+                        // An order already applied by an early event, or repeated by the
+                        // repository, is replaced rather than added twice.
+                        _orders[bo.ClientOrderId] = bo;
                     }
                 }
             }
