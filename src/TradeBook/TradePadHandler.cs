@@ -203,6 +203,7 @@ namespace CALRIRIX.Business.TradeBook
                 _disposed = true;
                 if (_tradepad != null)
                 {
+                    _tradepad.OrderUpdateEvent -= new TwoParamsDelegate<BaseOrder, BaseOrder>(OnOrderUpdate);
                     _tradepad.Dispose();
                     _tradepad = null;
                 }
