@@ -106,7 +106,7 @@ namespace CALRIRIX.Business.Algos.AlgoOrders
             // null.
             if (null != model.MaxPctVolume && null != model.MaxPctVolume && model.MaxPctVolume.Length > 0) 
             {
-                if (decimal.TryParse(model.MaxPctVolume, out var result))
+                if (decimal.TryParse(model.MaxPctVolume, NumberStyles.Number, CultureInfo.InvariantCulture, out var result))
                 {
                     strategy.PercentageVolume = result;
                 }
