@@ -1,6 +1,7 @@
 using System.Linq;
 using CALRIRIX.Business.OrderManager.Internal;
 using CALRIRIX.Business.TickMatricies.Core;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 using Xunit;
 
 namespace CALRIRIX.Business.Tests
@@ -82,6 +83,20 @@ namespace CALRIRIX.Business.Tests
             Assert.True(SegmentToExchangeLookup.Instance.CanUserViewExchangeIns("LIOB"));
             Assert.False(SegmentToExchangeLookup.Instance.CanUserViewExchangeIns("NOSUCH"));
             Assert.Contains("N", SegmentToExchangeLookup.Instance.GetUserExchangeList());
+        }
+
+        [Fact]
+        public void OnlyADeleteFlagOfYDropsAnExchangesSegments()
+        {
+            var lse = (ExchangeDefinition)_exchanges.GetExchange("L");
+            var message = new FixMessage();
+            message.Set(FixTag.SHORTNAME, "N");
+
+            Assert.Null(lse.Process(message));
+            Assert.False(lse.Deleted);
+            Assert.True(SegmentLookup.Instance.TryGetValueSafe("LIOB", out ExchangeSegment segment));
+            Assert.Same(lse, segment.Exchange);
+            Assert.True(SegmentToExchangeLookup.Instance.CanUserViewExchangeIns("LIOB"));
         }
     }
 }

@@ -6,15 +6,21 @@ namespace CALRIRIX.Business.Tests
 {
     public class PoskeeperTimeServiceTests
     {
-        [Fact]
-        public void PoskeeperTextRoundTripsToTheSameUtcTime()
+        /// <summary>
+        /// London time is an hour ahead in summer and equal to UTC in winter, whatever today's
+        /// date.
+        /// </summary>
+        [Theory]
+        [InlineData(7, 1.0)]
+        [InlineData(1, 0.0)]
+        public void PoskeeperTextIsLondonTimeAndRoundTripsToTheSameUtcTime(int month, double hoursAhead)
         {
             IPoskeeperTimeService service = new PoskeeperTimeService();
-            var utc = new DateTime(2024, 7, 5, 13, 30, 0, DateTimeKind.Utc);
+            var utc = new DateTime(2024, month, 5, 13, 30, 0, DateTimeKind.Utc);
 
             string text = service.ToPoskeeperValue(utc);
             var shown = DateTime.ParseExact(text, service.DatetimeFormat, null);
-            Assert.Contains((shown - utc).TotalHours, new[] { 0.0, 1.0 });
+            Assert.Equal(hoursAhead, (shown - utc).TotalHours);
 
             Assert.True(service.TryParseDate(text, null, out DateTime back));
             Assert.Equal(utc, back);

@@ -30,5 +30,25 @@ namespace CALRIRIX.Business.Tests
             Assert.Equal(4, matrix.DecimalPlaces(1.2));
         }
 
+        /// <summary>
+        /// In 32nds with a tick of 5, 1.05 is 37/32: it steps to the next tick up, 40 (1.08), or
+        /// down, 35 (1.03).
+        /// </summary>
+        [Fact]
+        public void FutureMatrixStepsToTheNextTickOfItsRadix()
+        {
+            ITickMatrix matrix = new TickMatrixFuture(32, 0.05m);
+
+            Assert.Equal(1.08m, matrix.Increment(1.05m));
+            Assert.Equal(1.03m, matrix.Decrement(1.05m));
+        }
+
+        [Fact]
+        public void PricesWithoutAMatrixShowOnlyTheirOwnDecimals()
+        {
+            Assert.Equal(2, InstrumentDefinition.Core.Misc.InstrumetHelperCls.CurDecimalPlaces(72.52, 4));
+            Assert.Equal("0.00", new FormatStringFX(null).Format(72.52));
+        }
+
     }
 }
