@@ -51,13 +51,6 @@ namespace CALRIRIX.Business.InstrumentProviderService.Providers
         private readonly IRestInstrumentSearch _restSearch;
         private readonly IRestInstrumentGet _restInstrumentService;
 
-        /// <summary>
-        /// The callback and filter from the latest listener search are also held in fields; each
-        /// database callback uses the values captured for its own search.
-        /// </summary>
-        private MainInstrumentBase.InstrumentSearchResultsDel _orgReturnMethod = null;
-        private Func<SymbolSearchResultElement, bool> _filter;
-
         private readonly InstrumentCacheService _intrumentCacheRest = new InstrumentCacheService();
         private readonly IInstrumentFactory<Instrument> _protoInsFactory;
         private readonly InstrumentSearchCacheService _instrumentSearchCache = new InstrumentSearchCacheService();
@@ -80,13 +73,9 @@ namespace CALRIRIX.Business.InstrumentProviderService.Providers
             MainInstrumentBase.InstrumentFilterDel filter,
             MainInstrumentBase.InstrumentSearchResultsDel returnMethod, int maxResults, out int numHistoryEntries)
         {
-            // These fields record the latest search; the callback below receives its own copies of
-            // the callback, filter and maximum result count.
-            _orgReturnMethod = returnMethod;
-            _filter = filter == null ? null : new Func<SymbolSearchResultElement, bool>(filter);
-            var searchFilter = _filter;
-            // The maximum result count is also kept in ho; ClearFields resets it to 0 afterwards.
-            ho = maxResults;
+            // Each database callback receives the callback, filter and maximum result count of its
+            // own search, so overlapping searches do not share them.
+            var searchFilter = filter == null ? null : new Func<SymbolSearchResultElement, bool>(filter);
             return _legacyService.SearchForAllBegining(searchString, filter,
                 (cbSearch, cbResults, cbHistory) => CheckRestService(cbSearch, cbResults, cbHistory, returnMethod, searchFilter, maxResults),
                 maxResults, out numHistoryEntries);
@@ -447,10 +436,6 @@ namespace CALRIRIX.Business.InstrumentProviderService.Providers
 
             //cancel REST call task after getting the callBack to prevent error or thread leakage
             Task.Run(() => CancelTask(cancelToken, task));
-
-            // ho is reset after each listener search, so a later search must set it again through
-            // SearchForAllBegining.
-            ClearFields();
         }
 
         private string SearchForAltInstrument(string sym)
@@ -494,11 +479,6 @@ namespace CALRIRIX.Business.InstrumentProviderService.Providers
             _instrumentSearchCache.AddOrReplaceMultiple(restResults);
 
             return restResults;
-        }
-
-        private void ClearFields()
-        {
-            ho = 0;
         }
     }
 
