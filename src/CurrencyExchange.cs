@@ -38,7 +38,6 @@ namespace CALRIRIX.Business
         private readonly Dictionary<string, CurrencyConversionItem> _currencyConverionItems = new Dictionary<string, CurrencyConversionItem>();
         private readonly Dictionary<string, CurrencyConversionChain> _currencyConversionChains = new Dictionary<string, CurrencyConversionChain>();
         private readonly object _searchResultLock = new object();
-        private readonly object _priceUpdateLock = new object();
         private bool _disposed;
 
         private static readonly object InstanceLock = new object();
@@ -304,7 +303,7 @@ namespace CALRIRIX.Business
         /// </summary>
         private void NewPricingPriceUpdateCallback(List<PriceUpdateL1> prices)
         {
-            lock (_priceUpdateLock)
+            lock (_searchResultLock)
             {
                 foreach(PriceUpdateL1 p in prices)
                 {
@@ -359,24 +358,29 @@ namespace CALRIRIX.Business
         /// </summary>
         internal CurrencyConversionChain BuildConverter(Currency fromCurrency, Currency toCurrency, int style)
         {
-            CurrencyConversionChain currencyConversionChain;
-            string currencyName = Currency.GetName(fromCurrency, toCurrency) + (style == 0 ? string.Empty : "#" + style);
-            if (_currencyConversionChains.TryGetValue(currencyName, out currencyConversionChain))
-                return currencyConversionChain;
+            // Read and filled under the same lock as the search results that change the items
+            // and chains.
+            lock (_searchResultLock)
+            {
+                CurrencyConversionChain currencyConversionChain;
+                string currencyName = Currency.GetName(fromCurrency, toCurrency) + (style == 0 ? string.Empty : "#" + style);
+                if (_currencyConversionChains.TryGetValue(currencyName, out currencyConversionChain))
+                    return currencyConversionChain;
 
-            bool bResult = RecurseConversionChain(
-                fromCurrency,
-                toCurrency,
-                new List<CurrencyConversionItem>(_currencyConverionItems.Values.Select(item => style == 0 ? item : item.WithStyle(style))),
-                ref currencyConversionChain);
+                bool bResult = RecurseConversionChain(
+                    fromCurrency,
+                    toCurrency,
+                    new List<CurrencyConversionItem>(_currencyConverionItems.Values.Select(item => style == 0 ? item : item.WithStyle(style))),
+                    ref currencyConversionChain);
             
-            if (!bResult)
-                return null;
+                if (!bResult)
+                    return null;
 
-            currencyConversionChain.Bust = false;
-            _currencyConversionChains.Add(currencyName, currencyConversionChain);
+                currencyConversionChain.Bust = false;
+                _currencyConversionChains.Add(currencyName, currencyConversionChain);
 
-            return currencyConversionChain;
+                return currencyConversionChain;
+            }
         }
 
         /// <summary>
