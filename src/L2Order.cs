@@ -733,7 +733,8 @@ namespace CALRIRIX.Business
 			}
 
 			if (PopulateInstrument != null)
-				PopulateInstrument.BeginInvoke(null, null);
+				foreach (MethodInvoker handler in PopulateInstrument.GetInvocationList())
+					handler.BeginInvoke(null, null);
 		}
 
 		protected void PutInstrumentDefinition(string strSymbol, string strSymbolSfx, InstrumentIdentifier identifier = null)
@@ -772,10 +773,11 @@ namespace CALRIRIX.Business
 				_inst = null;
 			}
 
-			// PopulateInstrument is fired asynchronously, so subscribers run on a pool thread and
-			// may see a later _inst.
+			// PopulateInstrument is fired asynchronously, one handler at a time, so subscribers run
+			// on a pool thread and may see a later _inst.
 			if (PopulateInstrument != null)
-				PopulateInstrument.BeginInvoke(null, null);
+				foreach (MethodInvoker handler in PopulateInstrument.GetInvocationList())
+					handler.BeginInvoke(null, null);
 
 		}
 
@@ -788,10 +790,11 @@ namespace CALRIRIX.Business
 			if (string.IsNullOrEmpty(_strSymbol)) return;
 			InstrumentDefinitionUpdate instUpdate = Update as InstrumentDefinitionUpdate;
 			// Only updates for the current symbol are applied; going through the Instrument setter
-			// runs a fresh lookup.
+			// runs a fresh lookup, which the cleared suffix lets run for an unchanged symbol.
 			if (instUpdate != null && _strSymbol.Equals(instUpdate.Instrument.Symbol))
 			{
 				//I dont need to check if there the same they will always have different references 
+				_strSymbolSfx = null;
 				Instrument = instUpdate.Instrument;
 			}
 		}
