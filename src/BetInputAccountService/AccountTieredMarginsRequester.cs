@@ -210,8 +210,8 @@ namespace CALRIRIX.Business.BetInputAccountService
                     string epic;
                     if (message.TryGet(FixTag.Symbol, out epic))
                     {
-                        // The cache is only filled when the message carries a symbol. TryAdd
-                        // suggests an existing entry for the pair is kept rather than refreshed.
+                        // The cache is only filled when the message carries a symbol, and a
+                        // later message for the pair replaces the earlier margins.
                         UpdateCache(account, epic, margins);
                     }
                     // If there is no symbol, epic is null here and the ContainsKey lookup in the
@@ -300,7 +300,7 @@ namespace CALRIRIX.Business.BetInputAccountService
         {
             lock (_cacheLock)
             {
-                _cache.TryAdd(account, epic, margins);
+                _cache[account, epic] = margins;
             }
         }
         private bool TryGetMarginFromCache(string account, string epic, out AccountTieredMarginsV2 margins)

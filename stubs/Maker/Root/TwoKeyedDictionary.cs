@@ -28,6 +28,20 @@ namespace CALRIRIX.GeneralFunctionLibrary
             }
         }
 
+        /// <summary>
+        /// Sets the value under the two keys, replacing any value already there.
+        /// </summary>
+        public TValue this[TKey1 key1, TKey2 key2]
+        {
+            set
+            {
+                lock (_sync)
+                {
+                    _items[Tuple.Create(key1, key2)] = value;
+                }
+            }
+        }
+
         public bool TryGetValue(TKey1 key1, TKey2 key2, out TValue value)
         {
             lock (_sync)
