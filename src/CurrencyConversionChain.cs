@@ -239,13 +239,13 @@ namespace CALRIRIX.Business
 
         /// <summary>
         /// Reference-counted: items are wired only on the first subscription, and later calls just
-        /// bump the count.
+        /// bump the count. The count is read and changed under the same lock as Add.
         /// </summary>
         internal void Subscribe()
         {
-            if (m_nSubscriptionCount == 0)
+            lock (_obj)
             {
-                lock (_obj)
+                if (m_nSubscriptionCount == 0)
                 {
                     foreach (CurrencyConversionItem itm in this)
                     {
@@ -253,8 +253,8 @@ namespace CALRIRIX.Business
                         itm.Subscribe();
                     }
                 }
+                ++m_nSubscriptionCount;
             }
-            ++m_nSubscriptionCount;
         }
 
         /// <summary>
@@ -276,12 +276,12 @@ namespace CALRIRIX.Business
                 }
             }
             else
-                if (m_nSubscriptionCount > 0)
+                lock (_obj)
                 {
-                    --m_nSubscriptionCount;
-                    if (m_nSubscriptionCount == 0)
+                    if (m_nSubscriptionCount > 0)
                     {
-                        lock (_obj)
+                        --m_nSubscriptionCount;
+                        if (m_nSubscriptionCount == 0)
                         {
                             foreach (CurrencyConversionItem itm in this)
                             {
