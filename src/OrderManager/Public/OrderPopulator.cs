@@ -30,6 +30,10 @@ namespace CALRIRIX.Business.OrderManager.Public
         {
             System.Type instrumentType = ins.GetType();
 
+            // Runs before the type-specific step, so that step's fields win: for HS instruments
+            // the instrument's Currency replaces BaseCurrency.
+            PopulateBase(order, ins);
+
             foreach(KeyValuePair<Type,Action<FixMessage,IInstrumentDefinitionClass>> pair in _instrumentState)
             {
                 if(pair.Key ==  instrumentType)
@@ -37,10 +41,6 @@ namespace CALRIRIX.Business.OrderManager.Public
                     pair.Value(order, ins);
                 }
             }
-
-            // Runs after the type-specific step, so the common fields win: for HS instruments the
-            // Currency set there is replaced by BaseCurrency.
-            PopulateBase(order, ins);
         }
 
         private void PopulateBase(FixMessage order, IInstrumentDefinitionClass ins)
