@@ -163,7 +163,10 @@ namespace CALRIRIX.Business.Pricing.L1
             {
                 // Keyed by symbol only, without the suffix, so a later snapshot for the same
                 // symbol replaces one not yet flushed.
-                _snapshots[symbol] = snapshot;
+                lock (_snapshots)
+                {
+                    _snapshots[symbol] = snapshot;
+                }
 
                 PriceProvider.Instance.ForceWakeUp();
             }
@@ -472,10 +475,14 @@ namespace CALRIRIX.Business.Pricing.L1
 
             if (_snapshots.Count > 0)
             {
-                // The dictionary is swapped rather than cleared, so the batch is not affected by
-                // entries added later. New snapshots go into the fresh dictionary.
-                Dictionary<String, PriceUpdateL1> oldSnapshots = _snapshots;
-                _snapshots = new Dictionary<String, PriceUpdateL1>();
+                // The snapshots are copied and cleared under the dictionary's lock, so the batch is
+                // not affected by entries added later, and a snapshot added meanwhile is not lost.
+                Dictionary<String, PriceUpdateL1> oldSnapshots;
+                lock (_snapshots)
+                {
+                    oldSnapshots = new Dictionary<String, PriceUpdateL1>(_snapshots);
+                    _snapshots.Clear();
+                }
 
                 // Snapshots are placed ahead of updates in the batch.
                 if (flushUpdates == null)
