@@ -142,8 +142,9 @@ namespace CALRIRIX.Business.TradeBook
             GeneralFunctionLibrary.EventSerializerDelegate eventSerializeDelegate = delegate () 
             {
                 // Every pad hears every repository update, so orders for other symbols are
-                // filtered out here, inside the serialized delegate.
-                if (param.Order.Symbol == Symbol)
+                // filtered out here, inside the serialized delegate. A pad without a symbol
+                // takes all orders.
+                if (string.IsNullOrEmpty(Symbol) || param.Order.Symbol == Symbol)
                 {
                     if (param.Operation == Operation.Create)
                     {
