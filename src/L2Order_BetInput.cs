@@ -573,6 +573,7 @@ namespace CALRIRIX.Business
             base.RestoreForcedValues();
 
             _forcedSubAccount = null;
+            _forcedAccountProfileToUse = null;
         }
 
         #endregion
