@@ -1,5 +1,6 @@
 using System.Linq;
 using CALRIRIX.Business.OrderManager.Internal;
+using CALRIRIX.Business.OrderManager.Public;
 using CALRIRIX.Business.TradeBook.DataModel;
 using CALRIRIX.GeneralFunctionLibrary;
 using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
@@ -68,6 +69,18 @@ namespace CALRIRIX.Business.Tests
             Assert.Equal(600m, order.SizeLeft);
             Assert.Equal(101.5m, order.Price);
             Assert.False(order.IsParentOrder);
+        }
+
+        [Fact]
+        public void AnHsOrderCarriesItsInstrumentsCurrency()
+        {
+            var hs = new InstrumentDefinitionHS("NDX") { BaseCur = "EUR" };
+            hs.Currency = CurrencyMappingFactory.Instance.GetCurrency("USD");
+            var order = new FixMessage();
+            using (var populator = new OrderPopulator())
+                populator.Populate(order, hs);
+
+            Assert.Equal("USD", order.Get(FixTag.Currency));
         }
     }
 }

@@ -70,6 +70,18 @@ namespace CALRIRIX.Business.Tests
         }
 
         [Fact]
+        public void EveryHandlerHearsThatAnOrdersInstrumentChanged()
+        {
+            var order = Buy("TSCO", 10);
+            int heard = 0;
+            order.PopulateInstrument += () => System.Threading.Interlocked.Increment(ref heard);
+            order.PopulateInstrument += () => System.Threading.Interlocked.Increment(ref heard);
+
+            order.Instrument = Get("VOD");
+            LogonFixture.WaitFor(() => heard == 2);
+        }
+
+        [Fact]
         public void AMarketOrderIsAcknowledgedThenFilledAtTheDataPrice()
         {
             var replies = new ConcurrentQueue<FixMessage>();
@@ -209,6 +221,40 @@ namespace CALRIRIX.Business.Tests
             foreach (var bet in bets)
                 LogonFixture.WaitFor(() => book.GetOrder(bet.StackedClOrdId)?.StatusCode == "2");
             Assert.Equal(new[] { 2m, 3m }, bets.Select(b => book.GetOrder(b.StackedClOrdId).SizeFilled));
+        }
+
+        [Fact]
+        public void AResetBetInputOrderGoesBackToItsOwnAccount()
+        {
+            var bet = Assert.IsType<L2Order_BetInput>(_orders.NewOrder(new BetInputOrderRequest((InstrumentDefinitionOTC)Get("FTSE.DFB"))));
+            bet.MainAccountProfile = AccountManager.Instance.MasterAccount;
+            bet.ForcedAccountProfileToUse = AccountManager.Instance.GetAccount("SHR56");
+            bet.Side = new OrderSide(TradeDirection.Buy);
+            bet.Quantity = 2;
+            Assert.Equal("SHR56", new FixMessage(bet.Order).Get(FixTag.Account));
+
+            bet.InitialiseOrder();
+            bet.Side = new OrderSide(TradeDirection.Buy);
+            bet.Quantity = 2;
+            Assert.Equal("ABC12", new FixMessage(bet.Order).Get(FixTag.Account));
+        }
+
+        [Fact]
+        public void APadWithoutASymbolTakesTheOrdersOfEverySymbol()
+        {
+            var pad = new TradeBook.DMATradePad(TradeDirection.Buy) { Symbol = "" };
+            var order = Buy("TSCO", 10, 281);
+            try
+            {
+                order.PlaceOrderWithOptionalOrderId();
+                LogonFixture.WaitFor(() => pad.PublicSize(281m) == 10m);
+            }
+            finally
+            {
+                order.DeleteOrder();
+                pad.Dispose();
+            }
+            LogonFixture.WaitFor(() => Held(order).StatusCode == "4");
         }
 
         [Fact]
