@@ -91,10 +91,8 @@ namespace CALRIRIX.Business
         {
             get
             {
-                // decimal.Parse here uses the current culture, unlike the stop and limit parsers,
-                // which use the invariant culture.
                 if (!String.IsNullOrEmpty(Price))
-                    return decimal.Parse(Price);
+                    return decimal.Parse(Price, CultureInfo.InvariantCulture);
                 else
                     return decimal.Zero;
             }
@@ -449,7 +447,7 @@ namespace CALRIRIX.Business
         public decimal QuantityDecimal
         {
             // Throws when OrderSize is missing or not numeric; DepositSize depends on this.
-            get { return decimal.Parse(Quantity); }
+            get { return decimal.Parse(Quantity, CultureInfo.InvariantCulture); }
         }
 
         public string QuantityOriginal
@@ -462,7 +460,7 @@ namespace CALRIRIX.Business
             get
             {
                 decimal qtyOriginal;
-                if (decimal.TryParse(QuantityOriginal, out qtyOriginal))
+                if (decimal.TryParse(QuantityOriginal, NumberStyles.Number, CultureInfo.InvariantCulture, out qtyOriginal))
                     return qtyOriginal;
 
                 return null;
@@ -479,7 +477,7 @@ namespace CALRIRIX.Business
             get
             {
                 decimal qtyOriginal;
-                if (decimal.TryParse(QuantityOriginalDisplay, out qtyOriginal))
+                if (decimal.TryParse(QuantityOriginalDisplay, NumberStyles.Number, CultureInfo.InvariantCulture, out qtyOriginal))
                     return qtyOriginal;
 
                 return null;
@@ -577,7 +575,7 @@ namespace CALRIRIX.Business
 
                         // A missing or unparsable increment fails TryParse and gives a
                         // non-guaranteed stop.
-                        if (double.TryParse(TrailingStopIncrement, out dblTrailingStepIncrement) && dblTrailingStepIncrement > 0.0f)
+                        if (double.TryParse(TrailingStopIncrement, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dblTrailingStepIncrement) && dblTrailingStepIncrement > 0.0f)
                         {
                             return "T";
                         }

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Serialization;
 using CALRIRIX.Business.Positions;
 using CALRIRIX.Business.Positions.Autoroll;
@@ -80,6 +82,17 @@ namespace CALRIRIX.Business.Tests
                 Assert.Equal("76.00", vod.LimitPrice);
                 Assert.IsType<WorkingOrderDefinition>(working[0].BaseElement);
                 Assert.Equal("8200.0", ((WorkingOrderDefinition)working[0].BaseElement).Price);
+                // The stored price reads alike where the decimal separator is a comma.
+                CultureInfo before = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    Assert.Equal(8200m, ((WorkingOrderDefinition)working[0].BaseElement).PriceDecimal);
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = before;
+                }
                 LogonFixture.WaitFor(() => _controller.Status == PositionControllerStatus.Streaming);
             }
             finally
