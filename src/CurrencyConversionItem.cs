@@ -73,6 +73,14 @@ namespace CALRIRIX.Business
             }
         }
 
+        internal CurrencyExchangeItem CurrencyExchangeItem
+        {
+            get
+            {
+                return _currencyExchangeItem;
+            }
+        }
+
         public Currency FromCurrency
         {
             get

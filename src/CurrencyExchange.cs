@@ -223,7 +223,8 @@ namespace CALRIRIX.Business
         }
 
         /// <summary>
-        /// Removes the quote feed and both directions, busting every chain that used either one.
+        /// Removes the quote feed and both directions, busting every chain that used either one. A
+        /// direction held by another instrument of the same pair stays.
         /// </summary>
         private void RemoveCurrencyExchangeItem(SymbolSearchResultElement searchResult)
         {
@@ -234,13 +235,16 @@ namespace CALRIRIX.Business
             _currencyExchangeItems.Remove(searchResult.Symbol);
             removedItem.Unsubscribe();
 
-            RemoveCurrencyConversionItem(removedItem.FromCurrency, removedItem.ToCurrency);
-            RemoveCurrencyConversionItem(removedItem.ToCurrency, removedItem.FromCurrency);
+            RemoveCurrencyConversionItem(removedItem.FromCurrency, removedItem.ToCurrency, removedItem);
+            RemoveCurrencyConversionItem(removedItem.ToCurrency, removedItem.FromCurrency, removedItem);
         }
 
-        private void RemoveCurrencyConversionItem(Currency fromCurrency, Currency toCurrency)
+        private void RemoveCurrencyConversionItem(Currency fromCurrency, Currency toCurrency, CurrencyExchangeItem currencyExchangeItem)
         {
             string currencyId = Currency.GetName(fromCurrency, toCurrency);
+            CurrencyConversionItem currencyConversionItem;
+            if (_currencyConverionItems.TryGetValue(currencyId, out currencyConversionItem) && currencyConversionItem.CurrencyExchangeItem != currencyExchangeItem)
+                return;
             if (_currencyConverionItems.ContainsKey(currencyId))
                 _currencyConverionItems.Remove(currencyId);
 

@@ -9,6 +9,7 @@ using CALRIRIX.Business.Pricing.L1.Tier;
 using CALRIRIX.Business.Pricing.Level2;
 using CALRIRIX.Business.Pricing.Trades;
 using CALRIRIX.GeneralFunctionLibrary.EnumTypes;
+using CALRIRIX.GeneralFunctionLibrary.Fix;
 using CALRIRIX.Messaging;
 using Xunit;
 
@@ -140,6 +141,26 @@ namespace CALRIRIX.Business.Tests
             {
                 Assert.InRange(sterling.Rate, 1.2651, 1.2653);
                 Assert.Equal(1 / sterling.Rate, dollars.Rate, 6);
+            }
+        }
+
+        [Fact]
+        public void RemovingASecondInstrumentOfAPairLeavesTheFirstsConversion()
+        {
+            WaitForInstruments();
+            using (Converter("GBP", "USD", 0))
+            {
+                // GBPUSD2 quotes the same pair as GBPUSD, which keeps the pair's conversion.
+                var second = new Dictionary<FixTag, string> { { FixTag.Symbol, "GBPUSD2" } };
+                _logon.Instruments.PublishInstrumentChange("CUR", "GBPUSD", second);
+                LogonFixture.WaitFor(() => InstrumentDefinitionService.Instance.GetInstrument("GBPUSD2", out InstrumentDefinitionClass _));
+                second.Add(FixTag.Delete, "Y");
+                _logon.Instruments.PublishInstrumentChange("CUR", "GBPUSD", second);
+                LogonFixture.WaitFor(() => !InstrumentDefinitionService.Instance.GetInstrument("GBPUSD2", out InstrumentDefinitionClass _));
+            }
+            using (CurrencyConverter sterling = Converter("GBP", "USD", 0))
+            {
+                Assert.InRange(sterling.Rate, 1.2651, 1.2653);
             }
         }
 
