@@ -20,6 +20,7 @@ namespace CALRIRIX.Business
 
         private const int MAXIMUM_WAIT_OBJECTS = 64;     //The maximum allowable outstanding instrument requests at once (elements of WaitAll method).
         public const int SNAPSHOT_DOWNLOAD_FREQUENCY_DAYS = 14;
+        private const int BATCH_WAIT_MINUTES = 10;      //How long a batch waits for its exchanges' final fragments.
 
         public SnapshotDownloader(string env)
         {
@@ -138,9 +139,14 @@ namespace CALRIRIX.Business
                             var waitObjects = _waitHandles.Values.ToArray();
 
                             // Blocks until every exchange in the batch has received its final
-                            // fragment. WaitAll accepts at most 64 handles, which is why batches
-                            // are capped at MAXIMUM_WAIT_OBJECTS.
-                            WaitHandle.WaitAll(waitObjects);
+                            // fragment, or for BATCH_WAIT_MINUTES at most; the exchanges still
+                            // missing then are logged and the batch is committed as it stands.
+                            // WaitAll accepts at most 64 handles, which is why batches are capped
+                            // at MAXIMUM_WAIT_OBJECTS.
+                            if (!WaitHandle.WaitAll(waitObjects, TimeSpan.FromMinutes(BATCH_WAIT_MINUTES)))
+                            {
+                                Logger.LogError($"SnapshotDownload incomplete, no final fragment from: {string.Join(",", _waitHandles.Where(w => !w.Value.WaitOne(0)).Select(w => w.Key))}");
+                            }
                         }
 
                         // Each batch is committed as one transaction, so one commit covers up to
@@ -266,9 +272,11 @@ namespace CALRIRIX.Business
                             if(message.TryGet(FixTag.SecurityExchange, out exchange)) //In this case, This is the exchange, not MIC code.
                             {
                                 // This releases the wait in StartDataRequests for this exchange.
-                                // The indexer throws if the exchange name is not a key of the
-                                // current batch.
-                                _waitHandles[exchange].Set();
+                                // A late fragment of an exchange outside the current batch, whose
+                                // wait timed out, releases nothing.
+                                ManualResetEvent waitHandle;
+                                if (_waitHandles.TryGetValue(exchange, out waitHandle))
+                                    waitHandle.Set();
                             }
                         }
                     }
